@@ -1,0 +1,16 @@
+namespace Obtanix.DataAccess
+{
+    /// <summary>
+    /// Notified when the parameters of a registered document become available or unavailable, or
+    /// when the security level changes.
+    /// </summary>
+    public interface IParameterDocumentUser : IParameterDocumentUserRegistryUser
+    {
+        void ParametersAvailable(IParameterDocument paramDocument, IParameterPollingGroupProvider pollingGroupProvider);
+        /// <summary>
+        /// After this call, stop using any parameters received earlier.
+        /// </summary>
+        void ParametersUnavailable(IParameterPollingGroupProvider pollingGroupProvider);
+        void SecurityLevelChanged(IParameterPollingGroupProvider pollingGroupProvider);
+    }
+}

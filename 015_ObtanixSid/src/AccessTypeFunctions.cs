@@ -1,0 +1,44 @@
+using System.Xml;
+using System.Diagnostics;
+
+namespace Obtanix.Sid
+{
+    public static class AccessTypeFunctions
+    {
+        /// <summary>
+        /// Parses case-sensitively against the enum member names; an unknown value is traced and
+        /// falls back to ReadOnly rather than failing the load.
+        /// </summary>
+        public static AccessType Parse(XmlNode accessAttribute, string context)
+        {
+            try
+            {
+                return (AccessType)System.Enum.Parse(typeof(AccessType), accessAttribute.Value);
+            }
+	        catch (System.ArgumentException)
+	        {
+                Trace.WriteLine(string.Format("Unsupported Access type ({0}) in {1} in SID file.", accessAttribute.Value, context), "SID Parser");
+                return AccessType.ReadOnly;
+	        }
+        }
+
+        /// <summary>
+        /// Maps a visible access type to its hidden counterpart; types without one, including ones
+        /// already hidden, come back unchanged.
+        /// </summary>
+        public static AccessType Hidden(AccessType inputAccess)
+        {
+            switch (inputAccess)
+            {
+                case AccessType.ReadOnly:
+                    return AccessType.HiddenRead;
+                case AccessType.ReadWrite:
+                    return AccessType.HiddenWrite;
+                case AccessType.DeviceOnlyWrite:
+                    return AccessType.DeviceOnlyHiddenWrite;
+                default:
+                    return inputAccess;
+            }
+        }
+    }
+}
