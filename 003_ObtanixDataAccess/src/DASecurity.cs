@@ -67,7 +67,7 @@ namespace Obtanix.DataAccess
         {
             _session = session;
             _session.Disposed += SessionDisposed;
-            _securityDescriptor = (ServlinkDASecurityDescriptor)_session.SidDocument.SecurityDescriptor;
+            _securityDescriptor = _session.SidDocument.SecurityDescriptor.ServlinkDASecurityDescriptor;
             _synchronizingObject = synchronizingObject;
             // Polls every 50 with the flag set, unlike the default group created once the
             // parameter document arrives.

@@ -40,5 +40,23 @@ namespace Obtanix.Sid
                     return inputAccess;
             }
         }
+
+        /// <summary>
+        /// The same rules as ParameterDescriptor's, for the other kinds of SID items.
+        /// </summary>
+        public static bool IsHidden(AccessType access)
+        {
+            return access == AccessType.HiddenRead || access == AccessType.HiddenWrite || access == AccessType.DeviceOnlyHiddenWrite;
+        }
+
+        public static bool IsReadOnly(AccessType access)
+        {
+            return access == AccessType.None || access == AccessType.HiddenRead;
+        }
+
+        public static bool IsSetting(AccessType access)
+        {
+            return access == AccessType.ReadWrite || access == AccessType.HiddenWrite;
+        }
     }
 }

@@ -24,7 +24,7 @@ namespace Obtanix.DataAccess.Security
 
         bool AuthorizedAt( Int32 level );
         
-        SecurityDescriptor.AuthenticationTypes AuthenticationType { get; }
+        SecurityDescriptor.ServlinkAuthenticationTypes AuthenticationType { get; }
         bool IsInitialized { get; }
         bool RequiresCredentials { get; }
         bool IsLoggedInWithCredentials { get; }

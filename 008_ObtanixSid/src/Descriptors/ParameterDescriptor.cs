@@ -328,6 +328,14 @@ namespace Obtanix.Sid.Descriptors
 			get { return _expressionDescriptor; }
 		}
 
+		/// <summary>
+		/// The parameter a computed parameter is computed from; null for any other.
+		/// </summary>
+		public ParameterName ComputedBaseParameterName
+		{
+			get { return _expressionDescriptor == null ? null : _expressionDescriptor.ParameterName; }
+		}
+
 		public bool IsDerived
 		{
 			get

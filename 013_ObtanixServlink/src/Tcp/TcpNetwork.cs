@@ -140,7 +140,7 @@ namespace Obtanix.Servlink.Tcp
             }
 
             // Security support:
-            if (session.SidDocument.SecurityDescriptor is Obtanix.Sid.Descriptors.ServlinkMsgSecurityDescriptor)
+            if (session.SidDocument.SecurityDescriptor.ServlinkAuthenticationType == Obtanix.Sid.SecurityDescriptor.ServlinkAuthenticationTypes.Password)
             {
                 // The double cast is needed because the target ISession is not
                 // Obtanix.DataAccess.ISession. It throws InvalidCastException if the session does

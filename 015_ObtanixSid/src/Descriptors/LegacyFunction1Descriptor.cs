@@ -106,6 +106,11 @@ namespace Obtanix.Sid.Descriptors
             get { return false; }
         }
 
+        public bool IsHidden
+        {
+            get { return false; }
+        }
+
         public ParameterDescriptor InvokeParameterDescriptor
         {
             get { return _invokeParameterDescriptor; }

@@ -7,17 +7,16 @@ namespace Obtanix.ToolKit.Security
 	public class SecurityFactory
 	{
 		/// <summary>
-		/// Any descriptor that is neither of the two checked types, including a null one, falls
-		/// back to the DA login panel. If one descriptor type derives from the other, the order of
-		/// the checks decides which panel is used.
+		/// Any other authentication type, or no security descriptor, falls back to the DA login
+		/// panel.
 		/// </summary>
 		public static ISecurityLoginPanelController Build(Device device)
 		{
-			if (device.Session.SidDocument.SecurityDescriptor is ServlinkMsgSecurityDescriptor)
+			if (device.Session.SidDocument.SecurityDescriptor?.ServlinkAuthenticationType == Obtanix.Sid.SecurityDescriptor.ServlinkAuthenticationTypes.Password)
 			{
 				return new MsgSecurityLoginPanelController(device);
 			}
-			else if (device.Session.SidDocument.SecurityDescriptor is AccountBasedSecurityDescriptor)
+			else if (device.Session.SidDocument.SecurityDescriptor?.ServlinkAuthenticationType == Obtanix.Sid.SecurityDescriptor.ServlinkAuthenticationTypes.Accounts)
 			{
 				return new AccountSecurityLoginPanelController(device);
 			}

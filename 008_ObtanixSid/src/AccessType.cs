@@ -1,0 +1,30 @@
+namespace Obtanix.Sid
+{
+    /// <summary>
+    /// How a parameter may be used. The SID file names the member in a DataItem's Access
+    /// attribute; the Hidden kinds keep a parameter off the user's lists. The members after
+    /// DeviceOnlyHiddenWrite are the SID builder's.
+    /// </summary>
+    public enum AccessType
+    {
+        None,
+        ReadOnly,
+        ReadWrite,
+        HiddenRead,
+        HiddenWrite,
+        DeviceOnlyWrite,
+        DeviceOnlyHiddenWrite,
+        WriteOnly,
+        HiddenReadOnly,
+        DetachedReadWrite,
+        Invoke,
+        WRITE,
+        NotSpecified,
+        MonitorReadOnly,
+        MonitorReadWrite,
+        TuneableReadOnly,
+        TuneableReadWrite,
+        VariableReadWrite,
+        CalibrationReadWrite,
+    }
+}
