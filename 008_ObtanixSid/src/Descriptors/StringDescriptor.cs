@@ -39,12 +39,13 @@ namespace Obtanix.Sid.Descriptors
             {
                 throw new XmlException("Missing or invalid MaximumSize in String definition.");
             }
-            Encoding.GetEncoding(_encodingName);
+            // An unknown encoding name fails here rather than at the first read or write.
+            EncodingMap.GetEncoding(_encodingName);
         }
 
         public StringDescriptor(Encoding encoding, int maxSize)
         {
-            _encodingName = encoding.WebName.ToUpperInvariant();
+            _encodingName = EncodingMap.GetSidName(encoding);
             _maxSize = maxSize;
         }
 
@@ -53,7 +54,7 @@ namespace Obtanix.Sid.Descriptors
         /// </summary>
         public int MaxSize => _maxSize;
 
-        private Encoding Encoding => Encoding.GetEncoding(_encodingName);
+        private Encoding Encoding => EncodingMap.GetEncoding(_encodingName);
 
         public string EncodingAsSidString() => _encodingName;
 
