@@ -66,6 +66,15 @@ namespace Obtanix.Sid.Descriptors
             }
         }
 
+        /// <summary>
+        /// An enumeration read from elsewhere than a SID, such as an object file.
+        /// </summary>
+        internal EnumerationDescriptor(ParameterName name, IEnumerable<EnumerationElement> elements)
+        {
+            _name = name;
+            _elements.AddRange(elements);
+        }
+
         public ParameterName Name => _name;
 
         public IList<EnumerationElement> Elements => _elements.AsReadOnly();

@@ -40,6 +40,16 @@ namespace Obtanix.Sid.Descriptors
             _commands = new List<CommandDescriptor>();
         }
 
+        /// <summary>
+        /// An event status read from elsewhere than a SID, such as an object file: its columns
+        /// only, with no commands and no known events.
+        /// </summary>
+        internal EventStatusDescriptor(ParameterName name, List<AttributeDescriptor> attributes)
+            : this(attributes)
+        {
+            _name = name;
+        }
+
         private EventStatusDescriptor(string schemaVersion, XmlNode eventStatusNode, IDictionary enumerationDescriptors, string namePrefix)
         {
             string name = SidXml.Attribute(eventStatusNode, "Name", null);
@@ -165,6 +175,12 @@ namespace Obtanix.Sid.Descriptors
         [Serializable]
         public class AttributeDescriptor : IEventAttributeDescriptor
         {
+            internal AttributeDescriptor(string name, IDataTypeDescriptor dataTypeDescriptor)
+            {
+                Name = name;
+                DataTypeDescriptor = dataTypeDescriptor;
+            }
+
             internal AttributeDescriptor(string schemaVersion, XmlNode attributeNode, IDictionary enumerationDescriptors)
             {
                 Name = SidXml.Attribute(attributeNode, "Name", null);

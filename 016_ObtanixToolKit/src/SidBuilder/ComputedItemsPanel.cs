@@ -280,7 +280,7 @@ namespace Obtanix.ToolKit.SidBuilder
                         descriptor.Units,
                         descriptor.Description,
                         (uint)0,
-                        new ExpressionDescriptor(descriptor.Name.EscapedName));
+                        new Obtanix.Sid.Descriptors.ExpressionDescriptor(descriptor.Name.EscapedName));
 
                     if (!_sidSpecDocument.ComputedParamDescriptors.Contains(computedParameterDescriptor.Name))
                     {

@@ -9,6 +9,7 @@ namespace Obtanix.ToolKit.SidBuilder
     using Obtanix.ToolKit.SidBuilder.EventStatusDefinition;
     using Obtanix.ToolKit.SidBuilder.Specification;
     using System.Globalization;
+    using FunctionDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.FunctionDescriptor;
 
     /// <summary>
     /// Edits a post-build function. With a null descriptor, every editing control stays disabled

@@ -9,6 +9,12 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
+using IFunctionDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.IFunctionDescriptor;
+using FunctionDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.FunctionDescriptor;
+using LegacyFunction1Descriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.LegacyFunction1Descriptor;
+using LegacyFunction2Descriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.LegacyFunction2Descriptor;
+using LegacyFunction3Descriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.LegacyFunction3Descriptor;
+using MomentaryFunctionDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.MomentaryFunctionDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder
 {

@@ -13,6 +13,7 @@ namespace Obtanix.ToolKit.SidBuilder
     using Obtanix.ToolKit.Properties;
     using Obtanix.ToolKit.SidBuilder.Specification;
     using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
+    using EventStatusDescriptor = Obtanix.Sid.Descriptors.EventStatusDescriptor;
 
     /// <summary>
     ///     Description of GroupsPanel.

@@ -7,6 +7,7 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using ComponentModel = System.ComponentModel;
+using EventStatusDescriptor = Obtanix.Sid.Descriptors.EventStatusDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder {
 	internal partial class ItemsPanel : UserControl, ComponentModel.ISite, IServiceProvider {

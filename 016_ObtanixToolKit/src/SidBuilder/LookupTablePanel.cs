@@ -7,6 +7,7 @@ using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Wizard;
 using Obtanix.ToolKit.Wizard;
+using LookupTableDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder
 {

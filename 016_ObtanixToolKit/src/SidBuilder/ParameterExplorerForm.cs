@@ -26,7 +26,7 @@ namespace Obtanix.ToolKit.SidBuilder
 
     private TabControl _tabControl1;
     private TabPage _availParamsTabPage;
-    private DelimitedNameTreeView _objectFileTreeView;
+    private Obtanix.ToolKit.DelimitedNameTreeView _objectFileTreeView;
     private TabPage _computedParamsTabPage;
     private DelimitedNameTreeView _computedItemsTreeView;
     private MenuStripEx _mainMenuStrip;
@@ -76,7 +76,7 @@ namespace Obtanix.ToolKit.SidBuilder
       this._availParamsTabPage = new System.Windows.Forms.TabPage();
       this._objectFileTreeView = new Obtanix.ToolKit.DelimitedNameTreeView();
       this._computedParamsTabPage = new System.Windows.Forms.TabPage();
-      this._computedItemsTreeView = new Obtanix.ToolKit.DelimitedNameTreeView();
+      this._computedItemsTreeView = new DelimitedNameTreeView();
       this._mainMenuStrip = new Obtanix.ToolKit.MenuStripEx();
       this._fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this._closeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();

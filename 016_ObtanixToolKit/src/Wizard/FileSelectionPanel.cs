@@ -7,12 +7,6 @@ using System.IO;
 
 namespace Obtanix.ToolKit.Wizard
 {
-	#region FileSelectionEventHandler
-	/// <summary>
-	/// Called when the file selected is changed.
-	/// </summary>
-	public delegate void FileSelectionEventHandler();
-	#endregion
 
     /// <summary>
     /// Used for selecting a file in the <see cref="IWizardUI"/>.

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.SidBuilder.Sid;
 using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 
@@ -24,7 +23,7 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
 		/// </summary>
 		private List<MultiParamArrayElementDescriptor> _descriptors = new List<MultiParamArrayElementDescriptor>();
 		private SidSpecDocument _sidSpecDocument;
-		private  DelimitedNameTreeView _delimitedNameTreeView;
+		private  Obtanix.ToolKit.DelimitedNameTreeView _delimitedNameTreeView;
 		private Label label1;
 		private Label label3;
 		private ListBox _arrayParamsListBox;

@@ -5,6 +5,7 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.Tool;
+using EnumerationDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder.Editors
 {

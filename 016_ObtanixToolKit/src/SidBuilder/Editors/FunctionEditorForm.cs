@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Obtanix.DataAccess;
 using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using Obtanix.Sid.Descriptors;
@@ -16,7 +15,7 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
     /// </summary>
     internal class FunctionEditorForm : System.Windows.Forms.Form
     {
-        private DelimitedNameTreeView _delimitedNameTreeView;
+        private Obtanix.ToolKit.DelimitedNameTreeView _delimitedNameTreeView;
         private SpecItemDescriptor _parameterDescriptor;
         private System.Windows.Forms.Button _okButton;
         private System.Windows.Forms.ImageList _treeViewImageList;

@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Obtanix.ToolKit.SidBuilder.Controls.IntegerDescriptor;
-using Obtanix.ToolKit.SidBuilder.Controls.BooleanDescriptor;
-using Obtanix.ToolKit.SidBuilder.Controls.BitVectorDescriptor;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 

@@ -170,7 +170,7 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
         //------------------------------------------------------------------
         private void TreeViewNodeClicked(object sender, TreeNodeMouseClickEventArgs e)
         {
-            DelimitedNameTreeView treeView = (DelimitedNameTreeView)sender;
+            Obtanix.ToolKit.DelimitedNameTreeView treeView = (Obtanix.ToolKit.DelimitedNameTreeView)sender;
             // Only a leaf ends the dialog; clicks on nodes with children do nothing here. The
             // handler is detached first, so only one click can complete the dialog.
             if (e.Node.Nodes.Count == 0)
@@ -189,7 +189,7 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
         private ISidDocument _sidDocument;
         private IParameterDescriptorFilter _filter;
         private System.ComponentModel.IContainer components;
-        private DelimitedNameTreeView _treeView;
+        private Obtanix.ToolKit.DelimitedNameTreeView _treeView;
         private System.Windows.Forms.Button _cancelButton;
         private System.Windows.Forms.Label _selectLabel;
         #endregion

@@ -11,6 +11,10 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using EventStatusDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EventStatusDescriptor;
+using EnumerationDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
+using EnumeratedIntegerDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
+using LookupTableDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
+using IFunctionDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.IFunctionDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder.SidWriter
 {

@@ -4,6 +4,7 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification;
 
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
+using EventStatusDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EventStatusDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder.SidWriter
 {

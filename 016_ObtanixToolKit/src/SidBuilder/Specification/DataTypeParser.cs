@@ -4,7 +4,8 @@ using System.Collections;
 using System.Xml;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Localize;
+using EnumeratedIntegerDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
+using EnumerationDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder.Specification
 {

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Xml;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
+using LookupTableDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder.Specification
 {

@@ -25,7 +25,7 @@ namespace Obtanix.ToolKit.SidBuilder.Wizard
         ISidDocument _sidDocument;
         SidSpecDocument _sidSpecDocument;
         IContainer _components;
-        DelimitedNameTreeView _paramsTreeView;
+        Obtanix.ToolKit.DelimitedNameTreeView _paramsTreeView;
         TabControl _tabControl1;
         TabPage _availableParameters;
         TabPage _computedParameters;
@@ -118,7 +118,7 @@ namespace Obtanix.ToolKit.SidBuilder.Wizard
             this._availableParameters = new System.Windows.Forms.TabPage();
             this._paramsTreeView = new Obtanix.ToolKit.DelimitedNameTreeView();
             this._computedParameters = new System.Windows.Forms.TabPage();
-            this._computedParameterTreeView = new Obtanix.ToolKit.DelimitedNameTreeView();
+            this._computedParameterTreeView = new DelimitedNameTreeView();
             this._tabControl1.SuspendLayout();
             this._availableParameters.SuspendLayout();
             this._computedParameters.SuspendLayout();

@@ -6,6 +6,7 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using Obtanix.ToolKit.Wizard;
+using LookupTableDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.LookupTableDescriptor;
 
 namespace Obtanix.ToolKit.SidBuilder.Wizard
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 
-using Obtanix.Sid.SidDescribable;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Sid;
 

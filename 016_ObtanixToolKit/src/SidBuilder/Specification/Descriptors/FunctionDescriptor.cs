@@ -9,7 +9,6 @@ using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Editors;
 using Obtanix.ToolKit.SidBuilder.SidWriter;
 using Obtanix.Sid;
-using Obtanix.Sid.Common;
 
 namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors {
     [TypeConverter(typeof(FunctionDescriptorConverter))]

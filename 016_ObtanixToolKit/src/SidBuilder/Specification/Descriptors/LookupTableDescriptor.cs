@@ -158,6 +158,8 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors {
                     inputDataType.Equals(indexArrayDataType));
         }
 
+        public bool IsHidden { get { return false; } }
+
         public bool SupportsTextSearch {
             get { return false; }
         }

@@ -140,6 +140,8 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors
         /// </summary>
         public bool SupportsTextSearch { get { return false; } }
 
+        public bool IsHidden { get { return false; } }
+
         #endregion
     }
 }

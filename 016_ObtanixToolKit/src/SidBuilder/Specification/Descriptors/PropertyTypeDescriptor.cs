@@ -43,7 +43,7 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors
             return null;
         }
 
-        EventDescriptor ICustomTypeDescriptor.GetDefaultEvent()
+        System.ComponentModel.EventDescriptor ICustomTypeDescriptor.GetDefaultEvent()
         {
             return null;
         }

@@ -423,6 +423,9 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors {
 
         #region Code to implement WSP IParameterDescriptor interface
 
+        [Browsable(false)]
+        public bool IsHidden { get { return AccessTypeFunctions.IsHidden(_access); } }
+
         public bool SupportsTextSearch {
             get { return false; }
         }

@@ -1,0 +1,62 @@
+//------------------------------------------------------------------------------
+// Strongly typed access to Resources.resx, in the shape the resource generator writes.
+// Add a property here for each entry added to Resources.resx.
+//------------------------------------------------------------------------------
+
+namespace Obtanix.ToolKit.Properties
+{
+    using System.Drawing;
+    using System.Globalization;
+    using System.Resources;
+
+    internal class Resources
+    {
+        private static ResourceManager resourceMan;
+        private static CultureInfo resourceCulture;
+
+        internal static ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceMan == null)
+                    resourceMan = new ResourceManager("Obtanix.ToolKit.Properties.Resources", typeof(Resources).Assembly);
+                return resourceMan;
+            }
+        }
+
+        internal static CultureInfo Culture
+        {
+            get { return resourceCulture; }
+            set { resourceCulture = value; }
+        }
+
+        internal static Bitmap Array1D { get { return (Bitmap)ResourceManager.GetObject("Array1D", resourceCulture); } }
+        internal static Bitmap ArrowDown { get { return (Bitmap)ResourceManager.GetObject("ArrowDown", resourceCulture); } }
+        internal static Bitmap ArrowUp { get { return (Bitmap)ResourceManager.GetObject("ArrowUp", resourceCulture); } }
+        internal static Bitmap Bell { get { return (Bitmap)ResourceManager.GetObject("Bell", resourceCulture); } }
+        internal static Bitmap BitVector { get { return (Bitmap)ResourceManager.GetObject("BitVector", resourceCulture); } }
+        internal static Bitmap Blank { get { return (Bitmap)ResourceManager.GetObject("Blank", resourceCulture); } }
+        internal static Bitmap BlueSquare { get { return (Bitmap)ResourceManager.GetObject("BlueSquare", resourceCulture); } }
+        internal static Bitmap Boolean { get { return (Bitmap)ResourceManager.GetObject("Boolean", resourceCulture); } }
+        internal static Bitmap ClosedFolder { get { return (Bitmap)ResourceManager.GetObject("ClosedFolder", resourceCulture); } }
+        internal static Bitmap DateTime { get { return (Bitmap)ResourceManager.GetObject("DateTime", resourceCulture); } }
+        internal static Bitmap Enum { get { return (Bitmap)ResourceManager.GetObject("Enum", resourceCulture); } }
+        internal static Bitmap Function { get { return (Bitmap)ResourceManager.GetObject("Function", resourceCulture); } }
+        internal static Bitmap LogicMgr { get { return (Bitmap)ResourceManager.GetObject("LogicMgr", resourceCulture); } }
+        internal static Bitmap Number { get { return (Bitmap)ResourceManager.GetObject("Number", resourceCulture); } }
+        internal static Bitmap Open { get { return (Bitmap)ResourceManager.GetObject("Open", resourceCulture); } }
+        internal static Bitmap OpenFolder { get { return (Bitmap)ResourceManager.GetObject("OpenFolder", resourceCulture); } }
+        internal static Bitmap Save { get { return (Bitmap)ResourceManager.GetObject("Save", resourceCulture); } }
+        internal static Bitmap SelectionDown { get { return (Bitmap)ResourceManager.GetObject("SelectionDown", resourceCulture); } }
+        internal static Bitmap SelectionUp { get { return (Bitmap)ResourceManager.GetObject("SelectionUp", resourceCulture); } }
+        internal static Icon SidBuilderIcon { get { return (Icon)ResourceManager.GetObject("SidBuilderIcon", resourceCulture); } }
+        internal static Bitmap SidBuilder_48x48 { get { return (Bitmap)ResourceManager.GetObject("SidBuilder_48x48", resourceCulture); } }
+        internal static Bitmap String { get { return (Bitmap)ResourceManager.GetObject("String", resourceCulture); } }
+        internal static Bitmap Structure { get { return (Bitmap)ResourceManager.GetObject("Structure", resourceCulture); } }
+        internal static Bitmap Table2D { get { return (Bitmap)ResourceManager.GetObject("Table2D", resourceCulture); } }
+        internal static Bitmap Table2D_48x48 { get { return (Bitmap)ResourceManager.GetObject("Table2D_48x48", resourceCulture); } }
+        internal static Bitmap Table3D { get { return (Bitmap)ResourceManager.GetObject("Table3D", resourceCulture); } }
+        internal static Bitmap TimeSpan { get { return (Bitmap)ResourceManager.GetObject("TimeSpan", resourceCulture); } }
+        internal static Bitmap Timer { get { return (Bitmap)ResourceManager.GetObject("Timer", resourceCulture); } }
+    }
+}
