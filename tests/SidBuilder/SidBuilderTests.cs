@@ -73,7 +73,22 @@ namespace Obtanix.Tests.SidBuilder
 
             var itemsPanel = new ItemsPanel();
             itemsPanel.Initialize(all, project.SidSpecDocument);
-            Drop(itemsPanel, "_delimitedNameTreeView", Parameter(all, "Speed"), Parameter(all, "Mode"), Parameter(all, "Limit.High"), Parameter(all, "Label"));
+            Drop(itemsPanel, "_delimitedNameTreeView", Parameter(all, "Speed"), Parameter(all, "Mode"), Parameter(all, "Limit.High"), Parameter(all, "Label"), Parameter(all, "Enabled"));
+
+            // Enabled becomes an enumeration of the specification's own, as the data type editor does it.
+            SpecItemDescriptor enabled = project.SidSpecDocument.ParameterDescriptors[new ParameterName("Enabled")];
+            var enumerationPanel = new EnumerationPanel(enabled.DataTypeDescriptor, project.SidSpecDocument);
+            var onOff = enumerationPanel.AddEnumeration(false);
+            using (var editor = new EnumerationEditorForm(onOff, project.SidSpecDocument))
+            {
+                Invoke(editor, "_addButton_Click", editor, EventArgs.Empty);
+                Invoke(editor, "_addButton_Click", editor, EventArgs.Empty);
+            }
+            enabled.DataType = new SpecItemDescriptor.DataTypeProperty(enumerationPanel.Descriptor);
+            // The item keeps its integer limits (0 to 255); the user sets them to the enumeration's
+            // in the grid, or the SID could not name them.
+            enabled.Minimum = onOff.MinimumRangeLimit;
+            enabled.Maximum = onOff.MaximumRangeLimit;
 
             var groupsPanel = new GroupsPanel();
             groupsPanel.ItemAddedListener = itemsPanel.ItemAdded;
@@ -112,7 +127,7 @@ namespace Obtanix.Tests.SidBuilder
             Assert.IsFalse(reopened.IsNewSpec);
             Assert.IsFalse(reopened.HasChanged);
             Assert.AreEqual(1, reopened.SidSpecVersion);
-            CollectionAssert.AreEquivalent(new[] { "Speed", "Mode", "Limit.High", "Label", "Running" },
+            CollectionAssert.AreEquivalent(new[] { "Speed", "Mode", "Limit.High", "Label", "Enabled", "Running" },
                 reopened.SidSpecDocument.ParameterDescriptors.Keys.Select(k => k.EscapedName));
             Assert.IsInstanceOf<SpecEnumeratedInteger>(reopened.SidSpecDocument.ParameterDescriptors[new ParameterName("Mode")].DataTypeDescriptor);
 
@@ -129,6 +144,9 @@ namespace Obtanix.Tests.SidBuilder
                 Assert.AreEqual(0x4000b8u, speed.CommunicationProperties.ServlinkHandle.Value & 0xffffff);
                 var mode = (Obtanix.Sid.Descriptors.EnumeratedIntegerDescriptor)Parameter(sid, "Mode").DataTypeDescriptor;
                 CollectionAssert.AreEqual(new[] { "Off", "Manual", "Auto" }, mode.Enumeration.Elements.Select(e => e.Name));
+                var enabled = (Obtanix.Sid.Descriptors.EnumeratedIntegerDescriptor)Parameter(sid, "Enabled").DataTypeDescriptor;
+                Assert.AreEqual("Enumeration1", enabled.Enumeration.Name.EscapedName);
+                CollectionAssert.AreEqual(new[] { 0, 1 }, enabled.Enumeration.Elements.Select(e => e.Value));
                 Assert.IsInstanceOf<FloatDescriptor>(Parameter(sid, "Limit.High").DataTypeDescriptor);
                 Assert.AreEqual(16, ((StringDescriptor)Parameter(sid, "Label").DataTypeDescriptor).MaxSize);
                 var group = (GroupDescriptor)sid.GroupDescriptors.Values.Cast<object>().Single();
@@ -138,6 +156,75 @@ namespace Obtanix.Tests.SidBuilder
                 CollectionAssert.AreEqual(new[] { "Severity", "Latched" }, alarms.Attributes.Select(a => a.Name));
                 Assert.AreEqual(7, alarms.Events.Single().Identifier);
             }
+        }
+    
+        [Test]
+        public void AnInvalidProjectIsRefusedWithItsErrors()
+        {
+            SidProjectDocument project = BuildProject();
+            project.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")].InitialValue = new TextValue("fast");
+
+            using (var errorsDialog = new SpecificationErrorsDialog())
+            {
+                Assert.IsFalse(project.IsValid(errorsDialog.UserMessages));
+                Assert.AreEqual(1, errorsDialog.UserMessages.ErrorCount);
+            }
+            project.Save();
+            var e = Assert.Throws<InvalidOperationException>(() => project.WriteToSidFile());
+            StringAssert.Contains("Parameter Speed's initial value is not valid.", e.Message);
+            Assert.IsFalse(File.Exists(Path.Combine(_directory, "Pump.sid")));
+        }
+
+        /// <summary>
+        /// What Tasks.BuildSid relies on: opening a project with an object file that no longer
+        /// matches it reports the differences and marks the project changed, and once saved the
+        /// SID is built.
+        /// </summary>
+        [Test]
+        public void ChangesTheObjectFileMakesAreReportedAndSaved()
+        {
+            SidProjectDocument project = BuildProject();
+            var gone = new ParameterDescriptor("Gone", null, 0x10u, AccessType.ReadWrite, new IntegerDescriptor(16, false), null, null, null);
+            project.SidSpecDocument.ParameterDescriptors.Add(gone.Name, new SpecItemDescriptor(gone, project.SidSpecDocument));
+            project.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")].DataType =
+                new SpecItemDescriptor.DataTypeProperty(new IntegerDescriptor(16, true));
+            project.Save();
+
+            var warnings = new List<string>();
+            SidProjectDocument reopened = SidProjectDocument.Create(_projectFile, ObjectFile, warnings);
+            Assert.IsTrue(reopened.HasChanged);
+            Assert.AreEqual(2, warnings.Count);
+            StringAssert.Contains("Gone", warnings[0] + warnings[1]);
+            Assert.IsFalse(reopened.SidSpecDocument.ParameterDescriptors.ContainsKey(gone.Name));
+            Assert.AreEqual(32, ((IntegerDescriptor)reopened.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")].DataTypeDescriptor).Size);
+
+            reopened.Save();
+            using (var sid = new SidDocument(reopened.WriteToSidFile()))
+            {
+                Assert.IsNull(sid.ParameterDescriptors[gone.Name]);
+                Assert.AreEqual(32, ((IntegerDescriptor)Parameter(sid, "Speed").DataTypeDescriptor).Size);
+            }
+        }
+
+        [Test]
+        public void ObjectFileGivesEachVariableItsTypeAndAddress()
+        {
+            var all = new ObjectSidDocument(ObjectFile);
+            Assert.AreEqual("Pump", all.Identifier.ToString());
+            var speed = Parameter(all, "Speed");
+            Assert.AreEqual(0x4000b8u, speed.Address);
+            Assert.IsTrue(((IntegerDescriptor)speed.DataTypeDescriptor).IsSigned);
+            Assert.AreEqual(8, ((IntegerDescriptor)Parameter(all, "Enabled").DataTypeDescriptor).Size);
+            Assert.IsInstanceOf<BooleanDescriptor>(Parameter(all, "Running").DataTypeDescriptor);
+            Assert.AreEqual(FloatDescriptor.PrecisionEnum.Double, ((FloatDescriptor)Parameter(all, "Flow").DataTypeDescriptor).Precision);
+            Assert.AreEqual(0x4000ecu, Parameter(all, "Limit.High").Address);
+            Assert.AreEqual("PumpMode", ((Obtanix.Sid.Descriptors.EnumeratedIntegerDescriptor)Parameter(all, "Mode").DataTypeDescriptor).Enumeration.Name.EscapedName);
+
+            var alarms = (Obtanix.Sid.Descriptors.EventStatusDescriptor)all.EventStatusDescriptors[new ParameterName("Alarms")];
+            CollectionAssert.AreEqual(new[] { "Identifier", "Severity", "Latched" }, alarms.Attributes.Select(a => a.Name));
+            Assert.AreEqual(0x400100u, all.EventStatusAddress(alarms));
+
+            Assert.Throws<InvalidDataException>(() => new ObjectSidDocument(Path.Combine(Path.GetDirectoryName(ObjectFile), "Pump.c")));
         }
     }
 }
