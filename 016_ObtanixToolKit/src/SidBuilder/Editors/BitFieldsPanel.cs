@@ -12,7 +12,7 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
     {
         private readonly int _size;
         private readonly bool _isSigned;
-        private readonly DataGridView _grid = new DataGridView();
+        private readonly NameValueGrid _grid = new NameValueGrid("Bit", "Name");
 
         public BitFieldsPanel(IDataTypeDescriptor descriptor, SidSpecDocument sidSpecDocument)
         {
@@ -24,13 +24,6 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
                 : new BitFieldsDescriptor(_size, _isSigned).BitFieldNames;
 
             _grid.Dock = DockStyle.Fill;
-            _grid.AllowUserToAddRows = false;
-            _grid.AllowUserToDeleteRows = false;
-            _grid.RowHeadersVisible = false;
-            _grid.Columns.Add("Bit", "Bit");
-            _grid.Columns.Add("Name", "Name");
-            _grid.Columns[0].ReadOnly = true;
-            _grid.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             for (int i = 0; i < _size; i++)
             {
                 _grid.Rows.Add(i, i < names.Length ? names[i] : string.Empty);
@@ -45,11 +38,10 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
         {
             get
             {
-                _grid.EndEdit();
                 var names = new string[_size];
                 for (int i = 0; i < _size; i++)
                 {
-                    names[i] = ((string)_grid.Rows[i].Cells[1].Value ?? string.Empty).Trim();
+                    names[i] = _grid.ValueText(i);
                 }
                 return names;
             }

@@ -11,7 +11,7 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
     {
         private readonly ComboBox _sizeComboBox = new ComboBox();
         private readonly CheckBox _signedCheckBox = new CheckBox();
-        private readonly DataGridView _grid = new DataGridView();
+        private readonly NameValueGrid _grid = new NameValueGrid("Bit", "Name");
 
         public BitVectorDefinition()
         {
@@ -24,13 +24,6 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
             _signedCheckBox.SetBounds(120, 3, 80, 21);
             _grid.SetBounds(3, 30, 200, 110);
             _grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            _grid.AllowUserToAddRows = false;
-            _grid.AllowUserToDeleteRows = false;
-            _grid.RowHeadersVisible = false;
-            _grid.Columns.Add("Bit", "Bit");
-            _grid.Columns.Add("Name", "Name");
-            _grid.Columns[0].ReadOnly = true;
-            _grid.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             Controls.AddRange(new Control[] { sizeLabel, _sizeComboBox, _signedCheckBox, _grid });
             _sizeComboBox.SelectedItem = 8;
         }
@@ -59,11 +52,10 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
         {
             get
             {
-                _grid.EndEdit();
                 var names = new ParameterName[BitVectorSize];
                 for (int i = 0; i < names.Length && i < _grid.Rows.Count; i++)
                 {
-                    string name = (System.Convert.ToString(_grid.Rows[i].Cells[1].Value) ?? string.Empty).Trim();
+                    string name = _grid.ValueText(i);
                     names[i] = name.Length == 0 ? null : new ParameterName(name);
                 }
                 return names;

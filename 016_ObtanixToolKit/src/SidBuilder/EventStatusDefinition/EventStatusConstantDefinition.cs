@@ -15,7 +15,7 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
     {
         private readonly IDictionary<EventConstantAttributeDescriptor, string> _constants;
         private readonly List<EventConstantAttributeDescriptor> _attributes;
-        private readonly DataGridView _grid = new DataGridView();
+        private readonly NameValueGrid _grid = new NameValueGrid("Attribute", "Value");
 
         public EventStatusConstantDefinition(IDictionary<EventConstantAttributeDescriptor, string> constants, ISite site)
         {
@@ -29,13 +29,6 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
 
             _grid.SetBounds(8, 8, 344, 192);
             _grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            _grid.AllowUserToAddRows = false;
-            _grid.AllowUserToDeleteRows = false;
-            _grid.RowHeadersVisible = false;
-            _grid.Columns.Add("Attribute", "Attribute");
-            _grid.Columns.Add("Value", "Value");
-            _grid.Columns[0].ReadOnly = true;
-            _grid.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             foreach (EventConstantAttributeDescriptor attribute in _attributes)
             {
                 _grid.Rows.Add(attribute.Name, constants[attribute]);
@@ -53,10 +46,9 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
 
         private void Accept()
         {
-            _grid.EndEdit();
             for (int i = 0; i < _attributes.Count; i++)
             {
-                string value = System.Convert.ToString(_grid.Rows[i].Cells[1].Value) ?? string.Empty;
+                string value = _grid.ValueText(i);
                 if (_attributes[i].DataTypeDescriptor != null && !_attributes[i].DataTypeDescriptor.CanParse(new TextValue(value)))
                 {
                     MessageBox.Show(this, "\"" + value + "\" is not a value of " + _attributes[i].Name + ".", Text,
@@ -66,7 +58,7 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
             }
             for (int i = 0; i < _attributes.Count; i++)
             {
-                _constants[_attributes[i]] = System.Convert.ToString(_grid.Rows[i].Cells[1].Value) ?? string.Empty;
+                _constants[_attributes[i]] = _grid.ValueText(i);
             }
             DialogResult = DialogResult.OK;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
-using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
@@ -10,10 +9,10 @@ using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
 {
     /// <summary>
-    /// Property grid editor of an event status's attributes; the list editor gets the grid's site,
-    /// through which it reaches the event status (IEventStatusDetail).
+    /// A property grid editor that opens a dialog; without the grid's editor service the value
+    /// stays as it is.
     /// </summary>
-    public class EventAttributeDescriptorListSelector : UITypeEditor
+    public abstract class ModalSelector : UITypeEditor
     {
         public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
         {
@@ -23,9 +22,21 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
             var editorService = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
-            if (editorService == null)
-                return value;
-            using (var editor = new EventAttributeDescriptorListEditor((List<EventAttributeDescriptor>)value, (ISite)provider.GetService(typeof(ISite))))
+            return editorService == null ? value : Edit(editorService, (ISite)provider.GetService(typeof(ISite)), value);
+        }
+
+        protected abstract object Edit(IWindowsFormsEditorService editorService, ISite site, object value);
+    }
+
+    /// <summary>
+    /// Property grid editor of an event status's attributes; the list editor gets the grid's site,
+    /// through which it reaches the event status (IEventStatusDetail).
+    /// </summary>
+    public class EventAttributeDescriptorListSelector : ModalSelector
+    {
+        protected override object Edit(IWindowsFormsEditorService editorService, ISite site, object value)
+        {
+            using (var editor = new EventAttributeDescriptorListEditor((List<EventAttributeDescriptor>)value, site))
             {
                 editorService.ShowDialog(editor);
                 return editor.CurrentList;
@@ -36,19 +47,11 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
     /// <summary>
     /// Property grid editor of an event status's events.
     /// </summary>
-    public class EventDescriptorListSelector : UITypeEditor
+    public class EventDescriptorListSelector : ModalSelector
     {
-        public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+        protected override object Edit(IWindowsFormsEditorService editorService, ISite site, object value)
         {
-            return UITypeEditorEditStyle.Modal;
-        }
-
-        public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
-        {
-            var editorService = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
-            if (editorService == null)
-                return value;
-            using (var editor = new EventDescriptorListEditor((List<EventDescriptor>)value, (ISite)provider.GetService(typeof(ISite))))
+            using (var editor = new EventDescriptorListEditor((List<EventDescriptor>)value, site))
             {
                 editorService.ShowDialog(editor);
                 return editor.CurrentList;
@@ -59,21 +62,13 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
     /// <summary>
     /// Property grid editor of a constant attribute's data type; Cancel keeps the type.
     /// </summary>
-    public class DataTypeDescriptorSelector : UITypeEditor
+    public class DataTypeDescriptorSelector : ModalSelector
     {
-        public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+        protected override object Edit(IWindowsFormsEditorService editorService, ISite site, object value)
         {
-            return UITypeEditorEditStyle.Modal;
-        }
-
-        public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
-        {
-            var editorService = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
-            if (editorService == null)
-                return value;
             using (var definition = new DataTypeDescriptorDefinition(value as IDataTypeDescriptor))
             {
-                return editorService.ShowDialog(definition) == DialogResult.OK ? definition.SelectedDataTypeDescriptor : value;
+                return editorService.ShowDialog(definition) == System.Windows.Forms.DialogResult.OK ? definition.SelectedDataTypeDescriptor : value;
             }
         }
     }
