@@ -13,6 +13,7 @@ using Obtanix.ToolKit.SidBuilder.Editors;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using SpecEventStatus = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EventStatusDescriptor;
 using SpecEnumeratedInteger = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
+using EnumerationDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
 
 namespace Obtanix.Tests.SidBuilder
 {
@@ -51,11 +52,16 @@ namespace Obtanix.Tests.SidBuilder
         /// </summary>
         private static void Drop(Control panel, string controlField, params object[] items)
         {
-            var control = (Control)panel.GetType().GetField(controlField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+            var control = Field<Control>(panel, controlField);
             var args = new DragEventArgs(new DataObject(new ArrayList(items)), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
             Invoke(control, "OnDragEnter", args);
             Assert.AreEqual(DragDropEffects.Copy, args.Effect, "the panel refused the drop");
             Invoke(control, "OnDragDrop", args);
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         private static void Invoke(object target, string method, params object[] args)
@@ -75,16 +81,21 @@ namespace Obtanix.Tests.SidBuilder
             itemsPanel.Initialize(all, project.SidSpecDocument);
             Drop(itemsPanel, "_delimitedNameTreeView", Parameter(all, "Speed"), Parameter(all, "Mode"), Parameter(all, "Limit.High"), Parameter(all, "Label"), Parameter(all, "Enabled"));
 
-            // Enabled becomes an enumeration of the specification's own, as the data type editor does it.
+            // Enabled becomes an enumeration of the specification's own, through the data type editor.
             SpecItemDescriptor enabled = project.SidSpecDocument.ParameterDescriptors[new ParameterName("Enabled")];
-            var enumerationPanel = new EnumerationPanel(enabled.DataTypeDescriptor, project.SidSpecDocument);
-            var onOff = enumerationPanel.AddEnumeration(false);
-            using (var editor = new EnumerationEditorForm(onOff, project.SidSpecDocument))
+            EnumerationDescriptor onOff;
+            using (var typeEditor = new DataTypeDescriptorEditorForm(enabled.DataTypeDescriptor, project.SidSpecDocument))
             {
-                Invoke(editor, "_addButton_Click", editor, EventArgs.Empty);
-                Invoke(editor, "_addButton_Click", editor, EventArgs.Empty);
+                Field<RadioButton>(typeEditor, "_enumerationRadioButton").Checked = true;
+                onOff = Field<EnumerationPanel>(typeEditor, "_enumerationPanel").AddEnumeration(false);
+                using (var editor = new EnumerationEditorForm(onOff, project.SidSpecDocument))
+                {
+                    Invoke(editor, "_addButton_Click", editor, EventArgs.Empty);
+                    Invoke(editor, "_addButton_Click", editor, EventArgs.Empty);
+                }
+                Assert.IsTrue(Field<Button>(typeEditor, "_okButton").Enabled);
+                enabled.DataType = new SpecItemDescriptor.DataTypeProperty(typeEditor.Descriptor);
             }
-            enabled.DataType = new SpecItemDescriptor.DataTypeProperty(enumerationPanel.Descriptor);
             // The item keeps its integer limits (0 to 255); the user sets them to the enumeration's
             // in the grid, or the SID could not name them.
             enabled.Minimum = onOff.MinimumRangeLimit;
