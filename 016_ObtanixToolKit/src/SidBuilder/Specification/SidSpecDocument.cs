@@ -253,6 +253,7 @@ namespace Obtanix.ToolKit.SidBuilder.Specification
         /// </summary>
         [Category("Application"), ReadOnly(true)]
         [Description("The name of the specification; it is the project file's name.")]
+        [DisplayName("Specification")]
         public string Specification
         {
             get { return Path.GetFileNameWithoutExtension(_fileName); }
@@ -260,6 +261,7 @@ namespace Obtanix.ToolKit.SidBuilder.Specification
 
         [Category("Application")]
         [Description("The description of the device application shown to users.")]
+        [DisplayName("Application Description")]
         public string ApplicationDescription
         {
             get { return _applicationDescription; }
@@ -268,18 +270,22 @@ namespace Obtanix.ToolKit.SidBuilder.Specification
 
         [Category("Application"), ReadOnly(true)]
         [Description("The version of the specification; it rises when changes are saved.")]
+        [DisplayName("Version")]
         public int SidSpecVersion { get; set; }
 
         [Category("Application")]
         [Description("When true, settings and tools are used only with this very specification and version.")]
+        [DisplayName("Strict Compatibility")]
         public bool StrictSpecificationCompatibility { get; set; }
 
         [Category("Communication")]
         [Description("How Servlink handles are built from the addresses in the object file.")]
+        [DisplayName("Servlink Handle Format")]
         public ServlinkHandleBuilder.HandleFormat ServlinkHandleFormat { get; set; }
 
         [Category("Non-Volatile Memory")]
         [Description("The protocol used to save values to the device's non-volatile memory.")]
+        [DisplayName("Protocol")]
         public NonVolatileProtocolType NonVolatileProtocol
         {
             get { return _nonVolatileProtocol; }
@@ -294,6 +300,7 @@ namespace Obtanix.ToolKit.SidBuilder.Specification
 
         [Category("Security")]
         [Description("When true, the SID declares the security levels and the levels of each parameter.")]
+        [DisplayName("Security Enabled")]
         public bool IsSecurityEnabled { get; set; }
 
         [Browsable(false)]
@@ -301,14 +308,17 @@ namespace Obtanix.ToolKit.SidBuilder.Specification
 
         [Category("Settings")]
         [Description("Allows settings files to combine several groups.")]
+        [DisplayName("Allow Group Combinations")]
         public bool AllowSettingsGroupCombinations { get; set; }
 
         [Category("Settings")]
         [Description("Refuses settings conversions that would lose values.")]
+        [DisplayName("Strict Conversion")]
         public bool EnforceStrictSettingsConversion { get; set; }
 
         [Category("Settings")]
         [Description("Allows settings files that hold only some of the settings.")]
+        [DisplayName("Allow Partial Settings")]
         public bool PartialSettingsCreationAllowed { get; set; }
 
         [Browsable(false)]
