@@ -324,7 +324,7 @@ namespace Obtanix.Automation {
         public bool HasChanged {
             get { throw new NotImplementedException(); }
         }
-        public void Save(SaveFinishedDelegate saveFinished, SaveFailedDelegate saveFailed, System.ComponentModel.ISynchronizeInvoke synchronizeObject) {
+        public void Save(Action saveFinished, Action<string> saveFailed, System.ComponentModel.ISynchronizeInvoke synchronizeObject) {
             throw new NotImplementedException();
         }
         public void CancelSave() {

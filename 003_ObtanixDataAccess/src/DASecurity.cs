@@ -69,9 +69,9 @@ namespace Obtanix.DataAccess
             _session.Disposed += SessionDisposed;
             _securityDescriptor = _session.SidDocument.SecurityDescriptor.ServlinkDASecurityDescriptor;
             _synchronizingObject = synchronizingObject;
-            // Polls every 50 with the flag set, unlike the default group created once the
-            // parameter document arrives.
-            _highPriorityPollingGroup = new ParameterPollingGroup(50, true, _synchronizingObject);
+            // Polls every 50 ms, unlike the default group created once the parameter document
+            // arrives.
+            _highPriorityPollingGroup = new ParameterPollingGroup(50, _synchronizingObject);
         }
 
         public void EnableHiPriorityMonitoring(Action<string> randomNumberChanged)
@@ -365,7 +365,7 @@ namespace Obtanix.DataAccess
         /// The device changes the random number once it has processed a password; that change moves
         /// PasswordWritten to PasswordProcessed.
         /// </summary>
-        private void RandomNumberParameterValueUpdated(IParameter obj)
+        private void RandomNumberParameterValueUpdated(IUpdateValue obj)
         {
             if (!_randomNumberParameter.IsValued || _state == State.Disposed || _state == State.InitializingLevel)
             {
@@ -395,7 +395,7 @@ namespace Obtanix.DataAccess
         /// In PasswordProcessed the new level decides the outcome: a log-in that lands at level 0
         /// failed, and a log-out that leaves a nonzero level failed.
         /// </summary>
-        private void LevelParameterValueUpdated(IParameter obj)
+        private void LevelParameterValueUpdated(IUpdateValue obj)
         {
             if (!_levelParameter.IsValued || _state == State.Disposed)
             {
@@ -438,7 +438,7 @@ namespace Obtanix.DataAccess
             }
         }
 
-        private void PasswordParameterValueUpdated(IParameter obj)
+        private void PasswordParameterValueUpdated(IUpdateValue obj)
         {
         }
 

@@ -964,20 +964,17 @@ namespace Obtanix.DataAccess
             return true;
         }
 
+        /// <summary>
+        /// Writeable only when every array of the table is.
+        /// </summary>
         public bool IsWriteable
         {
-            get
-            {
-                throw new System.NotImplementedException();
-            }
+            get { return _value.Arrays.All(arrayParameter => arrayParameter.IsWriteable); }
         }
 
         public bool IsWriting
         {
-            get
-            {
-                throw new System.NotImplementedException();
-            }
+            get { return _value.Arrays.Any(arrayParameter => arrayParameter.IsWriting); }
         }
 
         public void AbortWriteRequest()
@@ -993,20 +990,17 @@ namespace Obtanix.DataAccess
             get { return _descriptor.IsHidden; }
         }
 
+        /// <summary>
+        /// Restricted when any array of the table is.
+        /// </summary>
         public bool IsReadRestricted
         {
-            get
-            {
-                throw new System.NotImplementedException();
-            }
+            get { return _value.Arrays.Any(arrayParameter => arrayParameter.IsReadRestricted); }
         }
 
         public bool IsWriteRestricted
         {
-            get
-            {
-                throw new System.NotImplementedException();
-            }
+            get { return _value.Arrays.Any(arrayParameter => arrayParameter.IsWriteRestricted); }
         }
 
         public Obtanix.Sid.Descriptors.ParameterName[] InputParameterNames
@@ -1139,9 +1133,31 @@ namespace Obtanix.DataAccess
         #region IParameter Members
 
 
+        /// <summary>
+        /// Copies the arrays one after another into the same table of the other document. The
+        /// write succeeds when every array was written.
+        /// </summary>
         public void WriteValue(Obtanix.DataAccess.IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished)
         {
-            throw new NotImplementedException();
+            if (parameterDocument.GetTableParameter(Name) == null)
+            {
+                System.Diagnostics.Trace.WriteLine(String.Format("Lookup table {0} could not be written because it could not be found.", Name));
+                writeFinished(false);
+                return;
+            }
+            WriteArrays(parameterDocument, 0, true, writeFinished);
+        }
+
+        private void WriteArrays(IParameterDocument parameterDocument, int arrayIndex, bool succeeded, WriteFinishedDelegate writeFinished)
+        {
+            IArrayParameter[] arrays = _value.Arrays;
+            if (arrayIndex == arrays.Length)
+            {
+                writeFinished(succeeded);
+                return;
+            }
+            arrays[arrayIndex].WriteValue(parameterDocument,
+                arraySucceeded => WriteArrays(parameterDocument, arrayIndex + 1, succeeded && arraySucceeded, writeFinished));
         }
 
         /// <summary>

@@ -27,13 +27,12 @@ namespace Obtanix.DataAccess
         /// </summary>
         bool HasChanged { get; }
         /// <summary>
-        /// The callbacks let the caller prompt and confirm before the save. The save runs through
+        /// Saves the device's values to its non-volatile memory. The callbacks run through
         /// synchronizeObject so UI callbacks arrive on the expected thread.
         /// </summary>
-        void SaveValues(Action saveFinished, Action<string> saveFailed, Action<string, string, Action> promptToEnableSave,
-                        Action<string, Action> confirmSave, Action<string> saveDisabled, System.ComponentModel.ISynchronizeInvoke synchronizeObject);
+        void Save(Action saveFinished, Action<string> saveFailed, System.ComponentModel.ISynchronizeInvoke synchronizeObject);
         /// <summary>
-        /// Stops a save started by SaveValues.
+        /// Stops a save started by Save.
         /// </summary>
         void CancelSave();
         ISidDocument SidDocument { get; }
@@ -48,6 +47,10 @@ namespace Obtanix.DataAccess
         IDeviceSettings GetSettingsForRead();
         IDeviceSettings GetSettingsForWrite();
         ToolDeviceToSidSpecificationsMap ToolDeviceToSidSpecificationsMap { get; set; }
+        /// <summary>
+        /// The device of the tool this document serves; null when no tool is involved.
+        /// </summary>
+        DesignedDeviceApplication DesignedDeviceApplication { get; }
         bool IsAssociatedWithDevice(DeviceName deviceName);
         /// <summary>
         /// Copies this document's values to the target document. writeFailed receives an error
@@ -56,13 +59,13 @@ namespace Obtanix.DataAccess
         ParameterWriter GetParameterWriter(IParameterDocument targetParameterDocument, Action writeFinished, Action<string> writeFailed);
         ParameterWriteScheduler ParameterWriteScheduler { get; }
         /// <summary>
-        /// Check SupportsLockIO before calling LockIO, and SupportsSaveValues before SaveValues.
+        /// Check SupportsLockIO before calling LockIO, and SupportsSaveValues before Save.
         /// </summary>
         bool SupportsLockIO { get; }
         bool SupportsSaveValues { get; }
         bool IsCompatibleWithSession(ISession session);
         /// <summary>
-        /// Uses the same prompt and confirm callback pattern as SaveValues.
+        /// The callbacks let the caller prompt and confirm before the lock.
         /// </summary>
         void LockIO(Action lockIOCompleted, Action<string> lockIOFailed,
                     Action<string, string, Action> promptToEnableLockIO, Action<string, Action> confirmLockIO,

@@ -6,11 +6,11 @@ namespace Obtanix.DataAccess
     /// </summary>
     public interface IParameterDocumentUser : IParameterDocumentUserRegistryUser
     {
-        void ParametersAvailable(IParameterDocument paramDocument, IParameterPollingGroupProvider pollingGroupProvider);
+        void ParametersAvailable(IParameterDocument paramDocument, IParameterPollingGroup pollingGroup);
         /// <summary>
         /// After this call, stop using any parameters received earlier.
         /// </summary>
-        void ParametersUnavailable(IParameterPollingGroupProvider pollingGroupProvider);
-        void SecurityLevelChanged(IParameterPollingGroupProvider pollingGroupProvider);
+        void ParametersUnavailable(IParameterPollingGroup pollingGroup);
+        void SecurityLevelChanged(IParameterPollingGroup pollingGroup);
     }
 }

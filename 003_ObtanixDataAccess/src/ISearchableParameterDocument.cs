@@ -10,8 +10,8 @@ namespace Obtanix.DataAccess
     public interface ISearchableParameterDocument : IParameterDocument
     {
         /// <summary>
-        /// Returns the values of the named parameter that match the regex.
+        /// Returns the values of the named parameter that match the regular expression.
         /// </summary>
-        string[] SearchValue(Regex regex, ParameterName parameterName);
+        string[] SearchValue(string searchExpression, RegexOptions options, ParameterName parameterName);
     }
 }

@@ -93,12 +93,12 @@ namespace Obtanix.DataAccess
         void GetRunStatus(GetRunStatusResult getRunStatusFinished);
 
         /// <summary>
-        /// Check this before calling SaveValues; SupportsLockIO and SupportsSecurityLogIn play the
+        /// Check this before calling SaveValues; SupportsLockIO and SupportsSecurity play the
         /// same role for LockIO and security login.
         /// </summary>
         bool SupportsSaveValues { get; }
         bool SupportsLockIO { get; }
-        bool SupportsSecurityLogIn { get; }
+        bool SupportsSecurity { get; }
 
         ISecurity Security { get; }
 
@@ -106,7 +106,7 @@ namespace Obtanix.DataAccess
 
         void CreateSecurity();
 
-        bool IsLoggedInWithCredentials { get; }
+        bool IsLoggedIn { get; }
 
         /// <summary>
         /// Level is a plain integer; comparing it against the current access is left to the

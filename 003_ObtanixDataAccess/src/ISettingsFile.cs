@@ -14,11 +14,12 @@ namespace Obtanix.DataAccess
     public enum WriteSettingResult
     {
         Success,
-        Failure,
-        Skipped
+        Fail,
+        InvalidSetting
     }
     /// <summary>
-    /// Skipped is a third outcome, so a setting that was not written is not reported as a failure.
+    /// InvalidSetting is a third outcome: a setting the device cannot take was not written, which
+    /// is not reported as a failure to write.
     /// </summary>
     public delegate void WriteSettingDelegate( WriteSettingResult result, ParameterName settingName );
 
@@ -30,8 +31,8 @@ namespace Obtanix.DataAccess
     public interface ISettingsFile : ISearchableParameterDocument, IDescriptorProvider
     {
         ILogicManagerParameter AddSetting( LogicManagerDescriptor descriptor );
-        IParameter AddSetting( ParameterDescriptor descriptor, ISidDocument sidDocument );
-        IParameter AddSetting( ParameterDescriptor descriptor, TextValue value, ISidDocument sidDocument );
+        IParameter AddSetting( ParameterDescriptor descriptor );
+        IParameter AddSetting( ParameterDescriptor descriptor, TextValue value );
         IParameter AddSetting( LookupTableDescriptor descriptor );
         IParameter AddSetting( LookupTableDescriptor descriptor, TextValue outputValue, IList<TextValue> indexValues );
         IParameter AddSetting( StructureParameterDescriptor descriptor );

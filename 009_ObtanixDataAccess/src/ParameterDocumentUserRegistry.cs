@@ -10,7 +10,7 @@ namespace Obtanix.DataAccess
     /// </summary>
     public class ParameterDocumentUserRegistry : IDisposable
     {
-        public delegate IParameterPollingGroupProvider PollingGroupProviderDelegate();
+        public delegate IParameterPollingGroup PollingGroupProviderDelegate();
 
         private readonly INetworkProvider _networkProvider;
         private INetwork _network;

@@ -13,7 +13,7 @@ namespace Obtanix.Tcp
     {
         private ITcpApplicationProtocolFactory _applicationProtocolFactory;
         
-        public IParameterDocument CreateParameterDocument(ISession session, DesignedDeviceApplication designedDeviceApplication)
+        public IParameterDocument CreateParameterDocument(ISession session, ToolDeviceToSidSpecificationsMap toolDeviceToSpecificationsMap)
         {
             // Only Modbus non-volatile storage tracks changes; other protocols use the shared
             // no-op status.
@@ -23,7 +23,7 @@ namespace Obtanix.Tcp
                 parameterDocumentChangeStatus = new ChangeStatus();
             }
 
-            return new ParameterDocument(designedDeviceApplication, session, _applicationProtocolFactory.ParameterBuilder,
+            return new ParameterDocument(toolDeviceToSpecificationsMap.ToolDevice, session, _applicationProtocolFactory.ParameterBuilder,
                 _applicationProtocolFactory.CreateSaveValuesOperation, CreateDeviceSettings, parameterDocumentChangeStatus);
         }
         

@@ -56,7 +56,7 @@ namespace Obtanix.Settings
             // Targets that are not plain parameters are skipped without notice.
             if (TargetParameterDescriptor is ParameterDescriptor)
             {
-                settingsFile.AddSetting(TargetParameterDescriptor as ParameterDescriptor, Value, sidDocument);
+                settingsFile.AddSetting(TargetParameterDescriptor as ParameterDescriptor, Value);
             }
         }
     }

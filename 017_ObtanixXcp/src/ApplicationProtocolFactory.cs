@@ -116,9 +116,9 @@ namespace Obtanix.Xcp
             return null;
         }
 
-        public IUpdateGroup CreateUpdateGroup(ISession session, int priority)
+        public IUpdateGroup CreateUpdateGroup(ISession session, int priority, Action<IUpdateGroup> updated)
         {
-            return new UpdateGroup(session, priority);
+            return new UpdateGroup(priority, updated);
         }
 
         //======================================================================

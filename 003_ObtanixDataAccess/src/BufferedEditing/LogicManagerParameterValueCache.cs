@@ -24,7 +24,14 @@ namespace Obtanix.DataAccess.BufferedEditing
 
         #region Implementation of ILogicManagerParameterReader
 
-        public event Action ValueUpdated;
+        public event Action<IUpdateValue> ValueUpdated;
+
+        public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated)
+        {
+            ValueUpdated += valueUpdated;
+        }
+
+        public DateTime ValueUpdatedTime { get; set; }
 
         public LogicManagerValue Value
         {
@@ -164,11 +171,11 @@ namespace Obtanix.DataAccess.BufferedEditing
         {
             if (ValueUpdated != null)
             {
-                ValueUpdated();
+                ValueUpdated(this);
             }
         }
 
-        void OnlineParameterValueUpdated(IParameter param)
+        void OnlineParameterValueUpdated(IUpdateValue param)
         {
             if (!HasChanges)
             {

@@ -8,7 +8,7 @@ namespace Obtanix.DataAccess.Formatters
     /// Each name here must match the selector written by RenderStyleAttributes, because both read
     /// the same property.
     /// </summary>
-    public class HtmlStyle
+    public class HtmlStyle : IHtmlStyle
     {
         /// <summary>
         /// The class names are fixed strings, so markup written with these properties always

@@ -111,6 +111,11 @@ namespace Obtanix.Sid.Descriptors
             return _elements.Find(e => e.Value == value) ?? new EnumerationElement(GetName(value, null), value);
         }
 
+        /// <summary>
+        /// The element of an element name, or of the number the text gives.
+        /// </summary>
+        public EnumerationElement GetEnumElement(string name) => GetEnumElement(GetValue(new TextValue(name)));
+
         public bool IsDefined(EnumerationElement element) => _elements.Contains(element);
 
         public override bool Equals(object obj)

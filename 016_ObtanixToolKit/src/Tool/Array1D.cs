@@ -413,7 +413,7 @@ namespace Obtanix.ToolKit.Tool
 
 		private bool ParameterIsCompatible => true;
 
-        private void ArrayChanged(IParameter parameter)
+        private void ArrayChanged(IUpdateValue parameter)
 		{
 			if (_arrayParam == null) return;
 			if (!_arrayParam.IsValued) return;

@@ -317,7 +317,7 @@ namespace Obtanix.ToolKit.Tool
             {
                 // The order matters here. Unsubscribe and leave the group before clearing
                 // _parameter, because afterwards there is nothing left to detach.
-                _parameter.ValueUpdated -= new Action<IParameter>( ValueUpdated );
+                _parameter.ValueUpdated -= new Action<IUpdateValue>( ValueUpdated );
                 _parameter.RemoveFromPollingGroup( pollingGroup, this );
                 _parameter = null;
             }
@@ -342,7 +342,7 @@ namespace Obtanix.ToolKit.Tool
                 _toolTip.SetToolTip( _iconLabel, "The current security level does not allow read access to this value." );
                 _addToTrendMenuItem.Enabled = false;
 
-                _parameter.ValueUpdated -= new Action<IParameter>( ValueUpdated );
+                _parameter.ValueUpdated -= new Action<IUpdateValue>( ValueUpdated );
                 _parameter.RemoveFromPollingGroup( pollingGroup, this );
             }
             else
@@ -354,7 +354,7 @@ namespace Obtanix.ToolKit.Tool
 
                 // Each non-restricted call adds another ValueUpdated handler. Repeated calls
                 // without a restriction in between attach it more than once.
-                _parameter.ValueUpdated += new Action<IParameter>( ValueUpdated );
+                _parameter.ValueUpdated += new Action<IUpdateValue>( ValueUpdated );
 
                 // A one-shot UpdateValue is used when continuous updates are off. The value then
                 // arrives through the ValueUpdated handler attached just above.
@@ -393,7 +393,7 @@ namespace Obtanix.ToolKit.Tool
             _addToTrendMenuItem.Enabled = false;
         }
 
-        private void ValueUpdated( IParameter parameter )
+        private void ValueUpdated(IUpdateValue parameter)
         {
             // Updates are skipped while a write is in progress, so the polled old value cannot
             // overwrite the user's pending click.

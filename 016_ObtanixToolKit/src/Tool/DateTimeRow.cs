@@ -547,7 +547,7 @@ namespace Obtanix.ToolKit.Tool
         }
 
         // Called from an asynchronous read/write.
-        private void ValueUpdated(IParameter parameter)
+        private void ValueUpdated(IUpdateValue parameter)
         {
             // Skips device updates while the drop-down is open or a write is pending, so the
             // user's choice is not overwritten mid-edit.

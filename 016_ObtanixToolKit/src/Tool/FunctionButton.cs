@@ -648,7 +648,7 @@ namespace Obtanix.ToolKit.Tool
 
 		}
 
-		private void ValueUpdated( IParameter parameter )
+		private void ValueUpdated(IUpdateValue parameter)
 		{
 			if( _invokeParameter == null )
 			{

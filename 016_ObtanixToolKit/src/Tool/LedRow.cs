@@ -418,7 +418,7 @@ namespace Obtanix.ToolKit.Tool
         /// Updates the LED to represent the value of the parameter.
         /// </summary>
         /// <param name="parameter">The parameter whose value has been updated.</param>
-        private void ValueUpdated( IParameter parameter )
+        private void ValueUpdated(IUpdateValue parameter)
         {
             // Also reached from the colour setters before any parameter is connected or after an
             // error state.

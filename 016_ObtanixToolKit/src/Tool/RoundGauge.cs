@@ -767,7 +767,7 @@ namespace Obtanix.ToolKit.Tool
             _isSecurityLocked = false;
         }
 
-        private void ValueUpdated(IParameter parameter)
+        private void ValueUpdated(IUpdateValue parameter)
         {
             // Only invalidates; the new value is read again from _parameter during the next paint.
             Invalidate();

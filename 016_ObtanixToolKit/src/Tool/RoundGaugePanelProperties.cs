@@ -558,7 +558,7 @@ namespace Obtanix.ToolKit.Tool
     /// Updates the control with its new value.
     /// </summary>
     /// <param name="parameter">parameter whose value was updated.</param>
-    private void ValueUpdated(IParameter parameter)
+    private void ValueUpdated(IUpdateValue parameter)
     {
       // An update can arrive after ParametersUnavailable or SetInErrorState has cleared the
       // parameter.

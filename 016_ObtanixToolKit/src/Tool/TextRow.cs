@@ -688,7 +688,7 @@ namespace Obtanix.ToolKit.Tool
             _addToTrendMenuItem.Enabled = false;
         }
 
-        private void ValueUpdated(IParameter parameter)
+        private void ValueUpdated(IUpdateValue parameter)
         {
             // A pending user edit has priority over device refreshes. The row also ignores
             // refreshes once it is unbound.

@@ -878,7 +878,7 @@ namespace Obtanix.ToolKit.Tool
             }
         }
 
-        private void ValueUpdated(IParameter parameter)
+        private void ValueUpdated(IUpdateValue parameter)
         {
             // Updates that arrive while the control's own write is still in progress are ignored.
             // This keeps a stale read from flipping the box back before WriteFinished runs.

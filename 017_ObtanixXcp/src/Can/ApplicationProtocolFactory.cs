@@ -96,8 +96,8 @@ namespace Obtanix.Xcp.Can {
 			return null;
 		}
 
-		public IUpdateGroup CreateUpdateGroup(ISession session, int priority) {
-			return new UpdateGroup(session, priority);
+		public IUpdateGroup CreateUpdateGroup(ISession session, int priority, Action<IUpdateGroup> updated) {
+			return new UpdateGroup(priority, updated);
 		}
 
 

@@ -54,7 +54,14 @@ namespace Obtanix.DataAccess
 
         #region IUpdateValue Members.
 
-        public event Action ValueUpdated;
+        public event Action<IUpdateValue> ValueUpdated;
+
+        public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated)
+        {
+            ValueUpdated += valueUpdated;
+        }
+
+        public DateTime ValueUpdatedTime { get; set; }
 
         public bool IsWriting { get { return false; } }
 
@@ -161,7 +168,7 @@ namespace Obtanix.DataAccess
         {
             if (ValueUpdated != null)
             {
-                ValueUpdated();
+                ValueUpdated(this);
             }
         }
     }

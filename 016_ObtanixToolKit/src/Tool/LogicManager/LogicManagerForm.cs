@@ -218,7 +218,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
         {
             SetOkButtonEnabled();
         }
-        private void _parameter_ValueUpdated(IParameter parameter)
+        private void _parameter_ValueUpdated(IUpdateValue parameter)
         {
             SetOkButtonEnabled();
         }

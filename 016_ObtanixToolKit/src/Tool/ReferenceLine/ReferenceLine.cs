@@ -493,7 +493,7 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
             
         }
 
-        private void ValueUpdated(IParameter parameter)
+        private void ValueUpdated(IUpdateValue parameter)
         {
             if (_parameter == null)
             {

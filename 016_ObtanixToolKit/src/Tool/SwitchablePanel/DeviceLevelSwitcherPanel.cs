@@ -580,7 +580,7 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
          return context.State != System.Runtime.Serialization.StreamingContextStates.File;
       }
 
-      private void ValueUpdated(IParameter parameter)
+      private void ValueUpdated(IUpdateValue parameter)
       {
          if (_parameter == null)
             return;

@@ -365,7 +365,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         /// including an unvalued parameter, is stored as NaN. This needs a buffer from
         /// SetDataLogBuffer.
         /// </summary>
-        private void ValueUpdated(IParameter parameter)
+        private void ValueUpdated(IUpdateValue parameter)
         {
             if (_parameter == null)
             {
