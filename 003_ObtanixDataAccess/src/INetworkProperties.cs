@@ -9,6 +9,6 @@ namespace Obtanix.DataAccess
     public interface INetworkProperties
     {
         bool AreValid { get; }
-        event Action NetworkPropertyChanged;
+        event Action PropertyChanged;
     }
 }

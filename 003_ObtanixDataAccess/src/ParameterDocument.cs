@@ -134,13 +134,7 @@ namespace Obtanix.DataAccess
         /// </summary>
         public IBasicParameter Parameter(ParameterName paramName)
         {
-            IBasicParameter parameter;
-            if (_parameters.TryGetValue(paramName, out parameter))
-            {
-                return parameter;
-            }
-            ParameterDescriptor descriptor = _sidDocument.ParameterDescriptors[paramName] as ParameterDescriptor;
-            return descriptor == null ? null : CreateParameter(descriptor);
+            return Find(_parameters, paramName, _sidDocument.ParameterDescriptors[paramName] as ParameterDescriptor, CreateParameter);
         }
 
         /// <summary>
@@ -149,7 +143,7 @@ namespace Obtanix.DataAccess
         /// </summary>
         public IBasicParameter Parameter(ParameterDescriptor pd)
         {
-            return Parameter(pd.Name) ?? CreateParameter(pd);
+            return Parameter(pd.Name) ?? Find(_parameters, pd.Name, pd, CreateParameter);
         }
 
         public IBasicParameter FunctionParameter(ParameterName functionName, ParameterName paramName)
@@ -179,79 +173,33 @@ namespace Obtanix.DataAccess
 
         public IArrayParameter GetArrayParameter(ParameterName arrayName)
         {
-            IArrayParameter arrayParameter;
-            if (_arrayParameters.TryGetValue(arrayName, out arrayParameter))
-            {
-                return arrayParameter;
-            }
-            ParameterDescriptor descriptor = _sidDocument.ArrayDescriptors[arrayName] as ParameterDescriptor;
-            return descriptor == null ? null : ArrayParameter(descriptor);
+            return Find(_arrayParameters, arrayName, _sidDocument.ArrayDescriptors[arrayName] as ParameterDescriptor, CreateArrayParameter);
         }
 
         public LookupTableParameter GetTableParameter(ParameterName tableName)
         {
-            LookupTableParameter table;
-            if (_lookupTableParameters.TryGetValue(tableName, out table))
-            {
-                return table;
-            }
-            LookupTableDescriptor descriptor = _sidDocument.LookupTableDescriptors[tableName] as LookupTableDescriptor;
-            if (descriptor == null)
-            {
-                return null;
-            }
-            table = new LookupTableParameter(descriptor, ArrayParameter(descriptor.OutputArrayDescriptor),
-                                             descriptor.IndexArrayDescriptors.Select(ArrayParameter).ToArray());
-            _lookupTableParameters.Add(tableName, table);
-            return table;
+            return Find(_lookupTableParameters, tableName, _sidDocument.LookupTableDescriptors[tableName] as LookupTableDescriptor,
+                        descriptor => new LookupTableParameter(descriptor, ArrayParameter(descriptor.OutputArrayDescriptor),
+                                                               descriptor.IndexArrayDescriptors.Select(ArrayParameter).ToArray()));
         }
 
         public IEventStatusParameter GetEventStatusParameter(ParameterName name)
         {
-            IEventStatusParameter parameter;
-            if (!_eventStatusParameters.TryGetValue(name, out parameter))
-            {
-                EventStatusDescriptor descriptor = _sidDocument.EventStatusDescriptors[name] as EventStatusDescriptor;
-                if (descriptor == null)
-                {
-                    return null;
-                }
-                parameter = _parameterBuilder.EventStatusParameter(descriptor, _session);
-                _eventStatusParameters.Add(name, parameter);
-            }
-            return parameter;
+            return Find(_eventStatusParameters, name, _sidDocument.EventStatusDescriptors[name] as EventStatusDescriptor,
+                        descriptor => _parameterBuilder.EventStatusParameter(descriptor, _session));
         }
 
         public ILogicManagerParameter GetLogicManagerParameter(ParameterName name)
         {
-            ILogicManagerParameter parameter;
-            if (!_logicManagerParameters.TryGetValue(name, out parameter))
-            {
-                LogicManagerDescriptor descriptor = _sidDocument.LogicManagerDescriptors[name] as LogicManagerDescriptor;
-                if (descriptor == null)
-                {
-                    return null;
-                }
-                parameter = _parameterBuilder.LogicManagerParameter(descriptor, _session, this);
-                Keep(_logicManagerParameters, name, parameter);
-            }
-            return parameter;
+            return Find(_logicManagerParameters, name, _sidDocument.LogicManagerDescriptors[name] as LogicManagerDescriptor,
+                        descriptor => _parameterBuilder.LogicManagerParameter(descriptor, _session, this));
         }
 
         public StructureParameter GetStructureParameter(ParameterName name)
         {
-            StructureParameter parameter;
-            if (!_structureParameters.TryGetValue(name, out parameter))
-            {
-                StructureParameterDescriptor descriptor;
-                if (!_sidDocument.StructureParameterDescriptors.TryGetValue(name, out descriptor))
-                {
-                    return null;
-                }
-                parameter = _parameterBuilder.StructureParameter(descriptor, _session, this);
-                Keep(_structureParameters, name, parameter);
-            }
-            return parameter;
+            StructureParameterDescriptor descriptor;
+            _sidDocument.StructureParameterDescriptors.TryGetValue(name, out descriptor);
+            return Find(_structureParameters, name, descriptor, d => _parameterBuilder.StructureParameter(d, _session, this));
         }
 
         public string[] SearchValue(string searchExpression, RegexOptions options, ParameterName parameterName)
@@ -262,41 +210,49 @@ namespace Obtanix.DataAccess
             return parameter == null ? new string[0] : parameter.GetMatchingValues(new Regex(searchExpression, options));
         }
 
+        /// <summary>
+        /// The kept parameter of the name, or one made from the descriptor and kept (its changes
+        /// tracked); null when there is neither.
+        /// </summary>
+        private T Find<T, TDescriptor>(Dictionary<ParameterName, T> parameters, ParameterName name, TDescriptor descriptor, Func<TDescriptor, T> create)
+            where T : class where TDescriptor : class
+        {
+            T parameter;
+            if (parameters.TryGetValue(name, out parameter) || descriptor == null)
+            {
+                return parameter;
+            }
+            parameter = create(descriptor);
+            parameters[name] = parameter;
+            if (parameter is IParameter)
+            {
+                _changeStatus.ListenForChanges((IParameter)parameter);
+            }
+            return parameter;
+        }
+
         private IBasicParameter CreateParameter(ParameterDescriptor descriptor)
         {
-            IBasicParameter parameter;
             StructureFieldParameterDescriptor field = descriptor as StructureFieldParameterDescriptor;
             if (field != null)
             {
-                parameter = new StructureFieldParameter(field, GetStructureParameter(field.BaseParameterName), this);
+                return new StructureFieldParameter(field, GetStructureParameter(field.BaseParameterName), this);
             }
-            else if (descriptor.ComputedBaseParameterName != null)
+            if (descriptor.ComputedBaseParameterName != null)
             {
-                parameter = new ComputedParameter(descriptor, this);
+                return new ComputedParameter(descriptor, this);
             }
-            else
-            {
-                parameter = _parameterBuilder.Parameter(descriptor, _session, this);
-            }
-            Keep(_parameters, descriptor.Name, parameter);
-            return parameter;
+            return _parameterBuilder.Parameter(descriptor, _session, this);
+        }
+
+        private IArrayParameter CreateArrayParameter(ParameterDescriptor descriptor)
+        {
+            return _parameterBuilder.ArrayParameter(descriptor, _session, this);
         }
 
         private IArrayParameter ArrayParameter(ParameterDescriptor descriptor)
         {
-            IArrayParameter arrayParameter;
-            if (!_arrayParameters.TryGetValue(descriptor.Name, out arrayParameter))
-            {
-                arrayParameter = _parameterBuilder.ArrayParameter(descriptor, _session, this);
-                Keep(_arrayParameters, descriptor.Name, arrayParameter);
-            }
-            return arrayParameter;
-        }
-
-        private void Keep<T>(Dictionary<ParameterName, T> parameters, ParameterName name, T parameter) where T : IParameter
-        {
-            parameters[name] = parameter;
-            _changeStatus.ListenForChanges(parameter);
+            return Find(_arrayParameters, descriptor.Name, descriptor, CreateArrayParameter);
         }
 
         private IEnumerable<IUpdateValue> SessionParameters()

@@ -24,6 +24,7 @@ namespace Obtanix.Tests.DataAccess
         public int Reads;
         public bool Deferred;
         public object LastWriteLock;
+        public string OperatorPassword = "oper";
         private readonly Queue<Action> _replies = new Queue<Action>();
 
         public int PendingReplies => _replies.Count;
@@ -58,7 +59,7 @@ namespace Obtanix.Tests.DataAccess
                 Memory[name.DisplayName] = value;
                 return;
             }
-            Memory["Level"] = value == "oper" ? "1" : value == "service" ? "2" : "0";
+            Memory["Level"] = value == OperatorPassword ? "1" : value == "service" ? "2" : "0";
             Memory["Random"] = (int.Parse(Memory["Random"]) + 1).ToString();
         }
     }
@@ -89,11 +90,12 @@ namespace Obtanix.Tests.DataAccess
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// The link drops (with the requests in flight) and comes back.
+        /// The link drops (with the requests in flight, and the log-in) and comes back.
         /// </summary>
         public void Reconnect()
         {
             Device.DropReplies();
+            Device.Memory["Level"] = "0";
             IsConnected = false;
             Reconnecting?.Invoke(this);
             IsConnected = true;

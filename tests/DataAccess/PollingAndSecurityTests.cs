@@ -148,10 +148,33 @@ namespace Obtanix.Tests.DataAccess
             Assert.IsTrue(session.AuthorizedAt(2));
         }
 
+        [Test]
+        public void ALoggedInDeviceLogsInAgainAfterItsSessionReconnects()
+        {
+            var sync = new SyncQueue();
+            FakeSession session;
+            Device device = ConnectedDevice(sync, out session);
+            bool loggedIn = false;
+            device.Security.LogIn("oper", 1, security => loggedIn = true, null);
+            sync.Pump(session.Device, () => loggedIn);
+
+            session.Reconnect();
+            Assert.IsFalse(device.IsLoggedIn);
+            sync.Pump(session.Device, () => device.IsLoggedIn);
+
+            bool reLogInFailed = false;
+            device.SecurityReLogInFailed += d => reLogInFailed = true;
+            session.Device.OperatorPassword = "changed";
+            session.Reconnect();
+            sync.Pump(session.Device, () => reLogInFailed);
+            Assert.IsFalse(device.IsLoggedIn);
+        }
+
         private static Device ConnectedDevice(SyncQueue sync, out FakeSession session)
         {
             SidDocument sid = OpenSid();
-            session = new FakeSession(new FakeDevice(), sid);
+            // Replies come later, as from a real link.
+            session = new FakeSession(new FakeDevice { Deferred = true }, sid);
             var network = new FakeNetwork(sync);
             network.Add(session);
             Device device = network.CreateDevice(new DeviceBinding(session, null));
