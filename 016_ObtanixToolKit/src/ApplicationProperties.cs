@@ -460,7 +460,18 @@ namespace Obtanix.ToolKit
         public void SaveNetworkProperties(string networkName, INetworkProperties properties)
         {
             SetProperty(networkName, properties);
+            NetworkPropertiesChanged?.Invoke();
         }
+
+        /// <summary>
+        /// The network last connected to is the default port.
+        /// </summary>
+        public string GetLastUsedNetworkName()
+        {
+            return DefaultComPort;
+        }
+
+        public event Action NetworkPropertiesChanged;
         #endregion
 
         #region Overrides of PropertiesFile

@@ -58,5 +58,14 @@ namespace Obtanix.ToolKit.Properties
         internal static Bitmap Table3D { get { return (Bitmap)ResourceManager.GetObject("Table3D", resourceCulture); } }
         internal static Bitmap TimeSpan { get { return (Bitmap)ResourceManager.GetObject("TimeSpan", resourceCulture); } }
         internal static Bitmap Timer { get { return (Bitmap)ResourceManager.GetObject("Timer", resourceCulture); } }
+        internal static Bitmap Error { get { return (Bitmap)ResourceManager.GetObject("Error", resourceCulture); } }
+        internal static Bitmap Lock { get { return (Bitmap)ResourceManager.GetObject("Lock", resourceCulture); } }
+        internal static Bitmap ErrorCheckBox { get { return (Bitmap)ResourceManager.GetObject("ErrorCheckBox", resourceCulture); } }
+        internal static Bitmap LockCheckBox { get { return (Bitmap)ResourceManager.GetObject("LockCheckBox", resourceCulture); } }
+        internal static Bitmap Disconnect { get { return (Bitmap)ResourceManager.GetObject("Disconnect", resourceCulture); } }
+        internal static Bitmap Sharing { get { return (Bitmap)ResourceManager.GetObject("Sharing", resourceCulture); } }
+        internal static Icon SharingIcon { get { return (Icon)ResourceManager.GetObject("SharingIcon", resourceCulture); } }
+        internal static Bitmap plus { get { return (Bitmap)ResourceManager.GetObject("plus", resourceCulture); } }
+        internal static Bitmap minus { get { return (Bitmap)ResourceManager.GetObject("minus", resourceCulture); } }
     }
 }

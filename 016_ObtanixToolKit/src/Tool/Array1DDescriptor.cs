@@ -712,33 +712,4 @@ namespace Obtanix.ToolKit.Tool
 
         #endregion
     }
-
-    /// <summary>
-    /// Generic Bindings Class
-    /// </summary>
-    public class BindingCollection : IDisposable
-    {
-        private readonly List<IDisposable> _bindings = new List<IDisposable>();
-
-        public BindingCollection(INotifyPropertyChanged source, object target, string[] properties)
-        {
-            foreach (string property in properties)
-            {
-                // One binding per property name. Disposing the collection ends syncing for all of
-                // them.
-                _bindings.Add(new Binding(property, target, source));
-            }
-        }
-
-        public void Dispose()
-        {
-            foreach (IDisposable binding in _bindings)
-            {
-                binding.Dispose();
-            }
-            // Clearing makes a second Dispose call do nothing.
-            _bindings.Clear();
-        }
-    }
-
 }

@@ -4,14 +4,9 @@ using System.Runtime.Serialization;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Sid.Documents.ApplicationProgram;
-using Obtanix.Sid.Documents.ApplicationProgram.Blocks;
-using Obtanix.Sid.Persistence;
-using Obtanix.ToolKit.Lamps;
 using Obtanix.ToolKit.ToolGraph;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
 using Obtanix.ToolKit.Tool.Trending;
-using Obtanix.ToolKit.Utility;
 using Obtanix.Localize;
 
 namespace Obtanix.ToolKit.Tool
@@ -302,6 +297,11 @@ namespace Obtanix.ToolKit.Tool
             NotifySpecificationChangedListeners(this);
         }
         
+        public DesignedDeviceApplication GetDeviceApplication(DeviceName deviceName)
+        {
+            return _deviceApplications[deviceName];
+        }
+
         public DeviceName GetDeviceName(string name)
         {
             return _deviceNames.GetName(name);

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
-using Ionic.Utils.Zip;
+using System.Linq;
+using Ionic.Zip;
 using Obtanix.Sid;
 using Obtanix.Utility;
-using ZipFile = Ionic.Utils.Zip.ZipFile;
+using ZipFile = Ionic.Zip.ZipFile;
 
 namespace Obtanix.ToolKit.Tool
 {
@@ -98,8 +99,8 @@ namespace Obtanix.ToolKit.Tool
         {
             SealedToolDocument sealedTool = new SealedToolDocument(inStream, String.Empty);
             ZipFile zipFile = sealedTool.OpenZipFile();
-            Stream toolFileStream = sealedTool.ExtractFileFromZip(zipFile, zipFile.EntryFilenames[0]);
-            ToolProperties toolProperties = ToolDocument.GetToolProperties(zipFile.EntryFilenames[0], toolFileStream);
+            Stream toolFileStream = sealedTool.ExtractFileFromZip(zipFile, zipFile.EntryFileNames.First());
+            ToolProperties toolProperties = ToolDocument.GetToolProperties(zipFile.EntryFileNames.First(), toolFileStream);
             zipFile.Dispose();
             return toolProperties;
         }
@@ -139,9 +140,9 @@ namespace Obtanix.ToolKit.Tool
             SealedToolDocument sealedTool = new SealedToolDocument(inStream, toolDocumentName);
             ZipFile zipFile = sealedTool.OpenZipFile();
             // Entry 0 is the tool document, so SID names start at index 1.
-            for ( int i = 1; i < zipFile.EntryFilenames.Count; i++ )
+            for ( int i = 1; i < zipFile.EntryFileNames.Count; i++ )
             {
-                sealedTool.AddSidFileName(zipFile.EntryFilenames[i]);
+                sealedTool.AddSidFileName(zipFile.EntryFileNames.ElementAt(i));
             }
             zipFile.Dispose();
             return sealedTool;
@@ -151,7 +152,7 @@ namespace Obtanix.ToolKit.Tool
         {
             MemoryStream extractedStream = new MemoryStream();
 
-            zipFile.Extract(extractFilename, extractedStream);
+            zipFile[extractFilename].Extract(extractedStream);
             extractedStream.Position = 0;
 
             return extractedStream;
@@ -193,7 +194,7 @@ namespace Obtanix.ToolKit.Tool
             // Writes the header, then the zip: tool document first and SID files after, in the
             // order Open expects.
             FormattedStream fileStream = new FormattedStream(_stream, FormattedStream.FormatTypes.SealedTool, Version);
-            ZipFile zipFile = new ZipFile(fileStream);
+            ZipFile zipFile = new ZipFile();
 
             zipFile.AddFile(_toolDocument.FileName);
 
@@ -202,7 +203,7 @@ namespace Obtanix.ToolKit.Tool
                 zipFile.AddFile(sidFileName);
             }
 
-            zipFile.Save();
+            zipFile.Save(fileStream);
             zipFile.Dispose();
         }
 
@@ -435,9 +436,9 @@ namespace Obtanix.ToolKit.Tool
                 zipFile = OpenZipFile();
                 // The tool document's file name is set to its zip entry name, so Save adds the
                 // file from that path.
-                Stream toolFile = ExtractFileFromZip(zipFile, zipFile.EntryFilenames[0]);
+                Stream toolFile = ExtractFileFromZip(zipFile, zipFile.EntryFileNames.First());
                 _toolDocument = ToolDocument.Open(toolFile, _toolDocumentName);
-                _toolDocument.FileName = zipFile.EntryFilenames[0];
+                _toolDocument.FileName = zipFile.EntryFileNames.First();
             }
             finally
             {

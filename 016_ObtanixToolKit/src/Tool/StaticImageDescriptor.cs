@@ -16,7 +16,7 @@ namespace Obtanix.ToolKit.Tool
 	/// Designer descriptor for a static image.
 	/// </summary>
 	[Serializable]
-	internal class StaticImageDescriptor : Node, IControlDescriptor
+	internal class StaticImageDescriptor : Node, IControlDescriptor, INotifyPropertyChanged
 	{
 		#region Private Members
 		private readonly Dictionary<Control, BindingCollection> _bindings = new Dictionary<Control, BindingCollection>();

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Obtanix.ToolKit.Execution;
 using Obtanix.ToolKit.Tool.Sharing;
 
 namespace Obtanix.ToolKit.Tool

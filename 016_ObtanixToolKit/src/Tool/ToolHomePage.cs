@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using System.Windows.Forms;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Tool
 {

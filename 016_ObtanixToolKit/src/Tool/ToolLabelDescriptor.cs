@@ -17,7 +17,7 @@ namespace Obtanix.ToolKit.Tool
 	/// Designer descriptor for a text label. It also handles localization and text search.
 	/// </summary>
 	[Serializable]
-	internal class ToolLabelDescriptor : Node, IControlDescriptor, ILocalizable, ISearchable
+	internal class ToolLabelDescriptor : Node, IControlDescriptor, ILocalizable, ISearchable, INotifyPropertyChanged
 	{
 		#region Private Members
 		private readonly Dictionary<Control, BindingCollection> _bindings = new Dictionary<Control, BindingCollection>();

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
@@ -14,7 +15,7 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     [Serializable] // need to define some field members transient (NonSerialized) and others serializable.  if all is transient, dont'
     // mark serializable
-    public class ToolPropertiesPanelDescriptor : Node, IControlDescriptor, Search.ISearchable
+    public class ToolPropertiesPanelDescriptor : Node, IControlDescriptor, Search.ISearchable, INotifyPropertyChanged
     {
         /// <summary>
         /// Not serialized. After deserialization it stays null until ToolProperties is set. Until

@@ -1,5 +1,4 @@
 using System.Linq;
-using Obtanix.ToolKit.Execution;
 
 namespace Obtanix.ToolKit.Tool
 {

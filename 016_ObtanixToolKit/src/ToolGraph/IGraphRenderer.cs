@@ -4,11 +4,11 @@ using Obtanix.DataAccess;
 using Obtanix.Localize;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.BarChart;
-using Obtanix.ToolKit.Tool.BarChart.Threshold;
-using Obtanix.ToolKit.Tool.EnumerationRow;
-using Obtanix.ToolKit.Tool.OrientableLabel;
+using static Obtanix.ToolKit.Tool.BarChart.Threshold;
+using static Obtanix.ToolKit.Tool.EnumerationRow;
+using static Obtanix.ToolKit.Tool.OrientableLabel;
 using Obtanix.ToolKit.Tool.ReferenceLine;
-using Obtanix.ToolKit.Tool.SpinEditTextBox;
+using static Obtanix.ToolKit.Tool.SpinEditTextBox;
 using Obtanix.ToolKit.Tool.SwitchablePanel;
 
 namespace Obtanix.ToolKit.ToolGraph

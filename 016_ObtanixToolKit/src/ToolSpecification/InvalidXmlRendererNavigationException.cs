@@ -1,5 +1,4 @@
 using System;
-using Obtanix.ToolKit.PlugInControl;
 
 namespace Obtanix.ToolKit.ToolSpecification
 {

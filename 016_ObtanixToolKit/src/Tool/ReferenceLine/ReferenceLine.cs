@@ -8,7 +8,6 @@ using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.ColorRepresentations;
 using Obtanix.ToolKit.ToolGraph;
-using Obtanix.ToolKit.ToolGraphRenderers.Formatters;
 using Obtanix.Utility;
 
 namespace Obtanix.ToolKit.Tool.ReferenceLine

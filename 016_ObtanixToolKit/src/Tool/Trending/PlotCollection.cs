@@ -35,9 +35,9 @@ namespace Obtanix.ToolKit.Tool.Trending
             {
                 foreach(Plot plot in this)
                 {
-                    // Only the Collecting state counts as enabled; any other state counts as
+                    // Only the Enabled state counts as enabled; any other state counts as
                     // disabled.
-                    if(plot.State == PlotChooserPanel.PlotState.Collecting)
+                    if(plot.State == DataLogging.ParameterValueLog.ParameterValueLogState.Enabled)
                     {
                         return true;
                     }

@@ -432,7 +432,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             ExpressionDescriptor expressionDescriptor = _descriptor.ExpressionDescriptor;
             if (expressionDescriptor != null && sidDocument.ParameterDescriptors.Contains(expressionDescriptor.ParameterName))
             {
-                descriptor = sidDocument.ParameterDescriptors[expressionDescriptor.ParameterName];
+                descriptor = (ParameterDescriptor)sidDocument.ParameterDescriptors[expressionDescriptor.ParameterName];
             }
             _enumeration = LocalizedEnumeration.Get(_enumeration, descriptor);
         }

@@ -1,0 +1,14 @@
+using Obtanix.ToolKit.Tool;
+
+namespace Obtanix.ToolKit
+{
+    /// <summary>
+    /// The pages of the view being shown, and the way to show one of them.
+    /// </summary>
+    public interface IPagesService
+    {
+        PageCollection PageCollection { get; }
+
+        void GoToPage(Page page);
+    }
+}
