@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -146,19 +147,39 @@ namespace Obtanix.Tests.ToolKit
             Assert.Throws<SerializationException>(() => ToolDocument.Open(path, "Newer"));
         }
 
+        /// <summary>
+        /// The program's SID files, as its SID document provider lists them.
+        /// </summary>
+        private class SidFiles : ISidDocumentProvider
+        {
+            private readonly SidFileProperties[] _files;
+
+            public SidFiles(params SidFileProperties[] files)
+            {
+                _files = files;
+            }
+
+            public bool IsOneAndOnlySidProvider => false;
+            public ISidDocument GetSidDocument(ApplicationIdentifier sidIdentifier) => null;
+            public List<ISidDocument> GetFirstCompatibleSidDocuments(string[] specifications) => new List<ISidDocument>();
+            public ISidDocument OpenSidDocument(string sidFilePath) => null;
+            public SidFileProperties[] GetSidFileProperties() => _files;
+        }
+
         [Test]
-        public void SealedTool_HoldsTheToolAndItsSidFiles_AndServesTheSids()
+        public void SealedTool_HoldsTheToolAndTheSidFilesOfItsDevices_AndServesTheSids()
         {
             string sidFile = Path.Combine(_directory, _sid.Identifier.AsFilename);
             File.Copy(SidDocumentTests.SidPath, sidFile);
             ToolDocument tool = CreateTool();
             Save(tool, "Pump.wtool");
-            string sealedFile = Path.Combine(_directory, "Pump.wstool");
-            using (SealedToolDocument sealedTool = new SealedToolDocument(File.Create(sealedFile), tool))
-            {
-                sealedTool.AddSidFileName(sidFile);
-                sealedTool.Save();
-            }
+            List<string> missing = new List<string>();
+            ISidDocumentProvider sidFiles = new SidFiles(
+                new SidFileProperties { Specification = "Other Spec", FileName = "Other.sid" },
+                new SidFileProperties { Specification = _sid.Specification, FileName = sidFile });
+            string sealedFile = Path.Combine(_directory, "Pump" + ToolDeploymentUIController.Extension);
+            ToolDeploymentUIController.Write(sealedFile, tool, ToolDeploymentUIController.FindSidFiles(tool, sidFiles, missing));
+            Assert.That(missing, Is.Empty);
 
             using (SealedToolDocument opened = SealedToolDocument.Open(sealedFile, "Pump"))
             {
@@ -175,6 +196,9 @@ namespace Obtanix.Tests.ToolKit
             {
                 Assert.That(SealedToolDocument.GetToolProperties(stream).Description.DefaultText, Is.EqualTo("Pump service tool"));
             }
+
+            ToolDeploymentUIController.FindSidFiles(tool, new SidFiles(), missing);
+            Assert.That(missing, Is.EqualTo(new[] { _sid.Specification }));
         }
 
         [Test]
