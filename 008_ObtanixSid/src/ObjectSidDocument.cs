@@ -51,6 +51,16 @@ namespace Obtanix.Sid
         }
 
         /// <summary>
+        /// For an application whose parameters another source lists (a device's symbol table):
+        /// named and identified by its identifier, with no parameters until they are added.
+        /// </summary>
+        protected ObjectSidDocument(string identifier, bool littleEndian)
+        {
+            _name = identifier;
+            _littleEndian = littleEndian;
+        }
+
+        /// <summary>
         /// The address of the events array of an event status of this document.
         /// </summary>
         public uint EventStatusAddress(EventStatusDescriptor descriptor)
@@ -99,7 +109,7 @@ namespace Obtanix.Sid
             }
         }
 
-        private void AddParameter(string name, uint address, IDataTypeDescriptor dataType, bool readOnly)
+        protected void AddParameter(string name, uint address, IDataTypeDescriptor dataType, bool readOnly)
         {
             var descriptor = new ParameterDescriptor(name, null, address, readOnly ? AccessType.ReadOnly : AccessType.ReadWrite,
                 dataType, null, null, null);

@@ -25,7 +25,24 @@ namespace Obtanix.Servlink
             new Thread(Read) { IsBackground = true, Name = "Servlink " + name }.Start();
         }
 
-        public virtual void Send(byte[] bytes)
+        public void Send(byte[] bytes)
+        {
+            if (!_isDisposed)
+            {
+                Write(bytes);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!_isDisposed)
+            {
+                _isDisposed = true;
+                Close();
+            }
+        }
+
+        protected virtual void Write(byte[] bytes)
         {
             try
             {
@@ -38,15 +55,12 @@ namespace Obtanix.Servlink
             }
         }
 
-        public virtual void Dispose()
+        protected virtual void Close()
         {
-            _isDisposed = true;
             _stream.Close();
         }
 
-        protected bool IsDisposed => _isDisposed;
-
-        protected void SignalFailed(Exception exception)
+        private void SignalFailed(Exception exception)
         {
             if (!_isDisposed)
             {
