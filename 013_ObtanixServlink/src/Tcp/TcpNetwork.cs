@@ -18,7 +18,7 @@ namespace Obtanix.Servlink.Tcp
 
         // Constructor:
         public TcpNetwork(INetworkPropertiesStore propertiesStore, ISynchronizeInvoke synchronizingObject)
-            : base(synchronizingObject, new ParameterDocumentBuilder(new ApplicationProtocolFactory()), propertiesStore)
+            : base(synchronizingObject, new ParameterDocumentBuilder(new ApplicationProtocolFactory(synchronizingObject)), propertiesStore)
         {
             // Properties are stored under the key returned by ToString ("TCP/IP"). A fresh
             // instance is the default when nothing is stored. The cast requires the store to hand
