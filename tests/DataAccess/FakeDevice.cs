@@ -296,17 +296,18 @@ namespace Obtanix.Tests.DataAccess
         public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
 
         /// <summary>
-        /// Runs queued calls and the device's replies until done holds; fails after two seconds.
+        /// Runs queued calls and the device's replies (if a device is given) until done holds;
+        /// fails after the seconds.
         /// </summary>
-        public void Pump(FakeDevice device, Func<bool> done)
+        public void Pump(FakeDevice device, Func<bool> done, int seconds = 2)
         {
-            DateTime end = DateTime.Now.AddSeconds(2);
+            DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!done())
             {
                 Assert.Less(DateTime.Now, end, "Timed out");
                 Action call;
                 while (_calls.TryDequeue(out call)) call();
-                device.Reply();
+                device?.Reply();
                 Thread.Sleep(5);
             }
         }

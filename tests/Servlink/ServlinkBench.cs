@@ -1,55 +1,36 @@
 // Helpers of the Servlink tests (a synchronizing object, a pseudo-terminal pair, the pump device and
 // its SID): not product code.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Threading;
 using NUnit.Framework;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Stubs;
+using Obtanix.Tests.DataAccess;
 using Obtanix.Tcp;
 
 namespace Obtanix.Tests.Servlink
 {
     /// <summary>
-    /// Runs what the product hands to its synchronizing object on the test's thread, while the
-    /// test waits.
+    /// The synchronizing object of the DataAccess tests, run while a test waits for the device.
     /// </summary>
-    internal class Synchronizer : ISynchronizeInvoke
+    internal class Synchronizer : SyncQueue
     {
-        private readonly ConcurrentQueue<Action> _calls = new ConcurrentQueue<Action>();
-
-        public bool InvokeRequired => true;
-
-        public IAsyncResult BeginInvoke(Delegate method, object[] args)
+        public void WaitFor(Func<bool> done, string what)
         {
-            _calls.Enqueue(() => method.DynamicInvoke(args));
-            return null;
-        }
-
-        public object EndInvoke(IAsyncResult result) => null;
-
-        public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
-
-        public void WaitFor(Func<bool> done, string what, int seconds = 10)
-        {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!done())
+            try
             {
-                Assert.Less(DateTime.Now, end, "Timed out waiting for " + what);
-                Action call;
-                while (_calls.TryDequeue(out call))
-                {
-                    call();
-                }
-                Thread.Sleep(2);
+                Pump(null, done, 10);
+            }
+            catch (AssertionException)
+            {
+                Assert.Fail("Timed out waiting for " + what);
             }
         }
     }
