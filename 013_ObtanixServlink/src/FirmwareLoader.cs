@@ -247,7 +247,7 @@ namespace Obtanix.Servlink
                 }
                 else
                 {
-                    SignalFailed(failure + ". " + reply.Describe() + ". The device application may need to be loaded again.");
+                    SignalFailed(failure + ". " + reply.Describe() + "." + (StartedLoading ? " The device application may need to be loaded again." : string.Empty));
                 }
             });
         }
