@@ -9,7 +9,7 @@ namespace Obtanix.Xcp
     /// Wraps a native library exporting XCP_ComputeKeyFromSeed, which turns a device seed into the
     /// security key for a privilege level.
     /// </summary>
-    internal class ExternalSeedKeyLibrary
+    public class ExternalSeedKeyLibrary
     {
         private const byte MaxKeySize = 255;
         private const string GetKeyFunctionName = "XCP_ComputeKeyFromSeed";
@@ -37,6 +37,14 @@ namespace Obtanix.Xcp
                 throw new ArgumentException(string.Format("Failed to load specified seed-key library ({0})", path), new Win32Exception());
 
             _getKey = (KeyFromSeedDelegate)_library.GetFunction(GetKeyFunctionName, typeof(KeyFromSeedDelegate));
+        }
+
+        /// <summary>
+        /// False when the library does not export XCP_ComputeKeyFromSeed.
+        /// </summary>
+        public bool SupportsStandardXcpGetKey
+        {
+            get { return _getKey != null; }
         }
 
         public byte[] GetKey(byte privilege, byte[] seed)

@@ -29,5 +29,9 @@ namespace Obtanix.Xcp {
 			// Structure parameters are not handled by this protocol.
 			throw new NotSupportedException();
 		}
+
+		public bool IsCompatibleWithSession(ISession session) {
+			return session is Session;
+		}
 	}
 }

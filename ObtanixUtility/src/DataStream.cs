@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 
 namespace Obtanix.Utility
 {
@@ -73,6 +74,11 @@ namespace Obtanix.Utility
         }
 
         public void WriteBytes(byte[] bytes) => _stream.Write(bytes, 0, bytes.Length);
+
+        /// <summary>
+        /// Reads the rest of the stream as text in the given encoding.
+        /// </summary>
+        public string ReadString(Encoding encoding) => encoding.GetString(ReadBytes((int)(Length - Position)));
 
         private byte[] ReadValue(int size)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
-using Obtanix.Can;
 using Obtanix.Sid;
 using Obtanix.Utility;
 using Obtanix.Xcp.Command;

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Timers;
-using Obtanix.Can;
-using Obtanix.ReProgramming;
 using Obtanix.Sid;
 using Obtanix.Utility;
 using Obtanix.Xcp.Command;

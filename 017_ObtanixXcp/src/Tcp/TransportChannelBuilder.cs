@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Net.Sockets;
 using Obtanix.Tcp;
-using Obtanix.Tcp.NetworkProperties;
+using static Obtanix.Tcp.NetworkProperties;
 using Obtanix.Utility;
 
 
