@@ -3,34 +3,31 @@ using System;
 namespace Obtanix.Firmware
 {
     /// <summary>
-    /// An application (firmware) file to load into a device. Load drives the loader: the memory
-    /// to prepare, then any softboot, then each block in turn, then the finish; the loader calls
-    /// back when each step is done.
+    /// A device application image read from a firmware file. Load starts driving the loader: the
+    /// firmware calls the loader's PrepareForLoading, WriteSoftBoot, StartSoftBoot, Write (once per
+    /// block) and FinishLoad in turn, each after the loader has reported the step before it done
+    /// through PrepareFinished, WriteFinished or SoftbootStarted.
     /// </summary>
     public interface IFirmware : IDisposable
     {
         bool RequiresSoftBootLoading { get; }
 
-        int TotalApplicationBytes { get; }
-
-        int TotalSoftBootBytes { get; }
-
         /// <summary>
-        /// The identifier of the SID of the application; empty when the file names none.
+        /// The identifier of the application's SID; empty when the file names none.
         /// </summary>
         string SidId { get; }
 
+        int TotalApplicationBytes { get; }
+        int TotalSoftBootBytes { get; }
+
         /// <summary>
-        /// True when the application runs on the device's platform.
+        /// Whether the image may be loaded into a device of the given platform.
         /// </summary>
         bool IsCompatible(string platformId);
 
         void Load(IFirmwareLoader loader);
-
         void PrepareFinished();
-
         void WriteFinished();
-
         void SoftbootStarted();
 
         /// <summary>
