@@ -43,6 +43,11 @@ namespace Obtanix.DataAccess
         /// A single-device network holds only one device.
         /// </summary>
         bool IsSingleDeviceNetwork { get; }
+
+        /// <summary>
+        /// Whether an application (firmware) can be loaded into devices on this network.
+        /// </summary>
+        bool SupportsApplicationLoading { get; }
         IParameterPollingGroup CreatePollingGroup();
         IParameterPollingGroupProvider CreatePollingGroupProvider();
         IApplicationProtocolFactory ApplicationProtocolFactory { get; }

@@ -67,6 +67,8 @@ namespace Obtanix.DataAccess
 
         public virtual bool IsSingleDeviceNetwork => false;
 
+        public virtual bool SupportsApplicationLoading => true;
+
         public ISession[] Sessions => _sessions.ToArray();
 
         public Device[] Devices => _devices.ToArray();

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Security;
-using Obtanix.UI.Controls.Security;
 
 namespace Obtanix.ToolKit.Wizard
 {

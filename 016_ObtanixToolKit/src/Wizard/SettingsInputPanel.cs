@@ -3,7 +3,6 @@ using System.Collections;
 using System.Windows.Forms;
 using Obtanix.Settings;
 using Obtanix.ToolKit.Settings;
-using Obtanix.UI.Controls;
 
 namespace Obtanix.ToolKit.Wizard
 {

@@ -1,0 +1,109 @@
+// Helpers of the settings and wizard tests (a window to pump, SID files served from the test data,
+// the services the program registers): not product code.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using NUnit.Framework;
+using Obtanix.DataAccess;
+using Obtanix.Sid;
+using Obtanix.ToolKit;
+
+namespace Obtanix.Tests.ToolKit
+{
+    internal static class Ui
+    {
+        /// <summary>
+        /// Runs the window messages (and the calls marshalled to them) until done holds.
+        /// </summary>
+        public static void WaitFor(Func<bool> done, string what, int seconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                if (DateTime.Now > end)
+                {
+                    Assert.Fail("Timed out waiting for " + what);
+                }
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>
+        /// The first control of the type under the control, depth first.
+        /// </summary>
+        public static T Find<T>(Control parent, string name = null) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T && (name == null || child.Name == name))
+                {
+                    return (T)child;
+                }
+                T found = Find<T>(child, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// The SID files of a folder, found by their identifier.
+    /// </summary>
+    internal class SidFolder : ISidDocumentProvider
+    {
+        private readonly string[] _files;
+
+        public SidFolder(params string[] files)
+        {
+            _files = files;
+        }
+
+        public bool IsOneAndOnlySidProvider => false;
+
+        public ISidDocument GetSidDocument(ApplicationIdentifier sidIdentifier)
+        {
+            string file = _files.FirstOrDefault(f => new SidDocument(f).Identifier.Equals(sidIdentifier));
+            return file == null ? null : new SidDocument(file);
+        }
+
+        public List<ISidDocument> GetFirstCompatibleSidDocuments(string[] specifications) =>
+            _files.Select(f => (ISidDocument)new SidDocument(f)).Where(s => specifications.Contains(s.Specification)).ToList();
+
+        public ISidDocument OpenSidDocument(string sidFilePath) => new SidDocument(sidFilePath);
+
+        public SidFileProperties[] GetSidFileProperties() => _files.Select(f =>
+        {
+            var sid = new SidDocument(f);
+            return new SidFileProperties { Identifier = sid.Identifier, Specification = sid.Specification, Description = sid.ApplicationDescription, FileName = f, Location = Path.GetDirectoryName(f) };
+        }).ToArray();
+    }
+
+    /// <summary>
+    /// The services the program adds to its container that the settings editor and the wizards
+    /// ask for, in the program's own container.
+    /// </summary>
+    internal static class Services
+    {
+        public static IServiceContainer Register(params string[] sidFiles)
+        {
+            var container = ToolKitApplication.Singleton;
+            Replace(container, typeof(ISidDocumentProvider), new SidFolder(sidFiles));
+            Replace(container, typeof(WindowsManagerService), new WindowsManagerService(null));
+            return container;
+        }
+
+        public static void Replace(IServiceContainer container, Type type, object service)
+        {
+            container.RemoveService(type);
+            container.AddService(type, service);
+        }
+    }
+}
