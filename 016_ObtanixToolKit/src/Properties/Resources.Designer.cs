@@ -67,5 +67,12 @@ namespace Obtanix.ToolKit.Properties
         internal static Icon SharingIcon { get { return (Icon)ResourceManager.GetObject("SharingIcon", resourceCulture); } }
         internal static Bitmap plus { get { return (Bitmap)ResourceManager.GetObject("plus", resourceCulture); } }
         internal static Bitmap minus { get { return (Bitmap)ResourceManager.GetObject("minus", resourceCulture); } }
+        internal static Bitmap DocumentExchange_48x48 { get { return (Bitmap)ResourceManager.GetObject("DocumentExchange_48x48", resourceCulture); } }
+        internal static Bitmap LoadApplication_48x48 { get { return (Bitmap)ResourceManager.GetObject("LoadApplication_48x48", resourceCulture); } }
+        internal static Bitmap ReadFromDevice_48x48 { get { return (Bitmap)ResourceManager.GetObject("ReadFromDevice_48x48", resourceCulture); } }
+        internal static Bitmap HelpContents { get { return (Bitmap)ResourceManager.GetObject("HelpContents", resourceCulture); } }
+        internal static Bitmap Search { get { return (Bitmap)ResourceManager.GetObject("Search", resourceCulture); } }
+        internal static Icon ToolkitDocIcon { get { return (Icon)ResourceManager.GetObject("ToolkitDocIcon", resourceCulture); } }
+        internal static Icon ToolKitIcon { get { return (Icon)ResourceManager.GetObject("ToolKitIcon", resourceCulture); } }
     }
 }
