@@ -62,6 +62,8 @@ namespace Obtanix.ToolKit.Properties
         internal static Bitmap Lock { get { return (Bitmap)ResourceManager.GetObject("Lock", resourceCulture); } }
         internal static Bitmap ErrorCheckBox { get { return (Bitmap)ResourceManager.GetObject("ErrorCheckBox", resourceCulture); } }
         internal static Bitmap LockCheckBox { get { return (Bitmap)ResourceManager.GetObject("LockCheckBox", resourceCulture); } }
+        internal static Bitmap Warning { get { return (Bitmap)ResourceManager.GetObject("Warning", resourceCulture); } }
+        internal static Bitmap Disabled { get { return (Bitmap)ResourceManager.GetObject("Disabled", resourceCulture); } }
         internal static Bitmap Disconnect { get { return (Bitmap)ResourceManager.GetObject("Disconnect", resourceCulture); } }
         internal static Bitmap Sharing { get { return (Bitmap)ResourceManager.GetObject("Sharing", resourceCulture); } }
         internal static Icon SharingIcon { get { return (Icon)ResourceManager.GetObject("SharingIcon", resourceCulture); } }

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
-using Obtanix.Tool;
 using Obtanix.Utility;
 using System.Globalization;
 

@@ -18,7 +18,7 @@ namespace Obtanix.ToolKit.Tool
         /// Values are indexes into the image list, so the order of the Add calls in the constructor
         /// must match; NoImage is -1, which is no image.
         /// </summary>
-        public enum Images { NoImage = -1, Error, Restricted, CheckedError, CheckedRestricted, Disconnected };
+        public enum Images { NoImage = -1, Error, Restricted, CheckedError, CheckedRestricted, Disconnected, Warning, Disabled };
 
         /// <summary>
         /// Singleton.
@@ -54,6 +54,8 @@ namespace Obtanix.ToolKit.Tool
             _imageList.Images.Add(Resources.ErrorCheckBox);
             _imageList.Images.Add(Resources.LockCheckBox);
             _imageList.Images.Add(Resources.Disconnect);
+            _imageList.Images.Add(Resources.Warning);
+            _imageList.Images.Add(Resources.Disabled);
             
 
         }

@@ -20,7 +20,7 @@ namespace Obtanix.ToolKit.Tool
     /// Describes a function button and its properties in a tool. 
     /// </summary>
     [Serializable]
-    class FunctionButtonDescriptor : Node, IControlDescriptor, ISpecificationChangeListener, IParameterAssociate, IDeviceAssociate, ISearchable, ILocalizable
+    class FunctionButtonDescriptor : Node, IControlDescriptor, INotifyPropertyChanged, ISpecificationChangeListener, IParameterAssociate, IDeviceAssociate, ISearchable, ILocalizable
     {
         #region Field Declarations
         // for localization

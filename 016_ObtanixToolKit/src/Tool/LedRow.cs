@@ -440,7 +440,7 @@ namespace Obtanix.ToolKit.Tool
             // The LED is lit only when the string form exactly equals bool.TrueString ("True");
             // string.Equals is ordinal and case-sensitive, so "true", "1" or any other text shows
             // as false.
-            bool isTrue = _parameter.ValueAsString().Equals( bool.TrueString );
+            bool isTrue = _parameter.ValueAsString( null, null ).Equals( bool.TrueString );
             // Reversal flips only which state is shown. TrueColor and FalseColor keep their
             // meaning: TrueColor is used whenever the displayed state is true.
             if( _reverseLogic )

@@ -1,7 +1,6 @@
 namespace Obtanix.ToolKit.Tool
 {
     // Obtanix namespaces
-    using Obtanix.ComponentModel;
     using Obtanix.DataAccess;
     using Obtanix.Localize;
     using Obtanix.Sid.Descriptors;
@@ -11,7 +10,6 @@ namespace Obtanix.ToolKit.Tool
     using Obtanix.Utility;
 
     // Miscellaneous Obtanix namespaces
-    using Device;
 
     // .NET namespaces
     using System;
@@ -33,7 +31,7 @@ namespace Obtanix.ToolKit.Tool
     [Serializable]
     [ProvideProperty("OutputUnits", typeof(LookupTable2D))]
     [ProvideProperty("IndexUnits", typeof(LookupTable2D))]
-    internal class LookupTable2DDescriptor : Obtanix.ToolKit.ToolGraph.Node, IControlDescriptor, System.ComponentModel.IExtenderProvider, IExportable, ISpecificationChangeListener, IParameterAssociate, IDeviceAssociate, ISearchable, ILocalizable
+    internal class LookupTable2DDescriptor : Obtanix.ToolKit.ToolGraph.Node, IControlDescriptor, INotifyPropertyChanged, System.ComponentModel.IExtenderProvider, IExportable, ISpecificationChangeListener, IParameterAssociate, IDeviceAssociate, ISearchable, ILocalizable
     {
         /// <summary>
         /// Deep copy constructor. Performs a deep copy of 'descriptor'.

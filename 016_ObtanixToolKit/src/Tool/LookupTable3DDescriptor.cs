@@ -25,7 +25,7 @@ namespace Obtanix.ToolKit.Tool {
   [ProvideProperty( "HorizontalIndexUnits", typeof( LookupTable3D ) )]
   [ProvideProperty( "OutputUnits", typeof( LookupTable3D ) )]
   [Serializable]
-  internal class LookupTable3DDescriptor : Node, IControlDescriptor, INotifyPropertyChanged {
+  internal class LookupTable3DDescriptor : Node, IControlDescriptor, INotifyPropertyChanged, System.ComponentModel.IExtenderProvider, IExportable, ISpecificationChangeListener, IParameterAssociate, ISearchable, ILocalizable {
     #region Constructors
 
     /// <summary>
@@ -81,8 +81,8 @@ namespace Obtanix.ToolKit.Tool {
         new ToolParameterName( null, _parameterDescriptor.OutputArrayDescriptor.Name ) );
 
       // The grid size follows the index array sizes, so a 16-element vertical index gives 16 rows.
-      _rows = _parameterDescriptor.IndexArrayDescriptors[ 0 ].DataTypeDescriptor.Size;
-      _columns = _parameterDescriptor.IndexArrayDescriptors[ 1 ].DataTypeDescriptor.Size;
+      _rows = ( (IArrayDescriptor)_parameterDescriptor.IndexArrayDescriptors[ 0 ].DataTypeDescriptor ).Size;
+      _columns = ( (IArrayDescriptor)_parameterDescriptor.IndexArrayDescriptors[ 1 ].DataTypeDescriptor ).Size;
       _updateVerticalIndexContinuously = _parameterDescriptor.IndexArrayDescriptors[ 0 ].IsReadOnly;
       _updateHorizontalIndexContinuously = _parameterDescriptor.IndexArrayDescriptors[ 1 ].IsReadOnly;
       _updateOutputContinuously = _parameterDescriptor.OutputArrayDescriptor.IsReadOnly;

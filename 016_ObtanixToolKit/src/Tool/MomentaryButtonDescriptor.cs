@@ -22,7 +22,7 @@ namespace Obtanix.ToolKit.Tool
     /// mode stay bound to it, so edits made on either side reach the other.
     /// </summary>
     [Serializable]
-    internal class MomentaryButtonDescriptor : Node, IControlDescriptor
+    internal class MomentaryButtonDescriptor : Node, IControlDescriptor, INotifyPropertyChanged, ISpecificationChangeListener, IParameterAssociate, ISearchable, ILocalizable
     {
         private Rectangle _bounds;
         private LocalizedString _buttonText;

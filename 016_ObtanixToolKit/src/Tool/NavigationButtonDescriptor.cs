@@ -15,7 +15,7 @@ using Obtanix.ToolKit.Tool;
 namespace Obtanix.ToolKit.Tool
 {
     [Serializable]
-    internal class NavigationButtonDescriptor : Node, IControlDescriptor
+    internal class NavigationButtonDescriptor : Node, IControlDescriptor, INotifyPropertyChanged, ISearchable, ILocalizable
     {
         private readonly Dictionary<Control, BindingCollection> _bindings = new Dictionary<Control, BindingCollection>();
         private LocalizedString _buttonText;

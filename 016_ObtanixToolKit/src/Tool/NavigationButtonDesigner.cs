@@ -5,10 +5,7 @@ using System.ComponentModel;
 using Obtanix.ToolKit.Tool.Sharing;
 using System.Windows.Forms;
 using System.Drawing;
-using Obtanix.ToolKit.Tool.Primitives;
 using Obtanix.ToolKit.ColorRepresentations;
-using Obtanix.Settings.SettingsConversion.Generics.Xml;
-using Obtanix.ToolKit.Tool.Layouts;
 using Obtanix.Localize;
 
 namespace Obtanix.ToolKit.Tool

@@ -20,7 +20,7 @@ namespace Obtanix.ToolKit.Tool
 	/// and settings, and keeps bindings to the controls it creates in design mode.
 	/// </summary>
 	[Serializable]
-	class OfflineEditorButtonDescriptor : Node, IControlDescriptor, ISerializable, ISearchable, ILocalizable
+	class OfflineEditorButtonDescriptor : Node, IControlDescriptor, INotifyPropertyChanged, IDeviceAssociate, ISerializable, ISearchable, ILocalizable
 	{
 		/// <summary>
 		/// Copy constructor. Texts and the page list get new instances. The image reference is

@@ -7,10 +7,7 @@ namespace Obtanix.ToolKit.Tool
   using System.Windows.Forms;
   using System.Drawing.Drawing2D;
   using ColorRepresentations = Obtanix.ToolKit.ColorRepresentations;
-  using ReferenceLine = Obtanix.ToolKit.Tool.ReferenceLine;
-  using BarChart = Obtanix.ToolKit.Tool.BarChart;
   using Gradients = Obtanix.ToolKit.Gradients;
-  using Drawing = Obtanix.ToolKit.Drawing;
   using System.ComponentModel;
   using Obtanix.Sid.Descriptors;
   using Obtanix.Localize;

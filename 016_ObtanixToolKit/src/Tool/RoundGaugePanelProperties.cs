@@ -8,10 +8,7 @@ namespace Obtanix.ToolKit.Tool
   using System.Windows.Forms;
   using System.Drawing.Drawing2D;
   using ColorRepresentations = Obtanix.ToolKit.ColorRepresentations;
-  using ReferenceLine = Obtanix.ToolKit.Tool.ReferenceLine;
-  using BarChart = Obtanix.ToolKit.Tool.BarChart;
   using Gradients = Obtanix.ToolKit.Gradients;
-  using Drawing = Obtanix.ToolKit.Drawing;
   using System.ComponentModel;
   using Obtanix.Sid.Descriptors;
   using Obtanix.Localize;
@@ -302,7 +299,8 @@ namespace Obtanix.ToolKit.Tool
     }
 
     [Category("Appearance")]
-    [Editor( typeof( BarChart.ThresholdCollectionEditor ), typeof(UITypeEditor) ) ]
+    // The reference-line editor is the bar chart's threshold editor, found by name when edited.
+    [Editor( "Obtanix.ToolKit.Tool.BarChart.ThresholdCollectionEditor", typeof(UITypeEditor) ) ]
     [Description("Reference lines on the sweep band.")]
     public Obtanix.ToolKit.Tool.ReferenceLine.ReferenceLineCollection ReferenceLines
     {

@@ -18,7 +18,7 @@ namespace Obtanix.ToolKit.Tool
     /// of each control it created.
     /// </summary>
     [Serializable]
-    class RunButtonDescriptor : Node, IControlDescriptor, ISearchable, ILocalizable
+    class RunButtonDescriptor : Node, IControlDescriptor, System.ComponentModel.INotifyPropertyChanged, ISearchable, ILocalizable
     {
         private Rectangle _bounds = new Rectangle(0, 0, 75, 23);
         private LocalizedString _buttonText;

@@ -9,8 +9,6 @@ using Obtanix.Localize;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.ColorRepresentations;
-using Obtanix.Sid.ValueConverters;
-using Obtanix.Sid.ParameterStructures;
 
 namespace Obtanix.ToolKit.Tool
 {

@@ -23,7 +23,7 @@ namespace Obtanix.ToolKit.Tool
     /// _bindings.
     /// </summary>
     [Serializable]
-    internal class ToggleButtonDescriptor : Node, IControlDescriptor
+    internal class ToggleButtonDescriptor : Node, IControlDescriptor, INotifyPropertyChanged, IExportable, ISpecificationChangeListener, IParameterAssociate, ISearchable, ILocalizable
     {
         #region Constructors
 
