@@ -4,64 +4,71 @@ using System.Windows.Forms;
 namespace Obtanix.ToolKit
 {
     /// <summary>
-    /// Puts a window where the user last left it and remembers where it is left. The bounds and
-    /// whether it was maximized are kept in the application properties under the window's key.
+    /// Puts a window where the user left it the last time: its bounds are kept in the application
+    /// properties under the window's key when it closes, and given back when it opens again (if
+    /// they still lie on a screen).
     /// </summary>
     public class WindowPositioner
     {
-        private static readonly WindowPositioner _singleton = new WindowPositioner();
+        public static readonly WindowPositioner Singleton = new WindowPositioner();
 
-        public static WindowPositioner Singleton
+        private WindowPositioner()
         {
-            get { return _singleton; }
         }
 
-        /// <summary>
-        /// Restores the form's last bounds when they are still on a screen, and stores its bounds
-        /// under the key when it closes.
-        /// </summary>
         public void SetWindowPosition(Form form, string key)
         {
-            object saved = ApplicationProperties.Singleton.GetProperty(key);
-            if (saved is Rectangle)
+            Rectangle? bounds = GetSavedBounds(key);
+            if (bounds.HasValue)
             {
-                Rectangle bounds = (Rectangle)saved;
-                if (IsOnScreen(bounds))
-                {
-                    form.StartPosition = FormStartPosition.Manual;
-                    form.Bounds = bounds;
-                }
+                form.StartPosition = FormStartPosition.Manual;
+                form.Bounds = bounds.Value;
             }
-            if (true.Equals(ApplicationProperties.Singleton.GetProperty(key + "Maximized")))
+            form.FormClosed += (sender, e) =>
             {
-                form.WindowState = FormWindowState.Maximized;
-            }
-            form.FormClosed += delegate
-            {
-                bool maximized = form.WindowState == FormWindowState.Maximized;
-                Rectangle bounds = form.WindowState == FormWindowState.Normal ? form.Bounds : form.RestoreBounds;
-                if (form.WindowState != FormWindowState.Minimized)
+                if (form.WindowState == FormWindowState.Normal)
                 {
-                    ApplicationProperties.Singleton.SetProperty(key, bounds);
+                    ApplicationProperties.Singleton.SetProperty(key, form.Bounds);
                 }
-                ApplicationProperties.Singleton.SetProperty(key + "Maximized", maximized);
             };
         }
 
-        /// <summary>
-        /// A window is placed back only where its title bar can be reached on some screen.
-        /// </summary>
-        private static bool IsOnScreen(Rectangle bounds)
+        public void SetWindowPosition(System.Windows.Window window, string key)
         {
-            Rectangle titleBar = new Rectangle(bounds.X, bounds.Y, bounds.Width, SystemInformation.CaptionHeight);
+            Rectangle? bounds = GetSavedBounds(key);
+            if (bounds.HasValue)
+            {
+                window.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+                window.Left = bounds.Value.Left;
+                window.Top = bounds.Value.Top;
+                window.Width = bounds.Value.Width;
+                window.Height = bounds.Value.Height;
+            }
+            window.Closed += (sender, e) =>
+            {
+                if (window.WindowState == System.Windows.WindowState.Normal)
+                {
+                    ApplicationProperties.Singleton.SetProperty(key, new Rectangle((int)window.Left, (int)window.Top, (int)window.Width, (int)window.Height));
+                }
+            };
+        }
+
+        private static Rectangle? GetSavedBounds(string key)
+        {
+            object saved = ApplicationProperties.Singleton.GetProperty(key);
+            if (!(saved is Rectangle))
+            {
+                return null;
+            }
+            Rectangle bounds = (Rectangle)saved;
             foreach (Screen screen in Screen.AllScreens)
             {
-                if (screen.WorkingArea.IntersectsWith(titleBar))
+                if (screen.WorkingArea.IntersectsWith(bounds))
                 {
-                    return true;
+                    return bounds;
                 }
             }
-            return false;
+            return null;
         }
     }
 }
