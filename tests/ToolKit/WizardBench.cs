@@ -34,6 +34,25 @@ namespace Obtanix.Tests.ToolKit
         }
 
         /// <summary>
+        /// Acts once on the first form of the type that opens (a modal dialog, while the code
+        /// that showed it waits).
+        /// </summary>
+        public static void WhenShown<T>(Action<T> act) where T : Form
+        {
+            EventHandler idle = null;
+            idle = (sender, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form != null)
+                {
+                    Application.Idle -= idle;
+                    act(form);
+                }
+            };
+            Application.Idle += idle;
+        }
+
+        /// <summary>
         /// The first control of the type under the control, depth first.
         /// </summary>
         public static T Find<T>(Control parent, string name = null) where T : Control

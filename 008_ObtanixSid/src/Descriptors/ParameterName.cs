@@ -107,6 +107,11 @@ namespace Obtanix.Sid.Descriptors
 
         public override string ToString() => DisplayName;
 
+        /// <summary>
+        /// Orders names as their display names sort (the settings editor lists settings so).
+        /// </summary>
+        public int CompareTo(ParameterName other) => string.Compare(DisplayName, other?.DisplayName, StringComparison.CurrentCulture);
+
         public override bool Equals(object obj)
         {
             ParameterName other = obj as ParameterName;

@@ -9,7 +9,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Obtanix.Utility;
-using Obtanix.ToolKit.SettingsConversion;
 
 namespace Obtanix.ToolKit.Settings
 {

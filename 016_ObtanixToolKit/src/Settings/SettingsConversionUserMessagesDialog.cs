@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using Obtanix.ToolKit.Wizard;
 using System.Windows.Forms;
 
 using Obtanix.SettingsConversion;

@@ -126,7 +126,7 @@ namespace Obtanix.ToolKit.Wizard
 		{
 			ApplicationProperties.Singleton.PreserveDeviceSettings = (_preserveCheckBox.Checked ?
 				ApplicationProperties.SettingsPreservationOption.Preserve :
-				ApplicationProperties.SettingsPreservationOption.DoNotPreserve);
+				ApplicationProperties.SettingsPreservationOption.Overwrite);
 
 			_messageLabel.Visible = !_preserveCheckBox.Checked;
 		}
