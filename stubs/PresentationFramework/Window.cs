@@ -1,7 +1,8 @@
 // Stand-in for WPF's PresentationFramework, which Mono does not have: not product code. The tests copy
 // it beside the test assembly where they run on Mono, so that the Windows Forms classes that take or
-// keep a WPF window as their owner (the settings service, the windows manager, the SID selection
-// panel) load there; the tests give them no window. It holds only the window type.
+// keep a WPF window (the settings service, the windows manager, the SID selection panel, the settings
+// editor's search window, the date and time row's WPF combo box) load there; the tests give them no
+// window. It holds only those types and the members those classes call.
 using System.Reflection;
 
 [assembly: AssemblyVersion("4.0.0.0")]
@@ -9,9 +10,25 @@ using System.Reflection;
 namespace System.Windows
 {
     /// <summary>
-    /// A top-level WPF window; here only the type.
+    /// A top-level WPF window; here one that is never shown.
     /// </summary>
     public class Window
+    {
+        public event EventHandler Closed;
+
+        public void Close()
+        {
+            Closed?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    /// <summary>
+    /// A WPF combo box; here only the type, which the date and time combo box derives from.
+    /// </summary>
+    public class ComboBox
     {
     }
 }

@@ -23,6 +23,8 @@ namespace Obtanix.ToolKit.Tool
         private LocalizedString _title = new LocalizedString(string.Empty);
         private bool _showRightSeparator;
         private bool _clearing;
+        private ParameterDocumentUserRegistry _registry;
+        private ParameterDocumentUserRegistry.PollingGroupProviderDelegate _pollingGroupProvider;
 
         public event Action<Control, ParameterGroup> RowAdded;
         public event Action<Control, ParameterGroup> RowRemoved;
@@ -90,6 +92,13 @@ namespace Obtanix.ToolKit.Tool
             }
             row.Location = new Point(0, top);
             Controls.Add(row);
+            // A row added after the group registered (as the settings editor adds its rows)
+            // joins the same registry.
+            IParameterDocumentUserRegistryUser user = row as IParameterDocumentUserRegistryUser;
+            if (_registry != null && user != null)
+            {
+                user.Register(_registry, _pollingGroupProvider);
+            }
         }
 
         /// <summary>
@@ -190,6 +199,8 @@ namespace Obtanix.ToolKit.Tool
 
         public void Register(ParameterDocumentUserRegistry registry, ParameterDocumentUserRegistry.PollingGroupProviderDelegate pollingGroupProvider)
         {
+            _registry = registry;
+            _pollingGroupProvider = pollingGroupProvider;
             foreach (Control control in Controls)
             {
                 IParameterDocumentUserRegistryUser user = control as IParameterDocumentUserRegistryUser;
@@ -202,6 +213,7 @@ namespace Obtanix.ToolKit.Tool
 
         public void Unregister(ParameterDocumentUserRegistry registry)
         {
+            _registry = null;
             foreach (Control control in Controls)
             {
                 IParameterDocumentUserRegistryUser user = control as IParameterDocumentUserRegistryUser;
