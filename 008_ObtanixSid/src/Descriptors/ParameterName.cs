@@ -12,7 +12,7 @@ namespace Obtanix.Sid.Descriptors
     /// </summary>
     [Serializable]
     [TypeConverter(typeof(ParameterNameConverter))]
-    public class ParameterName
+    public class ParameterName : IComparable
     {
         private const char Separator = '.';
 
@@ -114,5 +114,10 @@ namespace Obtanix.Sid.Descriptors
         }
 
         public override int GetHashCode() => _escapedName.GetHashCode();
+
+        /// <summary>
+        /// Orders names by their escaped form, ordinally; a name follows null.
+        /// </summary>
+        public int CompareTo(object obj) => string.CompareOrdinal(_escapedName, (obj as ParameterName)?._escapedName);
     }
 }

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Obtanix.SettingsConversion;
+using Obtanix.Sid;
 
 namespace Obtanix.ToolKit.Settings
 {

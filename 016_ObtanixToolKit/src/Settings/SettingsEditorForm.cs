@@ -853,10 +853,7 @@ namespace Obtanix.ToolKit.Settings
 				// no backup.
 				BackupFile(filePath);
 
-				_settingsFile.Save(
-					new SaveFinishedDelegate(SaveFinished),
-					new SaveFailedDelegate(SaveFailed),
-					this);
+				_settingsFile.Save(SaveFinished, SaveFailed, this);
 			}
 			catch (Exception ex)
 			{

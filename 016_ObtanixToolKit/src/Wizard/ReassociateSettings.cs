@@ -55,7 +55,7 @@ namespace Obtanix.ToolKit.Wizard
         private ISidDocument _targetSidDocument;
         private string _newFileName;
         private SettingsFile _newSettingsFile;
-        private SettingsConversion _settingsConversion;
+        private Obtanix.Settings.SettingsConversion _settingsConversion;
         private delegate void StateCallback();
         private StateCallback[,] _stateTable;
         private SidSpecSelectorPanel _sidSelectorPanel;

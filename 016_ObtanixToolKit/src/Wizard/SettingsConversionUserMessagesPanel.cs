@@ -14,7 +14,7 @@ namespace Obtanix.ToolKit.Wizard
 		/// The messages panel itself is handed out so the converter writes its messages straight
 		/// into it.
 		/// </summary>
-		public Obtanix.SettingsConversion.IUserMessages UserMessages
+		public Obtanix.Sid.IUserMessages UserMessages
 		{
 			get { return messagesPanel; }
 		}
