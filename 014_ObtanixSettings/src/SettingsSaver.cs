@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
@@ -7,11 +9,11 @@ using Obtanix.Sid.Descriptors;
 namespace Obtanix.Settings
 {
     /// <summary>
-    /// Reads the settings of a device into a settings file one at a time: basic parameters (the
-    /// derived ones last, as they rest on their bases), arrays, lookup tables, logic managers and
-    /// structures. Each setting is read through an update group of the protocol; the round ends
-    /// when the device has answered, or at once when the session stops, and a setting left
-    /// without a value fails the read.
+    /// Reads the settings of a device into a settings file one at a time: basic parameters,
+    /// arrays, lookup tables, logic managers, structures, and last the derived parameters, as
+    /// they rest on the others. Each setting is read through an update group of the protocol;
+    /// the round ends when the device has answered, or at once when the session stops, and a
+    /// setting left without a value fails the read.
     /// </summary>
     public class SettingsSaver
     {
@@ -31,11 +33,11 @@ namespace Obtanix.Settings
         {
             IEnumerable<IBasicParameter> basicParameters = parameters.Cast<IBasicParameter>();
             _settings.AddRange(basicParameters.Where(parameter => !parameter.IsDerived));
-            _settings.AddRange(basicParameters.Where(parameter => parameter.IsDerived));
             _settings.AddRange(arrayParameters.Cast<IParameter>());
             _settings.AddRange(lookupTableParameters.Cast<IParameter>());
             _settings.AddRange(logicManagerParameters.Cast<IParameter>());
             _settings.AddRange(structureParameters.Cast<IParameter>());
+            _settings.AddRange(basicParameters.Where(parameter => parameter.IsDerived));
             _session = session;
             _applicationProtocolFactory = applicationProtocolFactory;
             Groups = null;
@@ -109,14 +111,19 @@ namespace Obtanix.Settings
             }
             IParameter setting = _currentSetting;
             bool succeeded = _currentValues.All(value => ((IParameter)value).IsValued);
-            if (succeeded)
+            try
             {
-                AddToFile(setting);
+                if (succeeded)
+                {
+                    AddToFile(setting);
+                }
             }
-            else
+            catch (Exception e)
             {
-                ReadFailed = true;
+                Trace.WriteLine(string.Format("Setting {0} not saved: {1}", setting.Name, e.Message), "Settings");
+                succeeded = false;
             }
+            ReadFailed |= !succeeded;
             StopReading();
             _settingSaved?.Invoke(succeeded, setting.Name);
         }
