@@ -4,7 +4,7 @@ using System.Drawing;
 using Obtanix.ToolKit.Wizard;
 using System.Windows.Forms;
 
-using Obtanix.SettingsConversion;
+using Obtanix.Sid;
 
 namespace Obtanix.ToolKit.Settings
 {
