@@ -13,49 +13,31 @@ namespace Obtanix.ToolKit.Tool
     [Serializable]
     internal class CheckBoxRowDescriptor : RowDescriptor
     {
-        private bool _reverseLogic;
-
         public CheckBoxRowDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor)
             : base(toolParameterName, parameterDescriptor)
         {
+            Set("ReverseLogic", false);
         }
 
         private CheckBoxRowDescriptor(CheckBoxRowDescriptor other)
             : base(other)
         {
-            _reverseLogic = other._reverseLogic;
         }
 
         protected CheckBoxRowDescriptor(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            _reverseLogic = info.GetBoolean("_reverseLogic");
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("_reverseLogic", _reverseLogic);
         }
 
         public bool ReverseLogic
         {
-            get { return _reverseLogic; }
-            set { _reverseLogic = value; SignalPropertyChanged("ReverseLogic"); }
+            get { return Get<bool>("ReverseLogic"); }
+            set { Set("ReverseLogic", value); }
         }
 
         protected override Control CreateRow()
         {
-            return new CheckBoxRow
-            {
-                ParameterName = ParameterName,
-                ReverseLogic = _reverseLogic
-            };
-        }
-
-        protected override string[] RowProperties
-        {
-            get { return new string[] { "ReverseLogic" }; }
+            return new CheckBoxRow();
         }
 
         protected override RowDescriptor Copy()
@@ -65,7 +47,7 @@ namespace Obtanix.ToolKit.Tool
 
         public override void Specify(IGraphRenderer formatter)
         {
-            formatter.RenderCheckBox(ToolParameterName, Identifier, _reverseLogic, UpdateContinuously, Location, Size, IsShared);
+            formatter.RenderCheckBox(ToolParameterName, Identifier, ReverseLogic, UpdateContinuously, Location, Size, IsShared);
         }
     }
 }

@@ -14,71 +14,45 @@ namespace Obtanix.ToolKit.Tool
     [Serializable]
     internal class LedRowDescriptor : RowDescriptor
     {
-        private bool _reverseLogic;
-        private SerializableColor _trueColor = new SerializableColor(System.Drawing.Color.Red);
-        private SerializableColor _falseColor = new SerializableColor(System.Drawing.Color.DarkRed);
-
         public LedRowDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor)
             : base(toolParameterName, parameterDescriptor)
         {
+            Set("ReverseLogic", false);
+            Set("TrueColor", new SerializableColor(System.Drawing.Color.Red));
+            Set("FalseColor", new SerializableColor(System.Drawing.Color.DarkRed));
         }
 
         private LedRowDescriptor(LedRowDescriptor other)
             : base(other)
         {
-            _reverseLogic = other._reverseLogic;
-            _trueColor = other._trueColor;
-            _falseColor = other._falseColor;
         }
 
         protected LedRowDescriptor(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            _reverseLogic = info.GetBoolean("_reverseLogic");
-            _trueColor = (SerializableColor)info.GetValue("_trueColor", typeof(SerializableColor));
-            _falseColor = (SerializableColor)info.GetValue("_falseColor", typeof(SerializableColor));
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("_reverseLogic", _reverseLogic);
-            info.AddValue("_trueColor", _trueColor);
-            info.AddValue("_falseColor", _falseColor);
         }
 
         public bool ReverseLogic
         {
-            get { return _reverseLogic; }
-            set { _reverseLogic = value; SignalPropertyChanged("ReverseLogic"); }
+            get { return Get<bool>("ReverseLogic"); }
+            set { Set("ReverseLogic", value); }
         }
 
         public SerializableColor TrueColor
         {
-            get { return _trueColor; }
-            set { _trueColor = value; SignalPropertyChanged("TrueColor"); }
+            get { return Get<SerializableColor>("TrueColor"); }
+            set { Set("TrueColor", value); }
         }
 
         public SerializableColor FalseColor
         {
-            get { return _falseColor; }
-            set { _falseColor = value; SignalPropertyChanged("FalseColor"); }
+            get { return Get<SerializableColor>("FalseColor"); }
+            set { Set("FalseColor", value); }
         }
 
         protected override Control CreateRow()
         {
-            return new LedRow
-            {
-                ParameterName = ParameterName,
-                ReverseLogic = _reverseLogic,
-                TrueColor = _trueColor,
-                FalseColor = _falseColor
-            };
-        }
-
-        protected override string[] RowProperties
-        {
-            get { return new string[] { "ReverseLogic", "TrueColor", "FalseColor" }; }
+            return new LedRow();
         }
 
         protected override RowDescriptor Copy()
@@ -88,7 +62,7 @@ namespace Obtanix.ToolKit.Tool
 
         public override void Specify(IGraphRenderer formatter)
         {
-            formatter.RenderLedRow(ToolParameterName, Identifier, _reverseLogic, _trueColor.DrawingColor, _falseColor.DrawingColor, UpdateContinuously, Location, Size, IsShared);
+            formatter.RenderLedRow(ToolParameterName, Identifier, ReverseLogic, TrueColor.DrawingColor, FalseColor.DrawingColor, UpdateContinuously, Location, Size, IsShared);
         }
     }
 }

@@ -19,8 +19,8 @@ namespace Obtanix.ToolKit.Tool
     /// <summary>
     /// The saved model of a row of a parameter group: the parameter (device and name), the
     /// identifier shown, whether the value is polled, and the row's bounds. It creates the row
-    /// control; in design mode the row and the descriptor are kept in step through bindings of
-    /// the properties named. A kind of row adds its own properties.
+    /// control; in design mode the row and the descriptor are kept in step through bindings. A
+    /// kind of row adds its own properties, kept by the names of the row's properties they set.
     /// </summary>
     [Serializable]
     internal abstract class RowDescriptor : Node, IControlDescriptor, INotifyPropertyChanged, IExportable, ISpecificationChangeListener,
@@ -31,6 +31,7 @@ namespace Obtanix.ToolKit.Tool
         private LocalizedString _identifier = new LocalizedString(string.Empty);
         private bool _updateContinuously;
         private Rectangle _bounds = new Rectangle(0, 0, 460, 27);
+        private Dictionary<string, object> _rowProperties = new Dictionary<string, object>();
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -47,6 +48,7 @@ namespace Obtanix.ToolKit.Tool
             _identifier = other._identifier;
             _updateContinuously = other._updateContinuously;
             _bounds = other._bounds;
+            _rowProperties = new Dictionary<string, object>(other._rowProperties);
         }
 
         protected RowDescriptor(SerializationInfo info, StreamingContext context)
@@ -56,6 +58,7 @@ namespace Obtanix.ToolKit.Tool
             _identifier = (LocalizedString)info.GetValue("Identifier", typeof(LocalizedString));
             _updateContinuously = info.GetBoolean("_updateContinuously");
             _bounds = (Rectangle)info.GetValue("Bounds", typeof(Rectangle));
+            _rowProperties = (Dictionary<string, object>)info.GetValue("RowProperties", typeof(Dictionary<string, object>));
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -65,6 +68,7 @@ namespace Obtanix.ToolKit.Tool
             info.AddValue("Identifier", _identifier);
             info.AddValue("_updateContinuously", _updateContinuously);
             info.AddValue("Bounds", _bounds);
+            info.AddValue("RowProperties", _rowProperties);
         }
 
         #region Properties
@@ -113,17 +117,25 @@ namespace Obtanix.ToolKit.Tool
         #endregion
 
         /// <summary>
-        /// A new row control of this kind, with its parameter name and this kind's properties
-        /// set.
+        /// A new row control of this kind.
         /// </summary>
         protected abstract Control CreateRow();
 
-        /// <summary>
-        /// This kind's properties that are kept in step with the row in design mode.
-        /// </summary>
-        protected abstract string[] RowProperties { get; }
-
         protected abstract RowDescriptor Copy();
+
+        /// <summary>
+        /// A property of this kind of row, by the name of the row's property it sets.
+        /// </summary>
+        protected T Get<T>(string name)
+        {
+            return (T)_rowProperties[name];
+        }
+
+        protected void Set(string name, object value)
+        {
+            _rowProperties[name] = value;
+            SignalPropertyChanged(name);
+        }
 
         protected void SignalPropertyChanged(string propertyName)
         {
@@ -137,6 +149,11 @@ namespace Obtanix.ToolKit.Tool
         {
             Control row = CreateRow();
             row.Tag = this;
+            row.GetType().GetProperty("ParameterName").SetValue(row, _toolParameterName.ParameterName, null);
+            foreach (KeyValuePair<string, object> property in _rowProperties)
+            {
+                row.GetType().GetProperty(property.Key).SetValue(row, property.Value, null);
+            }
             IParameterGroupRow groupRow = (IParameterGroupRow)row;
             groupRow.Identifier = _identifier;
             groupRow.UpdateContinuously = _updateContinuously;
@@ -170,7 +187,8 @@ namespace Obtanix.ToolKit.Tool
         {
             row.Disposed += RowDisposed;
             string[] common = { "Location", "Size", "ParameterName", "DeviceName", "Identifier", "UpdateContinuously" };
-            _bindings.Add(row, new BindingCollection(this, row, common.Concat(RowProperties).ToArray()));
+            IEnumerable<string> bound = _rowProperties.Keys.Where(name => row.GetType().GetEvent(name + "Changed") != null);
+            _bindings.Add(row, new BindingCollection(this, row, common.Concat(bound).ToArray()));
         }
 
         private void RemoveBindings(Control row)

@@ -13,49 +13,31 @@ namespace Obtanix.ToolKit.Tool
     [Serializable]
     internal class StringRowDescriptor : RowDescriptor
     {
-        private bool _readOnly;
-
         public StringRowDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor)
             : base(toolParameterName, parameterDescriptor)
         {
+            Set("ReadOnly", false);
         }
 
         private StringRowDescriptor(StringRowDescriptor other)
             : base(other)
         {
-            _readOnly = other._readOnly;
         }
 
         protected StringRowDescriptor(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            _readOnly = info.GetBoolean("_readOnly");
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("_readOnly", _readOnly);
         }
 
         public bool ReadOnly
         {
-            get { return _readOnly; }
-            set { _readOnly = value; SignalPropertyChanged("ReadOnly"); }
+            get { return Get<bool>("ReadOnly"); }
+            set { Set("ReadOnly", value); }
         }
 
         protected override Control CreateRow()
         {
-            return new StringRow
-            {
-                ParameterName = ParameterName,
-                ReadOnly = _readOnly
-            };
-        }
-
-        protected override string[] RowProperties
-        {
-            get { return new string[] { "ReadOnly" }; }
+            return new StringRow();
         }
 
         protected override RowDescriptor Copy()
@@ -65,7 +47,7 @@ namespace Obtanix.ToolKit.Tool
 
         public override void Specify(IGraphRenderer formatter)
         {
-            formatter.RenderStringRow(ToolParameterName, Identifier, _readOnly, UpdateContinuously, Location, Size, IsShared);
+            formatter.RenderStringRow(ToolParameterName, Identifier, ReadOnly, UpdateContinuously, Location, Size, IsShared);
         }
     }
 }

@@ -15,109 +15,67 @@ namespace Obtanix.ToolKit.Tool
     [Serializable]
     internal class TextRowDescriptor : RowDescriptor
     {
-        private LocalizedString _units = new LocalizedString(string.Empty);
-        private NumberFormat _numberFormat = new NumberFormat();
-        private SpinEditTextBox.ShowButtons _showUpDownButtons = SpinEditTextBox.ShowButtons.None;
-        private uint _fastIncrementPercentage = 10;
-        private uint _slowIncrementPercentage = 1;
-        private bool _readOnly;
-
         public TextRowDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor)
             : base(toolParameterName, parameterDescriptor)
         {
-            _readOnly = parameterDescriptor != null && parameterDescriptor.IsReadOnly;
-            if (parameterDescriptor != null && !string.IsNullOrEmpty(parameterDescriptor.Units))
-            {
-                _units = new LocalizedString(parameterDescriptor.Units);
-            }
+            bool isReadOnly = parameterDescriptor != null && parameterDescriptor.IsReadOnly;
+            Set("UnitsText", new LocalizedString(parameterDescriptor == null || parameterDescriptor.Units == null ? string.Empty : parameterDescriptor.Units));
+            Set("NumberFormat", new NumberFormat());
+            Set("ShowUpDownButtons", SpinEditTextBox.ShowButtons.None);
+            Set("FastIncrementPercentage", 10u);
+            Set("SlowIncrementPercentage", 1u);
+            Set("ReadOnly", isReadOnly);
         }
 
         private TextRowDescriptor(TextRowDescriptor other)
             : base(other)
         {
-            _units = other._units;
-            _numberFormat = other._numberFormat;
-            _showUpDownButtons = other._showUpDownButtons;
-            _fastIncrementPercentage = other._fastIncrementPercentage;
-            _slowIncrementPercentage = other._slowIncrementPercentage;
-            _readOnly = other._readOnly;
         }
 
         protected TextRowDescriptor(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            _units = (LocalizedString)info.GetValue("Units", typeof(LocalizedString));
-            _numberFormat = (NumberFormat)info.GetValue("_numberFormat", typeof(NumberFormat));
-            _showUpDownButtons = (SpinEditTextBox.ShowButtons)info.GetValue("_showUpDownButtons", typeof(SpinEditTextBox.ShowButtons));
-            _fastIncrementPercentage = info.GetUInt32("_fastIncrementPercentage");
-            _slowIncrementPercentage = info.GetUInt32("_slowIncrementPercentage");
-            _readOnly = info.GetBoolean("_readOnly");
-        }
-
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("Units", _units);
-            info.AddValue("_numberFormat", _numberFormat);
-            info.AddValue("_showUpDownButtons", _showUpDownButtons);
-            info.AddValue("_fastIncrementPercentage", _fastIncrementPercentage);
-            info.AddValue("_slowIncrementPercentage", _slowIncrementPercentage);
-            info.AddValue("_readOnly", _readOnly);
         }
 
         public LocalizedString Units
         {
-            get { return _units; }
-            set { _units = value; SignalPropertyChanged("Units"); }
+            get { return Get<LocalizedString>("UnitsText"); }
+            set { Set("UnitsText", value); }
         }
 
         public NumberFormat NumberFormat
         {
-            get { return _numberFormat; }
-            set { _numberFormat = value; SignalPropertyChanged("NumberFormat"); }
+            get { return Get<NumberFormat>("NumberFormat"); }
+            set { Set("NumberFormat", value); }
         }
 
         public SpinEditTextBox.ShowButtons ShowUpDownButtons
         {
-            get { return _showUpDownButtons; }
-            set { _showUpDownButtons = value; SignalPropertyChanged("ShowUpDownButtons"); }
+            get { return Get<SpinEditTextBox.ShowButtons>("ShowUpDownButtons"); }
+            set { Set("ShowUpDownButtons", value); }
         }
 
         public uint FastIncrementPercentage
         {
-            get { return _fastIncrementPercentage; }
-            set { _fastIncrementPercentage = value; SignalPropertyChanged("FastIncrementPercentage"); }
+            get { return Get<uint>("FastIncrementPercentage"); }
+            set { Set("FastIncrementPercentage", value); }
         }
 
         public uint SlowIncrementPercentage
         {
-            get { return _slowIncrementPercentage; }
-            set { _slowIncrementPercentage = value; SignalPropertyChanged("SlowIncrementPercentage"); }
+            get { return Get<uint>("SlowIncrementPercentage"); }
+            set { Set("SlowIncrementPercentage", value); }
         }
 
         public bool ReadOnly
         {
-            get { return _readOnly; }
-            set { _readOnly = value; SignalPropertyChanged("ReadOnly"); }
+            get { return Get<bool>("ReadOnly"); }
+            set { Set("ReadOnly", value); }
         }
 
         protected override Control CreateRow()
         {
-            return new TextRow
-            {
-                ParameterName = ParameterName,
-                UnitsText = _units,
-                NumberFormat = _numberFormat,
-                ShowUpDownButtons = _showUpDownButtons,
-                FastIncrementPercentage = _fastIncrementPercentage,
-                SlowIncrementPercentage = _slowIncrementPercentage,
-                ReadOnly = _readOnly
-            };
-        }
-
-        protected override string[] RowProperties
-        {
-            get { return new[] { "NumberFormat", "ShowUpDownButtons", "FastIncrementPercentage", "SlowIncrementPercentage", "ReadOnly" }; }
+            return new TextRow();
         }
 
         protected override RowDescriptor Copy()
@@ -127,8 +85,8 @@ namespace Obtanix.ToolKit.Tool
 
         public override void Specify(IGraphRenderer formatter)
         {
-            formatter.RenderTextRow(ToolParameterName, Identifier, _numberFormat, _units, _showUpDownButtons, _fastIncrementPercentage,
-                _slowIncrementPercentage, _readOnly, 0, UpdateContinuously, Location, Size, IsShared);
+            formatter.RenderTextRow(ToolParameterName, Identifier, NumberFormat, Units, ShowUpDownButtons, FastIncrementPercentage,
+                SlowIncrementPercentage, ReadOnly, 0, UpdateContinuously, Location, Size, IsShared);
         }
     }
 }
