@@ -125,11 +125,16 @@ namespace Obtanix.ToolKit.WpfUtility.DateTimeSelector
     }
 
     /// <summary>
-    /// The date formats a date and time can be shown in, offered in the property grid.
+    /// A list of formats offered in the property grid; only they can be chosen.
     /// </summary>
-    public class DateFormatConverter : System.ComponentModel.StringConverter
+    public abstract class FormatListConverter : System.ComponentModel.StringConverter
     {
-        public static readonly string[] SupportedDateFormats = { "yyyy-MM-dd", "dd.MM.yyyy", "MM/dd/yyyy", "dd/MM/yyyy" };
+        private readonly string[] _formats;
+
+        protected FormatListConverter(string[] formats)
+        {
+            _formats = formats;
+        }
 
         public override bool GetStandardValuesSupported(System.ComponentModel.ITypeDescriptorContext context)
         {
@@ -143,30 +148,33 @@ namespace Obtanix.ToolKit.WpfUtility.DateTimeSelector
 
         public override StandardValuesCollection GetStandardValues(System.ComponentModel.ITypeDescriptorContext context)
         {
-            return new StandardValuesCollection(SupportedDateFormats);
+            return new StandardValuesCollection(_formats);
         }
     }
 
     /// <summary>
-    /// The time formats a date and time can be shown in, offered in the property grid.
+    /// The date formats a date and time can be shown in.
     /// </summary>
-    public class TimeFormatConverter : System.ComponentModel.StringConverter
+    public class DateFormatConverter : FormatListConverter
+    {
+        public static readonly string[] SupportedDateFormats = { "yyyy-MM-dd", "dd.MM.yyyy", "MM/dd/yyyy", "dd/MM/yyyy" };
+
+        public DateFormatConverter()
+            : base(SupportedDateFormats)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The time formats a date and time can be shown in.
+    /// </summary>
+    public class TimeFormatConverter : FormatListConverter
     {
         public static readonly string[] SupportedTimeFormats = { "HH:mm:ss", "HH:mm", "hh:mm:ss tt", "hh:mm tt" };
 
-        public override bool GetStandardValuesSupported(System.ComponentModel.ITypeDescriptorContext context)
+        public TimeFormatConverter()
+            : base(SupportedTimeFormats)
         {
-            return true;
-        }
-
-        public override bool GetStandardValuesExclusive(System.ComponentModel.ITypeDescriptorContext context)
-        {
-            return true;
-        }
-
-        public override StandardValuesCollection GetStandardValues(System.ComponentModel.ITypeDescriptorContext context)
-        {
-            return new StandardValuesCollection(SupportedTimeFormats);
         }
     }
 }
