@@ -187,6 +187,25 @@ namespace Obtanix.Tests.ToolKit
                                 && Number(612) == 250 && Number(644) == -21, "the writes");
             Assert.AreEqual("Spare", System.Text.Encoding.ASCII.GetString(_device.Memory, 264, 5));
             _sync.WaitFor(() => curve.GetCellText(0, 2) == "-7", "the array written shown");
+
+            // '+' over the first two cells: the edit dialog adds the value entered to each.
+            curve.SelectCells(new ArrayGrid.CellSelectionRange(new ArrayGrid.CellReference(0, 0), 1, 2));
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    ArrayGridEditDialog dialog = Application.OpenForms.OfType<ArrayGridEditDialog>().FirstOrDefault();
+                    if (dialog != null)
+                    {
+                        timer.Stop();
+                        Field<TextBox>(dialog, "_valueTextBox").Text = "5";
+                        Field<Button>(dialog, "_okButton").PerformClick();
+                    }
+                };
+                timer.Start();
+                Call(curve, "GridKeyDown", null, new KeyEventArgs(Keys.Add));
+            }
+            _sync.WaitFor(() => Number(512) == 6 && Number(514) == 3, "the cells edited together");
         }
 
         [Test]
