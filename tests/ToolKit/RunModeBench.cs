@@ -130,6 +130,15 @@ namespace Obtanix.Tests.ToolKit
         }
 
         /// <summary>
+        /// Runs the callbacks queued now (while a modal window runs the messages).
+        /// </summary>
+        public void RunQueued()
+        {
+            bool first = true;
+            Pump(null, () => first ? first = false : true);
+        }
+
+        /// <summary>
         /// Closes the message boxes shown while the action runs; returns the caption of the last.
         /// </summary>
         public static string DismissMessageBoxes(Action action)

@@ -103,6 +103,9 @@ namespace Obtanix.Tests.ToolKit
             first.AddChild(new ToggleButtonDescriptor(Name("Pump.Enabled")) { Location = new Point(300, 340) });
             first.AddChild(new NavigationButtonDescriptor { PageGuid = second.Guid, ButtonText = new LocalizedString("Next"), Location = new Point(300, 380) });
             first.AddChild(new RunButtonDescriptor { Location = new Point(300, 420) });
+            Page settings = _tool.SettingsViews[0].Pages.First();
+            settings.AddChild(new TextRowDescriptor(Name("Pump.Speed"), Descriptor("Pump.Speed")));
+            first.AddChild(new OfflineEditorButtonDescriptor(view.DeviceApplications[0].Name) { PageGuids = new[] { settings.Guid }, Location = new Point(400, 420) });
             first.AddChild(new ToolLabelDescriptor { LocalizedText = new LocalizedString("Pump"), Location = new Point(300, 460) });
 
             string file = Path.Combine(_directory, "Run.wtool");
@@ -239,6 +242,32 @@ namespace Obtanix.Tests.ToolKit
             start.PerformClick();
 
             _sync.WaitFor(() => _device.Memory[700] == 3, "the function's invoke value");
+        }
+
+        [Test]
+        public void AnOfflineEditorButtonShowsItsSettingsPagesOnTheDevice()
+        {
+            RunTool();
+            OfflineEditorButton editorButton = Control<OfflineEditorButton>();
+            _sync.WaitFor(() => editorButton.Enabled, "the device's document");
+            string shown = null;
+            using (var timer = new Timer { Interval = 20 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    OfflineEditorForm editor = Application.OpenForms.OfType<OfflineEditorForm>().FirstOrDefault();
+                    _sync.RunQueued();
+                    SpinEditTextBox speed = editor?.Controls.OfType<PageView>().Single().Controls.OfType<TextRow>().Select(row => Field<SpinEditTextBox>(row, "_spinEditTextBox")).Single();
+                    if (speed != null && speed.Text == "1500")
+                    {
+                        shown = speed.Text;
+                        editor.Close();
+                    }
+                };
+                timer.Start();
+                editorButton.PerformClick();
+            }
+            Assert.AreEqual("1500", shown);
         }
 
         [Test]
