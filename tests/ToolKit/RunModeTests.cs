@@ -107,6 +107,12 @@ namespace Obtanix.Tests.ToolKit
             settings.AddChild(new TextRowDescriptor(Name("Pump.Speed"), Descriptor("Pump.Speed")));
             first.AddChild(new OfflineEditorButtonDescriptor(view.DeviceApplications[0].Name) { PageGuids = new[] { settings.Guid }, Location = new Point(400, 420) });
             first.AddChild(new ToolLabelDescriptor { LocalizedText = new LocalizedString("Pump"), Location = new Point(300, 460) });
+            first.AddChild(new ToolKitImagePanelDescriptor(Name("Pump.Mode"))
+            {
+                Images = new[] { new ValueImagePairing("Off", Dot(Color.Blue)), new ValueImagePairing("Auto", Dot(Color.Red)) }.ToList(),
+                ElseImage = Dot(Color.Green),
+                Location = new Point(300, 500)
+            });
 
             string file = Path.Combine(_directory, "Run.wtool");
             using (var stream = new FileStream(file, FileMode.Create))
@@ -122,6 +128,13 @@ namespace Obtanix.Tests.ToolKit
             _network = TcpNetwork(new global::Obtanix.Xcp.Tcp.ApplicationProtocolFactory(_sync), _server.Port, _sync);
             _window.Network = _network;
             Connect(_network, _sid, _tool, _sync);
+        }
+
+        private static Bitmap Dot(Color color)
+        {
+            var image = new Bitmap(2, 2);
+            image.SetPixel(0, 0, color);
+            return image;
         }
 
         private T Control<T>() where T : Control
@@ -163,6 +176,8 @@ namespace Obtanix.Tests.ToolKit
             Assert.IsTrue(Field<CheckBox>(Control<ToggleButton>(), "_checkBox").Checked);
             Assert.IsNotNull(Control<RunButton>());
             Assert.AreEqual("Pump", Control<ToolLabel>().Text);
+            _sync.WaitFor(() => Control<ToolKitImagePanel>().Image != null, "the image of the mode");
+            Assert.AreEqual(Color.Red.ToArgb(), ((Bitmap)Control<ToolKitImagePanel>().Image).GetPixel(0, 0).ToArgb(), "the image for Auto");
         }
 
         [Test]
