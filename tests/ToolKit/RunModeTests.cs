@@ -101,6 +101,7 @@ namespace Obtanix.Tests.ToolKit
             var function = new ParameterName("Start");
             first.AddChild(new FunctionButtonDescriptor(Name("Start"), (FunctionDescriptor)_sid.FunctionDescriptors[function]) { Location = new Point(300, 300) });
             first.AddChild(new ToggleButtonDescriptor(Name("Pump.Enabled")) { Location = new Point(300, 340) });
+            first.AddChild(new MomentaryButtonDescriptor(Name("Jog")) { Location = new Point(420, 340) });
             first.AddChild(new NavigationButtonDescriptor { PageGuid = second.Guid, ButtonText = new LocalizedString("Next"), Location = new Point(300, 380) });
             first.AddChild(new RunButtonDescriptor { Location = new Point(300, 420) });
             Page settings = _tool.SettingsViews[0].Pages.First();
@@ -248,15 +249,21 @@ namespace Obtanix.Tests.ToolKit
         }
 
         [Test]
-        public void AFunctionButtonWritesItsFunctionsInvokeValue()
+        public void AFunctionButtonWritesItsFunctionAndAMomentaryButtonHoldsItsOwn()
         {
             RunTool();
             Button start = Field<Button>(Control<FunctionButton>(), "_button");
-            _sync.WaitFor(() => start.Enabled, "the function's invoke parameter");
+            MomentaryButton jog = Control<MomentaryButton>();
+            Button jogButton = Field<Button>(jog, "_button");
+            _sync.WaitFor(() => start.Enabled && jogButton.Enabled, "the functions' invoke parameters");
 
             start.PerformClick();
-
             _sync.WaitFor(() => _device.Memory[700] == 3, "the function's invoke value");
+
+            Call(jog, "_button_MouseDown", jogButton, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+            _sync.WaitFor(() => _device.Memory[701] == 1, "the momentary function held");
+            Call(jog, "_button_MouseUp", jogButton, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+            _sync.WaitFor(() => _device.Memory[701] == 0, "the momentary function released");
         }
 
         [Test]
@@ -310,6 +317,12 @@ namespace Obtanix.Tests.ToolKit
             Assert.AreEqual(3, history.EntireHistory.Length);
             Assert.IsFalse(history.CanNavigateForwards);
             Assert.IsFalse(pages.CanDeletePage(), "pages are deleted while designing only");
+
+            _window.GoToPage(_tool.ToolHomePage);
+            ToolPropertiesPanel properties = _window.PageView.Controls.OfType<ToolPropertiesPanel>().Single();
+            Assert.AreEqual(_tool.ToolName.ToString(), Field<Label>(properties, "_nameLabel").Text);
+            history.BackwardNavigationRequested();
+            Assert.AreSame(_page, _window.PageView.CurrentPage);
         }
     }
 
