@@ -53,6 +53,24 @@ namespace Obtanix.Tests.ToolKit
         }
 
         /// <summary>
+        /// The controls of the type under the control, depth first.
+        /// </summary>
+        public static IEnumerable<T> FindAll<T>(Control parent) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T)
+                {
+                    yield return (T)child;
+                }
+                foreach (T found in FindAll<T>(child))
+                {
+                    yield return found;
+                }
+            }
+        }
+
+        /// <summary>
         /// The first control of the type under the control, depth first.
         /// </summary>
         public static T Find<T>(Control parent, string name = null) where T : Control
@@ -106,6 +124,22 @@ namespace Obtanix.Tests.ToolKit
     }
 
     /// <summary>
+    /// Keeps what the program tells the user.
+    /// </summary>
+    internal class UserMessages : IUserInteraction
+    {
+        public readonly List<string> Messages = new List<string>();
+
+        public void Wait() { }
+
+        public void StopWaiting() { }
+
+        public void InformUser(string title, string message) => Messages.Add(message);
+
+        public void DisplayError(string title, string message) => Messages.Add(message);
+    }
+
+    /// <summary>
     /// The services the program adds to its container that the settings editor and the wizards
     /// ask for, in the program's own container.
     /// </summary>
@@ -118,6 +152,20 @@ namespace Obtanix.Tests.ToolKit
             Replace(container, typeof(WindowsManagerService), new WindowsManagerService(null));
             return container;
         }
+
+        /// <summary>
+        /// The settings service as the program registers it (no tool open, so no designed
+        /// editors), telling the user through the messages given.
+        /// </summary>
+        public static Obtanix.ToolKit.Settings.SettingsManagerService Settings(UserMessages messages, params string[] sidFiles)
+        {
+            var container = Register(sidFiles);
+            var service = new Obtanix.ToolKit.Settings.SettingsManagerService(null, messages, container);
+            Replace(container, typeof(Obtanix.ToolKit.Settings.SettingsManagerService), service);
+            return service;
+        }
+
+        public static string Data(string name) => Path.Combine(TestContext.CurrentContext.TestDirectory, "ToolKit", "Data", name);
 
         public static void Replace(IServiceContainer container, Type type, object service)
         {
