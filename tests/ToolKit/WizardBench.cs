@@ -19,19 +19,78 @@ namespace Obtanix.Tests.ToolKit
         /// <summary>
         /// Runs the window messages (and the calls marshalled to them) until done holds.
         /// </summary>
-        public static void WaitFor(Func<bool> done, string what, int seconds = 10)
+        public static void WaitFor(Func<bool> done, string what, int seconds = 10, Func<string> state = null)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!done())
             {
                 if (DateTime.Now > end)
                 {
-                    Assert.Fail("Timed out waiting for " + what);
+                    Assert.Fail("Timed out waiting for " + what + (state == null ? string.Empty : " " + state()));
                 }
                 Application.DoEvents();
                 Thread.Sleep(5);
             }
         }
+
+        /// <summary>
+        /// Runs a wizard to its "Finished" page and gives that page's message: each page that
+        /// needs an answer (a file, a password, a SID, ...) is given to act once, the others are
+        /// passed with Next; a dialog it opens goes to answerDialog, and fails the test if that
+        /// does not answer it.
+        /// </summary>
+        public static string Finish(Obtanix.ToolKit.Wizard.WizardUI wizard, Action<Control> act, Func<Form, bool> answerDialog = null, int seconds = 20)
+        {
+            var answered = new HashSet<string>();
+            string message = null;
+            var dialogs = new List<string>();
+            EventHandler closeDialogs = (sender, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != wizard).ToList())
+                {
+                    if (answerDialog != null && answerDialog(dialog))
+                    {
+                        continue;
+                    }
+                    dialogs.Add(dialog.Text + ": " + string.Join(" ", FindAll<Control>(dialog).Select(c => c.Text)));
+                    dialog.Close();
+                }
+            };
+            Application.Idle += closeDialogs;
+            try
+            {
+            WaitFor(() =>
+            {
+                Control panel = wizard.CurrentPanel;
+                string title = Find<Label>(wizard, "_titleLabel").Text;
+                if (title == "Finished")
+                {
+                    message = ((Obtanix.ToolKit.Wizard.MessagePanel)panel).Message;
+                    return true;
+                }
+                if (panel != null && NeedsAnswer(panel) && answered.Add(panel.GetHashCode() + title))
+                {
+                    act(panel);
+                }
+                else if (Find<Button>(wizard, "_nextButton").Enabled)
+                {
+                    wizard.NextButtonPerformClick();
+                }
+                return false;
+            }, "the wizard to finish", seconds, () => "on " + Find<Label>(wizard, "_titleLabel").Text + " (" + wizard.CurrentPanel + ")");
+            }
+            finally
+            {
+                Application.Idle -= closeDialogs;
+            }
+            Assert.IsEmpty(dialogs, "dialogs shown by the wizard");
+            return message;
+        }
+
+        private static bool NeedsAnswer(Control panel) =>
+            panel is Obtanix.ToolKit.Wizard.FileSelectionPanel || panel is Obtanix.ToolKit.Security.SecurityLoginPanel
+            || panel is Obtanix.ToolKit.Security.SeedKeySecurityLoginPanel || panel is Obtanix.ToolKit.SidSelection.SidSpecSelectorPanel
+            || panel is Obtanix.ToolKit.Wizard.PreserveSettingsPanel;
 
         /// <summary>
         /// Acts once on the first form of the type that opens (a modal dialog, while the code

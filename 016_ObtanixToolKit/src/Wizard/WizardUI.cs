@@ -41,6 +41,7 @@ namespace Obtanix.ToolKit.Wizard
             _pictureBox.Dock = DockStyle.Right;
             _pictureBox.Width = 64;
             _titleLabel.Font = new Font(Font, FontStyle.Bold);
+            _titleLabel.Name = "_titleLabel";
             _titleLabel.SetBounds(10, 8, 410, 18);
             _subtitleLabel.SetBounds(20, 28, 400, 30);
             _headerPanel.Dock = DockStyle.Top;
@@ -49,6 +50,7 @@ namespace Obtanix.ToolKit.Wizard
             _headerPanel.Controls.AddRange(new Control[] { _titleLabel, _subtitleLabel, _pictureBox });
 
             _nextButton.Text = "&Next >";
+            _nextButton.Name = "_nextButton";
             _nextButton.SetBounds(320, 10, 80, 24);
             _nextButton.Click += delegate { if (NextButtonClicked != null) NextButtonClicked(this, EventArgs.Empty); };
             _cancelButton.Text = "Cancel";
