@@ -127,5 +127,31 @@ namespace Obtanix.Tests.ToolKit
             Assert.AreEqual("900", SettingsEditorTests.Value(moved, "Pump.Speed"));
             Assert.AreEqual("5", SettingsEditorTests.Value(moved, "Pump.Ramp"), "a setting the original lacks gets the new application's default");
         }
+    
+        [Test]
+        public void AFileOfAnotherApplicationLoadsAfterItsDifferencesAreShownAndIsRefusedWhereTheSidIsStrict()
+        {
+            string other = SettingsEditorTests.NewFile(_directory, "other.wset", "Pump2.sid", "2200");
+            string refusal;
+            using (new SettingsLoader(_wizard, _network, ToolKitApplication.Singleton, _wizard))
+            {
+                StringAssert.Contains("successfully", Ui.Finish(_wizard, Choose(other)));
+            }
+            Assert.AreEqual(2200, Pump.Number(_device, 0x100), "the settings both applications have are loaded");
+
+            Services.Settings(new UserMessages(), Services.Data("PumpStrict.sid"), Services.Data("Pump2.sid"));
+            Pump.SetNumber(_device, 0x100, 1500);
+            using (var wizard = new WizardUI("Test", null))
+            using (TcpNetwork network = DeviceWizardTests.Network(wizard, _server.Port))
+            {
+                wizard.Show();
+                using (new SettingsLoader(wizard, network, ToolKitApplication.Singleton, wizard))
+                {
+                    refusal = Ui.Finish(wizard, Choose(other));
+                }
+            }
+            StringAssert.Contains("No settings conversion library converts the file", refusal);
+            Assert.AreEqual(1500, Pump.Number(_device, 0x100));
+        }
     }
 }
