@@ -153,5 +153,31 @@ namespace Obtanix.Tests.ToolKit
             StringAssert.Contains("No settings conversion library converts the file", refusal);
             Assert.AreEqual(1500, Pump.Number(_device, 0x100));
         }
+    
+        [Test]
+        public void TheFirmwareWizardLoadsAnApplicationAndPutsTheDeviceSettingsBackConverted()
+        {
+            _device.ProgrammingPassword = "flash";
+            Pump.SetNumber(_device, 0x100, 1700);
+            ApplicationProperties.Singleton.PreserveDeviceSettings = ApplicationProperties.SettingsPreservationOption.Preserve;
+            ApplicationProperties.Singleton.LastUsedAppFile = string.Empty;
+            using (new FirmwareUpdater(_wizard, _network, _wizard, ToolKitApplication.Singleton))
+            {
+                string message = Ui.Finish(_wizard, panel =>
+                {
+                    if (panel is FileSelectionPanel)
+                    {
+                        Choose(Pump.Data("Pump.scp"))(panel);
+                    }
+                    else if (panel is Obtanix.ToolKit.Security.SeedKeySecurityLoginPanel)
+                    {
+                        Ui.Find<TextBox>(panel, "_codeTextBox").Text = "flash";
+                    }
+                }, null, 40);
+                StringAssert.Contains("success", message);
+            }
+            Assert.AreEqual("PUMP-2.0", _device.Identifier);
+            Assert.AreEqual(1700, Pump.Number(_device, 0x100), "the setting kept across the load");
+        }
     }
 }
