@@ -161,6 +161,7 @@ namespace Obtanix.Tests.ToolKit
             Pump.SetNumber(_device, 0x100, 1700);
             ApplicationProperties.Singleton.PreserveDeviceSettings = ApplicationProperties.SettingsPreservationOption.Preserve;
             ApplicationProperties.Singleton.LastUsedAppFile = string.Empty;
+            ApplicationProperties.Singleton.SettingsFileDirectory = _directory;
             using (new FirmwareUpdater(_wizard, _network, _wizard, ToolKitApplication.Singleton))
             {
                 string message = Ui.Finish(_wizard, panel =>

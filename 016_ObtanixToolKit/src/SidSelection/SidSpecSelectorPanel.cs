@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows;
@@ -151,23 +150,12 @@ namespace Obtanix.ToolKit.SidSelection
         }
 
         /// <summary>
-        /// The folders the SIDs are looked for in, edited in the FoldersView as the SID selection
-        /// dialog does.
+        /// The folders the SIDs are looked for in, edited as the SID selection dialog edits them.
         /// </summary>
         private void EditSidFolders()
         {
-            FoldersView view = new FoldersView();
-            FoldersViewModel viewModel = new FoldersViewModel(view, _serviceProvider, "SID Files");
-            viewModel.Title = "SID File Directories";
-            viewModel.DescriptionText = String.Format("Select the folder paths that will be used to store SID Files.  \n\n{0} is always searched first.", ToolKitApplication.SidFileCacheDirectory);
-            viewModel.Directories = new ObservableCollection<string>(ApplicationProperties.Singleton.SidFileDirectories);
-            view.DataContext = viewModel;
-            view.Owner = _owner;
-            if (view.ShowDialog() == true)
-            {
-                ApplicationProperties.Singleton.SidFileDirectories = new List<string>(viewModel.Directories);
-                PopulateList();
-            }
+            new SidSpecSelectorViewModel(_serviceProvider, _owner).Browse();
+            PopulateList();
         }
     }
 }
