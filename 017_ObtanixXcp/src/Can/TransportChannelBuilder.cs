@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Obtanix.Can;
-using Obtanix.ReProgramming;
 using XcpProperties = Obtanix.Can.XcpProtocolProperties;
 
 namespace Obtanix.Xcp.Can
