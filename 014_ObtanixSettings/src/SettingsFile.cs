@@ -684,7 +684,10 @@ namespace Obtanix.Settings
             return descriptor.ComputedBaseParameterName != null || descriptor is StructureFieldParameterDescriptor;
         }
 
-        private static IEnumerable<IParameter> BasesFirst(IEnumerable<IParameter> settings)
+        /// <summary>
+        /// The derived settings after the others, which they rest on; the order stays otherwise.
+        /// </summary>
+        internal static IEnumerable<IParameter> BasesFirst(IEnumerable<IParameter> settings)
         {
             return settings.OrderBy(setting => setting is IBasicParameter && ((IBasicParameter)setting).IsDerived);
         }

@@ -31,13 +31,8 @@ namespace Obtanix.Settings
                              ICollection logicManagerParameters, ICollection structureParameters, ISession session,
                              IApplicationProtocolFactory applicationProtocolFactory)
         {
-            IEnumerable<IBasicParameter> basicParameters = parameters.Cast<IBasicParameter>();
-            _settings.AddRange(basicParameters.Where(parameter => !parameter.IsDerived));
-            _settings.AddRange(arrayParameters.Cast<IParameter>());
-            _settings.AddRange(lookupTableParameters.Cast<IParameter>());
-            _settings.AddRange(logicManagerParameters.Cast<IParameter>());
-            _settings.AddRange(structureParameters.Cast<IParameter>());
-            _settings.AddRange(basicParameters.Where(parameter => parameter.IsDerived));
+            _settings.AddRange(SettingsFile.BasesFirst(parameters.Cast<IParameter>().Concat(arrayParameters.Cast<IParameter>())
+                .Concat(lookupTableParameters.Cast<IParameter>()).Concat(logicManagerParameters.Cast<IParameter>()).Concat(structureParameters.Cast<IParameter>())));
             _session = session;
             _applicationProtocolFactory = applicationProtocolFactory;
             Groups = null;
