@@ -9,6 +9,7 @@ using System.Text;
 using NUnit.Framework;
 using Obtanix.DataAccess;
 using Obtanix.Firmware;
+using Obtanix.Settings;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Stubs;
@@ -107,6 +108,33 @@ namespace Obtanix.Tests.Xcp
             _sync.Pump(new FakeDevice(), () => events != null);
             CollectionAssert.AreEqual(new byte[] { 0, 0, 0, 9, 1 }, Peek(912, 5));
             Assert.AreEqual("8 300", string.Join(" ", events.Single().Value.Select(v => v.AsString())));
+        }
+
+        [Test]
+        public void SettingsAreSavedFromTheDeviceIntoAFileAndLoadedFromTheFileIntoIt()
+        {
+            Poke(256, 0x05, 0xDC);
+            Poke(260, 0x40, 0x20, 0x00, 0x00);
+            Poke(512, 0x00, 0x01, 0xFF, 0xFE, 0x00, 0x03);
+            IParameterDocument document = Connect().ParameterDocument;
+            string path = Path.Combine(Path.GetTempPath(), "Pump " + Guid.NewGuid() + ".wset");
+            bool finished = false;
+            string failure = null;
+            var save = new SaveSettingsProcedure(document, new SettingsFile(path), true, false, () => finished = true, reason => failure = reason);
+            save.ReadyForGroups += saved => save.ContinueSaveWithGroups(saved.SidDocument.GroupDescriptors.Values.Cast<GroupDescriptor>().ToList());
+            save.Start();
+            _sync.Pump(new FakeDevice(), () => finished || failure != null);
+            Assert.IsNull(failure);
+
+            Array.Clear(_device.Memory, 256, 512);
+            finished = false;
+            var load = new LoadSettingsProcedure(new SettingsFile(path), document, _sync, () => finished = true, reason => failure = reason, null, null, false, false);
+            load.Start();
+            _sync.Pump(new FakeDevice(), () => finished || failure != null);
+            File.Delete(path);
+            Assert.IsNull(failure);
+            CollectionAssert.AreEqual(new byte[] { 0x05, 0xDC, 0, 0, 0x40, 0x20, 0x00, 0x00 }, Peek(256, 8));
+            CollectionAssert.AreEqual(new byte[] { 0x00, 0x01, 0xFF, 0xFE, 0x00, 0x03, 0, 0 }, Peek(512, 8));
         }
 
         [Test]
