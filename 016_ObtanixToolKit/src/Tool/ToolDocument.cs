@@ -1,4 +1,5 @@
 using System;
+using Obtanix.ToolKit.Tool.Serialization;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
@@ -219,7 +220,7 @@ namespace Obtanix.ToolKit.Tool
 
         private static int ReadVersion(Stream stream)
         {
-            object version = new BinaryFormatter().Deserialize(stream);
+            object version = new BinaryFormatter { Binder = new LegacySerializationBinder(CurrentVersion) }.Deserialize(stream);
             if (!(version is ToolVersion))
             {
                 throw new SerializationException("The file is not a tool file.");
@@ -234,7 +235,7 @@ namespace Obtanix.ToolKit.Tool
 
         private static BinaryFormatter CreateFormatter(DocumentSerializationContext context)
         {
-            return new BinaryFormatter(null, new StreamingContext(StreamingContextStates.File, context));
+            return new BinaryFormatter(null, new StreamingContext(StreamingContextStates.File, context)) { Binder = new LegacySerializationBinder(context.Version) };
         }
 
         public string FileName
