@@ -13,6 +13,11 @@ namespace System.Windows
         {
         }
 
+        public UIPropertyMetadata(PropertyChangedCallback propertyChangedCallback)
+            : base(propertyChangedCallback)
+        {
+        }
+
         public UIPropertyMetadata(object defaultValue)
             : base(defaultValue)
         {

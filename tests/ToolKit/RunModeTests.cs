@@ -318,6 +318,16 @@ namespace Obtanix.Tests.ToolKit
             Assert.IsFalse(history.CanNavigateForwards);
             Assert.IsFalse(pages.CanDeletePage(), "pages are deleted while designing only");
 
+            // A search of the view's pages finds the row named for the speed, and goes to its page.
+            _window.GoToPage(second);
+            var search = new Obtanix.ToolKit.Search.SearchViewModel(false);
+            new Obtanix.ToolKit.Search.SearchPages(_window, search, null);
+            search.Search("speed");
+            Assert.AreEqual(1, search.SearchResultCount);
+            search.SelectedSearchResult = search.SearchResults[0];
+            search.NavigateToSearchResult();
+            Assert.AreSame(_page, _window.PageView.CurrentPage);
+
             _window.GoToPage(_tool.ToolHomePage);
             ToolPropertiesPanel properties = _window.PageView.Controls.OfType<ToolPropertiesPanel>().Single();
             Assert.AreEqual(_tool.ToolName.ToString(), Field<Label>(properties, "_nameLabel").Text);
