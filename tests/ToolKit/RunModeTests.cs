@@ -108,6 +108,7 @@ namespace Obtanix.Tests.ToolKit
             settings.AddChild(new TextRowDescriptor(Name("Pump.Speed"), Descriptor("Pump.Speed")));
             first.AddChild(new OfflineEditorButtonDescriptor(view.DeviceApplications[0].Name) { PageGuids = new[] { settings.Guid }, Location = new Point(400, 420) });
             first.AddChild(new ToolLabelDescriptor { LocalizedText = new LocalizedString("Pump"), Location = new Point(300, 460) });
+            first.AddChild(new StaticImageDescriptor { Image = Dot(Color.Blue), Location = new Point(400, 460) });
             first.AddChild(new ToolKitImagePanelDescriptor(Name("Pump.Mode"))
             {
                 Images = new[] { new ValueImagePairing("Off", Dot(Color.Blue)), new ValueImagePairing("Auto", Dot(Color.Red)) }.ToList(),
@@ -177,6 +178,7 @@ namespace Obtanix.Tests.ToolKit
             Assert.IsTrue(Field<CheckBox>(Control<ToggleButton>(), "_checkBox").Checked);
             Assert.IsNotNull(Control<RunButton>());
             Assert.AreEqual("Pump", Control<ToolLabel>().Text);
+            Assert.AreEqual(Color.Blue.ToArgb(), ((Bitmap)Control<StaticImage>().Image).GetPixel(0, 0).ToArgb(), "the static image");
             _sync.WaitFor(() => Control<ToolKitImagePanel>().Image != null, "the image of the mode");
             Assert.AreEqual(Color.Red.ToArgb(), ((Bitmap)Control<ToolKitImagePanel>().Image).GetPixel(0, 0).ToArgb(), "the image for Auto");
         }
@@ -400,6 +402,9 @@ namespace Obtanix.Tests.ToolKit
             var saveValues = new SaveValuesViewModel(_network, null, null, null, _sync);
             Assert.IsTrue(saveValues.CanSaveValues);
             IParameterDocument document = saveValues.SaveableDocuments.Single();
+            var selection = new SaveValuesDeviceSelectionViewModel(saveValues.SaveableDocuments);
+            Assert.AreSame(document, selection.SelectedDevice.ParameterDocument);
+            Assert.AreEqual(_tool.CurrentOnlineView.DeviceApplications[0].Name.ToString(), selection.SelectedDevice.ToolDevice);
 
             var status = new SaveValuesStatusViewModel(document, _sync);
             Assert.IsTrue(status.IsSaving);
