@@ -178,5 +178,21 @@ namespace Obtanix.Tests.ToolKit
             Assert.IsTrue(saved.IsPartial);
             Assert.AreEqual(new[] { "Pump.Speed" }, saved.GetParameterNames().ToArray());
         }
+    
+        [Test]
+        public void AStrictFileIsRefusedWithoutAToolAndOpensInTheDesignedEditorOfTheToolsDevice()
+        {
+            string path = NewFile(_directory, "strict.wset", "PumpStrict.sid");
+            _service.EditSettingsFile(null, path);
+            Assert.IsEmpty(Application.OpenForms.OfType<SettingsEditorForm>());
+            StringAssert.Contains("designed for it", _messages.Messages.Single());
+
+            var tool = new ToolDocument(new SidDocument(Services.Data("PumpStrict.sid")));
+            tool.SettingsViews[0].Pages.InsertNewPageAt(0).AddChild(new ToolLabelDescriptor { LocalizedText = new Obtanix.Localize.LocalizedString("Pump") });
+            _service.ToolDocument = tool;
+            _service.EditSettingsFile(null, path);
+            DesignedEditorForm editor = Application.OpenForms.OfType<DesignedEditorForm>().Single();
+            Assert.AreEqual(path, editor.FileName);
+        }
     }
 }
