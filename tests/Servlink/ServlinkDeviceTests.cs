@@ -11,8 +11,6 @@ using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.Stubs;
 using Obtanix.Tcp;
-using Obtanix.ToolKit.SidBuilder;
-using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using static Obtanix.Tests.Servlink.Pump;
 
 namespace Obtanix.Tests.Servlink
@@ -103,8 +101,12 @@ namespace Obtanix.Tests.Servlink
             }
         }
 
+        /// <summary>
+        /// What the SID builder reads from the device (its wizard builds the project and SID from it,
+        /// tests/SidBuilder).
+        /// </summary>
         [Test]
-        public void TheSidBuilderMakesFromTheDeviceSymbolTableASidThatReadsTheDevice()
+        public void TheDeviceSymbolTableGivesEachVariableItsTypeAddressAndAccess()
         {
             var session = (Obtanix.Servlink.ISession)Connect(_network, _sync).Session;
             Assert.IsTrue(session.IsSymbolTableSupported);
@@ -121,31 +123,6 @@ namespace Obtanix.Tests.Servlink
             Assert.IsInstanceOf<FloatDescriptor>(ratio.DataTypeDescriptor);
             Assert.AreEqual(0x108u, ratio.Address);
             Assert.AreEqual(AccessType.ReadOnly, ((ParameterDescriptor)sid.ParameterDescriptors[Name("Pump.Pressure")]).Access);
-
-            string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(directory);
-            try
-            {
-                SidProjectDocument project = SidProjectDocument.Create(Path.Combine(directory, "Pump.wsid_prj"), sid, new List<string>());
-                foreach (string name in new[] { "Pump.Speed", "Pump.Label" })
-                {
-                    var item = new SpecItemDescriptor((ParameterDescriptor)sid.ParameterDescriptors[Name(name)], project.SidSpecDocument);
-                    project.SidSpecDocument.ParameterDescriptors.Add(item.Name, item);
-                }
-                var built = new SidDocument(project.WriteToSidFile());
-                _device.Memory[0x110] = (byte)'Q';
-
-                using (TcpNetwork network = TcpNetwork(_sync, _server.Port))
-                {
-                    IParameterDocument document = Connect(network, _sync, s => s.SidDocument = built).ParameterDocument;
-                    Assert.AreEqual("1500", Read(document.Parameter(Name("Pump.Speed")), _sync));
-                    Assert.AreEqual("Q", Read(document.Parameter(Name("Pump.Label")), _sync));
-                }
-            }
-            finally
-            {
-                Directory.Delete(directory, true);
-            }
         }
 
         [Test]

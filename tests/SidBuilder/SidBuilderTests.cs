@@ -6,11 +6,19 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using NUnit.Framework;
+using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
+using Obtanix.Stubs;
+using Obtanix.Tcp;
+using Obtanix.Tests.Servlink;
+using Obtanix.Tests.ToolKit;
+using Obtanix.ToolKit;
 using Obtanix.ToolKit.SidBuilder;
 using Obtanix.ToolKit.SidBuilder.Editors;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
+using Obtanix.ToolKit.SidBuilder.Wizard;
+using Obtanix.ToolKit.Wizard;
 using SpecEventStatus = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EventStatusDescriptor;
 using SpecEnumeratedInteger = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumeratedIntegerDescriptor;
 using EnumerationDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descriptors.EnumerationDescriptor;
@@ -18,15 +26,18 @@ using EnumerationDescriptor = Obtanix.ToolKit.SidBuilder.Specification.Descripto
 namespace Obtanix.Tests.SidBuilder
 {
     /// <summary>
-    /// The SID builder on a small object file (Data/Pump.out, built from Data/Pump.c with
-    /// gcc -g -nostdlib -static -Wl,-N): the panels fill a project, the project is saved and opened
-    /// again, and the SID written from it loads.
+    /// The SID builder's window on a small object file (Data/Pump.out, built from Data/Pump.c with
+    /// gcc -g -nostdlib -static -Wl,-N) or on the Servlink device stand-in: its wizard makes the
+    /// project, the panels fill it, the project is saved and opened again, and the SID written
+    /// from it loads.
     /// </summary>
     public class SidBuilderTests
     {
         private static readonly string ObjectFile = Path.Combine(TestContext.CurrentContext.TestDirectory, "SidBuilder", "Data", "Pump.out");
         private string _directory;
         private string _projectFile;
+        private SidBuilderForm _form;
+        private readonly List<string> _shown = new List<string>();
 
         [SetUp]
         public void SetUp()
@@ -39,6 +50,9 @@ namespace Obtanix.Tests.SidBuilder
         [TearDown]
         public void TearDown()
         {
+            _form?.Dispose();
+            _form = null;
+            _shown.Clear();
             Directory.Delete(_directory, true);
         }
 
@@ -70,17 +84,125 @@ namespace Obtanix.Tests.SidBuilder
                 args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
         }
 
-        private SidProjectDocument BuildProject()
+        /// <summary>
+        /// Runs the action while a user answers the windows it shows: each page of the wizard is
+        /// given once to answerPage, then passed with Next where that is enabled; any other dialog
+        /// to answerDialog, or else closed. What the wizard finished with and the captions of the
+        /// dialogs closed are kept in _shown. A wizard still on its way after 20 seconds is cancelled.
+        /// </summary>
+        private void AsUser(Action action, Action<Control> answerPage = null, Func<Form, bool> answerDialog = null)
         {
-            var warnings = new List<string>();
-            SidProjectDocument project = SidProjectDocument.Create(_projectFile, ObjectFile, warnings);
-            Assert.IsTrue(project.IsNewSpec);
+            var answered = new HashSet<string>();
+            DateTime end = DateTime.Now.AddSeconds(20);
+            using (var timer = new System.Windows.Forms.Timer { Interval = 20 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                    var wizard = top as WizardUI;
+                    if (wizard == null)
+                    {
+                        if (top != null && (answerDialog == null || !answerDialog(top)))
+                        {
+                            _shown.Add(top.Text);
+                            top.Close();
+                        }
+                        return;
+                    }
+                    Control page = wizard.CurrentPanel;
+                    string title = Ui.Find<Label>(wizard, "_titleLabel").Text;
+                    if (DateTime.Now > end && title != "Finished" && answered.Add("timed out"))
+                    {
+                        _shown.Add("timed out on " + title);
+                        Ui.FindAll<Button>(wizard).Single(b => b.Text == "Cancel").PerformClick();
+                    }
+                    if (page != null && answered.Add(page.GetHashCode() + title))
+                    {
+                        if (title == "Finished")
+                        {
+                            _shown.Add(page is ListBoxPanel ? ((ListBoxPanel)page).MessageText : ((MessagePanel)page).Message);
+                        }
+                        else if (answerPage != null)
+                        {
+                            answerPage(page);
+                        }
+                    }
+                    if (Ui.Find<Button>(wizard, "_nextButton").Enabled)
+                    {
+                        wizard.NextButtonPerformClick();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+        }
+
+        /// <summary>
+        /// The answers to the wizard for a project (new where none is at the file) from the object file.
+        /// </summary>
+        private void FromTheObjectFile(Control page)
+        {
+            var project = page as ProjectFileSelectionPanel;
+            if (project != null)
+            {
+                project.OptionChosen = File.Exists(_projectFile) ? ProjectFileSelectionPanel.SidProjectDesignOption.Existing : ProjectFileSelectionPanel.SidProjectDesignOption.New;
+                project.FileNameSelected = _projectFile;
+            }
+            if (page is SidSourceSelectionPanel)
+            {
+                Ui.FindAll<RadioButton>(page).First(b => b.Text.Contains("object file")).Checked = true;
+            }
+            if (page is FileSelectionPanel)
+            {
+                ((FileSelectionPanel)page).FileNameSelected = ObjectFile;
+            }
+        }
+
+        /// <summary>
+        /// Answers a dialog with its accept button (OK, Save), keeping its caption.
+        /// </summary>
+        private bool Accept(Form dialog)
+        {
+            _shown.Add(dialog.Text);
+            ((Button)dialog.AcceptButton).PerformClick();
+            return true;
+        }
+
+        private static void Click(SidBuilderForm form, string menuItem)
+        {
+            Field<ToolStripMenuItem>(form, menuItem).PerformClick();
+        }
+
+        private static SidProjectDocument Project(SidBuilderForm form)
+        {
+            return Field<SidProjectDocument>(form, "_sidProjectDocument");
+        }
+
+        /// <summary>
+        /// The builder's window as it opens: its wizard makes a new project from the object file.
+        /// </summary>
+        private SidBuilderForm OpenBuilder()
+        {
+            _form = new SidBuilderForm(ToolKitApplication.Singleton);
+            AsUser(() => _form.Show(), FromTheObjectFile);
+            CollectionAssert.AreEqual(new[] { "Parameter information successfully read from the object file." }, _shown);
+            _shown.Clear();
+            Assert.IsTrue(_form.Visible);
+            Assert.IsTrue(Project(_form).IsNewSpec);
+            return _form;
+        }
+
+        /// <summary>
+        /// The builder's panels fill the project with parameters, an enumeration, a group, a
+        /// function and an event status.
+        /// </summary>
+        private SidProjectDocument BuildProject(SidBuilderForm form)
+        {
+            SidProjectDocument project = Project(form);
             ISidDocument all = project.AllItemsSidDocument;
 
-            var itemsPanel = new ItemsPanel();
-            itemsPanel.Initialize(all, project.SidSpecDocument);
+            var itemsPanel = Field<ItemsPanel>(form, "_itemsPanel");
             Drop(itemsPanel, "_delimitedNameTreeView", Parameter(all, "Speed"), Parameter(all, "Mode"), Parameter(all, "Limit.High"), Parameter(all, "Label"), Parameter(all, "Enabled"));
-
             // Enabled becomes an enumeration of the specification's own, through the data type editor.
             SpecItemDescriptor enabled = project.SidSpecDocument.ParameterDescriptors[new ParameterName("Enabled")];
             EnumerationDescriptor onOff;
@@ -101,18 +223,14 @@ namespace Obtanix.Tests.SidBuilder
             enabled.Minimum = onOff.MinimumRangeLimit;
             enabled.Maximum = onOff.MaximumRangeLimit;
 
-            var groupsPanel = new GroupsPanel();
-            groupsPanel.ItemAddedListener = itemsPanel.ItemAdded;
-            groupsPanel.Initialize(project.SidSpecDocument, all);
+            var groupsPanel = Field<GroupsPanel>(form, "_groupsPanel");
             Invoke(groupsPanel, "_addButton_Click", groupsPanel, EventArgs.Empty);
             Drop(groupsPanel, "_groupsTreeView", Parameter(all, "Speed"), Parameter(all, "Running"));
 
-            var functionsPanel = new FunctionsPanel();
-            functionsPanel.Initialize(project.SidSpecDocument, all);
+            var functionsPanel = Field<FunctionsPanel>(form, "_functionsPanel");
             Drop(functionsPanel, "_functionsListBox", Parameter(all, "ToolCmd"));
 
-            var eventStatusPanel = new EventStatusPanel();
-            eventStatusPanel.Initialize(project.SidSpecDocument, all);
+            var eventStatusPanel = Field<EventStatusPanel>(form, "_eventStatusPanel");
             Drop(eventStatusPanel, "_eventStatusList", all.EventStatusDescriptors[new ParameterName("Alarms")]);
             var alarms = (SpecEventStatus)project.SidSpecDocument.EventStatusDescriptors[new ParameterName("Alarms")];
             alarms.StateCommunicationParameterName = new ParameterName("AlarmState");
@@ -125,16 +243,23 @@ namespace Obtanix.Tests.SidBuilder
         }
 
         [Test]
-        public void ProjectFromAnObjectFileSavesOpensAgainAndWritesTheSid()
+        public void TheBuildersWizardMakesAProjectFromAnObjectFileThatSavesOpensAgainAndWritesTheSid()
         {
-            SidProjectDocument project = BuildProject();
-            project.IncrementSidSpecVersion();
-            project.Save();
-            Assert.IsFalse(project.HasChanged);
+            SidBuilderForm form = OpenBuilder();
+            BuildProject(form);
+            StringAssert.EndsWith("*", form.Text.Split('-')[1].Trim());
+            // A new project is saved under the name chosen in the wizard, through Save As, after
+            // the warnings found (items with no initial value) are accepted.
+            AsUser(() => Click(form, "_saveToolStripMenuItem"), answerDialog: Accept);
+            CollectionAssert.AreEqual(new[] { "SID Specification Errors", "Save As" }, _shown);
+            _shown.Clear();
+            Assert.IsTrue(File.Exists(_projectFile));
+            Assert.AreEqual("SID Builder - Pump - Version 1", form.Text);
 
-            var warnings = new List<string>();
-            SidProjectDocument reopened = SidProjectDocument.Create(_projectFile, ObjectFile, warnings);
-            CollectionAssert.IsEmpty(warnings);
+            AsUser(() => Click(form, "_newOpenToolStripMenuItem"), FromTheObjectFile);
+            CollectionAssert.AreEqual(new[] { "Parameter information successfully read from the object file." }, _shown);
+            _shown.Clear();
+            SidProjectDocument reopened = Project(form);
             Assert.IsFalse(reopened.IsNewSpec);
             Assert.IsFalse(reopened.HasChanged);
             Assert.AreEqual(1, reopened.SidSpecVersion);
@@ -142,8 +267,9 @@ namespace Obtanix.Tests.SidBuilder
                 reopened.SidSpecDocument.ParameterDescriptors.Keys.Select(k => k.EscapedName));
             Assert.IsInstanceOf<SpecEnumeratedInteger>(reopened.SidSpecDocument.ParameterDescriptors[new ParameterName("Mode")].DataTypeDescriptor);
 
-            string sidFile = reopened.WriteToSidFile();
-            Assert.AreEqual(Path.Combine(_directory, "Pump.sid"), sidFile);
+            AsUser(() => Click(form, "_createSIDToolStripMenuItem"));
+            CollectionAssert.AreEqual(new[] { "Sid File Created" }, _shown);
+            string sidFile = Path.Combine(_directory, "Pump.sid");
             using (var sid = new SidDocument(sidFile))
             {
                 Assert.AreEqual("Pump", sid.Identifier.ToString());
@@ -168,19 +294,34 @@ namespace Obtanix.Tests.SidBuilder
                 Assert.AreEqual(7, alarms.Events.Single().Identifier);
             }
         }
-    
+
+        /// <summary>
+        /// The window saves no project with errors: they are listed, and no SID is created from
+        /// the project unsaved. A project with errors saved without the window gets no SID either,
+        /// in the window or without it (as Tasks.BuildSid), which gives the errors.
+        /// </summary>
         [Test]
         public void AnInvalidProjectIsRefusedWithItsErrors()
         {
-            SidProjectDocument project = BuildProject();
+            SidBuilderForm form = OpenBuilder();
+            SidProjectDocument project = BuildProject(form);
             project.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")].InitialValue = new TextValue("fast");
 
-            using (var errorsDialog = new SpecificationErrorsDialog())
+            string[] errors = null;
+            AsUser(() => Click(form, "_saveToolStripMenuItem"), answerDialog: dialog =>
             {
-                Assert.IsFalse(project.IsValid(errorsDialog.UserMessages));
-                Assert.AreEqual(1, errorsDialog.UserMessages.ErrorCount);
-            }
+                errors = Ui.Find<ListView>(dialog).Items.Cast<ListViewItem>().Where(i => i.Text == "Error").Select(i => i.SubItems[1].Text).ToArray();
+                return Accept(dialog);
+            });
+            CollectionAssert.AreEqual(new[] { "Parameter Speed's initial value is not valid." }, errors);
+            CollectionAssert.AreEqual(new[] { "SID Specification Errors" }, _shown);
+            Assert.IsFalse(File.Exists(_projectFile));
+            AsUser(() => Click(form, "_createSIDToolStripMenuItem"));
+            CollectionAssert.AreEqual(new[] { "SID Specification Errors", "Information" }, _shown);
+
             project.Save();
+            AsUser(() => Click(form, "_createSIDToolStripMenuItem"));
+            CollectionAssert.AreEqual(new[] { "SID Specification Errors", "Information", "SID Project" }, _shown);
             var e = Assert.Throws<InvalidOperationException>(() => project.WriteToSidFile());
             StringAssert.Contains("Parameter Speed's initial value is not valid.", e.Message);
             Assert.IsFalse(File.Exists(Path.Combine(_directory, "Pump.sid")));
@@ -194,7 +335,7 @@ namespace Obtanix.Tests.SidBuilder
         [Test]
         public void ChangesTheObjectFileMakesAreReportedAndSaved()
         {
-            SidProjectDocument project = BuildProject();
+            SidProjectDocument project = BuildProject(OpenBuilder());
             var gone = new ParameterDescriptor("Gone", null, 0x10u, AccessType.ReadWrite, new IntegerDescriptor(16, false), null, null, null);
             project.SidSpecDocument.ParameterDescriptors.Add(gone.Name, new SpecItemDescriptor(gone, project.SidSpecDocument));
             project.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")].DataType =
@@ -214,6 +355,72 @@ namespace Obtanix.Tests.SidBuilder
             {
                 Assert.IsNull(sid.ParameterDescriptors[gone.Name]);
                 Assert.AreEqual(32, ((IntegerDescriptor)Parameter(sid, "Speed").DataTypeDescriptor).Size);
+            }
+        }
+
+        /// <summary>
+        /// The device path: the wizard connects on the TCP/IP network to the Servlink device
+        /// stand-in (the device the program's network properties name) and reads its symbol
+        /// table; the SID built from the project reads the device. A device that holds its SID is
+        /// not read.
+        /// </summary>
+        [Test]
+        public void TheBuildersWizardMakesAProjectFromTheSymbolTableOfADevice()
+        {
+            ServlinkDevice device = Pump.Device();
+            var server = new ServlinkTcpServer(device);
+            server.Start(0);
+            var properties = new NetworkProperties(new ITcpApplicationProtocolFactory[] { new Obtanix.Servlink.Tcp.ApplicationProtocolFactory(null) });
+            properties.LastConnectedDeviceIdentifiers = new[] { new NetworkProperties.DeviceIdentifier("127.0.0.1", server.Port) };
+            var store = new PropertiesStore();
+            store.SaveNetworkProperties(TcpNetwork.Name, properties);
+            Services.Replace(ToolKitApplication.Singleton, typeof(INetworkPropertiesStore), store);
+            Action<Control> fromTheDevice = page =>
+            {
+                var project = page as ProjectFileSelectionPanel;
+                if (project != null)
+                {
+                    project.OptionChosen = ProjectFileSelectionPanel.SidProjectDesignOption.New;
+                    project.FileNameSelected = _projectFile;
+                }
+                if (page is SidSourceSelectionPanel)
+                {
+                    Ui.FindAll<RadioButton>(page).First(b => b.Text.Contains("device")).Checked = true;
+                }
+            };
+            try
+            {
+                _form = new SidBuilderForm(ToolKitApplication.Singleton);
+                AsUser(() => _form.Show(), fromTheDevice);
+                CollectionAssert.AreEqual(new[] { "Parameter information successfully acquired from the device. But with the following warnings." }, _shown);
+                _shown.Clear();
+                ISidDocument all = Project(_form).AllItemsSidDocument;
+                Drop(Field<ItemsPanel>(_form, "_itemsPanel"), "_delimitedNameTreeView", Parameter(all, "Pump.Speed"), Parameter(all, "Pump.Label"));
+                AsUser(() => Click(_form, "_saveToolStripMenuItem"), answerDialog: Accept);
+                AsUser(() => Click(_form, "_createSIDToolStripMenuItem"));
+                CollectionAssert.AreEqual(new[] { "SID Specification Errors", "Save As", "Sid File Created" }, _shown);
+                _shown.Clear();
+
+                var built = new SidDocument(Directory.GetFiles(_directory, "*.sid").Single());
+                Assert.AreEqual("PUMP-1.0", built.Identifier.ToString());
+                device.Memory[0x110] = (byte)'Q';
+                var sync = new Synchronizer();
+                using (TcpNetwork network = Pump.TcpNetwork(sync, server.Port))
+                {
+                    IParameterDocument document = Pump.Connect(network, sync, s => s.SidDocument = built).ParameterDocument;
+                    Assert.AreEqual("1500", Pump.Read(document.Parameter(new ParameterName("Pump.Speed")), sync));
+                    Assert.AreEqual("Q", Pump.Read(document.Parameter(new ParameterName("Pump.Label")), sync));
+                }
+
+                device.Sid = File.ReadAllBytes(Pump.Data("Pump.sid"));
+                AsUser(() => Click(_form, "_newOpenToolStripMenuItem"), fromTheDevice);
+                StringAssert.StartsWith("It is not necessary to use SID Builder", _shown.Single());
+                Assert.IsFalse(_form.Visible);
+            }
+            finally
+            {
+                ToolKitApplication.Singleton.RemoveService(typeof(INetworkPropertiesStore));
+                server.Stop();
             }
         }
 

@@ -158,6 +158,8 @@ namespace Obtanix.ToolKit.Wizard
 			_wizardUI.CancelButtonEnabled = true;
 			InitializeNetworkSelectionPanel();
 			_wizardUI.SwitchPanel(_networkSelectionPanel, "Network Selection", "Select the network to connect with.");
+			// Set once the panel is shown: it tells whether Next may connect on the network picked.
+			_networkSelectionPanelController.NetworkSelectionEnabled = _networkSelectionEnabled;
 			_wizardUI.ShowReadyState();
 		}
 
@@ -167,7 +169,6 @@ namespace Obtanix.ToolKit.Wizard
             _networkSelectionPanelController = 
                 new NetworkSelectionPanelController(_networkSelectionPanel, _networks, _loadingApplication);    
             _networkSelectionPanelController.ConnectionAllowedChanged += _networkSelectionPanelController_ConnectionAllowedChanged;
-            _networkSelectionPanelController.NetworkSelectionEnabled = _networkSelectionEnabled;
         }
 
         private void _networkSelectionPanelController_ConnectionAllowedChanged(bool allowConnection)
