@@ -16,5 +16,14 @@ namespace Obtanix.ToolKit.SidSelection
         {
             base.DialogResult = result;
         }
+
+        private void BrowseClick(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (SidNotFoundViewModel)DataContext;
+            if (viewModel.CanBrowse())
+            {
+                viewModel.Browse();
+            }
+        }
     }
 }

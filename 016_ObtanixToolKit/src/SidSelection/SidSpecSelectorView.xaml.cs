@@ -35,5 +35,17 @@ namespace Obtanix.ToolKit.SidSelection
             // Selecting a spec in the properties view closes the dialog the same way as OK.
             this.DialogResult = true;
         }
+
+        /// <summary>
+        /// The SID folders are edited, and the specifications listed again from them.
+        /// </summary>
+        private void FoldersClick(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (SidSpecSelectorViewModel)DataContext;
+            if (viewModel.CanBrowse())
+            {
+                viewModel.Browse();
+            }
+        }
     }
 }
