@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Obtanix.DataAccess;
-using Obtanix.Executable;
 using Obtanix.Settings;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;

@@ -139,7 +139,7 @@ namespace Obtanix.Automation
                 foreach (var name in _settingsGroupNames)
                 {
                     var found = false;
-                    foreach (var group in parameterDocument.SidDocument.GroupDescriptors.Values)
+                    foreach (GroupDescriptor group in parameterDocument.SidDocument.GroupDescriptors.Values)
                     {
                         if (group.Name.Equals(name))
                         {

@@ -281,7 +281,7 @@ namespace Obtanix.Automation
         {
             if (_progressUpdated != null)
             {
-                _dispatcher.BeginInvoke(_progressUpdated, _currentProgress);
+                _dispatcher.BeginInvoke(_progressUpdated, new object[] { _currentProgress });
             }
         }
 

@@ -20,20 +20,20 @@ namespace Obtanix.Automation {
         }
 
         public void Dispose() {
-            // Disposal closes the hidden dispatcher form, the shared serial client and every
-            // created network.
-            if (_dispatcher != null) {
-                _dispatcher.Close();
+            // Disposal closes every created network, the shared serial client and the hidden
+            // dispatcher form, last, as the networks report to it until they are closed.
+            if (_networks != null) {
+                foreach (INetwork network in _networks) {
+                    ((IDisposable)network).Dispose();
+                }
             }
 
             if (_sharedSerialClient != null) {
                 _sharedSerialClient.Close();
             }
 
-            if (_networks != null) {
-                foreach (INetwork network in _networks) {
-                    ((IDisposable)network).Dispose();
-                }
+            if (_dispatcher != null) {
+                _dispatcher.Close();
             }
         }
 

@@ -120,7 +120,7 @@ namespace Obtanix.Automation
             foreach (var name in _settingsGroupNames)
             {
                 var isMatch = false;
-                foreach (var grp in parameterDocument.SidDocument.GroupDescriptors.Values)
+                foreach (GroupDescriptor grp in parameterDocument.SidDocument.GroupDescriptors.Values)
                 {
                     if (grp.Name.Equals(name))
                     {

@@ -7,7 +7,6 @@ using System.IO;
 using System.Windows.Forms;
 
 using Obtanix.DataAccess;
-using Obtanix.Executable;
 using Obtanix.Settings;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;

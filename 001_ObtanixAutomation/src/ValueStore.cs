@@ -187,7 +187,7 @@ namespace Obtanix.Automation {
                 // A null result from the builder is returned without being stored, so the next
                 // call tries to build it again.
                 if (parameter != null) {
-                    parameter.ValueUpdatedTime = DateTime.Now;
+                    ((IUpdateValue)parameter).ValueUpdatedTime = DateTime.Now;
                     // Parameters that are neither basic nor array are returned but never stored,
                     // so later lookups miss them.
                     if (parameter is IBasicParameter) {
@@ -379,6 +379,43 @@ namespace Obtanix.Automation {
         public ParameterWriteScheduler ParameterWriteScheduler {
             get { return _parameterWriteScheduler; }
         }
+        #endregion
+
+        #region Members of the current DataAccess interfaces
+        /// <summary>
+        /// A computed setting goes over its base, which must be in the store; else null.
+        /// </summary>
+        public IParameter AddDerivedSettingWithExistingBaseParameter(ParameterDescriptor derivedDescriptor) {
+            ParameterName baseName = derivedDescriptor.ComputedBaseParameterName;
+            return baseName != null && _basicParameters.ContainsKey(baseName) ? AddSetting(derivedDescriptor) : null;
+        }
+        public ToolDeviceToSidSpecificationsMap ToolDeviceToSidSpecificationsMap { get; set; }
+        public bool SupportsLockIO { get { return false; } }
+        public bool SupportsSaveValues { get { return false; } }
+        public string LockIOConfirmationMessage { get { return null; } }
+        public bool IsCompatibleWithSession(ISession session) { return false; }
+        public void LockIO(Action lockIOCompleted, Action<string> lockIOFailed, Action<string, string, Action> promptToEnableLockIO,
+                           Action<string, Action> confirmLockIO, Action<string> lockIODisabled) {
+            lockIODisabled?.Invoke("Values held apart from a device have no inputs and outputs to lock.");
+        }
+        public IParameterDescriptor Descriptor(ToolParameterName toolParameterName) {
+            return (IParameterDescriptor)ParameterDescriptor(toolParameterName) ?? LookupTableDescriptor(toolParameterName);
+        }
+        public ParameterDescriptor ParameterDescriptor(ToolParameterName toolParameterName) {
+            IBasicParameter parameter;
+            return _basicParameters.TryGetValue(toolParameterName.ParameterName, out parameter) ? parameter.Descriptor : ArrayDescriptor(toolParameterName);
+        }
+        public LookupTableDescriptor LookupTableDescriptor(ToolParameterName toolParameterName) {
+            LookupTableParameter table = GetTableParameter(toolParameterName.ParameterName);
+            return table == null ? null : table.Descriptor;
+        }
+        public ParameterDescriptor ArrayDescriptor(ToolParameterName toolParameterName) {
+            IArrayParameter array = GetArrayParameter(toolParameterName.ParameterName);
+            return array == null ? null : array.Descriptor;
+        }
+        public EventStatusDescriptor EventStatusDescriptor(ToolParameterName toolParameterName) { return null; }
+        public IFunctionDescriptor FunctionDescriptor(ToolParameterName toolParameterName) { return null; }
+        public LogicManagerDescriptor LogicManagerDescriptor(ToolParameterName toolParameterName) { return null; }
         #endregion
     }
 }

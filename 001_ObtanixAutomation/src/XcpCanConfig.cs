@@ -36,7 +36,7 @@ namespace Obtanix.Automation
          
          // The cast requires a CAN network; any other network type throws an InvalidCastException
          // here.
-         CanNetwork.NetworkProperties properties = (CanNetwork.NetworkProperties)network.Properties;
+         Obtanix.Can.CanNetwork.NetworkProperties properties = (Obtanix.Can.CanNetwork.NetworkProperties)network.Properties;
          properties.BaudRate = _baudRate;
 
          XcpProtocolProperties protocol = new XcpProtocolProperties();
