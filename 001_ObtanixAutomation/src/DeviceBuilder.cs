@@ -141,7 +141,8 @@ namespace Obtanix.Automation
             // The session is reported to the owner before the builder moves on, so the owner has
             // it before any later callback arises.
             _sessionSelected(session);
-            _deviceBuilder.ContinueWithDevice(new DeviceBinding(session, new DesignedDeviceApplication(new DeviceName("toolDeviceName"), session.SidDocument)));
+            // A session opened to load an application has no SID, so no designed application.
+            _deviceBuilder.ContinueWithDevice(new DeviceBinding(session, session.SidDocument == null ? null : new DesignedDeviceApplication(new DeviceName("toolDeviceName"), session.SidDocument)));
         }
 
         private void RequestForSecurityLogin(Device device)

@@ -281,7 +281,9 @@ namespace Obtanix.Automation
         {
             if (_progressUpdated != null)
             {
-                _dispatcher.BeginInvoke(_progressUpdated, new object[] { _currentProgress });
+                // The listener gets the progress as it is now, not as it is when the call runs.
+                var progress = new Progress { Message = _currentProgress.Message, Count = _currentProgress.Count, TotalCount = _currentProgress.TotalCount };
+                _dispatcher.BeginInvoke(_progressUpdated, new object[] { progress });
             }
         }
 

@@ -198,7 +198,7 @@ namespace Obtanix.Xcp
 
             _currentState = State.WaitForProgramPrepareReply;
             // The cast means the softboot length must fit in 16 bits.
-            _programPrepare = new ProgramPrepare((ushort)data.Length, address, _session.SidDocument.XcpApplicationProtocolConfiguration);
+            _programPrepare = new ProgramPrepare((ushort)data.Length, address, XcpConfiguration);
 
             SignalFirmwareLoadingStateChanged("Preparing Device Memory...");
 
@@ -331,7 +331,7 @@ namespace Obtanix.Xcp
         {
             VerifyCurrentStateIs(State.ApplicationLoaded);
 
-            _programVerify = new ProgramVerify(_session.SidDocument.XcpApplicationProtocolConfiguration);
+            _programVerify = new ProgramVerify(XcpConfiguration);
 
             SignalFirmwareLoadingStateChanged("Verifying application...");
             _currentState = State.WaitForProgramVerifyReply;
@@ -347,7 +347,7 @@ namespace Obtanix.Xcp
                 return;
             }
 
-            _programReset = new ProgramReset(_session.SidDocument.XcpApplicationProtocolConfiguration);
+            _programReset = new ProgramReset(XcpConfiguration);
 
             SignalFirmwareLoadingStateChanged("Resetting application...");
             _currentState = State.WaitForProgramResetReply;
@@ -426,6 +426,15 @@ namespace Obtanix.Xcp
         #region Private Members
 
         private Session _session;
+
+        /// <summary>
+        /// The XCP settings of the session's SID; the defaults where the session was opened
+        /// without one, only to load an application.
+        /// </summary>
+        private Obtanix.Sid.XcpApplicationProtocolConfiguration XcpConfiguration
+        {
+            get { return _session.SidDocument?.XcpApplicationProtocolConfiguration ?? new Obtanix.Sid.XcpApplicationProtocolConfiguration(); }
+        }
         private INetwork _network;
         private IFirmware _firmware;
         private Action _platformIdMatched;
