@@ -76,5 +76,8 @@ namespace Obtanix.ToolKit.Properties
         internal static Bitmap Search { get { return (Bitmap)ResourceManager.GetObject("Search", resourceCulture); } }
         internal static Icon ToolkitDocIcon { get { return (Icon)ResourceManager.GetObject("ToolkitDocIcon", resourceCulture); } }
         internal static Icon ToolKitIcon { get { return (Icon)ResourceManager.GetObject("ToolKitIcon", resourceCulture); } }
+        internal static Bitmap NavigateLeft { get { return (Bitmap)ResourceManager.GetObject("NavigateLeft", resourceCulture); } }
+        internal static Bitmap NavigateRight { get { return (Bitmap)ResourceManager.GetObject("NavigateRight", resourceCulture); } }
+        internal static Icon PropertiesIcon { get { return (Icon)ResourceManager.GetObject("PropertiesIcon", resourceCulture); } }
     }
 }

@@ -683,10 +683,16 @@ namespace Obtanix.ToolKit.Tool
             get { return _dataLogs; }
         }
 
+        /// <summary>
+        /// A trend chart adds its log each time its page is shown; the tool holds it once.
+        /// </summary>
         void IDataLogStore.Add(DataLog dataLog)
         {
-            _dataLogs.Add(dataLog);
-            _hasChanged = true;
+            if (!_dataLogs.Contains(dataLog))
+            {
+                _dataLogs.Add(dataLog);
+                _hasChanged = true;
+            }
         }
 
         void IDataLogStore.Remove(DataLog dataLog)

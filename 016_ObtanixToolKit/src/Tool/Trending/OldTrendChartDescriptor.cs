@@ -20,7 +20,7 @@ namespace Obtanix.ToolKit.Tool.Trending
 	/// their parameter value logs.
 	/// </summary>
 	[Serializable]
-    internal class OldTrendChartDescriptor : Node, IControlDescriptor, ITrendChartDescriptor
+    internal class OldTrendChartDescriptor : Node, IControlDescriptor, ITrendChartDescriptor, INotifyPropertyChanged
 	{
 		#region Private Properties
 		private Rectangle _bounds = new Rectangle(0, 0, 625, 479);

@@ -5,12 +5,12 @@ namespace Obtanix.ToolKit.Tool.Trending
 {
     /// <summary>
     /// What changed in a plot collection: the kind of change, the plot added, changed or removed,
-    /// and for a change the plot before it.
+    /// and for a change the plot before it. Given one plot (a removal), the plot is both.
     /// </summary>
     public class PlotListChangedEventArgs : EventArgs
     {
         public PlotListChangedEventArgs(ListChangedType listChangedType, Plot newPlot)
-            : this(listChangedType, newPlot, null)
+            : this(listChangedType, newPlot, newPlot)
         {
         }
 

@@ -46,7 +46,16 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 
         public void Activate(DataLog dataLog)
         {
-            dataLog.Activate(_trendLogParameterDocumentUserRegistry, _trendLogParameterDocumentUserRegistry.NetworkProvider);
+            Activate(dataLog, _trendLogParameterDocumentUserRegistry);
+        }
+
+        /// <summary>
+        /// A log that is not the tool's (the trend window's) takes its parameters through the
+        /// registry given; its file name is checked against the tool's logs all the same.
+        /// </summary>
+        public void Activate(DataLog dataLog, ParameterDocumentUserRegistry registry)
+        {
+            dataLog.Activate(registry, registry.NetworkProvider);
             dataLog.IsFileNameChangeAllowed = IsFileNameChangeAllowed;
             dataLog.LoggingStateChanged += this.LoggingStateChanged;
         }

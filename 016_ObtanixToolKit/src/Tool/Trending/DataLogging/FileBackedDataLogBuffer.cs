@@ -261,16 +261,12 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             }
 
             StoreValueCounter++;
-            // After every 10,000 stored values the buffers go to disk as a block and are cleared,
-            // which limits memory use.
+            // After every 10,000 stored values the buffers go to disk as a block, which limits
+            // memory use.
             if (StoreValueCounter >= 10000)
             {
                 WriteBlock();
                 StoreValueCounter = 0;
-                foreach (List<ParameterValueSample> value in ValueBuffers.Values)
-                {
-                    value.Clear();
-                }
             }
         }
 
@@ -289,6 +285,13 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
                 _header.BlockIndexLocation = 0;
             }
             _blockIndex.Add(_writer, lastBlockEndLocation, CreateSampleSeries(), Events);
+            // What is in the block is read from the file from now on; kept here too, it would go
+            // into the next block again.
+            foreach (List<ParameterValueSample> value in ValueBuffers.Values)
+            {
+                value.Clear();
+            }
+            Events.Clear();
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ using Obtanix.ToolKit.ToolGraph;
 namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 {
     [Serializable]
-    public class ParameterValueLog : Node, IParameterDocumentUser, ISpecificationChangeListener, ILocalizable
+    public class ParameterValueLog : Node, IParameterDocumentUser, IDeviceAssociate, ISpecificationChangeListener, ILocalizable
     {
         public enum ParameterValueLogState
         {

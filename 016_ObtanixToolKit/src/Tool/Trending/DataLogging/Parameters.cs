@@ -21,6 +21,11 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         public Parameters(BinaryReader reader, BinaryWriter recoveryWriter, Header header)
         {
             _recoveryWriter = recoveryWriter;
+            // The ids handed out from now on follow those the recovery file holds already.
+            if (recoveryWriter != null)
+            {
+                recoveryWriter.BaseStream.Seek(0, SeekOrigin.End);
+            }
             if (header.ParameterInfoLocation != 0)
             {
                 reader.BaseStream.Position = header.ParameterInfoLocation;
