@@ -6,7 +6,6 @@ namespace Obtanix.ToolKit.Tool.BarChart
     using ColorRepresentations;
     using DataAccess;
     using Localize;
-    using Utility.CollectionExtensionMethods;
 
     public partial class BarChart : UserControl, IParameterDocumentUser, IParameterDocumentUserRegistryUser, IServiceProvider
     {

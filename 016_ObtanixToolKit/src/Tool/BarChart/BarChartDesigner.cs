@@ -8,8 +8,6 @@ using System.Collections;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Tool.Sharing;
 using Obtanix.Sid;
-using Obtanix.Sid.Documents.ApplicationProgram;
-using Obtanix.Sid.Documents.ApplicationProgram.Registers;
 using Obtanix.Localize;
 using System.Collections.Generic;
 using Obtanix.ToolKit.ColorRepresentations;

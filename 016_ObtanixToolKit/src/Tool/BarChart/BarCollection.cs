@@ -113,9 +113,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
         internal void BarChanged(Bar bar)
         {
-            // The index is looked up at event time, so it is -1 if the bar is no longer in the
-            // list.
-            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, List.IndexOf(bar)));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, bar));
         }
 
         protected override void OnInsert(int index, object value) 
@@ -160,13 +158,13 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
         protected override void OnInsertComplete(int index, object value)
         {
-            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, value));
             base.OnInsertComplete(index, value);
         }
 
         protected override void OnRemoveComplete(int index, object value)
         {
-            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, value));
             base.OnRemoveComplete(index, value);
         }
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
-using Obtanix.Sid.Units;
 using Obtanix.ToolKit.ColorRepresentations;
 using System.ComponentModel.Design;
 using Obtanix.Sid;

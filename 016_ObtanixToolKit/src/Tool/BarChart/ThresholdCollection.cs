@@ -112,13 +112,13 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
         protected override void OnInsertComplete(int index, object value)
         {
-            this.OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, index));
+            this.OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, value));
             base.OnInsertComplete(index, value);
         }
 
         protected override void OnRemoveComplete(int index, object value)
         {
-            this.OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
+            this.OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, value));
             base.OnRemoveComplete(index, value);
         }
 

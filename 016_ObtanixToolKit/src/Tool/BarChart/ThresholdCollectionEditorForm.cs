@@ -52,7 +52,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 			this._thresholdListBox = new Obtanix.ToolKit.Tool.BarChart.ThresholdListBox();
 			this._referenceLineListBox = new Obtanix.ToolKit.Tool.ReferenceLine.ReferenceLineListBox();
 			this._thresholdProperties = new System.Windows.Forms.PropertyGrid();
-			this.separator1 = new Obtanix.ToolKit.Tool.BarChart.Separator();
+			this.separator1 = new Obtanix.ToolKit.Tool.Separator();
 			this._addButton = new System.Windows.Forms.Button();
 			this._removeButton = new System.Windows.Forms.Button();
 			this._closeButton = new System.Windows.Forms.Button();

@@ -24,7 +24,7 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
     /// </summary>
     [Serializable]
     internal class SwitchablePanelViewDescriptor:
-        Node, IControlDescriptor, IExportable, ISpecificationChangeListener, IParameterAssociate, IDeviceAssociate, ISearchable, IContainerControlDescriptor
+        Node, IControlDescriptor, IExportable, ISpecificationChangeListener, IParameterAssociate, IDeviceAssociate, ISearchable, IContainerControlDescriptor, ComponentModel.INotifyPropertyChanged
     {
         private const string ElseString = "Else";
 
