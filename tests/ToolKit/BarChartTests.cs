@@ -17,37 +17,9 @@ namespace Obtanix.Tests.ToolKit
     /// <summary>
     /// A bar chart on a page against the XCP device stand-in.
     /// </summary>
-    public class BarChartTests
+    public class BarChartTests : ChartsFixture
     {
-        private WindowSync _sync;
-        private ChartsDevice _device;
-        private TcpNetwork _network;
-        private string _directory;
-        private ToolDocument _tool;
-        private ChartsWindow _window;
-
-        [SetUp]
-        public void StartDevice()
-        {
-            _sync = new WindowSync();
-            _device = new ChartsDevice();
-            _directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(_directory);
-        }
-
-        [TearDown]
-        public void StopDevice()
-        {
-            _window?.Dispose();
-            _network?.Dispose();
-            _tool?.Dispose();
-            _device.Dispose();
-            Directory.Delete(_directory, true);
-        }
-
-        private ToolParameterName Name(string name) => new ToolParameterName(_tool.CurrentOnlineView.DeviceApplications[0].Name, new ParameterName(name));
-
-        private Bar Bar(string name) => new Bar(Name(name), _device.Descriptor(name), null, name);
+        private Bar Bar(string name) => new Bar(Name(name), Device.Descriptor(name), null, name);
 
         private static Color Pixel(Bitmap bitmap, int barIndex, int bars, float proportionOfHeight)
         {
@@ -58,9 +30,7 @@ namespace Obtanix.Tests.ToolKit
         [Test]
         public void ABarChartShowsTheDeviceValuesInTheColoursOfTheirThresholds()
         {
-            _device.Poke(262, 0x03, 0x20);
-            _tool = new ToolDocument(_device.Sid);
-            Page page = _tool.CurrentOnlineView.Pages.GetNextPage(_tool.ToolHomePage);
+            Device.Poke(262, 0x03, 0x20);
             var descriptor = new BarChartDescriptor { HighValue = 3000, MajorGrid = 0, Size = new Size(400, 320) };
             descriptor.Bars = new BarCollection { Bar("Pump.Speed"), Bar("Pump.Flow") };
             descriptor.Thresholds = new ThresholdCollection
@@ -72,18 +42,9 @@ namespace Obtanix.Tests.ToolKit
                     AboveColor = SerializableColor.FromKnownColor(KnownColor.Orange)
                 }
             };
-            page.AddChild(descriptor);
-            _tool = ChartsDevice.SaveAndOpen(_tool, _directory);
-            _window = new ChartsWindow(_tool);
-            page = _tool.CurrentOnlineView.Pages.GetNextPage(_tool.ToolHomePage);
-            _window.GoToPage(page);
-            _network = _device.Network(_sync);
-            _window.Network = _network;
-            Connect(_network, _device.Sid, _tool, _sync);
-
-            BarChart chart = _window.Control<BarChart>(page.Children.Single());
+            BarChart chart = Show<BarChart>(descriptor);
             Threshold limit = chart.Thresholds[1];
-            _sync.WaitFor(() => chart.Bars[0].Value == 1500 && chart.Bars[1].Value == 900 && limit.IsValued && limit.Value == 800, "the values");
+            Sync.WaitFor(() => chart.Bars[0].Value == 1500 && chart.Bars[1].Value == 900 && limit.IsValued && limit.Value == 800, "the values");
             Assert.AreEqual("rpm", chart.GridAxisTitle.ToString());
 
             Control view = Field<Control>(chart, "_chartView");
@@ -97,15 +58,14 @@ namespace Obtanix.Tests.ToolKit
             }
 
             // The limit follows the device: above 900, the flow's bar takes the bars' colour.
-            _device.Poke(262, 0x03, 0xE8);
-            _sync.WaitFor(() => limit.Value == 1000, "the new limit");
+            Device.Poke(262, 0x03, 0xE8);
+            Sync.WaitFor(() => limit.Value == 1000, "the new limit");
             Assert.AreEqual(SerializableColor.FromKnownColor(KnownColor.LightBlue), Call(view, "FindCurrentColor", 900f));
         }
 
         [Test]
         public void TheBarChartsEditorsAddAndRemoveItsItems()
         {
-            _tool = new ToolDocument(_device.Sid);
             var bars = new BarCollection { Bar("Pump.Speed"), Bar("Pump.Flow") };
             using (var panel = new BarCollectionEditorPanel { Bars = bars })
             {

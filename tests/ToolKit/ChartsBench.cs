@@ -2,6 +2,9 @@
 // the device stand-in with the charts' SID): not product code.
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using NUnit.Framework;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
@@ -11,6 +14,7 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.ToolKit.Tool.Trending.DataLogging;
+using Obtanix.ToolKit.ToolGraph;
 using static Obtanix.Tests.ToolKit.RunMode;
 
 namespace Obtanix.Tests.ToolKit
@@ -110,6 +114,69 @@ namespace Obtanix.Tests.ToolKit
         {
             _server.Stop();
             Sid.Dispose();
+        }
+    }
+    /// <summary>
+    /// A tool with one page component, saved and opened again, shown in the main window stand-in
+    /// and connected to the device stand-in (a fresh device for each test).
+    /// </summary>
+    public abstract class ChartsFixture
+    {
+        internal WindowSync Sync;
+        internal ChartsDevice Device;
+        internal TcpNetwork Network;
+        internal string Directory;
+        internal ToolDocument Tool;
+        internal ChartsWindow Window;
+
+        [SetUp]
+        public void StartDevice()
+        {
+            Sync = new WindowSync();
+            Device = new ChartsDevice();
+            Directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            System.IO.Directory.CreateDirectory(Directory);
+            Tool = new ToolDocument(Device.Sid);
+        }
+
+        [TearDown]
+        public void StopDevice()
+        {
+            Window?.Dispose();
+            Network?.Dispose();
+            Tool?.Dispose();
+            Device.Dispose();
+            System.IO.Directory.Delete(Directory, true);
+        }
+
+        internal ToolParameterName Name(string name) => new ToolParameterName(Tool.CurrentOnlineView.DeviceApplications[0].Name, new ParameterName(name));
+
+        internal Page FirstPage => Tool.CurrentOnlineView.Pages.GetNextPage(Tool.ToolHomePage);
+
+        /// <summary>
+        /// The node on the first page, the tool saved and opened again and shown; returns the
+        /// node's control (or that of its first child), connected to the device unless told not.
+        /// </summary>
+        internal T Show<T>(Node node, bool connect = true) where T : Control
+        {
+            FirstPage.AddChild(node);
+            Tool = ChartsDevice.SaveAndOpen(Tool, Directory);
+            Window = new ChartsWindow(Tool);
+            Page page = FirstPage;
+            Window.GoToPage(page);
+            if (connect)
+            {
+                Connect();
+            }
+            Node shown = page.Children.Single();
+            return Window.Control<T>(shown) ?? Window.Control<T>(shown.Children.First());
+        }
+
+        internal void Connect()
+        {
+            Network = Device.Network(Sync);
+            Window.Network = Network;
+            RunMode.Connect(Network, Device.Sid, Tool, Sync);
         }
     }
 }

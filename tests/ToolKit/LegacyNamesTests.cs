@@ -58,7 +58,7 @@ namespace Obtanix.Tests.ToolKit
                 ToolDocument opened = ToolDocument.Open(file, "Old");
                 Page first = opened.CurrentOnlineView.Pages.GetNextPage(opened.ToolHomePage);
                 Assert.AreEqual("Pump.Speed", ((TextRowDescriptor)first.Children.Single()).ParameterName.DisplayName);
-                Assert.Throws<TypeLoadException>(() => new LegacySerializationBinder(48).BindToType("ToolKit", "Obtanix.ToolKit.Tool.EventStatus"),
+                Assert.Throws<TypeLoadException>(() => new LegacySerializationBinder(48).BindToType("ToolKit", "Obtanix.ToolKit.Tool.LogicManager.LogicManager"),
                     "a component that is not built");
             }
             finally

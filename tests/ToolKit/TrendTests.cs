@@ -23,69 +23,32 @@ namespace Obtanix.Tests.ToolKit
     /// Trending against the XCP device stand-in: the trend window a row sends its parameter to,
     /// and a trend chart on a page logging to a .wlog file.
     /// </summary>
-    public class TrendTests
+    public class TrendTests : ChartsFixture
     {
-        private WindowSync _sync;
-        private ChartsDevice _device;
-        private TcpNetwork _network;
-        private string _directory;
         private string _dataLogDirectory;
-        private ToolDocument _tool;
-        private ChartsWindow _window;
 
         [SetUp]
-        public void StartDevice()
+        public void SetDataLogDirectory()
         {
-            _sync = new WindowSync();
-            _device = new ChartsDevice();
-            _directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(_directory);
             _dataLogDirectory = ApplicationProperties.Singleton.DataLogFileDirectory;
-            ApplicationProperties.Singleton.DataLogFileDirectory = _directory;
+            ApplicationProperties.Singleton.DataLogFileDirectory = Directory;
         }
 
         [TearDown]
-        public void StopDevice()
+        public void RestoreDataLogDirectory()
         {
-            _window?.Dispose();
-            _network?.Dispose();
-            _tool?.Dispose();
-            _device.Dispose();
             ApplicationProperties.Singleton.DataLogFileDirectory = _dataLogDirectory;
-            Directory.Delete(_directory, true);
-        }
-
-        private ToolParameterName Name(string name) => new ToolParameterName(_tool.CurrentOnlineView.DeviceApplications[0].Name, new ParameterName(name));
-
-        /// <summary>
-        /// The tool with the node on its first page, saved and opened again, shown with the device
-        /// connected; returns the node's control.
-        /// </summary>
-        private T Show<T>(Func<Node> node) where T : Control
-        {
-            _tool = new ToolDocument(_device.Sid);
-            Page page = _tool.CurrentOnlineView.Pages.GetNextPage(_tool.ToolHomePage);
-            page.AddChild(node());
-            _tool = ChartsDevice.SaveAndOpen(_tool, _directory);
-            _window = new ChartsWindow(_tool);
-            page = _tool.CurrentOnlineView.Pages.GetNextPage(_tool.ToolHomePage);
-            _window.GoToPage(page);
-            _network = _device.Network(_sync);
-            _window.Network = _network;
-            Connect(_network, _device.Sid, _tool, _sync);
-            Node shown = page.Children.Single();
-            return _window.Control<T>(shown) ?? _window.Control<T>(shown.Children.First());
         }
 
         private static float[] Values(Plot plot) => plot.Points.Select(point => point.Y).Where(value => !float.IsNaN(value)).ToArray();
 
         private void Log(TrendChart chart, Plot plot)
         {
-            _sync.WaitFor(() => plot.State == ParameterValueLog.ParameterValueLogState.Enabled && Field<Button>(chart, "_startStopButton").Enabled, "the plot's parameter");
+            Sync.WaitFor(() => plot.State == ParameterValueLog.ParameterValueLogState.Enabled && Field<Button>(chart, "_startStopButton").Enabled, "the plot's parameter");
             Field<Button>(chart, "_startStopButton").PerformClick();
-            _sync.WaitFor(() => Values(plot).Contains(1500f), "1500 rpm logged");
-            _device.Poke(256, 0x07, 0xD0);
-            _sync.WaitFor(() => Values(plot).Contains(2000f), "2000 rpm logged");
+            Sync.WaitFor(() => Values(plot).Contains(1500f), "1500 rpm logged");
+            Device.Poke(256, 0x07, 0xD0);
+            Sync.WaitFor(() => Values(plot).Contains(2000f), "2000 rpm logged");
             Field<Button>(chart, "_startStopButton").PerformClick();
             Assert.IsFalse(chart.TrendingEnabled);
         }
@@ -93,42 +56,34 @@ namespace Obtanix.Tests.ToolKit
         [Test]
         public void AddToTrendFromARowOpensTheTrendWindowWithThatParameterAndPlotsIt()
         {
-            TextRow row = Show<TextRow>(() =>
-            {
-                var group = new ParameterGroupDescriptor { Title = new LocalizedString("Pump") };
-                group.AddChild(new TextRowDescriptor(Name("Pump.Speed"), _device.Descriptor("Pump.Speed")));
-                return group;
-            });
-            _sync.WaitFor(() => Field<SpinEditTextBox>(row, "_spinEditTextBox").Text == "1500", "the row's value");
+            var group = new ParameterGroupDescriptor { Title = new LocalizedString("Pump") };
+            group.AddChild(new TextRowDescriptor(Name("Pump.Speed"), Device.Descriptor("Pump.Speed")));
+            TextRow row = Show<TextRow>(group);
+            Sync.WaitFor(() => Field<SpinEditTextBox>(row, "_spinEditTextBox").Text == "1500", "the row's value");
 
             Field<MenuItem>(row, "_addToTrendMenuItem").PerformClick();
 
-            Assert.IsNotNull(_window.TrendForm, "the trend window");
-            Assert.IsTrue(_window.TrendForm.Visible);
-            Plot plot = _window.TrendForm.TrendChart.Plots.Single();
+            Assert.IsNotNull(Window.TrendForm, "the trend window");
+            Assert.IsTrue(Window.TrendForm.Visible);
+            Plot plot = Window.TrendForm.TrendChart.Plots.Single();
             Assert.AreEqual("Pump.Speed", plot.ToolParameterName.ParameterName.DisplayName);
             Assert.AreEqual("rpm", plot.Units.ToString());
             Assert.AreEqual(new[] { 0f, 3000f }, new[] { plot.ScaleLow, plot.ScaleHigh }, "the parameter's limits");
-            Log(_window.TrendForm.TrendChart, plot);
+            Log(Window.TrendForm.TrendChart, plot);
 
             // Sent again, the parameter is not plotted twice.
             Field<MenuItem>(row, "_addToTrendMenuItem").PerformClick();
-            Assert.AreEqual(1, _window.TrendForm.TrendChart.Plots.Count);
+            Assert.AreEqual(1, Window.TrendForm.TrendChart.Plots.Count);
         }
 
         [Test]
         public void ATrendChartLogsToAFileThatIsReadBackAlsoAfterAnUncleanCloseAndExportsItsTable()
         {
-            TrendChartDescriptor descriptor = null;
-            TrendChart chart = Show<TrendChart>(() =>
-            {
-                descriptor = new TrendChartDescriptor(Name("Pump.Speed"), _device.Descriptor("Pump.Speed"), null, _tool.CurrentOnlineView.DeviceApplications);
-                return descriptor;
-            });
+            TrendChart chart = Show<TrendChart>(new TrendChartDescriptor(Name("Pump.Speed"), Device.Descriptor("Pump.Speed"), null, Tool.CurrentOnlineView.DeviceApplications));
             Plot plot = chart.Plots.Single();
             chart.DataLogFileName = "run";
-            Assert.AreEqual(DataLog.LoggingState.NotLogging, _window.LoggingState);
-            string file = Path.Combine(_directory, "run.wlog");
+            Assert.AreEqual(DataLog.LoggingState.NotLogging, Window.LoggingState);
+            string file = Path.Combine(Directory, "run.wlog");
             Assert.IsTrue(File.Exists(file) && File.Exists(file + ".recovery"));
 
             Log(chart, plot);
@@ -137,7 +92,7 @@ namespace Obtanix.Tests.ToolKit
 
             // A copy of the files as they are on disk while logging: the program ended without
             // closing them, so the file has no block index (a crash).
-            string crashed = Path.Combine(_directory, "crashed.wlog");
+            string crashed = Path.Combine(Directory, "crashed.wlog");
             Process.Start("cp", $"\"{file}\" \"{crashed}\"").WaitForExit();
             Process.Start("cp", $"\"{file}.recovery\" \"{crashed}.recovery\"").WaitForExit();
             Assert.AreEqual(0L, BitConverter.ToInt64(File.ReadAllBytes(crashed), 10), "no block index in the copy");

@@ -7,7 +7,6 @@ using System.Drawing.Design;
 using Obtanix.Localize;
 using Obtanix.ToolKit.Tool.ListView;
 using Obtanix.Sid.Descriptors;
-using Obtanix.ToolKit.Tool.EventLogControl;
 
 #endregion
 

@@ -1,6 +1,5 @@
 using Obtanix.Sid.Descriptors;
 using Obtanix.Localize;
-using Obtanix.Utility.Collections;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using System.ComponentModel;

@@ -19,7 +19,7 @@ namespace Obtanix.ToolKit.Tool.ListView
 
         public ListViewColumnCollection(ViewColumnListView listView)
         {
-            _columns = listView.Columns;
+            _columns = ((System.Windows.Forms.ListView)listView).Columns;
         }
 
         /// <summary>
