@@ -41,13 +41,21 @@ namespace Obtanix.Localize
         public static LocalizedEnumeration Get(LocalizedEnumeration existingEnumeration, ParameterDescriptor parameterDescriptor)
         {
             var dataType = parameterDescriptor == null ? null : parameterDescriptor.DataTypeDescriptor as EnumeratedIntegerDescriptor;
-            if (dataType == null)
+            return Get(existingEnumeration, dataType == null ? null : dataType.Enumeration);
+        }
+
+        /// <summary>
+        /// The same for an enumeration itself (a logic manager's input).
+        /// </summary>
+        public static LocalizedEnumeration Get(LocalizedEnumeration existingEnumeration, EnumerationDescriptor enumeration)
+        {
+            if (enumeration == null)
                 return NullLocalizedEnumeration;
 
-            if (existingEnumeration != null && dataType.Enumeration.Equals(existingEnumeration._descriptor))
+            if (existingEnumeration != null && enumeration.Equals(existingEnumeration._descriptor))
                 return existingEnumeration;
 
-            return new LocalizedEnumeration(dataType.Enumeration);
+            return new LocalizedEnumeration(enumeration);
         }
 
         [Browsable(false)]

@@ -45,7 +45,7 @@ namespace Obtanix.ToolKit.Tool.Serialization
                 //backwards compatibility's sake.
             else if (typeName.Equals("Obtanix.ToolKit.Tool.LogicManager"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.LogicManager.LogicManager");
+                return typeof(LogicManager.LogicManager);
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.Format"))
             {
@@ -135,7 +135,7 @@ namespace Obtanix.ToolKit.Tool.Serialization
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelView"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelViewDescriptor");
+                return typeof(SwitchablePanel.SwitchablePanelViewDescriptor);
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.MomentaryButton"))
             {
@@ -151,27 +151,27 @@ namespace Obtanix.ToolKit.Tool.Serialization
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.EventStatus"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.EventStatusControl.EventStatusControlDescriptor");
+                return typeof(EventStatusControl.EventStatusControlDescriptor);
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelView"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelViewDescriptor");
+                return typeof(SwitchablePanel.SwitchablePanelViewDescriptor);
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.Trending.TrendChart"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.Trending.OldTrendChartDescriptor");
+                return typeof(Trending.OldTrendChartDescriptor);
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.LogicManager.LogicManager"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.LogicManager.LogicManagerControlDescriptor");
+                return typeof(LogicManager.LogicManagerControlDescriptor);
             }
             else if (typeName.Equals("Obtanix.ToolKit.Tool.BarChart.BarChart"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.BarChart.BarChartDescriptor");
+                return typeof(BarChart.BarChartDescriptor);
             }
             else if ((typeName.Equals("Obtanix.ToolKit.Tool.Trending.TrendChartDescriptor")) && (_toolSerializationVersion < 30))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.Trending.OldTrendChartDescriptor");
+                return typeof(Trending.OldTrendChartDescriptor);
             }
                 // Changed name in toolkit 39 release
             else if (typeName.Equals("Obtanix.Sid.Descriptors.MomentaryBooleanFunctionDescriptor"))
@@ -181,7 +181,7 @@ namespace Obtanix.ToolKit.Tool.Serialization
                 // Changed name in toolkit 39 release
             else if (typeName.Equals("Obtanix.ToolKit.Tool.EventStatusControlDescriptor"))
             {
-                return ComponentType("Obtanix.ToolKit.Tool.EventStatusControl.EventStatusControlDescriptor");
+                return typeof(EventStatusControl.EventStatusControlDescriptor);
             }
 
             else if (typeName.Equals("Obtanix.Sid.Descriptors.SidParameterName"))
@@ -226,16 +226,6 @@ namespace Obtanix.ToolKit.Tool.Serialization
             {
                 return Type.GetType(typeName + "," + assemblyName);
             }
-        }
-
-        /// <summary>
-        /// The bar chart, trend, switchable panel, event status and logic manager components are
-        /// found by name, as they build apart from the rows and buttons; a file holding one that is
-        /// not built does not open (TypeLoadException).
-        /// </summary>
-        private static Type ComponentType(string typeName)
-        {
-            return typeof(LegacySerializationBinder).Assembly.GetType(typeName, true);
         }
     }
 }
