@@ -207,6 +207,15 @@ namespace Obtanix.ToolKit.BufferedEditing
          if (_network != null)
          {
             _network.DeviceCreated += DeviceCreated;
+            // The devices already there (a page shown after connecting) are followed the same way.
+            foreach (Device device in _network.Devices)
+            {
+               DeviceCreated(device);
+               if (device.ParameterDocument != null && device.Session.IsConnected)
+               {
+                  ParameterDocumentAvailable(device.ParameterDocument);
+               }
+            }
          }
       }
 
