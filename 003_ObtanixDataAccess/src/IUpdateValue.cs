@@ -19,7 +19,18 @@ namespace Obtanix.DataAccess
         NotWriteAuthorized      = 0x08,
         ValueUnavailable        = 0x10,
         ParameterIncompatible   = 0x20,
-        WriteInProgress         = 0x40
+        WriteInProgress         = 0x40,
+
+        // The names the plotted values (the XY chart's data points) give the same states.
+        None                    = Connected,
+        Normal                  = Connected,
+        Ok                      = Connected,
+        Initializing            = ValueUnavailable,
+        Unknown                 = Disconnected,
+        Error                   = ParameterNotFound,
+        NotSupported            = ParameterIncompatible,
+        ReadError               = NotReadAuthorized,
+        WriteError              = NotWriteAuthorized
     }
 
     /// <summary>

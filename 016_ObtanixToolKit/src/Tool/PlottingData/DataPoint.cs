@@ -11,8 +11,6 @@ using Obtanix.ToolKit.ToolGraph;
 
 using Node = Obtanix.ToolKit.ToolGraph.Node;
 
-using ParameterDocument = Obtanix.DataAccess.ParameterDocumentUserRegistry.ParameterDocumentSet.ParameterDocument;
-
 namespace Obtanix.ToolKit.Tool.PlottingData
 {
 	/// <summary>
