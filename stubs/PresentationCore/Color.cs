@@ -1,7 +1,8 @@
 // Stand-in for WPF's PresentationCore, which Mono does not have: not product code. The tests copy it
 // beside the test assembly where they run on Mono, so that types whose members name WPF colours (the
 // tool's serializable colours) load and serialize there. It holds only the colour type those
-// members use, the brush types of Brush.cs and the property metadata of UIPropertyMetadata.cs.
+// members use, the brush and dash style types of Brush.cs, the Visibility of Visibility.cs and the
+// property metadata of UIPropertyMetadata.cs.
 using System.Reflection;
 
 [assembly: AssemblyVersion("4.0.0.0")]

@@ -2,7 +2,8 @@
 // it beside the test assembly where they run on Mono, so that the Windows Forms classes that take or
 // keep a WPF window (the settings service, the windows manager, the SID selection panel, the settings
 // editor's search window, the date and time row's WPF combo box) load there; the tests give them no
-// window. It holds only those types and the members those classes call.
+// window. It holds only those types and the members those classes call, and the layout types of
+// Layout.cs.
 using System.Reflection;
 
 [assembly: AssemblyVersion("4.0.0.0")]

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.Serialization;
 using Obtanix.DataAccess;
 using Obtanix.Sid.Descriptors;
@@ -25,7 +26,7 @@ namespace Obtanix.ToolKit.Tool.PlottingData
 
         /// <summary>
         /// Where the provider gives the tool's device applications, the name must be that of a
-        /// numeric parameter of theirs; else this throws ArgumentException.
+        /// numeric parameter of one of them; else this throws ArgumentException.
         /// </summary>
         public VariableDataValue(string parameterName, IServiceProvider serviceProvider)
         {
@@ -33,8 +34,10 @@ namespace Obtanix.ToolKit.Tool.PlottingData
             DeviceApplications deviceApplications = serviceProvider == null ? null : serviceProvider.GetService(typeof(DeviceApplications)) as DeviceApplications;
             if (deviceApplications != null)
             {
-                ParameterDescriptor descriptor = deviceApplications.ParameterDescriptor(new ToolParameterName(null, _parameterName));
-                if (descriptor == null || !(descriptor.DataTypeDescriptor is INumericDescriptor))
+                bool numeric = deviceApplications.Cast<DesignedDeviceApplication>().Any(application =>
+                    deviceApplications.ParameterDescriptor(new ToolParameterName(application.Name, _parameterName)) is ParameterDescriptor descriptor
+                    && descriptor.DataTypeDescriptor is INumericDescriptor);
+                if (!numeric)
                 {
                     throw new ArgumentException(string.Format("{0} is not a numeric parameter.", parameterName), "parameterName");
                 }
