@@ -38,6 +38,18 @@ namespace Obtanix.ToolKit.Tool
             Controls.Add(_radioButtons);
         }
 
+        /// <summary>
+        /// A row for the parameter of the descriptor (as the settings editor makes its rows).
+        /// </summary>
+        public EnumerationRow(ParameterDescriptor descriptor, LocalizedString identifier, bool updateContinuously, bool readOnly)
+            : this()
+        {
+            ParameterName = descriptor.Name;
+            Identifier = identifier;
+            UpdateContinuously = updateContinuously;
+            ReadOnly = readOnly;
+        }
+
         public ControlType VisibleControlType
         {
             get { return _visibleControlType; }
