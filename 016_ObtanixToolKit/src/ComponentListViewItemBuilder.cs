@@ -7,6 +7,7 @@ using Obtanix.ToolKit.Images;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.BufferedEditingPanel;
 using Obtanix.ToolKit.Tool.XYChart;
+using ComponentImageList = Obtanix.ToolKit.Images.ComponentImageList;
 
 namespace Obtanix.ToolKit
 {

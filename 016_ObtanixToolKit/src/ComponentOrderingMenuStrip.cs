@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using System.Windows.Forms;
-using Obtanix.Servlink.PeerComponents;
-using Obtanix.Servlink.Services.Tangram;
 using Obtanix.Utility;
 
 namespace Obtanix.ToolKit

@@ -19,6 +19,14 @@ namespace Obtanix.ToolKit.Design
         {
         }
 
+        /// <summary>
+        /// The services of the component's site (Mono's action list gives none).
+        /// </summary>
+        public new object GetService(Type serviceType)
+        {
+            return Component != null && Component.Site != null ? Component.Site.GetService(serviceType) : null;
+        }
+
         protected void SetProperty(Expression<Func<Object>> property, Object value)
         {
             // Name() is expected to turn a lambda such as () => Text into the property name.

@@ -76,5 +76,10 @@ namespace Obtanix.ToolKit.Properties
         internal static Bitmap Search { get { return (Bitmap)ResourceManager.GetObject("Search", resourceCulture); } }
         internal static Icon ToolkitDocIcon { get { return (Icon)ResourceManager.GetObject("ToolkitDocIcon", resourceCulture); } }
         internal static Icon ToolKitIcon { get { return (Icon)ResourceManager.GetObject("ToolKitIcon", resourceCulture); } }
+        internal static Bitmap BringToFront { get { return (Bitmap)ResourceManager.GetObject("BringToFront", resourceCulture); } }
+        internal static Bitmap SendToBack { get { return (Bitmap)ResourceManager.GetObject("SendToBack", resourceCulture); } }
+        internal static Bitmap DocumentOk { get { return (Bitmap)ResourceManager.GetObject("DocumentOk", resourceCulture); } }
+        internal static Bitmap DocumentError { get { return (Bitmap)ResourceManager.GetObject("DocumentError", resourceCulture); } }
+        internal static Icon ToolboxIcon { get { return (Icon)ResourceManager.GetObject("ToolboxIcon", resourceCulture); } }
     }
 }

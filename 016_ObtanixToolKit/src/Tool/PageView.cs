@@ -1,6 +1,9 @@
 using System;
+using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
+using Obtanix.ToolKit.ToolGraph;
 
 namespace Obtanix.ToolKit.Tool
 {
@@ -9,12 +12,20 @@ namespace Obtanix.ToolKit.Tool
     /// to the parameter document user registry, which gives them their parameters while the page is
     /// shown. Going to another page (or reloading) disposes the controls of the page left. Services
     /// the controls ask for are asked of the control that holds the view.
+    /// As the root of a design surface it shows the page's controls in design mode, sited on the
+    /// surface: what the designer adds, removes and reorders there is added to, removed from and
+    /// reordered in the page.
     /// </summary>
-    public class PageView : Panel, IServiceProvider
+    [Designer(typeof(Design.PageViewDesigner), typeof(System.ComponentModel.Design.IRootDesigner))]
+    public class PageView : Panel, IServiceProvider, IControlCollectionService
     {
         private IView _view;
         private Page _currentPage;
         private ParameterDocumentUserRegistry _parameterDocumentUserRegistry;
+        /// <summary>
+        /// Set while the page's controls are put on or taken off, which changes nothing in the page.
+        /// </summary>
+        private bool _loading;
 
         public PageView()
         {
@@ -66,8 +77,26 @@ namespace Obtanix.ToolKit.Tool
             }
 
             SuspendLayout();
-            Control[] controls = page.GetContents(false, this);
-            Controls.AddRange(controls);
+            IDesignerHost host = DesignerHost;
+            Control[] controls = page.GetContents(host != null, this);
+            _loading = true;
+            try
+            {
+                if (host != null)
+                {
+                    foreach (Control control in controls)
+                    {
+                        AddToContainer(host.Container, control);
+                    }
+                    page.ControlAdded += PageControlsChanged;
+                    page.ControlRemoved += PageControlsChanged;
+                }
+                Controls.AddRange(controls);
+            }
+            finally
+            {
+                _loading = false;
+            }
             ResumeLayout(true);
             AutoScrollPosition = page.ScrollPosition;
 
@@ -101,20 +130,152 @@ namespace Obtanix.ToolKit.Tool
             if (_currentPage != null)
             {
                 _currentPage.ScrollPosition = new System.Drawing.Point(-AutoScrollPosition.X, -AutoScrollPosition.Y);
+                _currentPage.ControlAdded -= PageControlsChanged;
+                _currentPage.ControlRemoved -= PageControlsChanged;
             }
-            while (Controls.Count > 0)
+            _loading = true;
+            try
             {
-                Control control = Controls[0];
-                IParameterDocumentUserRegistryUser user = control as IParameterDocumentUserRegistryUser;
-                if (user != null && _parameterDocumentUserRegistry != null)
+                while (Controls.Count > 0)
                 {
-                    user.Unregister(_parameterDocumentUserRegistry);
+                    Control control = Controls[0];
+                    IParameterDocumentUserRegistryUser user = control as IParameterDocumentUserRegistryUser;
+                    if (user != null && _parameterDocumentUserRegistry != null)
+                    {
+                        user.Unregister(_parameterDocumentUserRegistry);
+                    }
+                    Controls.Remove(control);
+                    control.Dispose();
                 }
-                Controls.Remove(control);
-                control.Dispose();
+            }
+            finally
+            {
+                _loading = false;
             }
             _currentPage = null;
         }
+
+        /// <summary>
+        /// The host of the design surface this view is the root of; null when it is not designed.
+        /// </summary>
+        private IDesignerHost DesignerHost
+        {
+            get { return Site != null && Site.DesignMode ? (IDesignerHost)Site.GetService(typeof(IDesignerHost)) : null; }
+        }
+
+        /// <summary>
+        /// Sites a control of the tool, with the tool's controls inside it, in the container.
+        /// </summary>
+        internal static void AddToContainer(IContainer container, Control control)
+        {
+            container.Add(control);
+            foreach (Control child in control.Controls)
+            {
+                if (child.Tag is IControlDescriptor)
+                {
+                    AddToContainer(container, child);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A control the designer puts on the page joins the page.
+        /// </summary>
+        protected override void OnControlAdded(ControlEventArgs e)
+        {
+            base.OnControlAdded(e);
+            if (!_loading && _currentPage != null && DesignerHost != null && e.Control.Tag is IControlDescriptor)
+            {
+                _loading = true;
+                try
+                {
+                    _currentPage.AddControl(e.Control);
+                }
+                finally
+                {
+                    _loading = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A control the designer takes off the page (deleted, cut, or moved into a container)
+        /// leaves the page.
+        /// </summary>
+        protected override void OnControlRemoved(ControlEventArgs e)
+        {
+            base.OnControlRemoved(e);
+            if (!_loading && _currentPage != null && DesignerHost != null && e.Control.Tag is IControlDescriptor)
+            {
+                _loading = true;
+                try
+                {
+                    _currentPage.RemoveControl(e.Control);
+                }
+                finally
+                {
+                    _loading = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The page changed its controls itself (as the home page does with the tool properties
+        /// panel): it is shown again.
+        /// </summary>
+        private void PageControlsChanged(Control control)
+        {
+            if (!_loading)
+            {
+                ReloadPage();
+            }
+        }
+
+        #region IControlCollectionService
+
+        public void SelectNextControl(ISelectionService selectionService)
+        {
+            Control control = selectionService.PrimarySelection as Control;
+            if (control == null || control.Parent == null || control.Parent.Controls.Count == 0)
+            {
+                return;
+            }
+            int next = (control.Parent.Controls.IndexOf(control) + 1) % control.Parent.Controls.Count;
+            selectionService.SetSelectedComponents(new Control[] { control.Parent.Controls[next] });
+        }
+
+        /// <summary>
+        /// The control goes in front of the others on the page, as the first of the page's
+        /// components.
+        /// </summary>
+        public void BringToFront(Control selection)
+        {
+            selection.BringToFront();
+            MoveOnPage(selection, 0);
+        }
+
+        /// <summary>
+        /// The control goes behind the others on the page, as the last of the page's components.
+        /// </summary>
+        public void SendToBack(Control selection)
+        {
+            selection.SendToBack();
+            if (_currentPage != null)
+            {
+                MoveOnPage(selection, _currentPage.Children.Count - 1);
+            }
+        }
+
+        private void MoveOnPage(Control selection, int index)
+        {
+            Node node = selection.Tag as Node;
+            if (_currentPage != null && node != null && _currentPage.Children.Contains(node) && _currentPage.IndexOf(node) != index)
+            {
+                _currentPage.MoveChild(node, index);
+            }
+        }
+
+        #endregion
 
         public new object GetService(Type serviceType)
         {

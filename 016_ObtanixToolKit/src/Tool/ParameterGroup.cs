@@ -13,6 +13,7 @@ namespace Obtanix.ToolKit.Tool
     /// group's descriptor can keep its rows (and the other controls bound to it) in step. Services
     /// are asked of the control that holds the group.
     /// </summary>
+    [System.ComponentModel.Designer(typeof(ParameterGroupDesigner))]
     public class ParameterGroup : Panel, IServiceProvider, IParameterDocumentUserRegistryUser
     {
         private const int TitleHeight = 20;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Windows.Forms.Design;
 
 namespace Obtanix.ToolKit.Tool
@@ -25,14 +26,53 @@ namespace Obtanix.ToolKit.Tool
 
     /// <summary>
     /// Designer of a function button: its own properties (function, text, colours, confirmation
-    /// message) with its place and size.
+    /// message) with its place and size; its smart tag shares it.
     /// </summary>
     internal class FunctionButtonDesigner : ShareableControlDesigner
     {
+        private DesignerActionListCollection _actionLists;
+
+        public override DesignerActionListCollection ActionLists
+        {
+            get { return _actionLists ?? (_actionLists = new DesignerActionListCollection { new SharingActionList(Component) }); }
+        }
+
         protected override void PostFilterProperties(IDictionary properties)
         {
             OwnPropertiesFilter.Apply(properties, Component, "Location", "Size", "Height", "Width", "Top", "Left");
             base.PostFilterProperties(properties);
+        }
+    }
+
+    /// <summary>
+    /// Designer of a parameter group: rows are put into it and moved within it; its smart tag
+    /// shares it.
+    /// </summary>
+    internal class ParameterGroupDesigner : ShareableParentControlDesigner
+    {
+        private DesignerActionListCollection _actionLists;
+
+        public override DesignerActionListCollection ActionLists
+        {
+            get { return _actionLists ?? (_actionLists = new DesignerActionListCollection { new SharingActionList(Component) }); }
+        }
+    }
+
+    /// <summary>
+    /// The smart tag that shares a component with other pages and containers.
+    /// </summary>
+    internal class SharingActionList : Design.DesignerActionListEx
+    {
+        public SharingActionList(IComponent component)
+            : base(component)
+        {
+        }
+
+        public override DesignerActionItemCollection GetSortedActionItems()
+        {
+            DesignerActionItemCollection items = new DesignerActionItemCollection();
+            AddSharingItem(items);
+            return items;
         }
     }
 
