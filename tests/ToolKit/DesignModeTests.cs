@@ -181,6 +181,48 @@ namespace Obtanix.Tests.ToolKit
             Assert.IsInstanceOf<ParameterGroupDescriptor>(saved[0].Children.Single());
         }
 
+        [Test]
+        public void ACutComponentLeavesThePageAndIsPastedBackAndADeletedOneIsGone()
+        {
+            _window.GoToPage(FirstPage);
+            Control group = Place("Pump.Mode", "Drop-Down List", 40, 60);
+            Node node = (Node)group.Tag;
+            _window.Select(group);
+            _window.DesignEnvironment.Cut();
+            Assert.IsEmpty(FirstPage.Children);
+            Assert.IsEmpty(_window.PageView.Controls);
+            _window.Select(_window.PageView);
+            _window.DesignEnvironment.Paste();
+            ParameterGroupDescriptor pasted = (ParameterGroupDescriptor)FirstPage.Children.Single();
+            Assert.AreEqual("Pump.Mode", ((RowDescriptor)pasted.Children.Single()).ParameterName.EscapedName);
+            Assert.AreNotSame(node, pasted);
+
+            _window.Select(_window.PageView.Controls[0]);
+            Assert.IsTrue(_window.DesignEnvironment.CanDelete(_window.PageView));
+            _window.DesignEnvironment.Delete();
+            Assert.IsEmpty(FirstPage.Children);
+        }
+
+        [Test]
+        public void TheHomePageTakesOnlyLabelsImagesAndTheToolProperties()
+        {
+            ToolHomePage home = Tool.ToolHomePage;
+            _window.GoToPage(home);
+            int components = home.Children.Count;
+            Assert.IsNull(Place("Pump.Speed", "Text", 40, 60), "a row is not put on the home page");
+            Assert.AreEqual(components, home.Children.Count);
+            Assert.IsNotNull(Place("Pump.Speed", "Label", 40, 60));
+            Assert.AreEqual(components + 1, home.Children.Count);
+
+            // The Properties tab shows the tool's properties on its home page: the page designed shows them.
+            _window.ShowTab("Properties");
+            CheckBox showProperties = Ui.Find<CheckBox>(_window.DesignTools, "_ShowPropertiesOnHomePage");
+            showProperties.Checked = !showProperties.Checked;
+            Assert.AreEqual(showProperties.Checked, Tool.ToolProperties.ShowPropertiesOnHomePage);
+            Assert.AreEqual(showProperties.Checked, _window.PageView.Controls.OfType<ToolPropertiesPanel>().Any());
+            Assert.AreEqual(showProperties.Checked, home.Children.OfType<ToolPropertiesPanelDescriptor>().Any());
+        }
+
         private static void Click(Control parent, string button)
         {
             Ui.FindAll<ToolStrip>(parent).SelectMany(strip => strip.Items.Cast<ToolStripItem>()).Single(item => item.Name == button).PerformClick();

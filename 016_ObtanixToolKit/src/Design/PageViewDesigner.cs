@@ -7,19 +7,28 @@ using Obtanix.ToolKit.Tool;
 namespace Obtanix.ToolKit.Design
 {
     /// <summary>
-    /// Root designer of a page view: the page designed takes only the controls its page can
-    /// hold, and the tool's toolbox items placed on it put their rows in a parameter group.
+    /// Root designer of a page view: the page designed takes only the components its page can
+    /// hold (known by their control's type, or before they are made by the type the toolbox item
+    /// names), and the tool's toolbox items placed on it put their rows in a parameter group.
     /// </summary>
     public class PageViewDesigner : DocumentDesigner
     {
+        private Page Page
+        {
+            get { return ((PageView)Control).CurrentPage; }
+        }
+
         public override bool CanParent(Control control)
         {
-            Page page = ((PageView)Control).CurrentPage;
-            return base.CanParent(control) && (page == null || page.CanParent(control.GetType().FullName));
+            return base.CanParent(control) && (Page == null || Page.CanParent(control.GetType().FullName));
         }
 
         protected override IComponent[] CreateToolCore(ToolboxItem tool, int x, int y, int width, int height, bool hasLocation, bool hasSize)
         {
+            if (Page != null && !Page.CanParent(tool.TypeName ?? string.Empty))
+            {
+                return new IComponent[0];
+            }
             ToolKitToolboxItem toolKitItem = tool as ToolKitToolboxItem;
             if (toolKitItem != null)
             {

@@ -8,39 +8,18 @@ namespace Obtanix.ToolKit.Images
     /// </summary>
     public static class ToolKitCursors
     {
-        public static Cursor OrientableLabelCursor
-        {
-            get { return Cursors.Cross; }
-        }
+        public static Cursor OrientableLabelCursor => Cursors.Cross;
 
-        public static Cursor NavigationButtonCursor
-        {
-            get { return Cursors.Cross; }
-        }
+        public static Cursor NavigationButtonCursor => Cursors.Cross;
 
-        public static Cursor ImageCursor
-        {
-            get { return Cursors.Cross; }
-        }
+        public static Cursor ImageCursor => Cursors.Cross;
 
-        public static Cursor OfflineEditorButtonCursor
-        {
-            get { return Cursors.Cross; }
-        }
+        public static Cursor OfflineEditorButtonCursor => Cursors.Cross;
 
-        public static Cursor RunButtonCursor
-        {
-            get { return Cursors.Cross; }
-        }
+        public static Cursor RunButtonCursor => Cursors.Cross;
 
-        public static Cursor XYChartCursor
-        {
-            get { return Cursors.Cross; }
-        }
+        public static Cursor XYChartCursor => Cursors.Cross;
 
-        public static Cursor BufferedEditingPanelCursor
-        {
-            get { return Cursors.Cross; }
-        }
+        public static Cursor BufferedEditingPanelCursor => Cursors.Cross;
     }
 }

@@ -184,18 +184,7 @@ namespace Obtanix.ToolKit.Tool
         protected override void OnControlAdded(ControlEventArgs e)
         {
             base.OnControlAdded(e);
-            if (!_loading && _currentPage != null && DesignerHost != null && e.Control.Tag is IControlDescriptor)
-            {
-                _loading = true;
-                try
-                {
-                    _currentPage.AddControl(e.Control);
-                }
-                finally
-                {
-                    _loading = false;
-                }
-            }
+            ChangePage(e.Control, _currentPage == null ? null : new Action<Control>(_currentPage.AddControl));
         }
 
         /// <summary>
@@ -205,17 +194,26 @@ namespace Obtanix.ToolKit.Tool
         protected override void OnControlRemoved(ControlEventArgs e)
         {
             base.OnControlRemoved(e);
-            if (!_loading && _currentPage != null && DesignerHost != null && e.Control.Tag is IControlDescriptor)
+            ChangePage(e.Control, _currentPage == null ? null : new Action<Control>(_currentPage.RemoveControl));
+        }
+
+        /// <summary>
+        /// Makes the designer's change of a component of the tool in the page shown.
+        /// </summary>
+        private void ChangePage(Control control, Action<Control> change)
+        {
+            if (_loading || change == null || DesignerHost == null || !(control.Tag is IControlDescriptor))
             {
-                _loading = true;
-                try
-                {
-                    _currentPage.RemoveControl(e.Control);
-                }
-                finally
-                {
-                    _loading = false;
-                }
+                return;
+            }
+            _loading = true;
+            try
+            {
+                change(control);
+            }
+            finally
+            {
+                _loading = false;
             }
         }
 
