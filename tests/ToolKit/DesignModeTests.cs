@@ -223,6 +223,37 @@ namespace Obtanix.Tests.ToolKit
             Assert.AreEqual(showProperties.Checked, home.Children.OfType<ToolPropertiesPanelDescriptor>().Any());
         }
 
+        [Test]
+        public void ASettingsEditorPageInsertedInTheSettingsEditorsTabIsDesignedInItsEditor()
+        {
+            Services.Replace(ToolKitApplication.Singleton, typeof(WindowsManagerService), new WindowsManagerService(null));
+            var settings = new Obtanix.ToolKit.Settings.SettingsManagerService(_window.DesignEnvironment, _window, _window) { ToolDocument = Tool };
+            Services.Replace(ToolKitApplication.Singleton, typeof(Obtanix.ToolKit.Settings.SettingsManagerService), settings);
+            _window.GoToPage(FirstPage);
+            _window.ShowTab("Settings Editors");
+            ToolExplorerPanel toolExplorer = Ui.Find<ToolExplorerPanel>(_window.DesignTools);
+            ToolPageExplorer explorer = Ui.FindAll<ToolPageExplorer>(_window.DesignTools).Single(pageExplorer => !toolExplorer.Contains(pageExplorer));
+            ListView pages = Ui.Find<ListView>(explorer, "_pagesListView");
+            Obtanix.ToolKit.Settings.SettingsView editor = Tool.SettingsViews.Single();
+            pages.Items[0].Selected = true;
+            Click(explorer, "_insertButton");
+            Assert.AreEqual(2, editor.Pages.PageCount);
+
+            // The page inserted is shown for design in the editor designed, with the components of its device.
+            var designed = Application.OpenForms.OfType<Obtanix.ToolKit.Settings.DesignedEditorForm>().Single();
+            try
+            {
+                Assert.AreSame(editor, designed.SettingsView);
+                Assert.AreSame(editor, _window.GetDesignToolsFormController().View, "the components are those of the editor's device");
+                PageView root = Ui.FindAll<PageView>(designed).SingleOrDefault(view => view.Site != null && view.Site.DesignMode);
+                Assert.IsNotNull(root, "the page is shown on a design surface");
+            }
+            finally
+            {
+                designed.Dispose();
+            }
+        }
+
         private static void Click(Control parent, string button)
         {
             Ui.FindAll<ToolStrip>(parent).SelectMany(strip => strip.Items.Cast<ToolStripItem>()).Single(item => item.Name == button).PerformClick();

@@ -104,6 +104,7 @@ namespace Obtanix.ToolKit.Design
             }
             if (_designToolsForm != null)
             {
+                _hostSurfaceManager.Services.RemoveService(typeof(System.Drawing.Design.IToolboxService));
                 _designToolsFormController.Dispose();
                 _designToolsForm.Dispose();
                 _designToolsForm = null;
@@ -160,11 +161,12 @@ namespace Obtanix.ToolKit.Design
         }
 
         /// <summary>
-        /// The main window shows another view: the Design Tools window designs it.
+        /// The main window shows another view: the Design Tools window designs it (the one it
+        /// designs stays as the user left it).
         /// </summary>
         public void ChangeDesigningView(IUserInteraction userInteraction, IView view)
         {
-            if (_designToolsFormController != null)
+            if (_designToolsFormController != null && _designToolsFormController.View != view)
             {
                 _designToolsFormController.View = view;
             }
@@ -212,18 +214,16 @@ namespace Obtanix.ToolKit.Design
 
         /// <summary>
         /// The Design Tools window shows the properties of the components selected on the surface,
-        /// and its components list is the surface's toolbox.
+        /// and its components list is the toolbox of the surfaces.
         /// </summary>
         private void ConnectDesignToolsForm(OnlinePageView pageView)
         {
+            AddService(typeof(System.Drawing.Design.IToolboxService), _designToolsFormController.GetIToolboxService());
             if (!IsLoaded)
             {
                 return;
             }
             _designToolsFormController.AddSelectionService(SelectionService);
-            IServiceContainer services = (IServiceContainer)_designSurface.GetService(typeof(IServiceContainer));
-            services.RemoveService(typeof(System.Drawing.Design.IToolboxService));
-            services.AddService(typeof(System.Drawing.Design.IToolboxService), _designToolsFormController.GetIToolboxService());
             if (pageView != null && pageView.View != null)
             {
                 _designToolsFormController.View = pageView.View;
