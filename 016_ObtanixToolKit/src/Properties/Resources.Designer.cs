@@ -81,5 +81,8 @@ namespace Obtanix.ToolKit.Properties
         internal static Bitmap DocumentOk { get { return (Bitmap)ResourceManager.GetObject("DocumentOk", resourceCulture); } }
         internal static Bitmap DocumentError { get { return (Bitmap)ResourceManager.GetObject("DocumentError", resourceCulture); } }
         internal static Icon ToolboxIcon { get { return (Icon)ResourceManager.GetObject("ToolboxIcon", resourceCulture); } }
+        internal static Bitmap NavigateLeft { get { return (Bitmap)ResourceManager.GetObject("NavigateLeft", resourceCulture); } }
+        internal static Bitmap NavigateRight { get { return (Bitmap)ResourceManager.GetObject("NavigateRight", resourceCulture); } }
+        internal static Icon PropertiesIcon { get { return (Icon)ResourceManager.GetObject("PropertiesIcon", resourceCulture); } }
     }
 }

@@ -14,8 +14,8 @@ namespace Obtanix.ToolKit.Tool
     {
         public delegate void NameChangedHandler(string oldName, string newName, out bool cancel);
 
-        private readonly ListView _viewsListView = new ListView();
-        private readonly ListView _devicesListView = new ListView();
+        private readonly System.Windows.Forms.ListView _viewsListView = new System.Windows.Forms.ListView();
+        private readonly System.Windows.Forms.ListView _devicesListView = new System.Windows.Forms.ListView();
         private readonly Panel _pagesPanel = new Panel();
         private readonly ToolStripButton _editViewButton = new ToolStripButton("Edit");
         private readonly ToolStripButton _newViewButton = new ToolStripButton("New");
@@ -89,7 +89,7 @@ namespace Obtanix.ToolKit.Tool
         /// A titled part of the panel, docked at the top: the list with its commands under the
         /// title (or the title alone).
         /// </summary>
-        private static Control Section(string title, ListView listView, params ToolStripButton[] buttons)
+        private static Control Section(string title, System.Windows.Forms.ListView listView, params ToolStripButton[] buttons)
         {
             Panel section = new Panel { Dock = DockStyle.Top, Height = listView == null ? 22 : 150 };
             if (listView != null)
@@ -225,7 +225,7 @@ namespace Obtanix.ToolKit.Tool
             _localizeDeviceButton.Enabled = deviceSelected && addInAssigned;
         }
 
-        private static void Select(ListView listView, string name)
+        private static void Select(System.Windows.Forms.ListView listView, string name)
         {
             foreach (ListViewItem item in listView.Items)
             {
@@ -249,7 +249,7 @@ namespace Obtanix.ToolKit.Tool
             }
         }
 
-        private static void NameEdited(ListView listView, NameChangedHandler nameChanged, LabelEditEventArgs e)
+        private static void NameEdited(System.Windows.Forms.ListView listView, NameChangedHandler nameChanged, LabelEditEventArgs e)
         {
             string oldName = listView.Items[e.Item].Text;
             if (e.Label == null || e.Label == oldName || nameChanged == null)

@@ -14,7 +14,7 @@ namespace Obtanix.ToolKit.Tool
     {
         public delegate void PageRenamedHandler(Page page, string newName, out bool cancel);
 
-        private readonly ListView _pagesListView = new ListView();
+        private readonly System.Windows.Forms.ListView _pagesListView = new System.Windows.Forms.ListView();
         private readonly ToolStrip _toolStrip = new ToolStrip();
         private readonly ToolStripButton _editButton = new ToolStripButton("Edit");
         private readonly ToolStripButton _insertButton = new ToolStripButton("Insert");
