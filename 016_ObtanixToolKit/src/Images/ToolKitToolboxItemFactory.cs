@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
 using Obtanix.Sid.Descriptors;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.Tool.BarChart;
+using Obtanix.ToolKit.Tool.EventStatusControl;
+using Obtanix.ToolKit.Tool.LogicManager;
+using Obtanix.ToolKit.Tool.Structure;
+using Obtanix.ToolKit.Tool.SwitchablePanel;
+using Obtanix.ToolKit.Tool.Trending;
+using Obtanix.ToolKit.Tool.Trending.DataLogging;
 
 namespace Obtanix.ToolKit.Images
 {
@@ -124,6 +132,77 @@ namespace Obtanix.ToolKit.Images
         public static ToolKitToolboxItem CreateMomentaryButtonToolboxItem(ToolParameterName toolParameterName, MomentaryFunctionDescriptor functionDescriptor, IServiceProvider serviceProvider)
         {
             return Create(toolParameterName, functionDescriptor, new MomentaryButtonDescriptor(toolParameterName), null, serviceProvider);
+        }
+
+        public static ToolKitToolboxItem CreateSwitchablePanelToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IServiceProvider serviceProvider)
+        {
+            return Create(toolParameterName, paramDescriptor, new SwitchablePanelViewDescriptor(toolParameterName, paramDescriptor), null, serviceProvider);
+        }
+
+        /// <summary>
+        /// The chart plots the parameter into a log of the tool's data log provider.
+        /// </summary>
+        public static ToolKitToolboxItem CreateTrendChartToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, ToolDocument toolDocument, IServiceProvider serviceProvider)
+        {
+            DataLogProvider dataLogProvider = toolDocument.OnlineViews.Select(view => view.DataLogProvider).FirstOrDefault(provider => provider != null);
+            TrendChartDescriptor chart = new TrendChartDescriptor(toolParameterName, paramDescriptor, dataLogProvider, toolDocument.DeviceApplications);
+            return Create(toolParameterName, paramDescriptor, chart, toolDocument.DeviceApplications, serviceProvider);
+        }
+
+        /// <summary>
+        /// A bar chart with one bar, the parameter's.
+        /// </summary>
+        public static ToolKitToolboxItem CreateBarGraphToolboxItem(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descriptorProvider, IServiceProvider serviceProvider)
+        {
+            BarChartDescriptor chart = new BarChartDescriptor();
+            chart.AddChild(new Bar(toolParameterName, paramDescriptor, descriptorProvider, ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName).DefaultText));
+            return Create(toolParameterName, paramDescriptor, chart, descriptorProvider, serviceProvider);
+        }
+
+        public static ToolKitToolboxItem CreateEventStatusToolboxItem(ToolParameterName toolParameterName, EventStatusDescriptor eventStatusDescriptor, IServiceProvider serviceProvider)
+        {
+            return Create(toolParameterName, eventStatusDescriptor, new EventStatusControlDescriptor(toolParameterName, eventStatusDescriptor), null, serviceProvider);
+        }
+
+        public static ToolKitToolboxItem CreateLogicManagerToolboxItem(ToolParameterName toolParameterName, LogicManagerDescriptor logicManagerDescriptor, IServiceProvider serviceProvider)
+        {
+            return Create(toolParameterName, logicManagerDescriptor, new LogicManagerControlDescriptor(toolParameterName, logicManagerDescriptor), null, serviceProvider);
+        }
+
+        /// <summary>
+        /// A buffered editing panel with a row for each field of the structure, each row chosen as
+        /// the components list's first for the field's type.
+        /// </summary>
+        public static ToolKitToolboxItem CreateStructureToolboxItem(ToolParameterName toolParameterName, StructureParameterDescriptor structureDescriptor, IView view, IServiceProvider serviceProvider)
+        {
+            List<IControlDescriptor> rows = new List<IControlDescriptor>();
+            foreach (StructureFieldParameterDescriptor field in structureDescriptor.FieldParameterDescriptors)
+            {
+                rows.Add(FieldRow(new ToolParameterName(toolParameterName.DeviceName, field.Name), field));
+            }
+            return Create(toolParameterName, structureDescriptor, new StructureControlDescriptor(toolParameterName, rows.ToArray()), view.DeviceApplications, serviceProvider);
+        }
+
+        private static IControlDescriptor FieldRow(ToolParameterName name, ParameterDescriptor field)
+        {
+            EnumeratedIntegerDescriptor enumeration = field.DataTypeDescriptor as EnumeratedIntegerDescriptor;
+            if (field.IsReadOnly)
+            {
+                return ReadOnlyTextRow(name, field);
+            }
+            if (enumeration != null && !enumeration.Enumeration.IsAnalog)
+            {
+                return new EnumerationRowDescriptor(name, field);
+            }
+            if (field.DataTypeDescriptor is BooleanDescriptor)
+            {
+                return new CheckBoxRowDescriptor(name, field);
+            }
+            if (field.DataTypeDescriptor is StringDescriptor)
+            {
+                return new StringRowDescriptor(name, field);
+            }
+            return new TextRowDescriptor(name, field);
         }
 
         private static TextRowDescriptor ReadOnlyTextRow(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor)
