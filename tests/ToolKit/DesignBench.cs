@@ -11,6 +11,7 @@ using Obtanix.ToolKit.Design;
 using Obtanix.ToolKit.Licensing;
 using Obtanix.ToolKit.Settings;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.Tool.Trending.DataLogging;
 
 namespace Obtanix.Tests.ToolKit
 {
@@ -24,10 +25,12 @@ namespace Obtanix.Tests.ToolKit
     {
         private readonly WinFormsDesignEnvironment _designEnvironment;
         private readonly ToolDesignViewController _toolDesignViewController;
+        private readonly DataLogProvider _dataLogProvider;
 
         public DesignWindowStandIn(ToolDocument tool)
         {
             ToolDocument = tool;
+            _dataLogProvider = new DataLogProvider(tool, tool, this, state => { });
             Size = new System.Drawing.Size(1000, 800);
             Show();
             _designEnvironment = new WinFormsDesignEnvironment(this, null);
@@ -104,6 +107,7 @@ namespace Obtanix.Tests.ToolKit
             PageView.Clear();
             _designEnvironment.Unload();
             _toolDesignViewController.Dispose();
+            _dataLogProvider.Dispose();
         }
 
         protected override void Dispose(bool disposing)
@@ -154,6 +158,10 @@ namespace Obtanix.Tests.ToolKit
             if (serviceType == typeof(ISettingsPagesService))
             {
                 return ToolDocument;
+            }
+            if (serviceType == typeof(DataLogProvider))
+            {
+                return _dataLogProvider;
             }
             return _designEnvironment == null ? null : _designEnvironment.GetService(serviceType);
         }

@@ -204,6 +204,20 @@ namespace Obtanix.Tests.ToolKit
         }
 
         [Test]
+        public void ChartsPlacedForAParameterShowItAndAreSavedWithThePage()
+        {
+            _window.GoToPage(FirstPage);
+            Assert.IsInstanceOf<Obtanix.ToolKit.Tool.BarChart.BarChart>(Place("Pump.Speed", "Bar Chart", 20, 20));
+            Assert.IsInstanceOf<Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelView>(Place("Pump.Mode", "Switchable Panel", 20, 400));
+            Assert.IsInstanceOf<Obtanix.ToolKit.Tool.Trending.TrendChart>(Place("Pump.Speed", "Trend Chart", 450, 20));
+
+            Page page = SaveAndOpen().OnlineViews[0].Pages.First(p => !(p is ToolHomePage));
+            Assert.AreEqual("Pump.Speed", page.Children.OfType<Obtanix.ToolKit.Tool.BarChart.BarChartDescriptor>().Single().Bars.Cast<Obtanix.ToolKit.Tool.BarChart.Bar>().Single().ToolParameterName.ParameterName.EscapedName);
+            Assert.AreEqual("Pump.Speed", page.Children.OfType<Obtanix.ToolKit.Tool.Trending.TrendChartDescriptor>().Single().Plots.Cast<Obtanix.ToolKit.Tool.Trending.Plot>().Single().ToolParameterName.ParameterName.EscapedName);
+            Assert.AreEqual(1, page.Children.OfType<Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelViewDescriptor>().Count());
+        }
+
+        [Test]
         public void TheHomePageTakesOnlyLabelsImagesAndTheToolProperties()
         {
             ToolHomePage home = Tool.ToolHomePage;

@@ -146,56 +146,18 @@ namespace Obtanix.ToolKit.Tool
             base.OnMouseDragBegin(x, y);
         }
 
-        /// <summary>
-        /// The properties Mono's designers read (the control's Parent, through which a new control
-        /// is placed, its Dock and the designer's Locked) stay among the component's properties,
-        /// hidden from the property grid, whatever the designers derived keep for it.
-        /// </summary>
-        private static readonly string[] KeptProperties = { "Parent", "Dock", "Locked" };
-        private readonly Hashtable _keptProperties = new Hashtable();
+        private readonly Design.KeptDesignerProperties _keptProperties = new Design.KeptDesignerProperties();
 
         protected override void PreFilterProperties(IDictionary properties)
         {
             base.PreFilterProperties(properties);
-            foreach (string name in KeptProperties)
-            {
-                if (properties.Contains(name))
-                {
-                    _keptProperties[name] = new HiddenProperty((System.ComponentModel.PropertyDescriptor)properties[name]);
-                }
-            }
+            _keptProperties.Keep(properties);
         }
 
         protected override void PostFilterProperties(IDictionary properties)
         {
-            foreach (DictionaryEntry kept in _keptProperties)
-            {
-                if (!properties.Contains(kept.Key))
-                {
-                    properties[kept.Key] = kept.Value;
-                }
-            }
+            _keptProperties.Restore(properties);
             base.PostFilterProperties(properties);
-        }
-
-        private class HiddenProperty : System.ComponentModel.PropertyDescriptor
-        {
-            private readonly System.ComponentModel.PropertyDescriptor _property;
-
-            public HiddenProperty(System.ComponentModel.PropertyDescriptor property)
-                : base(property, new Attribute[] { System.ComponentModel.BrowsableAttribute.No })
-            {
-                _property = property;
-            }
-
-            public override Type ComponentType => _property.ComponentType;
-            public override bool IsReadOnly => _property.IsReadOnly;
-            public override Type PropertyType => _property.PropertyType;
-            public override bool CanResetValue(object component) => _property.CanResetValue(component);
-            public override object GetValue(object component) => _property.GetValue(component);
-            public override void ResetValue(object component) => _property.ResetValue(component);
-            public override void SetValue(object component, object value) => _property.SetValue(component, value);
-            public override bool ShouldSerializeValue(object component) => _property.ShouldSerializeValue(component);
         }
 
         protected override void Dispose(bool disposing)

@@ -13,6 +13,20 @@ namespace Obtanix.ToolKit.Tool
     /// </summary>
     public class ShareableParentControlDesigner : ScrollableControlDesigner
     {
+        private readonly Design.KeptDesignerProperties _keptProperties = new Design.KeptDesignerProperties();
+
+        protected override void PreFilterProperties(System.Collections.IDictionary properties)
+        {
+            base.PreFilterProperties(properties);
+            _keptProperties.Keep(properties);
+        }
+
+        protected override void PostFilterProperties(System.Collections.IDictionary properties)
+        {
+            _keptProperties.Restore(properties);
+            base.PostFilterProperties(properties);
+        }
+
         // Overwritten to display share and border graphics
         protected override void OnPaintAdornments(System.Windows.Forms.PaintEventArgs pe)
         {
