@@ -7,6 +7,10 @@ using System.Windows.Forms;
 using NUnit.Framework;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.Tool.BarChart;
+using Obtanix.ToolKit.Tool.BufferedEditingPanel;
+using Obtanix.ToolKit.Tool.SwitchablePanel;
+using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.ToolKit.Tool.Sharing;
 using Obtanix.ToolKit.ToolGraph;
 
@@ -48,7 +52,7 @@ namespace Obtanix.Tests.ToolKit
         {
             _window.ShowTab("Components");
             ComponentsPanel components = _window.DesignTools.ComponentsPanel;
-            components.TreeView.SelectedNode = Nodes(components.TreeView.Nodes).First(node => node.FullPath == parameter);
+            components.TreeView.SelectedNode = Nodes(components.TreeView.Nodes).First(node => node.FullPath == parameter && node.Tag is Obtanix.Sid.IParameterDescriptor);
             Application.DoEvents();
             ListViewItem item = components.AvailableComponents.Cast<ListViewItem>().First(i => i.Text == component);
             item.Selected = true;
@@ -204,17 +208,21 @@ namespace Obtanix.Tests.ToolKit
         }
 
         [Test]
-        public void ChartsPlacedForAParameterShowItAndAreSavedWithThePage()
+        public void ChartsAndAStructurePlacedForAParameterShowItAndAreSavedWithThePage()
         {
             _window.GoToPage(FirstPage);
-            Assert.IsInstanceOf<Obtanix.ToolKit.Tool.BarChart.BarChart>(Place("Pump.Speed", "Bar Chart", 20, 20));
-            Assert.IsInstanceOf<Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelView>(Place("Pump.Mode", "Switchable Panel", 20, 400));
-            Assert.IsInstanceOf<Obtanix.ToolKit.Tool.Trending.TrendChart>(Place("Pump.Speed", "Trend Chart", 450, 20));
+            Assert.IsInstanceOf<BarChart>(Place("Pump.Speed", "Bar Chart", 20, 20));
+            Assert.IsInstanceOf<SwitchablePanelView>(Place("Pump.Mode", "Switchable Panel", 20, 400));
+            Assert.IsInstanceOf<TrendChart>(Place("Pump.Speed", "Trend Chart", 450, 20));
+            Control structure = Place("Pump.RampUp", "Structure", 450, 400);
+            Assert.AreEqual("Pump.RampUp.Rate", Ui.FindAll<TextRow>(structure).Single().ParameterName.EscapedName, "a row for each field");
+            Assert.AreEqual("Pump.RampUp.Enabled", Ui.FindAll<CheckBoxRow>(structure).Single().ParameterName.EscapedName);
 
             Page page = SaveAndOpen().OnlineViews[0].Pages.First(p => !(p is ToolHomePage));
-            Assert.AreEqual("Pump.Speed", page.Children.OfType<Obtanix.ToolKit.Tool.BarChart.BarChartDescriptor>().Single().Bars.Cast<Obtanix.ToolKit.Tool.BarChart.Bar>().Single().ToolParameterName.ParameterName.EscapedName);
-            Assert.AreEqual("Pump.Speed", page.Children.OfType<Obtanix.ToolKit.Tool.Trending.TrendChartDescriptor>().Single().Plots.Cast<Obtanix.ToolKit.Tool.Trending.Plot>().Single().ToolParameterName.ParameterName.EscapedName);
-            Assert.AreEqual(1, page.Children.OfType<Obtanix.ToolKit.Tool.SwitchablePanel.SwitchablePanelViewDescriptor>().Count());
+            Assert.AreEqual("Pump.Speed", page.Children.OfType<BarChartDescriptor>().Single().Bars.Cast<Bar>().Single().ToolParameterName.ParameterName.EscapedName);
+            Assert.AreEqual("Pump.Speed", page.Children.OfType<TrendChartDescriptor>().Single().Plots.Cast<Plot>().Single().ToolParameterName.ParameterName.EscapedName);
+            Assert.AreEqual(1, page.Children.OfType<SwitchablePanelViewDescriptor>().Count());
+            Assert.AreEqual(2, page.Children.OfType<BufferedEditingPanelDescriptor>().Single().Children.OfType<ParameterGroupDescriptor>().Single().Children.Count);
         }
 
         [Test]
