@@ -1,6 +1,11 @@
-// Stand-in part of WPF's PresentationCore (see Color.cs): the visibility the X-Y chart's Windows Forms
-// host keeps for its legend, so that the chart's type loads where Mono runs the tests. Not product code.
+// Part of the stand-in for WPF's PresentationCore (see Color.cs): not product code. The visibility
+// that the X-Y chart's view model keeps in a field, so that the chart's types load on Mono.
 namespace System.Windows
 {
-    public enum Visibility { Visible, Hidden, Collapsed }
+    public enum Visibility
+    {
+        Visible,
+        Hidden,
+        Collapsed
+    }
 }
