@@ -9,6 +9,8 @@ using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
 using Obtanix.ToolKit.Tool.BarChart;
 using Obtanix.ToolKit.Tool.BufferedEditingPanel;
+using Obtanix.ToolKit.Tool.EventStatusControl;
+using Obtanix.ToolKit.Tool.LogicManager;
 using Obtanix.ToolKit.Tool.SwitchablePanel;
 using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.ToolKit.Tool.Sharing;
@@ -208,12 +210,14 @@ namespace Obtanix.Tests.ToolKit
         }
 
         [Test]
-        public void ChartsAndAStructurePlacedForAParameterShowItAndAreSavedWithThePage()
+        public void ChartsListsAndPanelsPlacedForAParameterShowItAndAreSavedWithThePage()
         {
             _window.GoToPage(FirstPage);
             Assert.IsInstanceOf<BarChart>(Place("Pump.Speed", "Bar Chart", 20, 20));
             Assert.IsInstanceOf<SwitchablePanelView>(Place("Pump.Mode", "Switchable Panel", 20, 400));
             Assert.IsInstanceOf<TrendChart>(Place("Pump.Speed", "Trend Chart", 450, 20));
+            Assert.IsInstanceOf<EventStatus>(Place("Pump.Alarms", "Event Status", 20, 700));
+            Assert.IsInstanceOf<LogicManager>(Place("Pump.Interlock", "Logic Manager", 450, 700));
             Control structure = Place("Pump.RampUp", "Structure", 450, 400);
             Assert.AreEqual("Pump.RampUp.Rate", Ui.FindAll<TextRow>(structure).Single().ParameterName.EscapedName, "a row for each field");
             Assert.AreEqual("Pump.RampUp.Enabled", Ui.FindAll<CheckBoxRow>(structure).Single().ParameterName.EscapedName);
@@ -222,6 +226,8 @@ namespace Obtanix.Tests.ToolKit
             Assert.AreEqual("Pump.Speed", page.Children.OfType<BarChartDescriptor>().Single().Bars.Cast<Bar>().Single().ToolParameterName.ParameterName.EscapedName);
             Assert.AreEqual("Pump.Speed", page.Children.OfType<TrendChartDescriptor>().Single().Plots.Cast<Plot>().Single().ToolParameterName.ParameterName.EscapedName);
             Assert.AreEqual(1, page.Children.OfType<SwitchablePanelViewDescriptor>().Count());
+            Assert.AreEqual(1, page.Children.OfType<EventStatusControlDescriptor>().Count());
+            Assert.AreEqual(1, page.Children.OfType<LogicManagerControlDescriptor>().Count());
             Assert.AreEqual(2, page.Children.OfType<BufferedEditingPanelDescriptor>().Single().Children.OfType<ParameterGroupDescriptor>().Single().Children.Count);
         }
 
