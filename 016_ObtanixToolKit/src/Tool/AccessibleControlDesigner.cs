@@ -146,6 +146,20 @@ namespace Obtanix.ToolKit.Tool
             base.OnMouseDragBegin(x, y);
         }
 
+        private readonly Design.KeptDesignerProperties _keptProperties = new Design.KeptDesignerProperties();
+
+        protected override void PreFilterProperties(IDictionary properties)
+        {
+            base.PreFilterProperties(properties);
+            _keptProperties.Keep(properties);
+        }
+
+        protected override void PostFilterProperties(IDictionary properties)
+        {
+            _keptProperties.Restore(properties);
+            base.PostFilterProperties(properties);
+        }
+
         protected override void Dispose(bool disposing)
         {
             // Restores the original targets so controls stop routing messages to this designer
