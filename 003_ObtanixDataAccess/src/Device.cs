@@ -23,8 +23,25 @@ namespace Obtanix.DataAccess
 
         public event Action<IParameterDocument> ParameterDocumentAvailable;
         public event Action<IParameterDocument> ParameterDocumentUnavailable;
-        public event Action<Device> SecurityInitialized;
+        private Action<Device> _securityInitialized;
         public event Action<Device> SecurityLevelChanged;
+
+        /// <summary>
+        /// Raised when the security is initialized (again after each reconnect); a listener added
+        /// once it is initialized hears of it at once, as the security's own listeners do.
+        /// </summary>
+        public event Action<Device> SecurityInitialized
+        {
+            add
+            {
+                _securityInitialized += value;
+                if (_security != null && _security.IsInitialized)
+                {
+                    value(this);
+                }
+            }
+            remove { _securityInitialized -= value; }
+        }
 
         /// <summary>
         /// Raised when the log-in that the device repeats after its session reconnected fails.
@@ -162,7 +179,7 @@ namespace Obtanix.DataAccess
                     SecurityReLogInFailed?.Invoke(this);
                 });
             }
-            SecurityInitialized?.Invoke(this);
+            _securityInitialized?.Invoke(this);
         }
     }
 }

@@ -135,7 +135,6 @@ namespace Obtanix.ToolKit {
             if (_isFirstActivation) {
                 _designEnvironment = new Obtanix.ToolKit.Design.WinFormsDesignEnvironment(this, MainWindow);
                 Obtanix.ToolKit.WindowPositioner.Singleton.SetWindowPosition(MainWindow, Obtanix.ToolKit.ApplicationProperties.MainWindowPosition);
-                MainWindow.DataContext = this;
                 ((Obtanix.ToolKit.MainView)MainWindow).SetWorkspacePanel(_workspacePanel);
                 MainWindow.PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(MainView_PreviewMouseDown);
                 MainWindow.SizeChanged += new System.Windows.SizeChangedEventHandler(MainView_SizeChanged);
@@ -161,6 +160,8 @@ namespace Obtanix.ToolKit {
                 this.PagesViewModel = new Obtanix.ToolKit.PagesViewModel(this.UserInteraction, this);
                 this.PageHistoryViewModel = new Obtanix.ToolKit.PageHistoryViewModel(this);
                 this.PageHistoryViewModel.HideAllHistoryRequested += new System.Action(this.HideAllHistory);
+                MainWindow.DataContext = this;
+                EnforceProgramExpiration();
                 if (_startupFileName != null && _sharedSerialHostActivated) {
                     this.Dispatcher.BeginInvoke((Action)(()=> {
                                 OpenFileOnStartup();

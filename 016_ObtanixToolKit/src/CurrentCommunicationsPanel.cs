@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Obtanix.DataAccess;
 using Obtanix.ToolKit.Communications;
-using Obtanix.ToolKit.Diagnostics;
-using Obtanix.ObjectFile;
-using Obtanix.ToolKit.ProtocolAccess;
 
 namespace Obtanix.ToolKit
 {

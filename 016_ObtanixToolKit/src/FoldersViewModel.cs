@@ -42,6 +42,29 @@ namespace Obtanix.ToolKit
             _fileType = fileType;
         }
 
+        /// <summary>
+        /// Lets the user edit the SID file directories in a FoldersView; true when they were
+        /// saved (OK), false when the user cancelled.
+        /// </summary>
+        public static bool EditSidFileDirectories(Window owner, IServiceProvider serviceProvider)
+        {
+            FoldersView view = new FoldersView();
+            FoldersViewModel viewModel = new FoldersViewModel(view, serviceProvider, "SID Files");
+            viewModel.Title = "SID File Directories";
+            viewModel.DescriptionText = String.Format("Select the folder paths that will be used to store SID Files.  \n\n{0} is always searched first.", ToolKitApplication.SidFileCacheDirectory);
+            viewModel.Directories = new ObservableCollection<string>(ApplicationProperties.Singleton.SidFileDirectories);
+            view.DataContext = viewModel;
+            view.Owner = owner;
+
+            bool? dialogResult = view.ShowDialog();
+            if (dialogResult.HasValue && dialogResult.Value)
+            {
+                ApplicationProperties.Singleton.SidFileDirectories = new List<string>(viewModel.Directories);
+                return true;
+            }
+            return false;
+        }
+
         public string Title
         {
             get { return (string)GetValue(TitleProperty); }

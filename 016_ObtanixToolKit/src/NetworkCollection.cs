@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Obtanix.Can;
+using Obtanix.Can.Kvaser;
 using Obtanix.DataAccess;
 using Obtanix.Servlink.Serial;
 using Obtanix.Tcp;
@@ -10,9 +12,10 @@ using Obtanix.Tcp;
 namespace Obtanix.ToolKit
 {
     /// <summary>
-    /// The networks the program can connect on: the TCP/IP network (Servlink and XCP devices)
-    /// and one Servlink network for each serial port of the shared serial host. Their properties
-    /// are kept in the application properties.
+    /// The networks the program can connect on: the TCP/IP network (Servlink and XCP devices),
+    /// one Servlink network for each serial port of the shared serial host and one XCP network
+    /// for each channel of the CAN adapters. Their properties are kept in the application
+    /// properties.
     /// </summary>
     public class NetworkCollection : IEnumerable<INetwork>
     {
@@ -38,6 +41,13 @@ namespace Obtanix.ToolKit
                 new Obtanix.Xcp.Tcp.ApplicationProtocolFactory(synchronizingObject)
             }));
             networks.RefreshSerialPorts(synchronizingObject, sharedSerialClient);
+            // One CAN network (XCP) for each channel of the Kvaser driver, where the program has one.
+            var kvaserDriver = serviceProvider == null ? null : serviceProvider.GetService(typeof(IKvaserDriver)) as IKvaserDriver;
+            if (kvaserDriver != null)
+            {
+                networks._networks.AddRange(CanNetwork.CreateNetworks(store, synchronizingObject, KvaserChannel.CreateChannels(kvaserDriver),
+                    new ICanApplicationProtocolFactory[] { new Obtanix.Xcp.Can.ApplicationProtocolFactory(synchronizingObject) }));
+            }
             return networks;
         }
 

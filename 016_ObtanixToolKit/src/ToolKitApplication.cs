@@ -2,16 +2,59 @@ using System;
 using System.ComponentModel.Design;
 using System.IO;
 using System.Reflection;
+using Obtanix.Sid;
+using Obtanix.ToolKit.Licensing;
 
 namespace Obtanix.ToolKit
 {
     /// <summary>
-    /// The ToolKit program: its services, and where it keeps its user data. (Its start and the
-    /// shared serial client come with the program's main window.)
+    /// The ToolKit program: its start, its services, and where it keeps its user data.
     /// </summary>
     public partial class ToolKitApplication : ServiceContainer
     {
         private static readonly ToolKitApplication _singleton = new ToolKitApplication();
+
+        /// <summary>
+        /// The open sealed tool, which serves the SIDs while it is open; null otherwise.
+        /// </summary>
+        private ISidDocumentProvider _sealedTool;
+
+        /// <summary>
+        /// The services the main window needs before it is made: the application properties, the
+        /// developer licence and the SID files of the user's SID folders (the SID file cache
+        /// first). No Kvaser driver (IKvaserDriver) is registered: without one the program has no
+        /// CAN networks.
+        /// </summary>
+        public void RegisterServices()
+        {
+            AddService(typeof(ApplicationProperties), ApplicationProperties.Singleton);
+            AddService(typeof(ILicenseProvider), LicenseProvider.Create());
+            RegisterSidDocumentProvider();
+            ApplicationProperties.Singleton.SidFileDirectoriesChanged += directories => RegisterSidDocumentProvider();
+        }
+
+        /// <summary>
+        /// While a sealed tool is open, the SIDs come from it alone.
+        /// </summary>
+        public void FollowToolDocuments(IToolDocumentProvider toolDocumentProvider)
+        {
+            toolDocumentProvider.ToolDocumentOpened += tool =>
+            {
+                _sealedTool = tool as ISidDocumentProvider;
+                RegisterSidDocumentProvider();
+            };
+            toolDocumentProvider.ToolDocumentClosed += () =>
+            {
+                _sealedTool = null;
+                RegisterSidDocumentProvider();
+            };
+        }
+
+        private void RegisterSidDocumentProvider()
+        {
+            RemoveService(typeof(ISidDocumentProvider));
+            AddService(typeof(ISidDocumentProvider), _sealedTool ?? new SidFileStore(SidFileCacheDirectory, ApplicationProperties.Singleton.SidFileDirectories.ToArray()));
+        }
 
         /// <summary>
         /// The program's service container: the services the main window and the editors add
@@ -60,6 +103,14 @@ namespace Obtanix.ToolKit
         public static string SettingsConversionDirectory
         {
             get { return Path.Combine(UserDataPath, "Settings Conversion"); }
+        }
+
+        /// <summary>
+        /// The folder of the localization add-in: translations for every tool.
+        /// </summary>
+        public static string LocalizationAddInDirectory
+        {
+            get { return Path.Combine(UserDataPath, "Localization"); }
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Obtanix.ToolKit.ApplicationData;
 
 namespace Obtanix.ToolKit.Menus
 {

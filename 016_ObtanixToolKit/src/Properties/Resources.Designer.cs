@@ -65,6 +65,9 @@ namespace Obtanix.ToolKit.Properties
         internal static Bitmap Warning { get { return (Bitmap)ResourceManager.GetObject("Warning", resourceCulture); } }
         internal static Bitmap Disabled { get { return (Bitmap)ResourceManager.GetObject("Disabled", resourceCulture); } }
         internal static Bitmap Disconnect { get { return (Bitmap)ResourceManager.GetObject("Disconnect", resourceCulture); } }
+        internal static Bitmap Connect { get { return (Bitmap)ResourceManager.GetObject("Connect", resourceCulture); } }
+        internal static Bitmap SaveValues { get { return (Bitmap)ResourceManager.GetObject("SaveValues", resourceCulture); } }
+        internal static Bitmap OpenLock { get { return (Bitmap)ResourceManager.GetObject("OpenLock", resourceCulture); } }
         internal static Bitmap Sharing { get { return (Bitmap)ResourceManager.GetObject("Sharing", resourceCulture); } }
         internal static Icon SharingIcon { get { return (Icon)ResourceManager.GetObject("SharingIcon", resourceCulture); } }
         internal static Bitmap plus { get { return (Bitmap)ResourceManager.GetObject("plus", resourceCulture); } }
