@@ -1,9 +1,10 @@
 // Stand-in for WPF's PresentationFramework, which Mono does not have: not product code. The tests copy
 // it beside the test assembly where they run on Mono, so that the Windows Forms classes that take or
 // keep a WPF window (the settings service, the windows manager, the SID selection panel, the settings
-// editor's search window, the date and time row's WPF combo box, the design view controller, the Windows Forms dialogs
-// owned by a WPF window through its interop handle, the tool controller that may ask for a SID in a WPF
-// window) load there; the tests give them no window and show none. It holds only those types and the members those classes call.
+// editor's search window, the date and time row's WPF combo box, the design view controller, the Windows
+// Forms dialogs owned by a WPF window through its interop handle, the tool controller that may ask for a
+// SID in a WPF window) load there; the tests give them no window and show none. It holds only those types
+// and the members those classes call, and the layout types of Layout.cs.
 using System.Reflection;
 
 [assembly: AssemblyVersion("4.0.0.0")]

@@ -7,6 +7,12 @@ using System.Windows.Forms;
 using NUnit.Framework;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.Tool;
+using Obtanix.ToolKit.Tool.BarChart;
+using Obtanix.ToolKit.Tool.BufferedEditingPanel;
+using Obtanix.ToolKit.Tool.EventStatusControl;
+using Obtanix.ToolKit.Tool.LogicManager;
+using Obtanix.ToolKit.Tool.SwitchablePanel;
+using Obtanix.ToolKit.Tool.Trending;
 using Obtanix.ToolKit.Tool.Sharing;
 using Obtanix.ToolKit.ToolGraph;
 
@@ -48,7 +54,7 @@ namespace Obtanix.Tests.ToolKit
         {
             _window.ShowTab("Components");
             ComponentsPanel components = _window.DesignTools.ComponentsPanel;
-            components.TreeView.SelectedNode = Nodes(components.TreeView.Nodes).First(node => node.FullPath == parameter);
+            components.TreeView.SelectedNode = Nodes(components.TreeView.Nodes).First(node => node.FullPath == parameter && node.Tag is Obtanix.Sid.IParameterDescriptor);
             Application.DoEvents();
             ListViewItem item = components.AvailableComponents.Cast<ListViewItem>().First(i => i.Text == component);
             item.Selected = true;
@@ -201,6 +207,28 @@ namespace Obtanix.Tests.ToolKit
             Assert.IsTrue(_window.DesignEnvironment.CanDelete(_window.PageView));
             _window.DesignEnvironment.Delete();
             Assert.IsEmpty(FirstPage.Children);
+        }
+
+        [Test]
+        public void ChartsListsAndPanelsPlacedForAParameterShowItAndAreSavedWithThePage()
+        {
+            _window.GoToPage(FirstPage);
+            Assert.IsInstanceOf<BarChart>(Place("Pump.Speed", "Bar Chart", 20, 20));
+            Assert.IsInstanceOf<SwitchablePanelView>(Place("Pump.Mode", "Switchable Panel", 20, 400));
+            Assert.IsInstanceOf<TrendChart>(Place("Pump.Speed", "Trend Chart", 450, 20));
+            Assert.IsInstanceOf<EventStatus>(Place("Pump.Alarms", "Event Status", 20, 700));
+            Assert.IsInstanceOf<LogicManager>(Place("Pump.Interlock", "Logic Manager", 450, 700));
+            Control structure = Place("Pump.RampUp", "Structure", 450, 400);
+            Assert.AreEqual("Pump.RampUp.Rate", Ui.FindAll<TextRow>(structure).Single().ParameterName.EscapedName, "a row for each field");
+            Assert.AreEqual("Pump.RampUp.Enabled", Ui.FindAll<CheckBoxRow>(structure).Single().ParameterName.EscapedName);
+
+            Page page = SaveAndOpen().OnlineViews[0].Pages.First(p => !(p is ToolHomePage));
+            Assert.AreEqual("Pump.Speed", page.Children.OfType<BarChartDescriptor>().Single().Bars.Cast<Bar>().Single().ToolParameterName.ParameterName.EscapedName);
+            Assert.AreEqual("Pump.Speed", page.Children.OfType<TrendChartDescriptor>().Single().Plots.Cast<Plot>().Single().ToolParameterName.ParameterName.EscapedName);
+            Assert.AreEqual(1, page.Children.OfType<SwitchablePanelViewDescriptor>().Count());
+            Assert.AreEqual(1, page.Children.OfType<EventStatusControlDescriptor>().Count());
+            Assert.AreEqual(1, page.Children.OfType<LogicManagerControlDescriptor>().Count());
+            Assert.AreEqual(2, page.Children.OfType<BufferedEditingPanelDescriptor>().Single().Children.OfType<ParameterGroupDescriptor>().Single().Children.Count);
         }
 
         [Test]

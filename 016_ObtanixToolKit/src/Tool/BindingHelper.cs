@@ -4,15 +4,25 @@ using System.Linq.Expressions;
 namespace Obtanix.ToolKit.Tool
 {
     /// <summary>
-    /// Names of properties given as lambdas (() => Title), so that a rename reaches them.
+    /// The name of the property (or field) a lambda reads, e.g. "Title" for () => panel.Title, so
+    /// property names given to designers and notifications follow renames.
     /// </summary>
     public static class BindingHelper
     {
+        public static string Name(this Expression<Func<object>> expression)
+        {
+            return GetMemberExpression(expression).Member.Name;
+        }
+
+        public static string Name<T>(Expression<Func<T>> expression)
+        {
+            return GetMemberExpression(expression).Member.Name;
+        }
+
         /// <summary>
-        /// The name of the member the lambda reads; a value type read as an object is looked
-        /// through its conversion.
+        /// The member read; a value type read as object comes boxed (a conversion around it).
         /// </summary>
-        public static string Name<T>(this Expression<Func<T>> expression)
+        public static MemberExpression GetMemberExpression(LambdaExpression expression)
         {
             Expression body = expression.Body;
             UnaryExpression conversion = body as UnaryExpression;
@@ -23,9 +33,9 @@ namespace Obtanix.ToolKit.Tool
             MemberExpression member = body as MemberExpression;
             if (member == null)
             {
-                throw new ArgumentException("The expression does not read a member: " + expression);
+                throw new ArgumentException("The expression does not read a member.", "expression");
             }
-            return member.Member.Name;
+            return member;
         }
     }
 }
