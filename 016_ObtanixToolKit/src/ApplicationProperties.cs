@@ -476,6 +476,14 @@ namespace Obtanix.ToolKit
 
         #region Overrides of PropertiesFile
         /// <summary>
+        /// The network properties of older versions are read as the current networks' properties.
+        /// </summary>
+        protected override System.Runtime.Serialization.SerializationBinder GetSerializationBinder()
+        {
+            return new AppPropLegacySerializationBinder();
+        }
+
+        /// <summary>
         /// The event is raised after the base store, so handlers already read the new value.
         /// </summary>
         public override void SetProperty(string name, object value)

@@ -28,6 +28,14 @@ namespace Obtanix.ToolKit
         protected abstract string GetPropertiesType();
 
         /// <summary>
+        /// Maps the types named in files of older versions onto the current ones; none by default.
+        /// </summary>
+        protected virtual SerializationBinder GetSerializationBinder()
+        {
+            return null;
+        }
+
+        /// <summary>
         /// The value stored under the name, or null.
         /// </summary>
         public object GetProperty(string name)
@@ -97,7 +105,7 @@ namespace Obtanix.ToolKit
             {
                 using (Stream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter { Binder = GetSerializationBinder() };
                     if (!GetPropertiesType().Equals(formatter.Deserialize(stream)))
                     {
                         return null;
