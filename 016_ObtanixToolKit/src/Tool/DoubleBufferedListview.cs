@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Obtanix.ToolKit.Tool
 {
-    public class DoubleBufferedListview : ListView
+    public class DoubleBufferedListview : System.Windows.Forms.ListView
     {
 
         protected override void Dispose(bool disposing)
