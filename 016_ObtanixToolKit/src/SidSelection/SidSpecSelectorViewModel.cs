@@ -147,10 +147,21 @@ namespace Obtanix.ToolKit.SidSelection
         /// </summary>
         public void Browse()
         {
-            // The list is reloaded only when the folders were saved; cancelling leaves the settings
-            // unchanged.
-            if (FoldersViewModel.EditSidFileDirectories(_owner, _serviceProvider))
+            FoldersView view = new FoldersView();
+            FoldersViewModel viewModel = new FoldersViewModel(view, _serviceProvider, "SID Files");
+            viewModel.Title = "SID File Directories";
+            viewModel.DescriptionText = String.Format("Select the folder paths that will be used to store SID Files.  \n\n{0} is always searched first.", ToolKitApplication.SidFileCacheDirectory);
+            viewModel.Directories = new ObservableCollection<string>(ApplicationProperties.Singleton.SidFileDirectories);
+            view.DataContext = viewModel;
+            view.Owner = _owner;
+
+            bool? dialogResult = view.ShowDialog();
+
+            // The directories are saved and the list reloaded only on a true result. Cancelling
+            // leaves the settings unchanged.
+            if (dialogResult.HasValue && dialogResult.Value)
             {
+                ApplicationProperties.Singleton.SidFileDirectories = new List<string>(viewModel.Directories);
                 PopulateListView();
             }
         }
