@@ -32,6 +32,20 @@ namespace Obtanix.Tests.DataAccess
         }
 
         [Test]
+        public void AReadOnlyParameterIsNotWriteableAndItsRowFollowsTheDevice()
+        {
+            FakeDevice device;
+            ParameterDocument document = OpenDocument(out device);
+            IBasicParameter pressure = Read(document.Parameter(Name("Pump.Pressure")));
+            Assert.IsFalse(pressure.IsWriteable);
+            var row = new Obtanix.ToolKit.Tool.TextRowDescriptor(new ToolParameterName(null, Name("Pump.Pressure")), pressure.Descriptor);
+            Assert.IsTrue(row.ReadOnly && row.UpdateContinuously);
+            Assert.IsInstanceOf<InvalidOperationException>(Assert.Throws<Exception>(() => pressure.WriteValue(Value("99"), null)).InnerException);
+            Assert.AreEqual("250", device.Memory["Pump.Pressure"]);
+            Assert.IsTrue(document.Parameter(Name("Pump.Speed")).IsWriteable);
+        }
+
+        [Test]
         public void RangeConstraintsKeepValuesWithinInclusiveAndExclusiveLimits()
         {
             FakeDevice device;

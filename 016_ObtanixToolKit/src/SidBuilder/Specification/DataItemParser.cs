@@ -314,7 +314,7 @@ namespace Obtanix.ToolKit.SidBuilder.Specification
         private AccessType GetAccess( string access )
         {
             // Matching is case-sensitive against the enum member names. Unknown text is traced and
-            // treated as None.
+            // treated as None (ReadOnly).
             if ( access.Equals( AccessType.None.ToString() ) )
             {
                 return AccessType.None;
@@ -338,6 +338,13 @@ namespace Obtanix.ToolKit.SidBuilder.Specification
             else if ( access.Equals( AccessType.DetachedReadWrite.ToString() ) )
             {
                 return AccessType.DetachedReadWrite;
+            }
+            // The other kinds the writer names (DeviceOnlyWrite, HiddenWrite, Invoke, ...) are
+            // read back as they were written.
+            AccessType written;
+            if ( Enum.TryParse( access, out written ) )
+            {
+                return written;
             }
 
             System.Diagnostics.Trace.WriteLine( String.Format( "Unsupported Access type ({0}) in Data Item ({1}) in SID file.", access, _name ), "SID Parser" );
