@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Design;
 using System.IO;
 using System.Reflection;
+using Obtanix.Can.Kvaser;
 using Obtanix.Sid;
 using Obtanix.ToolKit.Licensing;
 
@@ -22,13 +23,21 @@ namespace Obtanix.ToolKit
         /// <summary>
         /// The services the main window needs before it is made: the application properties, the
         /// developer licence and the SID files of the user's SID folders (the SID file cache
-        /// first). No Kvaser driver (IKvaserDriver) is registered: without one the program has no
-        /// CAN networks.
+        /// first), and the Kvaser driver (IKvaserDriver) where its library loads: without one the
+        /// program has no CAN networks.
         /// </summary>
         public void RegisterServices()
         {
             AddService(typeof(ApplicationProperties), ApplicationProperties.Singleton);
             AddService(typeof(ILicenseProvider), LicenseProvider.Create());
+            try
+            {
+                AddService(typeof(IKvaserDriver), new CanlibDriver());
+            }
+            catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+            {
+                // No Kvaser driver on this machine.
+            }
             RegisterSidDocumentProvider();
             ApplicationProperties.Singleton.SidFileDirectoriesChanged += directories => RegisterSidDocumentProvider();
         }
