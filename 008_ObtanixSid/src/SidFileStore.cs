@@ -74,12 +74,21 @@ namespace Obtanix.Sid
 
         private static ISidDocument Open(string file)
         {
+            ISidDocument sid = null;
             try
             {
-                return new SidDocument(file);
+                sid = new SidDocument(file);
+                // A SID is parsed on first use: its header is read here, so that a file that is
+                // not a valid SID fails now.
+                ApplicationIdentifier identifier = sid.Identifier;
+                return sid;
             }
             catch (Exception e)
             {
+                if (sid != null)
+                {
+                    sid.Dispose();
+                }
                 Trace.WriteLine(string.Format("SidFileStore: Unable to open SID file {0}: {1}", file, e.Message));
                 return null;
             }

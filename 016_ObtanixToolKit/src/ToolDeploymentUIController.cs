@@ -77,17 +77,33 @@ namespace Obtanix.ToolKit
         }
 
         /// <summary>
-        /// Writes the sealed tool of the saved tool file and the SID files.
+        /// Writes the sealed tool of the saved tool file and the SID files, each under its
+        /// identifier's file name, the name the sealed tool serves a device's SID by.
         /// </summary>
         public static void Write(string fileName, ToolDocument toolDocument, IEnumerable<string> sidFileNames)
         {
-            using (SealedToolDocument sealedTool = new SealedToolDocument(new FileStream(fileName, FileMode.Create, FileAccess.Write), toolDocument))
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
             {
-                foreach (string sidFileName in sidFileNames)
+                using (SealedToolDocument sealedTool = new SealedToolDocument(new FileStream(fileName, FileMode.Create, FileAccess.Write), toolDocument))
                 {
-                    sealedTool.AddSidFileName(sidFileName);
+                    foreach (string sidFileName in sidFileNames)
+                    {
+                        string identifierFileName;
+                        using (SidDocument sidDocument = new SidDocument(sidFileName))
+                        {
+                            identifierFileName = Path.Combine(folder, sidDocument.Identifier.AsFilename);
+                        }
+                        File.Copy(sidFileName, identifierFileName, true);
+                        sealedTool.AddSidFileName(identifierFileName);
+                    }
+                    sealedTool.Save();
                 }
-                sealedTool.Save();
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
     }

@@ -167,5 +167,28 @@ namespace Obtanix.Tests.Sid
                 Assert.Throws<FormatException>(() => sid.ParameterDescriptors.Contains(new ParameterName("Pump.Speed")));
             }
         }
+
+        [Test]
+        public void TheSidFileStorePassesOverAFileThatIsNotAValidSid()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.Copy(SidPath, Path.Combine(folder, "Pump.sid"));
+                string xml = File.ReadAllText(SidPath);
+                File.WriteAllText(Path.Combine(folder, "Broken.sid"), xml.Substring(0, xml.Length / 2));
+                var store = new SidFileStore(null, new[] { folder });
+                Assert.AreEqual("PUMP-1.2", store.GetSidFileProperties().Single().Identifier.ToString());
+                using (ISidDocument sid = store.GetSidDocument(store.GetSidFileProperties()[0].Identifier))
+                {
+                    Assert.AreEqual("Pump Control Version-3", sid.Specification);
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

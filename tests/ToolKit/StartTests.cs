@@ -240,6 +240,57 @@ namespace Obtanix.Tests.ToolKit
         }
 
         /// <summary>
+        /// A tool sealed with a SID file not named after its identifier: while it is open it is the
+        /// only SID provider, and the tool controller gives a device that connects its SID from it.
+        /// </summary>
+        [Test]
+        public void ASealedToolGivesTheDeviceThatConnectsItsSid()
+        {
+            string sidFile = Path.Combine(_directory, "Boiler.sid");
+            File.Copy(RunMode.DataPath("Pump.sid"), sidFile);
+            var server = new XcpTcpServer(new XcpDevice(new byte[4096], 0, "PUMP-1.0", "PUMP", false, 8, false));
+            server.Start(0);
+            var messages = new UserMessages();
+            using (var window = new Form())
+            using (var tool = new ToolDocument(new SidDocument(sidFile)))
+            {
+                string toolFile = Path.Combine(_directory, "Pump.wtool"), sealedFile = Path.Combine(_directory, "Pump.wstool");
+                using (Stream stream = File.Create(toolFile))
+                {
+                    tool.SaveTo(toolFile, stream);
+                }
+                ToolDeploymentUIController.Write(sealedFile, tool, new[] { sidFile });
+                window.Show();
+                var sync = new WindowSync();
+                var services = new ServiceContainer();
+                services.AddService(typeof(INetworkPropertiesStore), new PropertiesStore());
+                NetworkCollection networks = NetworkCollection.CreateNetworks(sync, null, services);
+                var tcp = (TcpNetwork)networks.Single();
+                var properties = (NetworkProperties)tcp.Properties;
+                properties.SelectedProtocol = properties.Protocols.OfType<Obtanix.Xcp.Tcp.ApplicationProtocolFactory>().Single();
+                properties.LastConnectedDeviceIdentifiers = new[] { properties.SelectedProtocol.CreateDeviceIdentifier("127.0.0.1", server.Port) };
+                using (SealedToolDocument sealedTool = SealedToolDocument.Open(sealedFile, "Pump"))
+                {
+                    services.AddService(typeof(ISidDocumentProvider), sealedTool);
+                    var controller = new ToolController(new System.Windows.Window(), sealedTool.ToolDocument, new BindingCache(Path.Combine(_directory, "Pump.wbind")), networks, window, messages, services);
+                    try
+                    {
+                        tcp.Connect(true, id => messages.Messages.Add("failed " + id));
+                        sync.WaitFor(() => messages.Messages.Count > 0 || tcp.Sessions.Any(session => session.IsConnected), "the connection");
+                        CollectionAssert.IsEmpty(messages.Messages);
+                        Assert.AreEqual("Pump Test-1", tcp.Sessions.Single().SidDocument.Specification);
+                    }
+                    finally
+                    {
+                        controller.Dispose();
+                        tcp.Dispose();
+                        server.Stop();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Tools opened and closed, as the main window tells of them.
         /// </summary>
         private class ToolDocuments : IToolDocumentProvider
