@@ -8,6 +8,7 @@ namespace Obtanix.Sid
     /// </summary>
     public enum AccessType
     {
+        [System.ComponentModel.Browsable(false)] // offered once, as ReadOnly
         None,
         ReadOnly = None,
         ReadWrite,
