@@ -109,9 +109,13 @@ namespace Obtanix.Sid
             }
         }
 
+        /// <summary>
+        /// A variable that can be written gets VariableReadWrite, the device's access from which the
+        /// SID builder builds its Servlink handle (with the write bit); the SID names it ReadWrite.
+        /// </summary>
         protected void AddParameter(string name, uint address, IDataTypeDescriptor dataType, bool readOnly)
         {
-            var descriptor = new ParameterDescriptor(name, null, address, readOnly ? AccessType.ReadOnly : AccessType.ReadWrite,
+            var descriptor = new ParameterDescriptor(name, null, address, readOnly ? AccessType.ReadOnly : AccessType.VariableReadWrite,
                 dataType, null, null, null);
             _parameterDescriptors[descriptor.Name] = descriptor;
         }

@@ -58,5 +58,15 @@ namespace Obtanix.Sid
         {
             return access == AccessType.ReadWrite || access == AccessType.HiddenWrite;
         }
+
+        /// <summary>
+        /// The access a SID gives a variable of a device application: one the device lets be
+        /// written (VariableReadWrite, which its Servlink handle is built from) is ReadWrite, a
+        /// setting; any other access comes back unchanged.
+        /// </summary>
+        public static AccessType ForSid(AccessType applicationAccess)
+        {
+            return applicationAccess == AccessType.VariableReadWrite ? AccessType.ReadWrite : applicationAccess;
+        }
     }
 }

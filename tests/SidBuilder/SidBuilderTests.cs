@@ -202,7 +202,7 @@ namespace Obtanix.Tests.SidBuilder
             ISidDocument all = project.AllItemsSidDocument;
 
             var itemsPanel = Field<ItemsPanel>(form, "_itemsPanel");
-            Drop(itemsPanel, "_delimitedNameTreeView", Parameter(all, "Speed"), Parameter(all, "Mode"), Parameter(all, "Limit.High"), Parameter(all, "Label"), Parameter(all, "Enabled"));
+            Drop(itemsPanel, "_delimitedNameTreeView", Parameter(all, "Speed"), Parameter(all, "Mode"), Parameter(all, "Limit.High"), Parameter(all, "Label"), Parameter(all, "Enabled"), Parameter(all, "Version"));
             // Enabled becomes an enumeration of the specification's own, through the data type editor.
             SpecItemDescriptor enabled = project.SidSpecDocument.ParameterDescriptors[new ParameterName("Enabled")];
             EnumerationDescriptor onOff;
@@ -263,7 +263,7 @@ namespace Obtanix.Tests.SidBuilder
             Assert.IsFalse(reopened.IsNewSpec);
             Assert.IsFalse(reopened.HasChanged);
             Assert.AreEqual(1, reopened.SidSpecVersion);
-            CollectionAssert.AreEquivalent(new[] { "Speed", "Mode", "Limit.High", "Label", "Enabled", "Running" },
+            CollectionAssert.AreEquivalent(new[] { "Speed", "Mode", "Limit.High", "Label", "Enabled", "Running", "Version" },
                 reopened.SidSpecDocument.ParameterDescriptors.Keys.Select(k => k.EscapedName));
             Assert.IsInstanceOf<SpecEnumeratedInteger>(reopened.SidSpecDocument.ParameterDescriptors[new ParameterName("Mode")].DataTypeDescriptor);
 
@@ -277,8 +277,12 @@ namespace Obtanix.Tests.SidBuilder
                 var speed = Parameter(sid, "Speed");
                 Assert.AreEqual(AccessType.ReadWrite, speed.Access);
                 Assert.AreEqual(32, ((IntegerDescriptor)speed.DataTypeDescriptor).Size);
-                // Format 2: write bit, type, then the 24-bit address from the object file.
-                Assert.AreEqual(0x4000b8u, speed.CommunicationProperties.ServlinkHandle.Value & 0xffffff);
+                // Format 2: write bit, type, then the 24-bit address from the object file; the
+                // constant Version is read only, with no write bit.
+                Assert.AreEqual(0x874000bcu, speed.CommunicationProperties.ServlinkHandle.Value);
+                var version = Parameter(sid, "Version");
+                Assert.AreEqual(AccessType.ReadOnly, version.Access);
+                Assert.AreEqual(0x064000b8u, version.CommunicationProperties.ServlinkHandle.Value);
                 var mode = (Obtanix.Sid.Descriptors.EnumeratedIntegerDescriptor)Parameter(sid, "Mode").DataTypeDescriptor;
                 CollectionAssert.AreEqual(new[] { "Off", "Manual", "Auto" }, mode.Enumeration.Elements.Select(e => e.Name));
                 var enabled = (Obtanix.Sid.Descriptors.EnumeratedIntegerDescriptor)Parameter(sid, "Enabled").DataTypeDescriptor;
@@ -292,6 +296,28 @@ namespace Obtanix.Tests.SidBuilder
                 var alarms = (Obtanix.Sid.Descriptors.EventStatusDescriptor)sid.EventStatusDescriptors[new ParameterName("Alarms")];
                 CollectionAssert.AreEqual(new[] { "Severity", "Latched" }, alarms.Attributes.Select(a => a.Name));
                 Assert.AreEqual(7, alarms.Events.Single().Identifier);
+
+                // A session with a device of the application's memory writes Speed (most significant
+                // byte first, as the SID names no byte order); Version is refused.
+                var device = new ServlinkDevice(new byte[0x400200]);
+                device.SetIdentifier("Pump");
+                var server = new ServlinkTcpServer(device);
+                server.Start(0);
+                var sync = new Synchronizer();
+                try
+                {
+                    using (TcpNetwork network = Pump.TcpNetwork(sync, server.Port))
+                    {
+                        IParameterDocument document = Pump.Connect(network, sync, s => s.SidDocument = sid).ParameterDocument;
+                        Assert.IsTrue(Pump.Write(document.Parameter(new ParameterName("Speed")), "1200", sync));
+                        CollectionAssert.AreEqual(new byte[] { 0, 0, 0x04, 0xb0 }, new ArraySegment<byte>(device.Memory, 0x4000bc, 4));
+                        Assert.IsFalse(document.Parameter(new ParameterName("Version")).IsWriteable);
+                    }
+                }
+                finally
+                {
+                    server.Stop();
+                }
             }
         }
 
@@ -330,7 +356,7 @@ namespace Obtanix.Tests.SidBuilder
         /// <summary>
         /// What Tasks.BuildSid relies on: opening a project with an object file that no longer
         /// matches it reports the differences and marks the project changed, and once saved the
-        /// SID is built.
+        /// SID is built. A parameter that was a float and is an integer now gets the integer's limits.
         /// </summary>
         [Test]
         public void ChangesTheObjectFileMakesAreReportedAndSaved()
@@ -338,8 +364,10 @@ namespace Obtanix.Tests.SidBuilder
             SidProjectDocument project = BuildProject(OpenBuilder());
             var gone = new ParameterDescriptor("Gone", null, 0x10u, AccessType.ReadWrite, new IntegerDescriptor(16, false), null, null, null);
             project.SidSpecDocument.ParameterDescriptors.Add(gone.Name, new SpecItemDescriptor(gone, project.SidSpecDocument));
-            project.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")].DataType =
-                new SpecItemDescriptor.DataTypeProperty(new IntegerDescriptor(16, true));
+            SpecItemDescriptor speed = project.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")];
+            speed.DataType = new SpecItemDescriptor.DataTypeProperty(new FloatDescriptor(FloatDescriptor.PrecisionEnum.Single));
+            speed.Minimum = speed.DataTypeDescriptor.DefaultMinimumRangeLimit();
+            speed.Maximum = speed.DataTypeDescriptor.DefaultMaximumRangeLimit();
             project.Save();
 
             var warnings = new List<string>();
@@ -348,7 +376,9 @@ namespace Obtanix.Tests.SidBuilder
             Assert.AreEqual(2, warnings.Count);
             StringAssert.Contains("Gone", warnings[0] + warnings[1]);
             Assert.IsFalse(reopened.SidSpecDocument.ParameterDescriptors.ContainsKey(gone.Name));
-            Assert.AreEqual(32, ((IntegerDescriptor)reopened.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")].DataTypeDescriptor).Size);
+            speed = reopened.SidSpecDocument.ParameterDescriptors[new ParameterName("Speed")];
+            Assert.AreEqual(32, ((IntegerDescriptor)speed.DataTypeDescriptor).Size);
+            Assert.AreEqual(int.MinValue, speed.Minimum.ConstantValue.AsDouble());
 
             reopened.Save();
             using (var sid = new SidDocument(reopened.WriteToSidFile()))
@@ -395,7 +425,7 @@ namespace Obtanix.Tests.SidBuilder
                 CollectionAssert.AreEqual(new[] { "Parameter information successfully acquired from the device. But with the following warnings." }, _shown);
                 _shown.Clear();
                 ISidDocument all = Project(_form).AllItemsSidDocument;
-                Drop(Field<ItemsPanel>(_form, "_itemsPanel"), "_delimitedNameTreeView", Parameter(all, "Pump.Speed"), Parameter(all, "Pump.Label"));
+                Drop(Field<ItemsPanel>(_form, "_itemsPanel"), "_delimitedNameTreeView", Parameter(all, "Pump.Speed"), Parameter(all, "Pump.Label"), Parameter(all, "Pump.Pressure"));
                 AsUser(() => Click(_form, "_saveToolStripMenuItem"), answerDialog: Accept);
                 AsUser(() => Click(_form, "_createSIDToolStripMenuItem"));
                 CollectionAssert.AreEqual(new[] { "SID Specification Errors", "Save As", "Sid File Created" }, _shown);
@@ -410,6 +440,11 @@ namespace Obtanix.Tests.SidBuilder
                     IParameterDocument document = Pump.Connect(network, sync, s => s.SidDocument = built).ParameterDocument;
                     Assert.AreEqual("1500", Pump.Read(document.Parameter(new ParameterName("Pump.Speed")), sync));
                     Assert.AreEqual("Q", Pump.Read(document.Parameter(new ParameterName("Pump.Label")), sync));
+                    // The device takes a write at the writable Speed's handle, not at the read-only Pressure's.
+                    Assert.IsTrue(Pump.Write(document.Parameter(new ParameterName("Pump.Speed")), "1200", sync));
+                    Assert.AreEqual(1200, Pump.Number(device, 0x100));
+                    Assert.IsFalse(document.Parameter(new ParameterName("Pump.Pressure")).IsWriteable);
+                    Assert.AreEqual(0u, Parameter(built, "Pump.Pressure").CommunicationProperties.ServlinkHandle.Value & 0x80000000);
                 }
 
                 device.Sid = File.ReadAllBytes(Pump.Data("Pump.sid"));
@@ -430,17 +465,17 @@ namespace Obtanix.Tests.SidBuilder
             var all = new ObjectSidDocument(ObjectFile);
             Assert.AreEqual("Pump", all.Identifier.ToString());
             var speed = Parameter(all, "Speed");
-            Assert.AreEqual(0x4000b8u, speed.Address);
+            Assert.AreEqual(0x4000bcu, speed.Address);
             Assert.IsTrue(((IntegerDescriptor)speed.DataTypeDescriptor).IsSigned);
             Assert.AreEqual(8, ((IntegerDescriptor)Parameter(all, "Enabled").DataTypeDescriptor).Size);
             Assert.IsInstanceOf<BooleanDescriptor>(Parameter(all, "Running").DataTypeDescriptor);
             Assert.AreEqual(FloatDescriptor.PrecisionEnum.Double, ((FloatDescriptor)Parameter(all, "Flow").DataTypeDescriptor).Precision);
-            Assert.AreEqual(0x4000ecu, Parameter(all, "Limit.High").Address);
+            Assert.AreEqual(0x40010cu, Parameter(all, "Limit.High").Address);
             Assert.AreEqual("PumpMode", ((Obtanix.Sid.Descriptors.EnumeratedIntegerDescriptor)Parameter(all, "Mode").DataTypeDescriptor).Enumeration.Name.EscapedName);
 
             var alarms = (Obtanix.Sid.Descriptors.EventStatusDescriptor)all.EventStatusDescriptors[new ParameterName("Alarms")];
             CollectionAssert.AreEqual(new[] { "Identifier", "Severity", "Latched" }, alarms.Attributes.Select(a => a.Name));
-            Assert.AreEqual(0x400100u, all.EventStatusAddress(alarms));
+            Assert.AreEqual(0x400120u, all.EventStatusAddress(alarms));
 
             Assert.Throws<InvalidDataException>(() => new ObjectSidDocument(Path.Combine(Path.GetDirectoryName(ObjectFile), "Pump.c")));
         }

@@ -271,7 +271,7 @@ namespace Obtanix.ToolKit.SidBuilder
                 {
                     ComputedParameterDescriptor computedParameterDescriptor = new ComputedParameterDescriptor(
                         descriptor.Name.EscapedName + "Calc",
-                        descriptor.Access,
+                        Obtanix.Sid.AccessTypeFunctions.ForSid(descriptor.Access),
                         0,                           // always start Byte Offset at 0 for computed items
                         0,                           // always start Bit Offset at 0 for computed items
                         descriptor.InitialValue,

@@ -112,6 +112,10 @@ namespace Obtanix.ToolKit.SidBuilder
                 else if (!SameType(descriptor.DataTypeDescriptor, applicationType) && !(descriptor.DataTypeDescriptor is BitFieldsDescriptor))
                 {
                     descriptor.SetDataTypeDescriptor(applicationType, _sidSpecDocument);
+                    // The old type's limits may not fit the new one: the item gets the limits a
+                    // new item of the application's parameter gets.
+                    descriptor.Minimum = applicationDescriptor.Minimum;
+                    descriptor.Maximum = applicationDescriptor.Maximum;
                     warnings.Add("The data type of parameter " + descriptor.Name.DisplayName + " changed in the application to " + applicationType + ".");
                 }
             }

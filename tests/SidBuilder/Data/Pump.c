@@ -14,5 +14,6 @@ unsigned short ToolCmd;
 struct Limits Limit;
 PumpEvent Alarms[8];
 unsigned int AlarmState;
+const unsigned short Version = 3;
 
 void _start(void) { }

@@ -521,11 +521,13 @@ namespace Obtanix.ToolKit.SidBuilder.SidWriter
                 IDataTypeDescriptor descType = descriptor is SpecItemDescriptor ? ( ( SpecItemDescriptor ) descriptor ).DataTypeDescriptor :
                                                                                  ( ( MultiParamArrayElementDescriptor ) descriptor ).DataType;
                 // Communication properties already set on the SID descriptor take precedence. A
-                // handle is built from type, address and access only when none were set.
+                // handle is built from type, address and access only when none were set: the
+                // device's access (the SID descriptor's, e.g. VariableReadWrite, which gives the
+                // write bit) unless the item is read only.
                 properties = sidDesc.CommunicationProperties ??
                              new CommunicationProperties(_handleBuilder.CreateHandle( descType,
                                                                                       sidDesc.Address,
-                                                                                      access ),
+                                                                                      AccessTypeFunctions.IsReadOnly( access ) ? access : sidDesc.Access ),
                                                          null, null);
             }
             else

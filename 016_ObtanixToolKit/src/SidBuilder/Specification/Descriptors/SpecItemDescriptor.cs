@@ -105,7 +105,8 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors {
         /// </summary>
         public SpecItemDescriptor(ParameterDescriptor descriptor, SidSpecDocument sidSpecDoc) {
             _name = descriptor.Name;
-            _access = descriptor.Access;
+            // A variable the device lets be written is a setting of the SID (ReadWrite).
+            _access = AccessTypeFunctions.ForSid(descriptor.Access);
             _initialAccess = descriptor.Access;
             // This goes through SetDataTypeDescriptor so that a library
             // EnumeratedIntegerDescriptor is wrapped in this editor's own version.
