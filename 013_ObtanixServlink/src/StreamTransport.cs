@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Obtanix.Servlink
@@ -11,8 +13,18 @@ namespace Obtanix.Servlink
     /// </summary>
     internal class StreamTransport : ITransport
     {
+        /// <summary>
+        /// How long a read of a file or a serial port waits for bytes before the reader looks
+        /// whether the transport is disposed.
+        /// </summary>
+        internal const int ReadWaitMilliseconds = 100;
+
+        private const short PollIn = 1;
+
         private readonly Stream _stream;
         private readonly ISynchronizeInvoke _synchronizingObject;
+        private readonly Thread _reader;
+        private readonly int _fileDescriptor;
         private volatile bool _isDisposed;
 
         public event Action<byte[]> Received;
@@ -22,7 +34,9 @@ namespace Obtanix.Servlink
         {
             _stream = stream;
             _synchronizingObject = synchronizingObject;
-            new Thread(Read) { IsBackground = true, Name = "Servlink " + name }.Start();
+            _fileDescriptor = (stream as FileStream)?.SafeFileHandle.DangerousGetHandle().ToInt32() ?? -1;
+            _reader = new Thread(Read) { IsBackground = true, Name = "Servlink " + name };
+            _reader.Start();
         }
 
         public void Send(byte[] bytes)
@@ -55,8 +69,18 @@ namespace Obtanix.Servlink
             }
         }
 
+        /// <summary>
+        /// Closes the stream where no read of it is under way. Closing a socket ends its read before
+        /// the socket lets its descriptor go; closing a file (a pseudo-terminal) or a serial port does
+        /// not, and the read, restarted, would take what comes through the next link opened under the
+        /// same descriptor. Those are closed once the reader has seen the transport disposed and ended.
+        /// </summary>
         protected virtual void Close()
         {
+            if (!(_stream is NetworkStream))
+            {
+                _reader.Join();
+            }
             _stream.Close();
         }
 
@@ -76,7 +100,16 @@ namespace Obtanix.Servlink
                 int count;
                 try
                 {
+                    if (_fileDescriptor >= 0 && !HasBytes())
+                    {
+                        continue;
+                    }
                     count = _stream.Read(buffer, 0, buffer.Length);
+                }
+                catch (TimeoutException)
+                {
+                    // A serial port's read waits no longer than its read timeout.
+                    continue;
                 }
                 catch (Exception exception)
                 {
@@ -97,6 +130,16 @@ namespace Obtanix.Servlink
             }
         }
 
+        /// <summary>
+        /// Whether the file has bytes to read, waiting a while for them: a file's read waits as long
+        /// as they take.
+        /// </summary>
+        private bool HasBytes()
+        {
+            var descriptor = new PollDescriptor { FileDescriptor = _fileDescriptor, Events = PollIn };
+            return Poll(ref descriptor, 1, ReadWaitMilliseconds) > 0;
+        }
+
         private void RaiseReceived(byte[] bytes)
         {
             if (!_isDisposed)
@@ -112,5 +155,16 @@ namespace Obtanix.Servlink
                 Failed?.Invoke(exception);
             }
         }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct PollDescriptor
+        {
+            public int FileDescriptor;
+            public short Events;
+            public short ReturnedEvents;
+        }
+
+        [DllImport("libc", EntryPoint = "poll")]
+        private static extern int Poll(ref PollDescriptor descriptor, uint count, int timeoutMilliseconds);
     }
 }

@@ -88,6 +88,47 @@ namespace Obtanix.Tests.Servlink
         }
 
         [Test]
+        public void ASerialLineWithNoDeviceLeavesNoReaderToTakeTheRepliesOfTheNextConnection()
+        {
+            var sync = new Synchronizer();
+            using (var pair = new PseudoTerminalPair())
+            {
+                SharedSerialClient client = SharedSerialHostActivation.ActivateHostSync(sync);
+                // Listening first, so that the product's socket is the next to take a descriptor let go.
+                var server = new ServlinkTcpServer(Device());
+                server.Start(0);
+                try
+                {
+                    // Each baud rate tried opens and closes the line, its reader waiting for bytes.
+                    using (var serial = new ServlinkSerialNetwork(new PropertiesStore(), client, pair.ProductEnd))
+                    {
+                        ((ServlinkSerialNetwork.NetworkProperties)serial.Properties).BaudRateMode = BaudRateMode.AutoDetection;
+                        string failed = null;
+                        serial.Connect(true, id => failed = id);
+                        sync.WaitFor(() => failed != null, "the serial failure");
+                    }
+                    using (TcpNetwork network = TcpNetwork(sync, server.Port))
+                    {
+                        IBasicParameter speed = Connect(network, sync).ParameterDocument.Parameter(Name("Pump.Speed"));
+                        for (int value = 0; value < 40; value++)
+                        {
+                            // A collection stops the threads, and restarts the reads they were blocked in.
+                            GC.Collect();
+                            Assert.IsTrue(Write(speed, value.ToString(CultureInfo.InvariantCulture), sync));
+                            Assert.AreEqual(value.ToString(CultureInfo.InvariantCulture), Read(speed, sync));
+                        }
+                        StringAssert.EndsWith("unanswered: 0", network.CommunicationStatistics);
+                    }
+                }
+                finally
+                {
+                    server.Stop();
+                    client.Close();
+                }
+            }
+        }
+
+        [Test]
         public void ADeviceThatDoesNotAnswerFailsTheConnection()
         {
             var silent = new TcpListener(IPAddress.Loopback, 0);

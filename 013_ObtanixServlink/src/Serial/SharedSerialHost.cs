@@ -113,7 +113,7 @@ namespace Obtanix.Servlink.Serial
                 {
                     return (Stream)new FileStream(portName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
                 }
-                var port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One);
+                var port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One) { ReadTimeout = StreamTransport.ReadWaitMilliseconds };
                 port.Open();
                 return port.BaseStream;
             });
