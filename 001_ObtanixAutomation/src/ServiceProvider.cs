@@ -5,13 +5,18 @@ namespace Obtanix.Automation
 {
     /// <summary>
     /// The services the library's networks and sessions find their stores and providers in: the
-    /// ToolKit's service container.
+    /// ToolKit's service container, with the Kvaser driver where its library loads and none is
+    /// registered yet.
     /// </summary>
     internal static class ServiceProvider
     {
         internal static IServiceProvider Singleton
         {
-            get { return ToolKitApplication.Singleton; }
+            get
+            {
+                ToolKitApplication.Singleton.RegisterKvaserDriver();
+                return ToolKitApplication.Singleton;
+            }
         }
     }
 }

@@ -30,6 +30,18 @@ namespace Obtanix.ToolKit
         {
             AddService(typeof(ApplicationProperties), ApplicationProperties.Singleton);
             AddService(typeof(ILicenseProvider), LicenseProvider.Create());
+            RegisterKvaserDriver();
+            RegisterSidDocumentProvider();
+            ApplicationProperties.Singleton.SidFileDirectoriesChanged += directories => RegisterSidDocumentProvider();
+        }
+
+        /// <summary>
+        /// The Kvaser driver (CanlibDriver), where no driver is registered yet and its library loads.
+        /// </summary>
+        public void RegisterKvaserDriver()
+        {
+            if (GetService(typeof(IKvaserDriver)) != null)
+                return;
             try
             {
                 AddService(typeof(IKvaserDriver), new CanlibDriver());
@@ -38,8 +50,6 @@ namespace Obtanix.ToolKit
             {
                 // No Kvaser driver on this machine.
             }
-            RegisterSidDocumentProvider();
-            ApplicationProperties.Singleton.SidFileDirectoriesChanged += directories => RegisterSidDocumentProvider();
         }
 
         /// <summary>
