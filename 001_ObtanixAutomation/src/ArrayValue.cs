@@ -55,9 +55,9 @@ namespace Obtanix.Automation
         /// <returns>String representing the object.</returns>
         public override string ToString()
         {
-            // A null array prints as empty; a null element prints as an empty slot between
+            // A null or empty array prints as empty; a null element prints as an empty slot between
             // separators.
-            if (_values == null)
+            if (_values == null || _values.Length == 0)
             {
                 return string.Empty;
             }
