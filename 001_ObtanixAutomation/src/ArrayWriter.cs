@@ -109,7 +109,7 @@ namespace Obtanix.Automation
           DeviceSettings deviceSettings = new DeviceSettings(parameterDocument,
              emptyParameters, parameters, emptyParameters,
              emptyParameters, emptyParameters, parameterDocument.SidDocument, 
-             new SettingsSaver(parameters.Values, new ArrayList(),
+             new SettingsSaver(new ArrayList(), parameters.Values,
                 new ArrayList(), new ArrayList(), new ArrayList(), 
                 parameterDocument.Session, applicationProtocolFactory));
 
