@@ -49,8 +49,8 @@ namespace Obtanix.Automation
             catch (Exception)
             {
                 // If the constructor throws before assignment, _originalSettings is still null
-                // here, so building this message can itself throw.
-                Abort(new ArgumentException("Error reading the settings file: " + _originalSettings.FilePath + ". The file may not be a valid settings file."));
+                // here, so the message is built from the given path.
+                Abort(new ArgumentException("Error reading the settings file: " + filePath + ". The file may not be a valid settings file."));
                 return;
             }
 
@@ -63,8 +63,7 @@ namespace Obtanix.Automation
 
         public void Dispose()
         {
-            // Abort can run more than once, for example once per unknown group name, and each run
-            // reaches Dispose, so a repeated call must do nothing.
+            // Dispose can be reached more than once, so a repeated call must do nothing.
             if (_disposed) return;
 
             _disposed = true;
@@ -150,7 +149,10 @@ namespace Obtanix.Automation
                     }
 
                     if (!found)
+                    {
                         Abort(new Exception("Invalid group name: " + name));
+                        return;
+                    }
                 }
             }
 
