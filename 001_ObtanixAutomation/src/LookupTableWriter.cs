@@ -42,13 +42,13 @@ namespace Obtanix.Automation
                 var lookupData = values[i] as LookupTableValue;
                 // Output and each index row are turned into text with Convert.ToString and parsed
                 // again with cultureInfo by TextValue.
-                var outputData = new TextValue(lookupData.OutputArray.Select(data => Convert.ToString(data)).ToArray(), cultureInfo);
+                var outputData = new TextValue(lookupData.OutputArray.Select(data => Convert.ToString(data, cultureInfo)).ToArray(), cultureInfo);
 
                 var indexData = new List<TextValue>();
 
                 foreach (IConvertible[] indexArray in lookupData.IndexArray)
                 {
-                    var indexValue = new TextValue(indexArray.Select(data => Convert.ToString(data)).ToArray(), cultureInfo);
+                    var indexValue = new TextValue(indexArray.Select(data => Convert.ToString(data, cultureInfo)).ToArray(), cultureInfo);
 
                     indexData.Add(indexValue);
                 }
