@@ -133,6 +133,7 @@ namespace Obtanix.Automation
                 if (!isMatch)
                 {
                     Abort(new Exception("Invalid group name: " + name));
+                    return;
                 }
             }
 
