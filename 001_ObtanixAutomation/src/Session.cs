@@ -237,7 +237,7 @@ namespace Obtanix.Automation
 
             // valueReader can still be null here if the dialog ended by cancel before the reader
             // was created.
-            return ReadValues<ICollection, Value>(valueReader.Values, parameterNames.Length);
+            return ReadValues<ICollection, Value>(valueReader == null ? null : valueReader.Values, parameterNames.Length);
         }
 
         public ArrayValue[] ReadArrays(string[] parameterNames)
@@ -290,7 +290,7 @@ namespace Obtanix.Automation
                 throw e;
             }
 
-            return ReadValues<ICollection, ArrayValue>(arrayReader.Values, parameterNames.Length);
+            return ReadValues<ICollection, ArrayValue>(arrayReader == null ? null : arrayReader.Values, parameterNames.Length);
         }
 
         public LookupTableValue[] ReadLookupTables(string[] parameterNames)
