@@ -53,10 +53,12 @@ namespace Obtanix.Automation
         /// provide the mapping from settings to AddressValuePairs.</param>
         internal Settings(string filePath, ISidDocument sidDocument)
         {
-            // As in the other constructor, the icon comes first; if a check below throws, the icon
-            // has already been made visible and no Dispose runs.
+            // As in the other constructor, the icon comes first; if a check below throws, Dispose
+            // runs before the exception is rethrown, so the icon does not remain.
             SetupNotifyIcon();
 
+            try
+            {
             _settingsFile = new SettingsFile(filePath);
             // The version and compatibility checks below depend on the file contents, so Read must
             // come before them.
@@ -82,6 +84,12 @@ namespace Obtanix.Automation
                    "Settings");
                 throw new InvalidOperationException(
                    "The settings file and SID document are not compatible");
+            }
+            }
+            catch
+            {
+                Dispose();
+                throw;
             }
         }
 
