@@ -143,9 +143,9 @@ namespace Obtanix.DataAccess
             add
             {
                 _securityInitialized += value;
-                if (_state != State.InitializingLevel)
+                if (IsInitialized && value != null)
                 {
-                    SignalSecurityInitialized();
+                    value(this);
                 }
             }
             remove { _securityInitialized -= value; }
@@ -295,7 +295,8 @@ namespace Obtanix.DataAccess
 
             // Deferral replaces any earlier deferred request, so only the latest one runs and its
             // callbacks are the ones kept.
-            if (_state == State.InitializingLevel || _state == State.LevelInitialized || _state == State.InitializingRandomNumber)
+            if (_state == State.InitializingLevel || _state == State.LevelInitialized || _state == State.InitializingRandomNumber ||
+                _state == State.InitializingLevelAndRandomNumber)
             {
                 // Defer this until the level is initialized completely.
                 _deferredSetSecurityLevel = new Action(delegate()
@@ -304,7 +305,7 @@ namespace Obtanix.DataAccess
                 });
 
                 // If the random number is already being initialized, we need to not reconfigure the parameters.
-                if (_state != State.InitializingRandomNumber)
+                if (_state != State.InitializingRandomNumber && _state != State.InitializingLevelAndRandomNumber)
                 {
                     if (_levelParameter != null)
                     {
