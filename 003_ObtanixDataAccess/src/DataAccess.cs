@@ -652,7 +652,7 @@ namespace Obtanix.DataAccess
         /// </summary>
         private static uint ParseDelay(string text, IFormatProvider provider)
         {
-            return (uint)double.Parse(ShiftDecimal(text, NumberFormatInfo.CurrentInfo), provider);
+            return (uint)double.Parse(ShiftDecimal(text, NumberFormatInfo.GetInstance(provider)), provider);
         }
 
         /// <summary>
@@ -1071,29 +1071,37 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// Each subscription also hooks SignalChanged onto every array, and each unsubscription
-        /// unhooks it once. Adds and removes should therefore be balanced.
+        /// The first subscription hooks SignalChanged onto every array, and removing the last
+        /// subscriber unhooks it. Adds and removes should therefore be balanced.
         /// </summary>
         public event Action<IParameter> Changed
         {
             add
             {
+                bool hadNone = _changed == null;
                 _changed += value;
-                _value.OutputArray.Changed += this.SignalChanged;
-
-                foreach (IArrayParameter indexArray in _value.IndexArrays)
+                if (hadNone && _changed != null)
                 {
-                    indexArray.Changed += this.SignalChanged;
+                    _value.OutputArray.Changed += this.SignalChanged;
+
+                    foreach (IArrayParameter indexArray in _value.IndexArrays)
+                    {
+                        indexArray.Changed += this.SignalChanged;
+                    }
                 }
             }
             remove
             {
+                bool hadAny = _changed != null;
                 _changed -= value;
-                _value.OutputArray.Changed -= this.SignalChanged;
-
-                foreach (IArrayParameter indexArray in _value.IndexArrays)
+                if (hadAny && _changed == null)
                 {
-                    indexArray.Changed -= this.SignalChanged;
+                    _value.OutputArray.Changed -= this.SignalChanged;
+
+                    foreach (IArrayParameter indexArray in _value.IndexArrays)
+                    {
+                        indexArray.Changed -= this.SignalChanged;
+                    }
                 }
             }
         }
