@@ -330,12 +330,13 @@ namespace Obtanix.DataAccess
         /// <summary>
         /// Collections are searched in a fixed order, and the first collection holding the name
         /// wins if it appears in more than one. Unlike ContainsDescriptor, this does not check for
-        /// a null document or a null parameter name.
+        /// a null parameter name.
         /// </summary>
         public IParameterDescriptor Descriptor(ToolParameterName toolParameterName)
         {
             if (toolParameterName == null ||
-                !_name.Equals(toolParameterName.DeviceName))
+                !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null)
             {
                 return null;
             }
@@ -376,13 +377,14 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// The typed lookups below also expect a document to be present. They return null for a
+        /// The typed lookups below also return null when no document is present. They return null for a
         /// parameter that exists only in another category.
         /// </summary>
         public ParameterDescriptor ParameterDescriptor(ToolParameterName toolParameterName)
         {
             if (toolParameterName == null ||
                 !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null ||
                 !_sidDocument.ParameterDescriptors.Contains(toolParameterName.ParameterName))
             {
                 return null;
@@ -394,6 +396,7 @@ namespace Obtanix.DataAccess
         {
             if (toolParameterName == null ||
                 !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null ||
                 !_sidDocument.LookupTableDescriptors.Contains(toolParameterName.ParameterName))
             {
                 return null;
@@ -405,6 +408,7 @@ namespace Obtanix.DataAccess
         {
             if (toolParameterName == null ||
                 !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null ||
                 !_sidDocument.ArrayDescriptors.Contains(toolParameterName.ParameterName))
             {
                 return null;
@@ -416,6 +420,7 @@ namespace Obtanix.DataAccess
         {
             if (toolParameterName == null ||
                 !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null ||
                 !_sidDocument.EventStatusDescriptors.Contains(toolParameterName.ParameterName))
             {
                 return null;
@@ -427,6 +432,7 @@ namespace Obtanix.DataAccess
         {
             if (toolParameterName == null ||
                 !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null ||
                 !_sidDocument.FunctionDescriptors.Contains(toolParameterName.ParameterName))
             {
                 return null;
@@ -438,6 +444,7 @@ namespace Obtanix.DataAccess
         {
             if (toolParameterName == null ||
                 !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null ||
                 !_sidDocument.LogicManagerDescriptors.Contains(toolParameterName.ParameterName))
             {
                 return null;
@@ -449,6 +456,7 @@ namespace Obtanix.DataAccess
         {
             if (toolParameterName == null ||
                 !_name.Equals(toolParameterName.DeviceName) ||
+                _sidDocument == null ||
                 !_sidDocument.StructureParameterDescriptors.ContainsKey(toolParameterName.ParameterName))
             {
                 return null;
