@@ -225,9 +225,19 @@ namespace Obtanix.DataAccess
         public DesignedDeviceApplication this[int index]
         {
             get { return _designedDeviceApplications[index]; }
-            // The slot is replaced without moving event subscriptions and without raising added or
-            // removed events.
-            set { _designedDeviceApplications[index] = value; }
+            // The old member is unsubscribed and the new one subscribed, and removed and added
+            // events are raised.
+            set
+            {
+                var old = _designedDeviceApplications[index];
+                old.Renamed -= DeviceRenamed;
+                old.PropertyChanged -= ToolDevice_PropertyChanged;
+                _designedDeviceApplications[index] = value;
+                value.Renamed += DeviceRenamed;
+                value.PropertyChanged += ToolDevice_PropertyChanged;
+                ToolDeviceRemoved?.Invoke(old);
+                ToolDeviceAdded?.Invoke(value);
+            }
         }
 
         #endregion
@@ -286,12 +296,17 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// The ICollection form only removes the item from the list: it neither unsubscribes the
-        /// member nor raises ToolDeviceRemoved.
+        /// The ICollection form unsubscribes the member and raises ToolDeviceRemoved only when the
+        /// item was in the list.
         /// </summary>
         bool ICollection<DesignedDeviceApplication>.Remove(DesignedDeviceApplication item)
         {
-            return _designedDeviceApplications.Remove(item);
+            if (!_designedDeviceApplications.Contains(item))
+            {
+                return false;
+            }
+            Remove(item);
+            return true;
         }
 
         #endregion
