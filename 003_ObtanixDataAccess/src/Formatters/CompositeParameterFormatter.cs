@@ -199,7 +199,7 @@ namespace Obtanix.DataAccess.Formatters
 						// the lookup table has only 1 output dimension, partially used -> need to remove corner values
 						valueCell = (j == horzIndexValues.Count - 1 || i == vertIndexValues.Count - 1) ? // last horizontal and vertical rows are empty
 							RenderEmptyTableCell(0, _style.LookupTableCellStyleName) :
-							outputValues[(i * (horzIndexValues.Count - i)) + j].BuildValueCell(0, _style.LookupTableCellStyleName);
+							outputValues[(i * (horzIndexValues.Count - 1)) + j].BuildValueCell(0, _style.LookupTableCellStyleName);
 					}
 
 					// The value cell goes in whichever branch produced it.
