@@ -35,8 +35,8 @@ namespace Obtanix.DataAccess.Formatters
 			HtmlTableCell cell;
 
 			// With no second value, or an exact ordinal match, only the reference value is shown.
-			// A null reference value with a non-null second value throws here.
-			if (_otherValue == null || _referenceValue.Equals(_otherValue))
+			// A null reference value with a non-null second value is shown as a difference.
+			if (_otherValue == null || string.Equals(_referenceValue, _otherValue))
 			{
 				cell = RenderSingleValueCell(width, _referenceValue);
 			}
