@@ -152,16 +152,17 @@ namespace Obtanix.DataAccess.Formatters
             HtmlTable table = GetParametersTable();
 
             int level = 0;
+            bool changed = false;
             // A single-part name adds no headings and gives level 0. An empty array makes the new
             // length -1 below and throws.
             if (fullName.Length > 1)
             {
                 for (level = 0; (level < fullName.Length - 1); level++)
                 {
-                    // Once an earlier part differs, later parts are compared by position with the
-                    // old path and may be skipped if they happen to match.
-                    if ((level >= _previousName.Length) || (!fullName[level].Equals(_previousName[level])))
+                    // Once an earlier part differs, every later part gets a heading row too.
+                    if (changed || (level >= _previousName.Length) || (!fullName[level].Equals(_previousName[level])))
                     {
+                        changed = true;
                         HtmlTableRow row = new HtmlTableRow();
                         AddHtmlEmptyCells(row, level, PARAMETER_NAME_CELL_WIDTH);
                         HtmlTableCell[] cells = AddHtmlTableCells(row, PARAMETER_NAME_CELL_WIDTH, fullName[level]);
@@ -294,11 +295,18 @@ namespace Obtanix.DataAccess.Formatters
         }
 
         /// <summary>
-        /// Neither adds headings nor flushes the shared parameter table, so the events table is
-        /// written before any rows still pending.
+        /// Adds the headings and name row, then flushes the shared parameter table before the
+        /// events table is written.
         /// </summary>
         public void RenderEventStatusParameter(ParameterName name, string[] attributes, IList<string[]> events)
         {
+            int level = AddNameHierarchy(name.AsArray);
+            HtmlTableRow nameRow = new HtmlTableRow();
+            AddHtmlEmptyCells(nameRow, level, PARAMETER_NAME_CELL_WIDTH);
+            AddHtmlTableCells(nameRow, 0, name.LastSubName);
+            GetParametersTable().Rows.Add(nameRow);
+            RenderParametersTable();
+
             HtmlTable table = new HtmlTable();
             table.Attributes.Add("class", _htmlStyle.TableStyleName);
             // This first row is replaced straight away and never added to the table.
