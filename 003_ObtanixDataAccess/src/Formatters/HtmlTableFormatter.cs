@@ -207,7 +207,7 @@ namespace Obtanix.DataAccess.Formatters
                         // last column are left blank and only the remaining cells are read from
                         // outputValues.
                         output = (horzIndex == horzIndexValues.Length - 1 || vertIndex == vertIndexValues.Length - 1) ? null
-                                     : outputValues[vertIndex * (horzIndexValues.Length - vertIndex) + horzIndex];
+                                     : outputValues[vertIndex * (horzIndexValues.Length - 1) + horzIndex];
                     }
                     var cell = AddHtmlTableCell(row, 0, output);
                     cell.Attributes.Add("class", _style.LookupTableCellStyleName);
@@ -528,7 +528,8 @@ namespace Obtanix.DataAccess.Formatters
         public void RenderEventStatusParameter(ParameterName name, string[] attributes, IList<string[]> events)
         {
             // Written straight to the output, not through the shared parameters table, so any rows
-            // still buffered there appear after this table.
+            // still buffered there are written first.
+            RenderParametersTable();
             var table = new HtmlTable();
             table.Attributes.Add("class", _htmlStyle.TableStyleName);
             var row = new HtmlTableRow();
