@@ -173,7 +173,7 @@ namespace LorlaVex
                     {
                         // Without type information only a plain symbol can be placed, using the
                         // symbol table address; any member path needs the types.
-                        if (structParts.Count == 1)
+                        if (structParts.Count == 1 && string.IsNullOrEmpty(bracketedIndexNotation))
                         {
                             //Non modified, non structure base type or bitfield on a byte boundary
                             vardec.OnlineAddress =  document.GlobalSymbolDictionary[baseSymbol].Address;
@@ -307,7 +307,7 @@ namespace LorlaVex
 
                         if (onlineAddress != null)
                             vardec.OnlineAddress = onlineAddress.Value;
-                        else if(structParts.Count == 1) //Seen with const uint16 calibrations.
+                        else if(structParts.Count == 1 && string.IsNullOrEmpty(bracketedIndexNotation)) //Seen with const uint16 calibrations.
                         {
                             vardec.OnlineAddress = document.GlobalSymbolDictionary[baseSymbol].Address;
                         }
