@@ -376,9 +376,9 @@ namespace Obtanix.Sid.Descriptors
 
 		public override int GetHashCode()
 		{
-			// Uses reference identity, so two descriptors equal under Equals may hash differently;
-			// avoid using them as hash keys by value.
-			return base.GetHashCode();
+			// Uses only the immutable name, which Equals also compares, so equal descriptors hash
+			// alike.
+			return _name != null ? _name.GetHashCode() : 0;
 		}
 
 		#endregion
