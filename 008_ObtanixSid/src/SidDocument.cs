@@ -927,7 +927,7 @@ namespace Obtanix.Sid
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return SidAttributes.GetHashCode();
         }
     }
 }
