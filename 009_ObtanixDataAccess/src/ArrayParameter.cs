@@ -87,6 +87,8 @@ namespace Obtanix.DataAccess
       // flag would otherwise throw during the teardown.
       _arrayParameterValueCache.AbortReadRequest();
       AbortWriteRequest();
+      _arrayParameterValueCache.ValueUpdated -= ValueCacheUpdated;
+      if (_arrayParameterValueCache.Session != null) _arrayParameterValueCache.Session.Reconnecting -= SessionReconnecting;
       _isDisposed = true;
 		}
 
@@ -127,9 +129,8 @@ namespace Obtanix.DataAccess
 			// IParameterDocument under this key. Otherwise the cast throws or the dereference
 			// fails.
 			IParameterDocument paramDocument = (IParameterDocument)((DocumentSerializationContext)context.Context).RetrieveTemporary(null, "IParameterDocument");
-			// No document is available here, so the constraint is built without one, unlike in the
-			// main constructor.
-			_writeConstraint = BasicParameter.CreateWriteConstraint(null, _descriptor);
+			// The constraint is built from the retrieved document, as in the main constructor.
+			_writeConstraint = BasicParameter.CreateWriteConstraint(paramDocument, _descriptor);
 			_parameterWriteScheduler = paramDocument.ParameterWriteScheduler;
 		}
 
@@ -985,13 +986,14 @@ namespace Obtanix.DataAccess
 		{
       add
 			{
+      bool wasEmpty = _changed == null;
       _changed += value;
-				_arrayParameterValueCache.Changed += SignalChanged;
+				if (wasEmpty && _changed != null) _arrayParameterValueCache.Changed += SignalChanged;
       }
       remove
 			{
 				_changed -= value;
-				_arrayParameterValueCache.Changed -= SignalChanged;
+				if (_changed == null) _arrayParameterValueCache.Changed -= SignalChanged;
 			}
 		}
 
