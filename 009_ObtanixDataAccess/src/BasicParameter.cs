@@ -258,11 +258,13 @@ namespace Obtanix.DataAccess
         /// </summary>
         private void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority, Action<TextValue, WriteFinishedDelegate, int, object> writeAction, object writeLock)
 		{
+            bool validated = false;
             try
             {
                 if (!IsWriteable) { throw new InvalidOperationException("The parameter is not writable"); }
                 if (IsWriteRestricted) { throw new InvalidOperationException("Not authorized to write"); }
                 if (!IsValidValue(value)) { throw new ArgumentException(String.Format("Invalid value ({0})", value)); }
+                validated = true;
                 // Every path out of the scheduled action, whether success callback or exception,
                 // must call WriteFinished. A missed call leaves the scheduler holding this
                 // parameter's slot.
@@ -290,9 +292,12 @@ namespace Obtanix.DataAccess
             }
             catch (Exception e)
 			{
-				// Also runs when validation fails before anything was scheduled, so WriteFinished
-				// must tolerate a parameter that holds no slot.
-				_parameterWriteScheduler.WriteFinished(this);
+				// Also runs when validation fails before anything was scheduled; the slot is
+				// released only when scheduling was reached.
+				if (validated)
+				{
+					_parameterWriteScheduler.WriteFinished(this);
+				}
 				FailWrite(e);
             }
 		}
@@ -502,22 +507,25 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// Each subscriber adds SignalChanged to the cache again. With two subscribers the cache
-        /// holds it twice, so each cache change calls _changed twice, and the count falls back in
-        /// step on remove.
+        /// The cache holds a single SignalChanged while there is at least one subscriber, so each
+        /// cache change calls _changed once.
         /// </summary>
         public event Action<IParameter> Changed
         {
             add
             {
+               bool hadNoHandlers = _changed == null;
                _changed += value;
-               _parameterValueCache.Changed += SignalChanged;
+               if (hadNoHandlers && _changed != null)
+                  _parameterValueCache.Changed += SignalChanged;
             }
 
             remove
             {
+               bool hadHandlers = _changed != null;
                _changed -= value;
-               _parameterValueCache.Changed -= SignalChanged;
+               if (hadHandlers && _changed == null)
+                  _parameterValueCache.Changed -= SignalChanged;
             }
         }
 
