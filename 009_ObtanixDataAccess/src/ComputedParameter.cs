@@ -191,7 +191,7 @@ namespace Obtanix.DataAccess
 
                 if(_valueUpdated.GetInvocationList().Length == 1 && _baseParameter != null)
                     _baseParameter.ValueUpdated += BaseParameterValueUpdated;
-                else if(_baseParameter.IsValued)
+                else if(_baseParameter != null && _baseParameter.IsValued)
                     SignalValueUpdated();
             }
             // The base subscription is dropped only when the last handler is removed.
@@ -205,9 +205,9 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// Applies the same duplicate check as the event, but never subscribes to the base and
-        /// never calls back immediately. The handler fires only after the event add or Initialize
-        /// has subscribed to the base.
+        /// Applies the same duplicate check as the event and, like the event, the first handler
+        /// subscribes to the base, but it never calls back immediately. While the base is unbound,
+        /// the handler fires only after Initialize has subscribed to the base.
         /// </summary>
         public void SubscribeValueUpdatedNoImmediateCallback(Action<IUpdateValue> valueUpdated)
         {
@@ -216,6 +216,9 @@ namespace Obtanix.DataAccess
                 return;
 
             _valueUpdated += valueUpdated;
+
+            if(_valueUpdated.GetInvocationList().Length == 1 && _baseParameter != null)
+                _baseParameter.ValueUpdated += BaseParameterValueUpdated;
         }
 
         private void SignalValueUpdated()
