@@ -302,16 +302,19 @@ namespace Obtanix.DataAccess
         {
             add
             {
-                // Every subscription adds another SignalChanged handler to the cache, and every
-                // removal takes one away, so the cache subscriptions stay in step with the
-                // subscribers here.
+                // The cache gets a single SignalChanged handler while there is at least one
+                // subscriber here, and it is removed when the last subscriber leaves.
+                bool hadNoHandlers = _changed == null;
                 _changed += value;
-                _logicManagerParameterValueCache.Changed += SignalChanged;
+                if (hadNoHandlers && _changed != null)
+                    _logicManagerParameterValueCache.Changed += SignalChanged;
             }
             remove
             {
+                bool hadHandlers = _changed != null;
                 _changed -= value;
-                _logicManagerParameterValueCache.Changed -= SignalChanged;
+                if (hadHandlers && _changed == null)
+                    _logicManagerParameterValueCache.Changed -= SignalChanged;
             }
         }
 
