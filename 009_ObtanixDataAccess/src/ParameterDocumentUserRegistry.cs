@@ -102,7 +102,10 @@ namespace Obtanix.DataAccess
                 parameterDocumentUser.ParametersUnavailable(pollingGroup());
             }
 
-            _pollingGroupProviders.Remove(parameterDocumentUser);
+            if (!_parameterDocumentIndependentListeners.Contains(parameterDocumentUser))
+            {
+                _pollingGroupProviders.Remove(parameterDocumentUser);
+            }
         }
 
         public void RegisterIndependentParameterDocumentUser(
@@ -139,7 +142,10 @@ namespace Obtanix.DataAccess
                 parameterDocumentUser.ParametersUnavailable(pollingGroup());
             }
 
-            _pollingGroupProviders.Remove(parameterDocumentUser);
+            if (!_parameterDocumentUsers.Contains(parameterDocumentUser))
+            {
+                _pollingGroupProviders.Remove(parameterDocumentUser);
+            }
         }
 
         public void ClearListeners()
@@ -148,19 +154,22 @@ namespace Obtanix.DataAccess
             // document have already had an unavailable call.
             foreach (var parameterDocument in _parameterDocuments)
             {
-                foreach (var parameterDocumentUser in _parameterDocumentUsers)
+                foreach (var parameterDocumentUser in _parameterDocumentUsers.ToArray())
                 {
                     var deviceAssociate = parameterDocumentUser as IDeviceAssociate;
-                    if (deviceAssociate != null && parameterDocument.IsAssociatedWithDevice(deviceAssociate.DeviceName))
+                    if (_parameterDocumentUsers.Contains(parameterDocumentUser) && deviceAssociate != null && parameterDocument.IsAssociatedWithDevice(deviceAssociate.DeviceName))
                     {
                         parameterDocumentUser.ParametersUnavailable(_pollingGroupProviders[parameterDocumentUser]());
                     }
                 }
             }
 
-            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners)
+            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners.ToArray())
             {
-                parameterDocumentUser.ParametersUnavailable(_pollingGroupProviders[parameterDocumentUser]());
+                if (_parameterDocumentIndependentListeners.Contains(parameterDocumentUser))
+                {
+                    parameterDocumentUser.ParametersUnavailable(_pollingGroupProviders[parameterDocumentUser]());
+                }
             }
 
             _parameterDocumentUsers.Clear();
@@ -199,9 +208,12 @@ namespace Obtanix.DataAccess
 
             // Independent users get every document, so with several devices they receive one
             // available call per device.
-            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners)
+            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners.ToArray())
             {
-                parameterDocumentUser.ParametersAvailable(parameterDocument, _pollingGroupProviders[parameterDocumentUser]());
+                if (_parameterDocumentIndependentListeners.Contains(parameterDocumentUser))
+                {
+                    parameterDocumentUser.ParametersAvailable(parameterDocument, _pollingGroupProviders[parameterDocumentUser]());
+                }
             }
         }
 
@@ -223,9 +235,12 @@ namespace Obtanix.DataAccess
                 }
             }
 
-            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners)
+            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners.ToArray())
             {
-                parameterDocumentUser.ParametersUnavailable(_pollingGroupProviders[parameterDocumentUser]());
+                if (_parameterDocumentIndependentListeners.Contains(parameterDocumentUser))
+                {
+                    parameterDocumentUser.ParametersUnavailable(_pollingGroupProviders[parameterDocumentUser]());
+                }
             }
         }
 
@@ -245,9 +260,12 @@ namespace Obtanix.DataAccess
                 }
             }
 
-            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners)
+            foreach (var parameterDocumentUser in _parameterDocumentIndependentListeners.ToArray())
             {
-                parameterDocumentUser.SecurityLevelChanged(_pollingGroupProviders[parameterDocumentUser]());
+                if (_parameterDocumentIndependentListeners.Contains(parameterDocumentUser))
+                {
+                    parameterDocumentUser.SecurityLevelChanged(_pollingGroupProviders[parameterDocumentUser]());
+                }
             }
         }
 
@@ -271,12 +289,20 @@ namespace Obtanix.DataAccess
             if (_network != null)
             {
                 _network.DeviceCreated += DeviceCreated;
+                foreach (var device in _network.Devices)
+                {
+                    DeviceCreated(device);
+                    if (device.ParameterDocument != null && device.Session.IsConnected)
+                    {
+                        ParametersAvailable(device.ParameterDocument);
+                    }
+                }
             }
         }
 
         /// <summary>
-        /// Only devices created after the network is attached get listeners; devices already
-        /// present are not hooked here.
+        /// Hooks a device's events; NetworkChanged also calls this for devices already present
+        /// when the network is attached, and passes on their documents already available.
         /// </summary>
         private void DeviceCreated(Device device)
         {
