@@ -33,6 +33,7 @@ namespace Obtanix.DataAccess
             // Session listeners stay attached.
             _currentState = State.WriteCancelledOrFailed;
             ParameterWritten = null;
+            _writeFailed = null;
         }
 
         public event Action<int> ParameterWritten;
@@ -60,6 +61,11 @@ namespace Obtanix.DataAccess
 
         public void Cancel(string reason)
         {
+            if (_currentState == State.WriteSucceeded)
+            {
+                return;
+            }
+
             SignalFailed(reason);
         }
 
