@@ -363,6 +363,10 @@ namespace Obtanix.DataAccess
             }
 
             _valueUpdatedDelegate += valueUpdated;
+            if (_valueUpdatedDelegate != null && _valueUpdatedDelegate.GetInvocationList().Length == 1 && _structureParameter != null)
+            {
+                _structureParameter.SubscribeValueUpdatedNoImmediateCallback(BaseParameterValueUpdated);
+            }
         }
 
         public DateTime ValueUpdatedTime
