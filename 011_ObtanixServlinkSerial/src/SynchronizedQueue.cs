@@ -8,6 +8,7 @@ namespace Obtanix.Servlink.Serial
     class SynchronizedQueue<T>
     {
         Queue<T> _queue = new Queue<T>();
+        int _releaseCount;
 
         public void Enqueue(T item)
         {
@@ -23,7 +24,8 @@ namespace Obtanix.Servlink.Serial
         {
             lock (_queue)
             {
-                if (_queue.Count <= 0)
+                int release = _releaseCount;
+                while (_queue.Count <= 0 && _releaseCount == release)
                     Monitor.Wait(_queue);
 
                 // Woken with nothing queued, as after ReleaseWaitingThreads, the caller gets
@@ -39,6 +41,7 @@ namespace Obtanix.Servlink.Serial
         {
             lock (_queue)
             {
+                _releaseCount++;
                 Monitor.PulseAll(_queue);
             }
         }
