@@ -17,10 +17,16 @@ namespace Obtanix.Servlink.Serial
 
         public void Execute()
         {
-            _action(_state);
-            // Set only after the callback returns; if it throws, callers in WaitUntilDone stay
-            // blocked.
-            _actionCompleted.Set();
+            try
+            {
+                _action(_state);
+            }
+            finally
+            {
+                // Set once the callback returns or throws, so callers in WaitUntilDone are
+                // released.
+                _actionCompleted.Set();
+            }
         }
 
         public void WaitUntilDone()
