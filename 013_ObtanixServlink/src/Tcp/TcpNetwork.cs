@@ -24,6 +24,7 @@ namespace Obtanix.Servlink.Tcp
             // instance is the default when nothing is stored. The cast requires the store to hand
             // back this nested type.
             _properties = (NetworkProperties)this.PropertiesStore.GetNetworkProperties(this.ToString(), new NetworkProperties());
+            _applicationProtocolFactory = new ApplicationProtocolFactory(synchronizingObject);
 
             _properties.PropertyChanged += new Action(Properties_PropertyChanged);
         }
