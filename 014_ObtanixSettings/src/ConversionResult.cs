@@ -36,9 +36,9 @@ namespace Obtanix.Settings
 
         public bool CanCompleteConversion
         {
-            // Any unmatched reference setting also lets conversion proceed, whatever the other
+            // Having no unmatched reference setting also lets conversion proceed, whatever the other
             // flags are.
-            get { return _targetAllowsPartialSettings || SettingsFileDifference.UnmatchedReferenceSettings.Count > 0 || _targetContainsInitialValues || TargetIsComplete; }
+            get { return _targetAllowsPartialSettings || SettingsFileDifference.UnmatchedReferenceSettings.Count == 0 || _targetContainsInitialValues || TargetIsComplete; }
         }
 
         private bool TargetIsComplete
