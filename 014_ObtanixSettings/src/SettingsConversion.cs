@@ -92,8 +92,8 @@ namespace Obtanix.Settings
         }
 
         /// <summary>
-        /// Detaches the callbacks. A conversion already posted to the UI thread still runs its
-        /// delegate, but the null checks in the Signal methods stop new notifications.
+        /// Detaches the callbacks. A notification already posted to the UI thread then finds no
+        /// listener and calls nothing.
         /// </summary>
         public void ClearListeners()
         {
@@ -285,7 +285,7 @@ namespace Obtanix.Settings
             {
                 _synchronizer.BeginInvoke(new Action(delegate
                 {
-                    _conversionFinished(TargetSettings);
+                    _conversionFinished?.Invoke(TargetSettings);
                 }), null);
             }
         }
@@ -300,7 +300,7 @@ namespace Obtanix.Settings
             {
                 _synchronizer.BeginInvoke(new Action(delegate
                 {
-                    _conversionFailed(e.ToString());
+                    _conversionFailed?.Invoke(e.ToString());
                 }), null);
             }
         }
