@@ -252,15 +252,23 @@ namespace Obtanix.Settings
                 throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", descriptor.Name));
             }
 
-            int index = 0;
-            // Index arrays are matched by position in dictionary enumeration order for the size
-            // check, but written by key, so the two can refer to different arrays.
+            // Index arrays are matched by key for both the size check and the write; an unknown
+            // key is rejected by IndexArray.
             foreach (KeyValuePair<string, IEnumerable<IConvertible>> keyValue in indexArrayValues)
             {
-                IArrayParameter arrayParameter = lookupTable.IndexArrays[index++];
-                if (keyValue.Value.Count() != arrayParameter.Size)
+                IArrayParameter arrayParameter = null;
+                foreach (IArrayParameter candidate in lookupTable.IndexArrays)
                 {
-                    throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", arrayParameter.Name));
+                    if (candidate.Descriptor.Name.ToString() == keyValue.Key)
+                    {
+                        arrayParameter = candidate;
+                        break;
+                    }
+                }
+
+                if (arrayParameter != null && keyValue.Value.Count() != arrayParameter.Size)
+                {
+                    throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", keyValue.Key));
                 }
 
                 TargetArraySetting1 targetArraySetting1 = (TargetArraySetting1)targetLookupTableSetting.IndexArray(keyValue.Key);
