@@ -58,8 +58,8 @@ namespace Obtanix.Settings
             {
                 if (_sortedValueDifferences == null)
                 {
-                    // The query is built once and stays lazy. It sorts on each enumeration over
-                    // the list instance present at first access.
+                    // The query is built once per list and stays lazy. It sorts on each enumeration
+                    // over the list instance present when it was built.
                     _sortedValueDifferences = ValueDifferences.OrderBy(difference => difference.Name);
                 }
                 return _sortedValueDifferences;
@@ -101,6 +101,7 @@ namespace Obtanix.Settings
         public void AddValueDifferences(IList<IValueDifference> valueDifferences)
         {
             ValueDifferences = valueDifferences;
+            _sortedValueDifferences = null;
         }
 
         /// <summary>
