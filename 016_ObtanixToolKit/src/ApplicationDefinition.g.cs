@@ -1070,7 +1070,9 @@ namespace Obtanix.ToolKit {
                 return System.Windows.MessageBoxResult.Cancel;
             }
 
-            SaveToolDocument(dialog.FileName);
+            if (!SaveToolDocument(dialog.FileName)) {
+                return System.Windows.MessageBoxResult.Cancel;
+            }
             SetMainWindowTitle(dialog.FileName);
             UpdateToolsMruMenu(dialog.FileName);
             return System.Windows.MessageBoxResult.OK;
