@@ -88,8 +88,8 @@ namespace Obtanix.ToolKit
             // "View1.42", and matches _bindings keys directly.
             foreach (KeyValuePair<string, string> kv in _bindings)
             {
-                // The prefix test is a plain StartsWith, so a view named "View1" also matches keys
-                // of "View10".
+                // The prefix test includes the separator, so a view named "View1" does not match
+                // keys of "View10".
                 if (kv.Value.Equals(toolDeviceName) && ContainsCurrentView(kv.Key))
                 {
                     deviceNetworkId = kv.Key;
@@ -286,7 +286,9 @@ namespace Obtanix.ToolKit
             if (_onlineView != null && _bindings.Keys.Contains(FullDeviceNetworkId(session.DeviceNetworkId)))
             {
                 DeviceName name = _onlineView.GetDeviceName(_bindings[FullDeviceNetworkId(session.DeviceNetworkId)]);
-                // Throws if the stored name no longer matches a device in the view.
+                // No binding is returned if the stored name no longer matches a device in the view.
+                if (name == null)
+                    return null;
                 return new DeviceBinding(session, _onlineView.DeviceApplications[name]);
             }
 
@@ -301,7 +303,7 @@ namespace Obtanix.ToolKit
 
         private bool ContainsCurrentView(string fullDeviceNetworkId)
         {
-            return fullDeviceNetworkId.StartsWith(ViewName);
+            return fullDeviceNetworkId.StartsWith(ViewName + '.');
         }
 
         private string ViewName
