@@ -43,6 +43,7 @@ namespace Obtanix.ToolKit.ColorRepresentations
         /// <param name="otherColor">A SerializableColor to create a copy of.</param>
         public SerializableColor(SerializableColor otherColor): this(otherColor._argbColor)
         {
+            _knownColor = otherColor._knownColor;
         }
 
         /// <summary>
@@ -347,8 +348,8 @@ namespace Obtanix.ToolKit.ColorRepresentations
                 }
                 else
                 {
-                    // Luminance is tripled, e.g. 0.2 becomes 0.6.
-                    hsl.Luminance = hsl.Luminance * 3.0;
+                    // Luminance is tripled and capped at 1, e.g. 0.2 becomes 0.6.
+                    hsl.Luminance = Math.Min(hsl.Luminance * 3.0, 1.0);
                 }
 
                 return new SerializableColor(this.A, hsl.Hue, hsl.Saturation, hsl.Luminance);
@@ -449,7 +450,7 @@ namespace Obtanix.ToolKit.ColorRepresentations
         /// <returns>Hash code.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _argbColor.GetHashCode() ^ _knownColor.GetHashCode();
         }
 
         /// <summary>
