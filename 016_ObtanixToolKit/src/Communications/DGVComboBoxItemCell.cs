@@ -51,7 +51,7 @@ namespace Obtanix.ToolKit.Communications
                 {
                     // The descriptor is looked up once, ignoring case, and cached. It is not
                     // refreshed if DisplayMember or DataSource change later.
-                    _displayProp = ListManager.GetItemProperties().Find(this.DisplayMember, true);
+                    _displayProp = ListManager.GetItemProperties().Find(new BindingMemberInfo(this.DisplayMember).BindingField, true);
                 }
                 return _displayProp;
             }
