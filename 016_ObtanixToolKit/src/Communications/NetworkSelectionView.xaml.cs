@@ -37,6 +37,11 @@ namespace Obtanix.ToolKit.Communications
 
             set
             {
+                if (value == this.Orientation)
+                {
+                    return;
+                }
+
                 // Horizontal layout: list in column 0 at Auto width, splitter in a 2-pixel column
                 // 1, content in a star column 2, all in one star-height row.
                 if (value == Orientation.Horizontal)
