@@ -37,8 +37,8 @@ namespace Obtanix.ToolKit
                 // SelectedCulture is in the new array.
                 combo.Items.Clear();
 
-                // Cultures must not be null here, because the loop throws on a null array.
-                foreach (var culture in (CultureInfo[])e.NewValue)
+                // A null Cultures leaves the list empty.
+                foreach (var culture in (CultureInfo[])e.NewValue ?? new CultureInfo[0])
                 {
                     var wrapper = new CultureInfoWrapper(culture);
                     combo.Items.Add(wrapper);
