@@ -245,6 +245,10 @@ namespace Obtanix.ToolKit
 
         void DesignToolsForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             e.Cancel = true;
             this.Hide();
         }
