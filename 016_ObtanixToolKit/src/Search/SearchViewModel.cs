@@ -77,12 +77,12 @@ namespace Obtanix.ToolKit.Search
         }
 
         /// <summary>
-        /// Always true, although NavigateToSearchResult reads SelectedSearchResult and needs one to
-        /// be set.
+        /// True only when SelectedSearchResult is set, since NavigateToSearchResult reads it and
+        /// needs one to be set.
         /// </summary>
         public bool CanNavigateToSearchResult()
         {
-            return true;
+            return SelectedSearchResult != null;
         }
 
         public void NavigateToSearchResult()
