@@ -159,13 +159,14 @@ namespace Obtanix.ToolKit.Settings
 		}
 
 		/// <summary>
-		/// Double-click closes without setting DialogResult; the ControlBox is off, so OK or a
+		/// Double-click closes with DialogResult OK; the ControlBox is off, so OK or a
 		/// double-click are the only ways out.
 		/// </summary>
 		private void _editorsListBox_DoubleClick(object sender, EventArgs e)
 		{
 			if (_editorsListBox.SelectedItem != null)
 			{
+				DialogResult = DialogResult.OK;
 				Close();
 			}
 		}
