@@ -924,7 +924,7 @@ namespace Obtanix.ToolKit.Settings
 			}
 
 			// Prompt for unsaved changes, veto if save or save as canceled.
-			if (!CloseFile())
+			else if (!CloseFile())
 			{
 				e.Cancel = true;
 			}
