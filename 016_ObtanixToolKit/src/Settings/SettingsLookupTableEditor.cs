@@ -54,8 +54,8 @@ namespace Obtanix.ToolKit.Settings
          ((ILookupTableControl) _table).NumberFormat = numberFormat;
          // The minimum and maximum heights are equal, so only the width can be resized. It ranges
          // from the control's minimum table width up to the full table width.
-         MinimumSize = new System.Drawing.Size( ((ILookupTableControl)_table).GetMinimumTableWidth() + _widthBuffer, _table.Height + _heightBuffer);
-         MaximumSize = new System.Drawing.Size( _table.Width + _widthBuffer, _table.Height + _heightBuffer);
+         MinimumSize = new System.Drawing.Size( ((ILookupTableControl)_table).GetMinimumTableWidth() + _widthBuffer, Math.Min( _table.Height + _heightBuffer, SystemInformation.WorkingArea.Height ));
+         MaximumSize = new System.Drawing.Size( _table.Width + _widthBuffer, Math.Min( _table.Height + _heightBuffer, SystemInformation.WorkingArea.Height ));
          _tablePanel.Controls.Add( _table);
       }
 
@@ -73,8 +73,8 @@ namespace Obtanix.ToolKit.Settings
          _table.Anchor = AnchorStyles.Top | AnchorStyles.Left;
          _table.Enabled = true;
          ((ILookupTableControl)_table).NumberFormat = numberFormat;
-         MinimumSize = new System.Drawing.Size(((ILookupTableControl)_table).GetMinimumTableWidth() + _widthBuffer, _table.Height + _heightBuffer);
-         MaximumSize = new System.Drawing.Size(_table.Width + _widthBuffer, _table.Height + _heightBuffer);
+         MinimumSize = new System.Drawing.Size(((ILookupTableControl)_table).GetMinimumTableWidth() + _widthBuffer, Math.Min(_table.Height + _heightBuffer, SystemInformation.WorkingArea.Height));
+         MaximumSize = new System.Drawing.Size(_table.Width + _widthBuffer, Math.Min(_table.Height + _heightBuffer, SystemInformation.WorkingArea.Height));
          _tablePanel.Controls.Add(_table);
       }
 
