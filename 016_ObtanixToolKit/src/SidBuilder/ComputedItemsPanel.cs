@@ -129,6 +129,7 @@ namespace Obtanix.ToolKit.SidBuilder
             this._itemPropertyGrid.Size = new System.Drawing.Size(245, 332);
             this._itemPropertyGrid.TabIndex = 22;
             this._itemPropertyGrid.ToolbarVisible = false;
+            this._itemPropertyGrid.PropertyValueChanged += new System.Windows.Forms.PropertyValueChangedEventHandler(this._itemPropertyGrid_PropertyValueChanged);
             // 
             // _itemPanelSplitter
             // 
@@ -498,6 +499,8 @@ namespace Obtanix.ToolKit.SidBuilder
             foreach (ComputedParameterDescriptor computedParameterDescriptor in computedDescriptorsToBeRemoved)
             {
                 _delimitedNameTreeView.RemoveNode(computedParameterDescriptor);
+                _sidSpecDocument.ComputedParamDescriptors.Remove(computedParameterDescriptor.Name);
+                NotifyDataChanged();
             }
 
             if (_delimitedNameTreeView.SelectedNode == null)
