@@ -318,7 +318,8 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
 		{
 			// The payload is the ArrayList built in _delimitedNameTreeView_ItemDrag, holding the
 			// leaf tags of the dragged node.
-			ArrayList descriptors = (ArrayList)e.Data.GetData(typeof(ArrayList));
+			ArrayList descriptors = e.Data.GetData(typeof(ArrayList)) as ArrayList;
+			if (descriptors == null) return;
 
 			foreach(ParameterDescriptor parameterDescriptor in descriptors)
 			{   
