@@ -50,11 +50,12 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
       // The incoming value is cast to SpecItemDescriptor, so this editor applies only to
       // properties of that type.
       FunctionEditorForm editor = new FunctionEditorForm((SpecItemDescriptor)value, sidDocument, sidSpecDocument);
-      _edSvc.ShowDialog(editor);
-
-      // The dialog result is ignored: whatever the form holds in ParameterDescriptor is returned,
-      // whether the dialog was accepted or cancelled.
-      value = editor.ParameterDescriptor;
+      // The form's ParameterDescriptor is returned only when the dialog was accepted; otherwise
+      // the original value is kept.
+      if (_edSvc.ShowDialog(editor) == System.Windows.Forms.DialogResult.OK)
+      {
+        value = editor.ParameterDescriptor;
+      }
 
       return base.EditValue(context, provider, value);
     }
