@@ -218,13 +218,13 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
         #region Private Event Handlers
         private void _functionParamsListBox_DragEnter(object sender, DragEventArgs e)
         {
-            e.Effect = DragDropEffects.Copy;
+            e.Effect = e.Data.GetDataPresent(typeof(ArrayList)) ? DragDropEffects.Copy : DragDropEffects.None;
         }
 
         private void _functionParamsListBox_DragDrop(object sender, DragEventArgs e)
         {       
-            // Only an ArrayList, as built in ItemDrag, is accepted; data of another type gives
-            // null and the loop throws.
+            // Only an ArrayList, as built in ItemDrag, is accepted; DragEnter refuses data of
+            // another type.
             ArrayList descriptors = (ArrayList)e.Data.GetData(typeof(ArrayList));
 
             SpecItemDescriptor functionParameterDescriptor;
