@@ -106,6 +106,7 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition {
 
          //=== track the constant
          EventConstantAttributeDescriptor constantEntry = _lbObjectList.SelectedItem as EventConstantAttributeDescriptor;
+         int selectedIndex = _lbObjectList.SelectedIndex;
          //=== Update the form based on the descriptor type
          //    Do via copyTo and re-add .. make sure we get the name in the list
          object [] items = new object [_lbObjectList.Items.Count];
@@ -118,6 +119,7 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition {
          foreach (EventAttributeDescriptor item in items) {
             _lbObjectList.Items.Add (item);
          }
+         _lbObjectList.SelectedIndex = selectedIndex;
          // Only constant entries are reported to the service. Variable entries are re-listed but
          // not reported.
          if (constantEntry != null) {
