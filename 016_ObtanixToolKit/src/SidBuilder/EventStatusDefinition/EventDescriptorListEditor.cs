@@ -99,12 +99,15 @@ namespace Obtanix.ToolKit.SidBuilder.EventStatusDefinition
             // so an edited descriptor shows its new text.
             EventDescriptor[] x = new EventDescriptor[_lbObjectList.Items.Count];
             _lbObjectList.Items.CopyTo(x, 0);
+            int selectedIndex = _lbObjectList.SelectedIndex;
             _lbObjectList.Items.Clear();
 
             foreach (EventDescriptor item in x)
             {
                 _lbObjectList.Items.Add(item);
             }
+
+            _lbObjectList.SelectedIndex = selectedIndex;
         }
 
         private void AddChangeConstantEntry(EventDescriptor eventDescriptor)
