@@ -271,9 +271,13 @@ namespace Obtanix.ToolKit.SidBuilder {
 
         private void _eventStatusList_DragDrop(object sender, DragEventArgs e) {
             ArrayList draggedItemArray = (ArrayList) e.Data.GetData(typeof(ArrayList));
-            foreach (Obtanix.Sid.Descriptors.EventStatusDescriptor item in draggedItemArray) {
-                // Items whose name is already a key in ParameterDescriptors are skipped.
-                if (!_sidSpecDocument.ParameterDescriptors.ContainsKey(item.Name)) {
+            foreach (object draggedItem in draggedItemArray) {
+                Obtanix.Sid.Descriptors.EventStatusDescriptor item = draggedItem as Obtanix.Sid.Descriptors.EventStatusDescriptor;
+                if (item == null) {
+                    continue;
+                }
+                // Items whose name is already a key in EventStatusDescriptors are skipped.
+                if (!_sidSpecDocument.EventStatusDescriptors.Contains(item.Name)) {
                     // The dragged descriptor is copied into the spec's own EventStatusDescriptor
                     // type; the dragged object itself is not stored.
                     EventStatusDescriptor newItem = new EventStatusDescriptor(item);
