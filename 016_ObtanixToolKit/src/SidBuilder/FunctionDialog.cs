@@ -272,9 +272,9 @@ namespace Obtanix.ToolKit.SidBuilder
             // Make sure input is valid for the invoke parameter
             string text = _invokeValueTextBox.Text.Remove(_invokeValueTextBox.SelectionStart, _invokeValueTextBox.SelectionLength);
             text = text.Insert(_invokeValueTextBox.SelectionStart, e.KeyChar.ToString());
-            // Backspace (8) is exempt from the data type check, and '0' is always rejected. The
+            // Backspace (8) is exempt from the data type check, and a leading '0' is always rejected. The
             // descriptor is non-null here because the box is disabled without one.
-            if ((_functionDescriptor.InvokeParameterDescriptor.DataTypeDescriptor.IsPartialInputValid(new TextValue(text, CultureInfo.CurrentCulture)) == false && e.KeyChar != 8) || e.KeyChar == '0')
+            if ((_functionDescriptor.InvokeParameterDescriptor.DataTypeDescriptor.IsPartialInputValid(new TextValue(text, CultureInfo.CurrentCulture)) == false && e.KeyChar != 8) || (e.KeyChar == '0' && text.StartsWith("0", StringComparison.Ordinal)))
             {
                 e.Handled = true;
             }
@@ -287,14 +287,13 @@ namespace Obtanix.ToolKit.SidBuilder
 
         private void OkButton_Click(object sender, EventArgs e)
         {
-            // Values are written back only when the messages validate. Otherwise the dialog stays
-            // open.
-            if (_functionErrorMessagesEditorPanel.ValidateMessages(this))
+            // Values are written back only when the messages validate and the invoke value is a
+            // valid unsigned 32-bit value. Otherwise the dialog stays open.
+            uint invokeValue;
+            if (_functionErrorMessagesEditorPanel.ValidateMessages(this) && uint.TryParse(_invokeValueTextBox.Text, out invokeValue))
             {
                 _functionDescriptor.Name = new ParameterName(_functionNameTextBox.Text);
-                // Parse throws for text that is not a valid unsigned 32-bit value, such as
-                // anything above 4294967295.
-                _functionDescriptor.InvokeValue = uint.Parse(_invokeValueTextBox.Text);
+                _functionDescriptor.InvokeValue = invokeValue;
                 _functionDescriptor.ErrorMessages = _functionErrorMessagesEditorPanel.ErrorMessages;
 
                 this.DialogResult = DialogResult.OK;
