@@ -158,13 +158,15 @@ namespace Obtanix.ToolKit.SidBuilder
         /// </remarks>
         public void ItemRemoved(ParameterName itemName)
         {
-            // Each group node's children are checked against the removed name.
+            // Each group node's children are checked against the removed name, through a copy
+            // because matching children are removed.
             foreach (TreeNode node in this._groupsTreeView.Nodes)
             {
-                foreach (TreeNode child in node.Nodes)
+                foreach (TreeNode child in new ArrayList(node.Nodes))
                 {
-                    if (child.Tag.Equals(itemName))
+                    if (itemName.Equals(((SpecItemDescriptor)child.Tag).Name))
                     {
+                        ((GroupDescriptor)node.Tag).ParameterNames.Remove(itemName);
                         child.Remove();
                     }
                 }
@@ -661,10 +663,19 @@ namespace Obtanix.ToolKit.SidBuilder
         private void _groupsTreeView_DragDrop(object sender, DragEventArgs e)
         {
             ArrayList objects = (ArrayList)e.Data.GetData(typeof(ArrayList));
+            if (objects == null)
+            {
+                return;
+            }
 
             // The drop goes to the group of the selected node, not to the node under the cursor. A
             // selected parameter redirects the drop to its parent group.
             TreeNode groupNode = this._groupsTreeView.SelectedNode;
+            if (groupNode == null)
+            {
+                return;
+            }
+
             if (this._groupsTreeView.SelectedNode.Parent != null)
             {
                 groupNode = this._groupsTreeView.SelectedNode.Parent;
