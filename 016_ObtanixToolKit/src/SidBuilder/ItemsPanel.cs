@@ -111,13 +111,15 @@ namespace Obtanix.ToolKit.SidBuilder {
 		}
 
 		/// <summary>
-		/// Removes every leaf below the node; each pass takes the first child subtree, and the loop
-		/// ends only when no children remain.
+		/// Removes every leaf below the node; each child subtree of a copy of the children is
+		/// visited once, so vetoed leaves stay in place.
 		/// </summary>
 		private void RemoveChildNodes(TreeNode parentNode) {
 			if (parentNode.Nodes.Count > 0) {
-				while (parentNode.Nodes.Count > 0)
-					RemoveChildNodes(parentNode.Nodes[0]);
+				var childNodes = new TreeNode[parentNode.Nodes.Count];
+				parentNode.Nodes.CopyTo(childNodes, 0);
+				foreach (var childNode in childNodes)
+					RemoveChildNodes(childNode);
 			}
 			else
 				Remove(parentNode);
@@ -202,8 +204,9 @@ namespace Obtanix.ToolKit.SidBuilder {
 			if (_sidSpecDocument.ParameterDescriptors.ContainsKey(descriptor.Name))
 				return;
 
+			var specItemDescriptor = (SpecItemDescriptor)descriptor;
 			_delimitedNameTreeView.AddNode(descriptor, descriptor.Name);
-			_sidSpecDocument.ParameterDescriptors.Add(descriptor.Name, (SpecItemDescriptor)descriptor);
+			_sidSpecDocument.ParameterDescriptors.Add(descriptor.Name, specItemDescriptor);
 		}
 
 		/// <summary>
