@@ -44,6 +44,7 @@ namespace Obtanix.ToolKit.SidBuilder
         private ToolStripMenuItem _parameterExplorerToolStripMenuItem;
 
         private Control _currentPanel;
+        private bool _panelListenersAdded;
         private readonly IServiceProvider _serviceProvider;
 
         public SidBuilderForm()
@@ -330,7 +331,7 @@ namespace Obtanix.ToolKit.SidBuilder
         #region File menu
 
         /// <summary>
-        /// Returns false only when the user cancels. Answering No discards pending changes and
+        /// Returns false when the user cancels or the changes were not saved. Answering No discards pending changes and
         /// continues.
         /// </summary>
         private bool SaveCurrentAndContinue()
@@ -349,6 +350,7 @@ namespace Obtanix.ToolKit.SidBuilder
             if (result == DialogResult.Yes)
             {
                 Save();
+                return !_sidProjectDocument.HasChanged;
             }
             return true;
         }
@@ -573,21 +575,31 @@ namespace Obtanix.ToolKit.SidBuilder
 
         private void InitializePanels()
         {
+            if ((_allItemsExplorer == null) || _allItemsExplorer.IsDisposed)
+            {
+                _allItemsExplorer = new ParameterExplorerForm();
+            }
             _allItemsExplorer.Owner = this;
             _allItemsExplorer.Initialize(_sidProjectDocument.AllItemsSidDocument, _sidProjectDocument.SidSpecDocument);
 
             _itemsPanel.Initialize(_sidProjectDocument.AllItemsSidDocument, _sidProjectDocument.SidSpecDocument);
             // Removing an item first asks the groups, functions and lookup table panels whether
             // removal is allowed. After removal, groups and computed items are notified.
-            _itemsPanel.AddItemRemovedListener(_groupsPanel.ItemRemoved);
-            _itemsPanel.AddItemRemoveQueryListener(_groupsPanel.IsOkToRemoveItem);
-            _itemsPanel.AddItemRemoveQueryListener(_functionsPanel.IsOkToRemoveItem);
-            _itemsPanel.AddItemRemoveQueryListener(_lookupTablePanel.IsOkToRemoveItem);
-            _itemsPanel.AddItemRemovedListener(_computedItemsPanel.ItemRemoved);
+            if (!_panelListenersAdded)
+            {
+                _itemsPanel.AddItemRemovedListener(_groupsPanel.ItemRemoved);
+                _itemsPanel.AddItemRemoveQueryListener(_groupsPanel.IsOkToRemoveItem);
+                _itemsPanel.AddItemRemoveQueryListener(_functionsPanel.IsOkToRemoveItem);
+                _itemsPanel.AddItemRemoveQueryListener(_lookupTablePanel.IsOkToRemoveItem);
+                _itemsPanel.AddItemRemovedListener(_computedItemsPanel.ItemRemoved);
+            }
 
             // Items created from computed items, groups or lookup tables are reported to the items
             // panel through ItemAdded.
-            _computedItemsPanel.AddItemAddedListener(_itemsPanel.ItemAdded);
+            if (!_panelListenersAdded)
+            {
+                _computedItemsPanel.AddItemAddedListener(_itemsPanel.ItemAdded);
+            }
             _computedItemsPanel.DescriptorsChangeListener = _allItemsExplorer.ComputedDescriptorsChanged;
             _computedItemsPanel.Initialize(_sidProjectDocument.SidSpecDocument);
 
@@ -598,7 +610,11 @@ namespace Obtanix.ToolKit.SidBuilder
             _groupsPanel.ItemAddedListener = _itemsPanel.ItemAdded;
             _groupsPanel.Initialize(_sidProjectDocument.SidSpecDocument, _sidProjectDocument.AllItemsSidDocument);
 
-            _lookupTablePanel.AddItemAddedListener(_itemsPanel.ItemAdded);
+            if (!_panelListenersAdded)
+            {
+                _lookupTablePanel.AddItemAddedListener(_itemsPanel.ItemAdded);
+                _panelListenersAdded = true;
+            }
             _lookupTablePanel.Initialize(_sidProjectDocument.SidSpecDocument,
                                          _sidProjectDocument.AllItemsSidDocument);
 
@@ -609,7 +625,7 @@ namespace Obtanix.ToolKit.SidBuilder
 
             // _currentPanel starts as _centerPanel so that the first category switch copies its
             // bounds and removes it from the form.
-            _currentPanel = _centerPanel;
+            _currentPanel = _currentPanel ?? _centerPanel;
         }
 
         #endregion Panel Initializations
@@ -653,6 +669,7 @@ namespace Obtanix.ToolKit.SidBuilder
                     if (IsValid())
                     {
                         Save();
+                        e.Cancel = _sidProjectDocument.HasChanged;
                     }
                     else
                     {
@@ -781,6 +798,11 @@ namespace Obtanix.ToolKit.SidBuilder
             {
                 _allItemsExplorer = new ParameterExplorerForm();
                 _allItemsExplorer.Owner = this;
+                if (_sidProjectDocument != null)
+                {
+                    _allItemsExplorer.Initialize(_sidProjectDocument.AllItemsSidDocument, _sidProjectDocument.SidSpecDocument);
+                    _computedItemsPanel.DescriptorsChangeListener = _allItemsExplorer.ComputedDescriptorsChanged;
+                }
             }
             _allItemsExplorer.Show();
             _allItemsExplorer.Activate();
