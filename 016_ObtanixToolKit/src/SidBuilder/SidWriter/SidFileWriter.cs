@@ -342,8 +342,8 @@ namespace Obtanix.ToolKit.SidBuilder.SidWriter
                     // Limits are written only when at least one of them differs from the type
                     // default. When that happens, both are written, and each still passes through
                     // WriteRange's own skip rules.
-                    if( ( descriptor.Minimum != null && descriptor.Minimum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMinimumRangeLimit().ConstantValue.AsDouble() ) ||
-                        ( descriptor.Maximum != null && descriptor.Maximum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMaximumRangeLimit().ConstantValue.AsDouble() ) )
+                    if( ( descriptor.Minimum != null && ( descriptor.Minimum.ConstantValue == null || descriptor.Minimum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMinimumRangeLimit().ConstantValue.AsDouble() ) ) ||
+                        ( descriptor.Maximum != null && ( descriptor.Maximum.ConstantValue == null || descriptor.Maximum.ConstantValue.AsDouble() != descriptor.DataTypeDescriptor.DefaultMaximumRangeLimit().ConstantValue.AsDouble() ) ) )
                     {
                         WriteRange( descriptor.Minimum, "Minimum" );
                         WriteRange( descriptor.Maximum, "Maximum" );
