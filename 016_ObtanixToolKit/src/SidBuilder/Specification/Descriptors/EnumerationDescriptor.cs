@@ -386,6 +386,7 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors
 			fileWriter.WriteEndElement();
 		}
 
+		[Serializable]
 		public class EnumerationElement
 		{
 			private string _name;
