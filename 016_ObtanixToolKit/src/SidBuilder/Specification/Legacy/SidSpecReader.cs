@@ -62,13 +62,14 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Legacy
             MemoryStream decompressedStream = null;
             using (FileStream zippedFile = new FileStream(_sidSpecFileName, FileMode.Open, FileAccess.Read))
             {
-                // Reads a 16-bit little-endian length at offset 26, then skips two more bytes plus
-                // that length. The compressed data therefore starts at 30 + length; a length of 12
-                // puts it at byte 42.
+                // Reads the 16-bit little-endian lengths at offsets 26 and 28, then skips both
+                // blocks. The compressed data therefore starts at 30 + both lengths; lengths of 12
+                // and 0 put it at byte 42.
                 zippedFile.Position = 26;
 
                 int blockLength = zippedFile.ReadByte() | (zippedFile.ReadByte() << 8);
-                zippedFile.Position += 2 + blockLength;
+                int extraLength = zippedFile.ReadByte() | (zippedFile.ReadByte() << 8);
+                zippedFile.Position += blockLength + extraLength;
 
                 // leaveOpen is true, so the using block alone closes the file.
                 decompressedStream = ReadAllBytesFromStream(new DeflateStream(zippedFile, CompressionMode.Decompress, true));
