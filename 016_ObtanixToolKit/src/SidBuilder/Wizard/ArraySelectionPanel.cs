@@ -117,7 +117,7 @@ namespace Obtanix.ToolKit.SidBuilder.Wizard
 
         private void Remove()
         {
-            _sidSpecDocument.ArrayDescriptors.Remove( _arraysListBox.SelectedItem );
+            _sidSpecDocument.ArrayDescriptors.Remove( ( ( SpecItemDescriptor )_arraysListBox.SelectedItem ).Name );
             _arraysListBox.Items.Remove( _arraysListBox.SelectedItem );
         }
 
@@ -131,7 +131,7 @@ namespace Obtanix.ToolKit.SidBuilder.Wizard
 
                 foreach ( SpecItemDescriptor sid in _sidSpecDocument.ArrayDescriptors.Values )
                 {
-                    if ( sid.Name.EscapedName.Equals( e.ChangedItem.Value ) )
+                    if ( !ReferenceEquals( sid, arrayDescriptor ) && sid.Name.EscapedName.Equals( e.ChangedItem.Value ) )
                     {
                         MessageBox.Show( this, "Array user name already exists.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information );
                         // The rejected name is restored by building a new ParameterName from the
