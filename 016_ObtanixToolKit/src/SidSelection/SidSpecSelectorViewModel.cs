@@ -21,6 +21,7 @@ namespace Obtanix.ToolKit.SidSelection
         private readonly Window _owner;
         private readonly BackgroundWorker _backgroundWorker = new BackgroundWorker();
         private readonly ObservableCollection<SidFileProperties> _sidProperties = new ObservableCollection<SidFileProperties>();
+        private bool _reloadPending;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SidSpecSelectorViewModel"/> class.
@@ -173,10 +174,16 @@ namespace Obtanix.ToolKit.SidSelection
         {
             Cursor preCursor = System.Windows.Forms.Cursors.WaitCursor;
 
+            // BackgroundWorker throws if a previous load is still running, so the reload is
+            // deferred until that load has completed.
+            if (_backgroundWorker.IsBusy)
+            {
+                _reloadPending = true;
+                return;
+            }
+
             // The list is cleared on the calling thread before the worker starts.
             _sidProperties.Clear();
-            // BackgroundWorker throws if a previous load is still running, so this must only be
-            // called once that load has completed.
             _backgroundWorker.RunWorkerAsync();
         }
 
@@ -206,7 +213,18 @@ namespace Obtanix.ToolKit.SidSelection
         /// <param name="e">The forwarded result from the working thread.</param>
         private void UpdatePropertiesList(object sender, RunWorkerCompletedEventArgs e)
         {
-            SidFileProperties[] properties = e.Result as SidFileProperties[];
+            if (_reloadPending)
+            {
+                _reloadPending = false;
+                PopulateListView();
+                return;
+            }
+
+            if (e.Error != null)
+            {
+                Trace.WriteLine("SidSpecSelectorView:  Sid Load Error" + "\n" + e.Error.ToString());
+            }
+            SidFileProperties[] properties = e.Error == null ? e.Result as SidFileProperties[] : null;
 
             // A null result, or a result that is not an array, adds nothing.
             if (properties != null)
