@@ -383,7 +383,7 @@ namespace Obtanix.ToolKit.Tool
 
 			// Device units replace the configured units only when they are non-empty and differ
 			// from the configured default text.
-			if (!String.IsNullOrEmpty(_arrayParam.Units) && !_arrayParam.Units.Equals(_units.DefaultText))
+			if (!String.IsNullOrEmpty(_arrayParam.Units) && !_arrayParam.Units.Equals(_units?.DefaultText))
 			{
 				SetDisplayedUnits(new LocalizedString(_arrayParam.Units));
 			}
