@@ -45,7 +45,12 @@ namespace Obtanix.ToolKit.Tool
             public bool UpdateContinuously
             {
                 get { return _array1D.UpdateContinuously; }
-                set { _array1D.UpdateContinuously = value; }
+                set { SetProperty("UpdateContinuously", value); }
+            }
+
+            private void SetProperty(string name, object value)
+            {
+                TypeDescriptor.GetProperties(_array1D)[name].SetValue(_array1D, value);
             }
 
             public string Identifier
@@ -57,7 +62,7 @@ namespace Obtanix.ToolKit.Tool
                 set
                 {
                     // Creates a LocalizedString from plain text, with no localization index.
-                    _array1D.Identifier = new LocalizedString(value);
+                    SetProperty("Identifier", new LocalizedString(value));
                 }
             }
 
