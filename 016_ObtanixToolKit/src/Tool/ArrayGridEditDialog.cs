@@ -161,9 +161,9 @@ namespace Obtanix.ToolKit.Tool
             {
                 _operatorComboBox.SelectedIndex = 2;
             }
-            else if ((e.KeyCode == Keys.Multiply) || (e.KeyCode == Keys.D8))
+            else if ((e.KeyCode == Keys.Multiply) || ((e.KeyCode == Keys.D8) && e.Shift))
             {
-                // D8 counts as '*' without checking Shift, so an unshifted 8 also selects
+                // D8 counts as '*' only when shifted, so an unshifted 8 does not select
                 // multiply.
                 _operatorComboBox.SelectedIndex = 3;
             }
@@ -201,6 +201,7 @@ namespace Obtanix.ToolKit.Tool
         {
             string[,] newValues = new string[_selectedCellRange.Rows, _selectedCellRange.Columns];
             uint valueIndex = 0;
+            _allowClose = true;
 
             // Determine the new values before attempting to change and validate them all
             try
@@ -280,9 +281,10 @@ namespace Obtanix.ToolKit.Tool
             }
             catch (Exception ex)
             {
-                // A write that throws is only traced, with no message box. The dialog stays open
+                // A write that throws is traced and reported to the operator. The dialog stays open
                 // so the operator can retry.
                 Trace.WriteLine(string.Format("Value edit failed: {0}", ex.Message));
+                MessageBox.Show("Unable to write changes to the device.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 _valueTextBox.SelectAll();
                 _allowClose = false;
                 return;
