@@ -96,8 +96,13 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 }
 
                 // HighValue is set before LowValue. Each setter checks against the other's current
-                // value, so a new range lying entirely below the old low value would fail in this
-                // order.
+                // value, so when the new range lies entirely below the old low value, the low value
+                // is first brought down to the new maximum.
+                if (paramDescriptor.Maximum.ConstantValue.AsFloat() < LowValue)
+                {
+                    LowValue = paramDescriptor.Maximum.ConstantValue.AsFloat();
+                }
+
                 HighValue = paramDescriptor.Maximum.ConstantValue.AsFloat();
 
                 if (paramDescriptor.Minimum == null)
@@ -580,7 +585,10 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 {
                     // The Graphics from CreateGraphics is only used for measuring text while the
                     // layout is recomputed.
-                    Invalidate(CalculateGridRect(CreateGraphics()));
+                    using (Graphics graphics = CreateGraphics())
+                    {
+                        Invalidate(CalculateGridRect(graphics));
+                    }
                     return;
                 }
             }
@@ -589,7 +597,10 @@ namespace Obtanix.ToolKit.Tool.BarChart
             {
                 if (refLine.Type.Equals(Threshold.ThresholdType.Parameter) && refLine.IsValued && refLine.UpdateContinuously)
                 {
-                    Invalidate(CalculateGridRect(CreateGraphics()));
+                    using (Graphics graphics = CreateGraphics())
+                    {
+                        Invalidate(CalculateGridRect(graphics));
+                    }
                     return;
                 }
             }
