@@ -259,7 +259,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 float x = rect.Width / 2 - stringWidth.Width / 2 + rect.X;
 
                 float y;
-                if (_thresholds.Count > 0 || _referenceLines.Count>0)
+                if (_thresholds != null && _thresholds.Count > 0 || _referenceLines != null && _referenceLines.Count>0)
                 {
                     // With thresholds the title sits at the bottom edge. Otherwise it sits below
                     // the value labels.
