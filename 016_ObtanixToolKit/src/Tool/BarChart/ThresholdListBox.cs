@@ -21,6 +21,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         {
             this.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
             this.SelectionMode = System.Windows.Forms.SelectionMode.One;
+            _thresholdCollection.ListChanged += new ThresholdCollection.ThresholdListChangedEventHandler(_thresholdCollection_ListChanged);
         }
 
         #endregion
