@@ -58,19 +58,24 @@ namespace Obtanix.ToolKit.Tool
                 return;
             }
 
-            _notifyingPropertyChanged = true;
-
-            object sourceValue = GetPropertyValue(_source);
-            object targetValue = GetPropertyValue(_target);
-            
-            // Comparing first means an equal value causes no write and no further change event.
-            if (!AreEqual(sourceValue, targetValue))
+            try
             {
-                PropertyInfo property = _target.GetType().GetProperty(_propertyName);
-                property.SetValue(_target, sourceValue, null);
-            }
+                _notifyingPropertyChanged = true;
 
-            _notifyingPropertyChanged = false;
+                object sourceValue = GetPropertyValue(_source);
+                object targetValue = GetPropertyValue(_target);
+                
+                // Comparing first means an equal value causes no write and no further change event.
+                if (!AreEqual(sourceValue, targetValue))
+                {
+                    PropertyInfo property = _target.GetType().GetProperty(_propertyName);
+                    property.SetValue(_target, sourceValue, null);
+                }
+            }
+            finally
+            {
+                _notifyingPropertyChanged = false;
+            }
         }
 
         void TargetPropertyChanged(object sender, EventArgs e)
