@@ -352,9 +352,10 @@ namespace Obtanix.ToolKit.Tool
                 _toolTip.SetToolTip( _iconLabel, String.Empty );
                 _addToTrendMenuItem.Enabled = true;
 
-                // Each non-restricted call adds another ValueUpdated handler. Repeated calls
-                // without a restriction in between attach it more than once.
+                // The parameter ignores a handler it already holds; polling is left before it is
+                // joined again, so repeated non-restricted calls hold it once.
                 _parameter.ValueUpdated += new Action<IUpdateValue>( ValueUpdated );
+                _parameter.RemoveFromPollingGroup( pollingGroup, this );
 
                 // A one-shot UpdateValue is used when continuous updates are off. The value then
                 // arrives through the ValueUpdated handler attached just above.
@@ -432,8 +433,11 @@ namespace Obtanix.ToolKit.Tool
             if (trendService == null)
                 return;
 
-            // _parameter is not null-checked here. The menu item is enabled only when
-            // SecurityLevelChanged has accepted a parameter.
+            // The menu item can stay enabled while no parameter is present, so a click then
+            // does nothing.
+            if (_parameter == null)
+                return;
+
             trendService.Add( _toolParameterName, _parameter.Descriptor, Identifier, new LocalizedString(String.Empty), LocalizedEnumeration.NullLocalizedEnumeration );
         }
 
