@@ -64,8 +64,8 @@ namespace Obtanix.ToolKit.Tool
         public DateTimeRow(ParameterDescriptor paramDescriptor, LocalizedString identifier, bool updateContinously, bool readOnly)
             : this()
         {
-            // The readOnly argument is never applied, so the row keeps its default ReadOnly value
-            // of true.
+            // The readOnly argument sets the row's ReadOnly value.
+            ReadOnly = readOnly;
             ParameterName = paramDescriptor.Name;
             Identifier = identifier;
             UpdateContinuously = updateContinously;
@@ -484,12 +484,11 @@ namespace Obtanix.ToolKit.Tool
                 return;
             }
 
-            _dateTimePicker.ReadOnly = false;
+            _dateTimePicker.ReadOnly = _isReadOnly;
 
             _iconLabel.ImageIndex = -1;
             _toolTip.SetToolTip(_iconLabel, string.Empty);
-            // Each call adds the handler again; a second non-restricted call without an
-            // unsubscribe in between delivers every update twice.
+            // A second non-restricted call adds no second handler: the parameter ignores one it holds.
             _parameter.ValueUpdated += ValueUpdated;
 
             SetControlEnabled(true);
@@ -497,6 +496,7 @@ namespace Obtanix.ToolKit.Tool
             // Update the polling status
             if (_updateContinuously)
             {
+                _parameter.RemoveFromPollingGroup(pollingGroup, this);
                 _parameter.AddToPollingGroup(pollingGroup, this);
             }
             else
@@ -634,9 +634,8 @@ namespace Obtanix.ToolKit.Tool
         // Moves label and value widget into their proper positions
         private void LayoutComponents()
         {
-            // The returned Graphics object is neither used nor disposed; only its creation happens
-            // here.
-            CreateGraphics();
+            // The returned Graphics object is not used; it is only created and disposed here.
+            CreateGraphics().Dispose();
 
             SuspendLayout();
 
