@@ -30,6 +30,7 @@ namespace Obtanix.ToolKit.Tool
 		private LocalizedFunctionConfirmationMessage _confirmationMessage;
 		private int _deviceValue;
 		private IBasicParameter _invokeParameter;
+		private IParameterPollingGroup _pollingGroup;
 		private FunctionDescriptor _functionDescriptor;
 		private IParameterDocument _parameterDocument;
 		private Button _button;
@@ -508,7 +509,9 @@ namespace Obtanix.ToolKit.Tool
                 _button.Click += _button_Click;
 
 				_invokeParameter.ValueUpdated += ValueUpdated;
+				_invokeParameter.RemoveFromPollingGroup( pollingGroup, this );
 				_invokeParameter.AddToPollingGroup( pollingGroup, this );
+				_pollingGroup = pollingGroup;
 			}
 		}
         #endregion
@@ -657,6 +660,11 @@ namespace Obtanix.ToolKit.Tool
 
 			if( !_invokeParameter.IsValued )
 			{
+				_invokeParameter.ValueUpdated -= ValueUpdated;
+				if( _pollingGroup != null )
+				{
+					_invokeParameter.RemoveFromPollingGroup( _pollingGroup, this );
+				}
 				SetInErrorState( "Value Unavailable" );
 				return;
 			}
@@ -670,9 +678,9 @@ namespace Obtanix.ToolKit.Tool
 			// here.
 			int value = int.Parse( _invokeParameter.ValueAsString( "g", CultureInfo.CurrentCulture ) );
 			// Example: 0 enables the button, 1 disables it while the device is busy.
-			_button.Enabled = ( value == READY_VALUE );
+			_button.Enabled = ( value == READY_VALUE || value < 0 );
 
-			// The negative-value override below is applied only when the value changes.
+			// The stored value is updated only when it changes.
 			if( _deviceValue == value )
 			{
 				return;
