@@ -349,6 +349,7 @@ namespace Obtanix.ToolKit.Tool
                 _led.Visible = true;
                 _addToTrendMenuItem.Enabled = true;
                 _parameter.ValueUpdated += ValueUpdated;
+                _parameter.RemoveFromPollingGroup( pollingGroup, this );
                 // UpdateContinuously is read only here. Changing it takes effect the next time
                 // this method runs, not immediately.
                 if( _updateContinuously )
@@ -469,7 +470,7 @@ namespace Obtanix.ToolKit.Tool
             // Services are resolved through the parent chain in GetService. With no provider
             // found, the click does nothing.
             ITrendService trendService = (ITrendService)GetService( typeof( ITrendService ) );
-            if( trendService == null )
+            if( trendService == null || _parameter == null )
                 return;
             trendService.Add( _toolParameterName, _parameter.Descriptor , Identifier,new Localize.LocalizedString(string.Empty),LocalizedEnumeration.NullLocalizedEnumeration);
         }
@@ -649,9 +650,11 @@ namespace Obtanix.ToolKit.Tool
         {
             get
             {
-                Graphics g = CreateGraphics();
-                // Caption width plus 20 pixels. For example, a caption 100 pixels wide gives 120.
-                return (int)g.MeasureString( _identifierLabel.Text, _identifierLabel.Font ).Width + 20;
+                using( Graphics g = CreateGraphics() )
+                {
+                    // Caption width plus 20 pixels. For example, a caption 100 pixels wide gives 120.
+                    return (int)g.MeasureString( _identifierLabel.Text, _identifierLabel.Font ).Width + 20;
+                }
             }
         }
 
