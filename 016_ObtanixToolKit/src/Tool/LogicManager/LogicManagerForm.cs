@@ -211,7 +211,7 @@ namespace Obtanix.ToolKit.Tool.LogicManager
 
         private void SetOkButtonEnabled()
         {
-            _okButton.Enabled = _parameter.Value != null && _logicManagerConfigPanel.ValidateControls() && !_originalValue.Equals(Value);
+            _okButton.Enabled = _parameter.Value != null && _logicManagerConfigPanel.ValidateControls() && !object.Equals(_originalValue, Value);
         }
 
         private void _logicManagerConfigPanel_ValueChanged(object sender, EventArgs e)
