@@ -144,7 +144,7 @@ namespace Obtanix.ToolKit.Tool {
       // Documents from version 43 on store HighlightColor as a SerializableColor; older ones store
       // a System.Drawing.Color, which is repacked from its signed ARGB value, so Color.Red (ToArgb
       // -65536) becomes 0xFFFF0000 (4294901760).
-      if ( context.Context == null || documentSerializationContext.Version >= 43 ) {
+      if ( documentSerializationContext == null || documentSerializationContext.Version >= 43 ) {
         _highlightColor = (SerializableColor)info.GetValue( "HighlightColor", typeof( SerializableColor ) );
       }
       else {
