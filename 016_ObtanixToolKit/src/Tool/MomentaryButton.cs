@@ -277,9 +277,9 @@ namespace Obtanix.ToolKit.Tool
          {
             System.Diagnostics.Trace.WriteLine(string.Format(CultureInfo.CurrentCulture,
                "Error occurred while writing function invoke value for {0}\n{1}", _invokeParameter.Name, ex.ToString()));
-            // The state has already been left unchanged by the caller's following assignment only
-            // if this call returns, so a failed write still moves the state on.
-            MessageBox.Show(ParentForm, "Another write is pending.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            // Rethrowing skips the caller's following state assignment, so DispatchEvent reports
+            // the error and resets the state to idle.
+            throw;
          }
       }
 
