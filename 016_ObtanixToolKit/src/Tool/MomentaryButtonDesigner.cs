@@ -85,6 +85,12 @@ namespace Obtanix.ToolKit.Tool
             _momentaryButton = component as MomentaryButton;
          }
 
+         private void SetProperty(string propertyName, object value)
+         {
+            PropertyDescriptor property = TypeDescriptor.GetProperties(_momentaryButton)[propertyName];
+            property.SetValue(_momentaryButton, value);
+         }
+
          public override DesignerActionItemCollection GetSortedActionItems()
          {
             DesignerActionItemCollection items = new DesignerActionItemCollection();
@@ -112,7 +118,7 @@ namespace Obtanix.ToolKit.Tool
             }
             set
             {
-               _momentaryButton.ButtonColor = value;
+               SetProperty("ButtonColor", value);
             }
          }
 
@@ -125,7 +131,7 @@ namespace Obtanix.ToolKit.Tool
             }
             set
             {
-               _momentaryButton.TextColor = value;
+               SetProperty("TextColor", value);
             }
          }
 
@@ -137,7 +143,7 @@ namespace Obtanix.ToolKit.Tool
             }
             set
             {
-               _momentaryButton.FontSize = value;
+               SetProperty("FontSize", value);
             }
          }
 
@@ -151,7 +157,7 @@ namespace Obtanix.ToolKit.Tool
 
             set
             {
-               _momentaryButton.ButtonText = new Localize.LocalizedString( value);
+               SetProperty("ButtonText", new Localize.LocalizedString( value));
             }
          }
 
