@@ -123,7 +123,7 @@ namespace Obtanix.ToolKit.Tool
                     
                     // Each edit wraps the string in a new LocalizedString, which drops any
                     // localization index the previous text had.
-                    _navigationButton.ButtonText =new  LocalizedString(value);
+                    SetProperty("ButtonText", new LocalizedString(value));
                 }
             }
 
@@ -136,7 +136,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _navigationButton.Page = value;
+                    SetProperty("Page", value);
                 }
             }
 
@@ -151,7 +151,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _navigationButton.ButtonColor = value;
+                    SetProperty("ButtonColor", value);
                 }
             }
 
@@ -164,7 +164,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _navigationButton.TextColor = value;
+                    SetProperty("TextColor", value);
                 }
 
             }
@@ -172,7 +172,13 @@ namespace Obtanix.ToolKit.Tool
             public float FontSize
             {
                 get { return _navigationButton.FontSize; }
-                set { _navigationButton.FontSize = value; }
+                set { SetProperty("FontSize", value); }
+            }
+
+            private void SetProperty(string name, object value)
+            {
+                PropertyDescriptor descriptor = TypeDescriptor.GetProperties(_navigationButton)[name];
+                descriptor.SetValue(_navigationButton, value);
             }
 
             public void ShareControl()
