@@ -52,7 +52,7 @@ namespace Obtanix.ToolKit.Tool
             objectThatNotifies.PropertyChanged += delegate(object s, PropertyChangedEventArgs e)
             {
                 // Ensure the event was for the expression
-                if (!e.PropertyName.Equals(BindingHelper.Name(expression)))
+                if (e.PropertyName != null && !e.PropertyName.Equals(BindingHelper.Name(expression)))
                 {
                     return;
                 }
@@ -71,7 +71,7 @@ namespace Obtanix.ToolKit.Tool
             objectThatNotifies.PropertyChanged += delegate(object s, PropertyChangedEventArgs e)
             {
                 // Ensure the event was for the expression
-                if (!e.PropertyName.Equals(propertyName))
+                if (e.PropertyName != null && !e.PropertyName.Equals(propertyName))
                 {
                     return;
                 }
