@@ -365,7 +365,7 @@ namespace Obtanix.ToolKit.Tool
             // Enabled only while a parameter document is held and at least one page is chosen. The
             // && short-circuits, so _pageGuids is never read while the document is null; this is
             // what lets the constructor call this before any pages are set.
-            Enabled = (_parameterDocument != null) && (_pageGuids.Length > 0);
+            Enabled = (_parameterDocument != null) && (_pageGuids != null) && (_pageGuids.Length > 0);
         }
 
         /// <summary>
