@@ -38,6 +38,7 @@ namespace Obtanix.ToolKit.Tool
 			_deviceName = descriptor._deviceName;
 			_executeShutdownAndReset = descriptor._executeShutdownAndReset;
 			_executeSaveValues = descriptor._executeSaveValues;
+			_defaultPageGuid = descriptor._defaultPageGuid;
 			// The list is rebuilt so that editing the copy's pages never changes the source's
 			// pages.
 			_pageGuids = new List<Guid>();
