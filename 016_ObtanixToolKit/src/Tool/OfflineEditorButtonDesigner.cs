@@ -28,6 +28,10 @@ namespace Obtanix.ToolKit.Tool
             {
                 _offlineEditorButton = component as OfflineEditorButton;
             }
+            private void SetProperty(string name, object value)
+            {
+                TypeDescriptor.GetProperties(_offlineEditorButton)[name].SetValue(_offlineEditorButton, value);
+            }
             public override DesignerActionItemCollection GetSortedActionItems()
             {
                 DesignerActionItemCollection items = new DesignerActionItemCollection();
@@ -61,21 +65,21 @@ namespace Obtanix.ToolKit.Tool
             public string ButtonText
             {
                 get { return _offlineEditorButton.ButtonText.ToString(); }
-                set { _offlineEditorButton.ButtonText = new LocalizedString(value); }
+                set { SetProperty("ButtonText", new LocalizedString(value)); }
             }
 
             [Editor(typeof(MultilineStringEditor), typeof(UITypeEditor))]
             public string EditorTitle
             {
                 get { return _offlineEditorButton.EditorTitle.ToString(); }
-                set { _offlineEditorButton.EditorTitle = new LocalizedString(value); }
+                set { SetProperty("EditorTitle", new LocalizedString(value)); }
             }
 
             [Editor(typeof(DeviceNameEditor), typeof(UITypeEditor))]
             public DeviceName DeviceName
             {
                 get { return _offlineEditorButton.DeviceName; }
-                set { _offlineEditorButton.DeviceName = value; }
+                set { SetProperty("DeviceName", value); }
             }
 
             [TypeConverter(typeof(PageGuidsTypeConverter))]
@@ -83,7 +87,7 @@ namespace Obtanix.ToolKit.Tool
             public Guid[] Pages
             {
                 get { return _offlineEditorButton.PageGuids; }
-                set { _offlineEditorButton.PageGuids = value; }
+                set { SetProperty("PageGuids", value); }
             }
 
             [TypeConverter(typeof(PageGuidTypeConverter))]
@@ -91,39 +95,39 @@ namespace Obtanix.ToolKit.Tool
             public Guid DefaultPage
             {
                 get { return _offlineEditorButton.DefaultPageGuid; }
-                set { _offlineEditorButton.DefaultPageGuid = value; }
+                set { SetProperty("DefaultPageGuid", value); }
             }
 
             [SystemColorName(KnownColor.Control)]
             public SerializableColor ButtonColor
             {
                 get { return _offlineEditorButton.ButtonColor; }
-                set { _offlineEditorButton.ButtonColor = value; }
+                set { SetProperty("ButtonColor", value); }
             }
 
             [SystemColorName(KnownColor.ControlText)]
             public SerializableColor TextColor
             {
                 get { return _offlineEditorButton.TextColor; }
-                set { _offlineEditorButton.TextColor = value; }
+                set { SetProperty("TextColor", value); }
             }
 
             public float FontSize
             {
                 get { return _offlineEditorButton.FontSize; }
-                set { _offlineEditorButton.FontSize = value; }
+                set { SetProperty("FontSize", value); }
             }
 
             public bool ExecuteShutdownAndReset
             {
                 get { return _offlineEditorButton.ExecuteShutdownAndReset; }
-                set { _offlineEditorButton.ExecuteShutdownAndReset = value; }
+                set { SetProperty("ExecuteShutdownAndReset", value); }
             }
 
             public bool ExecuteSaveValues
             {
                 get { return _offlineEditorButton.ExecuteSaveValues; }
-                set { _offlineEditorButton.ExecuteSaveValues = value; }
+                set { SetProperty("ExecuteSaveValues", value); }
             }
 
             /// <summary>
