@@ -341,8 +341,11 @@ namespace Obtanix.ToolKit.Tool
         private void RegisterChangeEventHandlers()
         {
             _deviceApplications.ToolDeviceRenamed += ToolDeviceNameChanged;
-            _deviceNames.DeviceNameAdded += new DeviceNamesList.DeviceNameAddedDelegate(_deviceNames_DeviceNameAdded);
-            _deviceNames.DeviceNameRemoved += new System.Action<DeviceName>(_deviceNames_DeviceNameRemoved);
+            if (_deviceNames != null)
+            {
+                _deviceNames.DeviceNameAdded += new DeviceNamesList.DeviceNameAddedDelegate(_deviceNames_DeviceNameAdded);
+                _deviceNames.DeviceNameRemoved += new System.Action<DeviceName>(_deviceNames_DeviceNameRemoved);
+            }
         }
 
         private void ToolDeviceNameChanged(DesignedDeviceApplication toolDevice, string oldName)
