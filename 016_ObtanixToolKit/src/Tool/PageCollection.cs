@@ -70,6 +70,7 @@ namespace Obtanix.ToolKit.Tool
                 foreach ( Page page in _deserializedPages )
                 {
                     _containerNode.AddChild( page );
+                    page.NameChanged += Page_NameChanged;
                     // Each page is fixed up only after it has been attached to the container node.
                     page.FixupOnDeserializationFinished();
                 }
