@@ -376,8 +376,8 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
         /// </summary>
         public void ParametersAvailable(IParameterDocument paramDocument, IParameterPollingGroup pollingGroup)
         {
-            // Assumes _toolParameterName is set; a parameter line with no name throws here.
-            _parameter = paramDocument.Parameter(_toolParameterName.ParameterName);
+            // A parameter line with no name yet is treated as a missing parameter.
+            _parameter = (_toolParameterName == null) ? null : paramDocument.Parameter(_toolParameterName.ParameterName);
 
             // Missing, hidden, or non-numeric parameters are all reported as not existing.
             _parameterDoesNotExist = ((_parameter == null) || (!ParameterIsCompatible) || _parameter.IsHidden);
@@ -426,11 +426,12 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
                 _parameter.RemoveFromPollingGroup(pollingGroup, this);
                 return;
             }            
-            // The handler is removed before an add only on the restricted path, so repeated calls
-            // on an unrestricted parameter add it more than once.
+            // The parameter ignores a handler already added, and polling is left before it is
+            // joined again, so repeated calls on an unrestricted parameter subscribe and poll once.
             _parameter.ValueUpdated += ValueUpdated;
             if (_updateContinuously)
             {
+                _parameter.RemoveFromPollingGroup(pollingGroup, this);
                 _parameter.AddToPollingGroup(pollingGroup, this);
             }
             else
