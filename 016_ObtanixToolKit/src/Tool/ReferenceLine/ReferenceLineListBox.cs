@@ -22,6 +22,7 @@ namespace Obtanix.ToolKit.Tool.ReferenceLine
             // Owner-drawn fixed mode is required for OnDrawItem to paint the colour boxes.
             DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
             SelectionMode = System.Windows.Forms.SelectionMode.One;
+            _referenceLineCollection.ListChanged += new ReferenceLineCollection.ReferenceLineListChangedEventHandler(_referenceLineCollection_ListChanged);
         }
 
         #region ISerializable Members
