@@ -26,10 +26,10 @@ namespace Obtanix.ToolKit.Tool
         private System.Drawing.Point _needleOrigin;
         private System.Drawing.Rectangle _gaugeRec;
 
-        private Obtanix.ToolKit.ColorRepresentations.SerializableColor _sweepColor;
-        private Obtanix.ToolKit.ColorRepresentations.SerializableColor _needleColor;
-        private Obtanix.ToolKit.Gradients.SerializableGradient _faceFill;
-        private Obtanix.ToolKit.ColorRepresentations.SerializableColor _foregroundColor;
+        private Obtanix.ToolKit.ColorRepresentations.SerializableColor _sweepColor = SweepDefaultColor;
+        private Obtanix.ToolKit.ColorRepresentations.SerializableColor _needleColor = NeedleDefaultColor;
+        private Obtanix.ToolKit.Gradients.SerializableGradient _faceFill = GaugeFaceDefaultFill;
+        private Obtanix.ToolKit.ColorRepresentations.SerializableColor _foregroundColor = ForegroundDefaultColor;
         private bool _isSecurityLocked;
         private Obtanix.DataAccess.IBasicParameter _parameter;
 
@@ -67,6 +67,7 @@ namespace Obtanix.ToolKit.Tool
 
             // perform additional initialization here
             SetupDrawing();
+            ResizeEventProcessor(this, EventArgs.Empty);
         }
         
         #endregion
@@ -270,9 +271,9 @@ namespace Obtanix.ToolKit.Tool
             }
             set
             {
-                // Stores one more than the value given, so the getter never returns what was set.
+                // Stores the value given, so the getter returns what was set.
                 // Rounding in DrawTickText uses the stored value.
-                _decimalPlaces = (value + 1);
+                _decimalPlaces = value;
                 Invalidate();
             }
         }
@@ -293,9 +294,9 @@ namespace Obtanix.ToolKit.Tool
 
         private void ResizeEventProcessor(System.Object myObject, EventArgs myEventArgs)
         {
-            // Both the needle origin and the gauge rectangle are recomputed only on Resize. They
-            // stay at their defaults until the first resize, which the designer size set in
-            // InitializeComponent normally triggers.
+            // Both the needle origin and the gauge rectangle are recomputed on Resize. The
+            // constructor also calls this once, since the designer size is set in
+            // InitializeComponent before the handler is attached.
             _needleOrigin = new System.Drawing.Point(ClientRectangle.Width / 2, ClientRectangle.Height / 2);
             // Inset by 2 pixels on every side so that the 1-pixel outline is not clipped at the
             // control edge.
@@ -547,8 +548,7 @@ namespace Obtanix.ToolKit.Tool
 
             for (int i = 0; i <= _numMajorTicks; i++)
             {
-                // Rounds using the property value, which is one more than what was set, so setting
-                // 1 rounds labels to 2 places. Math.Round accepts at most 15 digits and throws
+                // Rounds using the property value. Math.Round accepts at most 15 digits and throws
                 // outside 0 to 15.
                 tickValue = (float)System.Math.Round((i * tickIncrement) + _minValue, DecimalPlaces);
                 // Labels are divided by the multiplier, and the units text shows "x multiplier",
@@ -703,8 +703,8 @@ namespace Obtanix.ToolKit.Tool
 
             _isSecurityLocked = _parameter.IsReadRestricted;
 			// Unsubscribes and leaves polling while locked, and resubscribes when unlocked. A
-			// repeated call while unlocked attaches ValueUpdated twice, since += does not check
-			// for an existing handler.
+			// repeated call while unlocked leaves polling first, so the membership is held only
+			// once; the parameter ignores a ValueUpdated handler it already holds.
 			if (_isSecurityLocked)
 			{
 			    _parameter.ValueUpdated -= ValueUpdated;
@@ -712,6 +712,7 @@ namespace Obtanix.ToolKit.Tool
 			}
 			else
 			{
+			    _parameter.RemoveFromPollingGroup(pollingGroup, this);
 			    _parameter.ValueUpdated += ValueUpdated;
 			    _parameter.AddToPollingGroup(pollingGroup, this);
 			}
