@@ -109,7 +109,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _roundGaugePanel.Identifier = new LocalizedString(value);
+                    SetProperty("Identifier", new LocalizedString(value));
                 }
             }
 
@@ -121,7 +121,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _roundGaugePanel.MinimumValue = value;
+                    SetProperty("MinimumValue", value);
                 }
             }
 
@@ -133,7 +133,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _roundGaugePanel.MaximumValue = value;
+                    SetProperty("MaximumValue", value);
                 }
             }
 
@@ -145,7 +145,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _roundGaugePanel.Multiplier = value;
+                    SetProperty("Multiplier", value);
                 }
             }
 
@@ -157,7 +157,7 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _roundGaugePanel.SweepColor = value;
+                    SetProperty("SweepColor", value);
                 }
             }
 
@@ -169,8 +169,14 @@ namespace Obtanix.ToolKit.Tool
                 }
                 set
                 {
-                    _roundGaugePanel.NeedleColor = value;
+                    SetProperty("NeedleColor", value);
                 }
+            }
+
+            private void SetProperty(string propertyName, object value)
+            {
+                PropertyDescriptor property = TypeDescriptor.GetProperties(_roundGaugePanel)[propertyName];
+                property.SetValue(_roundGaugePanel, value);
             }
 
             public void ShareControl()
