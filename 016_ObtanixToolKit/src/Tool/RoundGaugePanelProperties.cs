@@ -481,6 +481,7 @@ namespace Obtanix.ToolKit.Tool
         _parameter.ValueUpdated += ValueUpdated;
 
         SetControlEnabled(true);
+        _parameter.RemoveFromPollingGroup( pollingGroup, this );
         _parameter.AddToPollingGroup( pollingGroup, this );
       }
     }
