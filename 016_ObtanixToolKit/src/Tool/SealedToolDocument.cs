@@ -258,8 +258,8 @@ namespace Obtanix.ToolKit.Tool
                 {
                     sidFileProperties = new SidFileProperties();
                     sidFileProperties.Identifier = sidDocument.Identifier;
-                    // Reads _toolDocument directly, so on an opened file it is null until
-                    // ToolDocument was read, and the NullReferenceException is not caught here.
+                    // Reads _toolDocument directly; the public GetSidFileProperties loads it through
+                    // ToolDocument before the zip is opened.
                     sidFileProperties.Location = "Sealed Tool : " + _toolDocument.FileName;
                     sidFileProperties.Specification = sidDocument.Specification;
                     sidFileProperties.Description = sidDocument.ApplicationDescription;
@@ -368,6 +368,7 @@ namespace Obtanix.ToolKit.Tool
         public SidFileProperties[] GetSidFileProperties()
         {
             List<SidFileProperties> fileList = new List<SidFileProperties>();
+            ToolDocument toolDocument = ToolDocument;
 
             ZipFile zipFile = null;
             try
