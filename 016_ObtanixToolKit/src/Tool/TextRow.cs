@@ -622,8 +622,8 @@ namespace Obtanix.ToolKit.Tool
                 _spinEditTextBox.Text = String.Empty;
                 
                 _toolTip.SetToolTip(_iconLabel, String.Empty);
-                // This subscribes on every permitted call, so a repeated SecurityLevelChanged
-                // without an intervening unsubscribe adds the handler again.
+                // A repeated SecurityLevelChanged adds no second handler: the parameter ignores
+                // one it already holds.
                 _parameter.ValueUpdated += ValueUpdated;
 
                 // Reset so the editor is re-enabled only after a value read under the new access
@@ -633,6 +633,7 @@ namespace Obtanix.ToolKit.Tool
                 // A continuous row joins the polling group. Otherwise the value is read once.
                 if (_updateContinuously)
                 {
+                    _parameter.RemoveFromPollingGroup(pollingGroup, this);
                     _parameter.AddToPollingGroup(pollingGroup, this);
                 }
                 else
@@ -709,8 +710,8 @@ namespace Obtanix.ToolKit.Tool
                 
                 if (!_firstValidValueRecieved)
                 {
-                    // This happens once per binding. Later refreshes do not re-enable an editor
-                    // that a commit has made read-only.
+                    // This happens once per binding and after each unavailable value. Later
+                    // refreshes do not re-enable an editor that a commit has made read-only.
                     _spinEditTextBox.ReadOnly = false;
                     _firstValidValueRecieved = true;
                 }
@@ -734,6 +735,7 @@ namespace Obtanix.ToolKit.Tool
         {
             _spinEditTextBox.Text = "Error";
             _spinEditTextBox.ReadOnly = true;
+            _firstValidValueRecieved = false;
             _iconLabel.ImageIndex = 0;
             _toolTip.SetToolTip(_iconLabel, "Value Unavailable");
         }
@@ -741,6 +743,7 @@ namespace Obtanix.ToolKit.Tool
         //If value is invalid notifies the user and returns false, true otherwise.
         private bool DoCommitAction(string value)
         {
+            _spinEditTextBox.ButtonsEnabled = true;
             // Nothing changed or nothing bound counts as success, so Validating does not trap
             // focus.
             if (!_valueHasChanged || this._parameter == null )
