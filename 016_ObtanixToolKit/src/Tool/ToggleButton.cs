@@ -87,6 +87,7 @@ namespace Obtanix.ToolKit.Tool
         private SerializableColor _falseTextColor = RunButton.ForeColorDefault;
         private readonly Dictionary<string, Image> _images = new Dictionary<string, Image>();
         private IBasicParameter _parameter;
+        private IParameterPollingGroup _pollingGroup;
         private readonly ToolParameterName _toolParameterName = new ToolParameterName(null, ParameterName.NullParameterName);
         private bool _reverseLogic;
         private bool _updateContinuously;
@@ -682,6 +683,7 @@ namespace Obtanix.ToolKit.Tool
             {
                 return;
             }
+            _pollingGroup = pollingGroup;
 
             if (_parameter.IsReadRestricted)
             {
@@ -694,8 +696,9 @@ namespace Obtanix.ToolKit.Tool
             }
 
             SetNormalState();
-            // This handler can run again on each security change. Unsubscribing first would keep
-            // repeated calls from adding the handler more than once.
+            // This handler can run again on each security change. Polling is left first, so
+            // repeated calls join it once; the parameter ignores a handler it already holds.
+            _parameter.RemoveFromPollingGroup(pollingGroup, this);
             _parameter.ValueUpdated += ValueUpdated;
             // With continuous updates the polling group keeps refreshing the value. Otherwise a
             // single read fills in the current value.
@@ -886,6 +889,8 @@ namespace Obtanix.ToolKit.Tool
             }
             if (!_parameter.IsValued)
             {
+                _parameter.ValueUpdated -= ValueUpdated;
+                _parameter.RemoveFromPollingGroup(_pollingGroup, this);
                 SetInErrorState("Value Unavailable");
                 return;
             }
