@@ -124,13 +124,13 @@ namespace Obtanix.ToolKit.Tool
       public bool ReverseLogic
       {
         get { return _toggleButton.ReverseLogic; }
-        set { _toggleButton.ReverseLogic = value; }
+        set { SetProperty("ReverseLogic", value); }
       }
 
       public bool UpdateContinuously
       {
         get { return _toggleButton.UpdateContinuously; }
-        set { _toggleButton.UpdateContinuously = value; }
+        set { SetProperty("UpdateContinuously", value); }
       }
 
       /// <summary>
@@ -140,34 +140,34 @@ namespace Obtanix.ToolKit.Tool
       public SerializableColor TrueButtonColor
       {
         get { return _toggleButton.TrueButtonColor; }
-        set { _toggleButton.TrueButtonColor = value; }
+        set { SetProperty("TrueButtonColor", value); }
       }
 
       [SystemColorName(KnownColor.Control)]
       public SerializableColor FalseButtonColor
       {
         get { return _toggleButton.FalseButtonColor; }
-        set { _toggleButton.FalseButtonColor = value; }
+        set { SetProperty("FalseButtonColor", value); }
       }
 
       [SystemColorName(KnownColor.ControlText)]
       public SerializableColor TrueTextColor
       {
         get { return _toggleButton.TrueTextColor; }
-        set { _toggleButton.TrueTextColor = value; }
+        set { SetProperty("TrueTextColor", value); }
       }
 
       [SystemColorName(KnownColor.ControlText)]
       public SerializableColor FalseTextColor
       {
         get { return _toggleButton.FalseTextColor; }
-        set { _toggleButton.FalseTextColor = value; }
+        set { SetProperty("FalseTextColor", value); }
       }
 
       public float FontSize
       {
         get { return _toggleButton.FontSize; }
-        set { _toggleButton.FontSize = value; }
+        set { SetProperty("FontSize", value); }
       }
 
       public string TrueText
@@ -175,13 +175,13 @@ namespace Obtanix.ToolKit.Tool
         get { return _toggleButton.TrueText.ToString(); }
         // Text typed in the smart tag becomes a new LocalizedString, replacing any localization
         // link.
-        set { _toggleButton.TrueText = new LocalizedString(value); }
+        set { SetProperty("TrueText", new LocalizedString(value)); }
       }
 
       public string FalseText
       {
         get { return _toggleButton.FalseText.ToString(); }
-        set { _toggleButton.FalseText = new LocalizedString(value); }
+        set { SetProperty("FalseText", new LocalizedString(value)); }
       }
 
       #endregion
@@ -224,6 +224,12 @@ namespace Obtanix.ToolKit.Tool
         {
           dialog.ShowDialog();
         }
+      }
+
+      private void SetProperty(string propertyName, object value)
+      {
+        PropertyDescriptor property = TypeDescriptor.GetProperties(_toggleButton)[propertyName];
+        property.SetValue(_toggleButton, value);
       }
 
       #endregion
