@@ -96,7 +96,10 @@ namespace Obtanix.ToolKit.Tool
 			set
 			{
 				// Update the property descriptor
-				_toolPropertiesDescriptor.ToolProperties = value;
+				if (_toolPropertiesDescriptor == null)
+					_toolPropertiesDescriptor = new ToolPropertiesPanelDescriptor(value);
+				else
+					_toolPropertiesDescriptor.ToolProperties = value;
 
 				// Subscribe to the new object's property changed event
 				_toolProperties = value;
