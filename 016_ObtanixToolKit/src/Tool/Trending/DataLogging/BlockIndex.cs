@@ -38,9 +38,10 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
       public static BlockIndex Recover(BinaryReader reader, Header header)
       {
          var blockIndex = new BlockIndex(reader, header);
+         blockIndex._blocks.Clear();
          // Blocks are rescanned from offset 16, the same offset Write uses for the index when
-         // there are no blocks. Recovered blocks are appended after any blocks the constructor
-         // read.
+         // there are no blocks. Any blocks the constructor read are discarded, since the rescan
+         // finds them again.
          reader.BaseStream.Position = 16L;
 
          while (reader.BaseStream.Position < reader.BaseStream.Length)
