@@ -123,6 +123,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 
             if (_pollingGroup != null)
                 _pollingGroup.Dispose();
+            _pollingGroup = NullParameterPollingGroup.Singleton;
 
             if (_networkProvider != null)
             {
