@@ -167,20 +167,28 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
         {
             // Find index in the buffer at the start time
             Dictionary<ToolParameterName, int> indexes = FindDataBufferStartIndex(startTime);
+            DateTime endTime = duration >= DateTime.MaxValue - startTime ? DateTime.MaxValue : startTime + duration;
 
             List<ToolParameterName> chronSamples;
             // Each pass emits every parameter that shares the earliest pending time, then advances
-            // those parameters. The loop ends when every buffer is exhausted.
+            // those parameters. The loop ends when every buffer is exhausted, or after the first
+            // group of samples past the window end.
             do
             {
                 // Find the next sample that happens chronologically.
                 chronSamples = GetNextChronologicalSample(indexes);
+                DateTime chronTime = chronSamples.Count > 0 ? _valueBuffers[chronSamples[0]][indexes[chronSamples[0]]].Time : DateTime.MaxValue;
 
                 // Iterate all parameters with that occurred at this time and add to the data view.
                 foreach (ToolParameterName name in chronSamples)
                 {
                     action(name, _valueBuffers[name][indexes[name]]);
                     indexes[name]++;
+                }
+
+                if (chronTime > endTime)
+                {
+                    break;
                 }
             } while (chronSamples.Count > 0);
         }
