@@ -135,7 +135,8 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
 
         IEnumerator<ParameterValueLog> IEnumerable<ParameterValueLog>.GetEnumerator()
         {
-            return (IEnumerator<ParameterValueLog>)GetEnumerator();
+            foreach (object child in _containerNode.Children)
+                yield return (ParameterValueLog)child;
         }
 
         #endregion
