@@ -136,6 +136,10 @@ namespace Obtanix.ToolKit.Tool.Trending
                         plot.PlotChanged -= PlotChanged;
                     }
 
+                    _updateTimer.Stop();
+                    _updateTimer.Tick -= UpdateTimerTicked;
+                    _updateTimer.Dispose();
+
                     _plotView.PlotListChanged -= PlotCollectionChanged;
                     _plotView.Dispose();
                 }
