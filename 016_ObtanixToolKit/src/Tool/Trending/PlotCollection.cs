@@ -99,6 +99,10 @@ namespace Obtanix.ToolKit.Tool.Trending
         /// </summary>
         protected override void ClearItems()
         {
+            foreach(Plot plot in this)
+            {
+                plot.PlotChanged -= this.PlotChanged;
+            }
             base.ClearItems();
             this.OnListChanged(new PlotListChangedEventArgs(ListChangedType.Reset, null, null));
         }
@@ -139,10 +143,13 @@ namespace Obtanix.ToolKit.Tool.Trending
         /// <param name="item">The item.</param>
         protected override void SetItem(int index, Plot item)
         {
-            // The replaced plot keeps its PlotChanged subscription and the new plot gets none, and
-            // the event reports ItemDeleted with the new item.
+            // The replaced plot is unsubscribed, the new plot is subscribed, and the event reports
+            // ItemChanged with the new and old items.
+            Plot oldItem = this[index];
             base.SetItem(index, item);
-            this.OnListChanged(new PlotListChangedEventArgs(ListChangedType.ItemDeleted, item));
+            oldItem.PlotChanged -= this.PlotChanged;
+            item.PlotChanged += this.PlotChanged;
+            this.OnListChanged(new PlotListChangedEventArgs(ListChangedType.ItemChanged, item, oldItem));
         }
 
         #endregion
