@@ -28,6 +28,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             // Owner drawing is required for OnDrawItem to paint the swatch and label.
             this.DrawMode = DrawMode.OwnerDrawFixed;
             this.SelectionMode = SelectionMode.One;
+            _plotCollection.ListChanged += new PlotCollection.PlotListChangedEventHandler(_plotCollection_ListChanged);
         }
 
         #endregion
