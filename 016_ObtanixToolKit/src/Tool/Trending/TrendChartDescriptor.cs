@@ -41,6 +41,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             this._dataLog = new DataLogging.DataLog();
             this._dataLog.SampleRate = other.SampleRate;
             this._legendHeight = other._legendHeight;
+            this._plottingStyle = other._plottingStyle;
 
             DataLogging.ParameterValueLog log;
             foreach(Plot plot in other.Plots)
