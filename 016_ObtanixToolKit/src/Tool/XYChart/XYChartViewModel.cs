@@ -187,6 +187,42 @@ namespace Obtanix.ToolKit.Tool.XYChart
             // CollectionChanged handler. It also raises DataChanged, which has no subscribers yet.
             Data = new ObservableCollection<DataSeries>();
             Name = "XYChart";
+
+            _backgroundFill = BackgroundDefaultFill;
+            _borderFill = BorderDefaultFill;
+            _borderThickness = BorderDefaultThickness;
+            _legendTextColor = LegendTextDefaultColor;
+            _legendBorderColor = LegendBorderDefaultColor;
+            _legendBackgroundFill = LegendBackgroundDefaultFill;
+            _legendTextSize = LegendTextDefaultSize;
+            _gridBorderColor = GridBorderDefaultColor;
+            _gridBorderThickness = GridBorderDefaultThickness;
+            _gridBorderStyle = GridBorderStyleDefault;
+            _gridBackgroundFill = GridBackgroundDefaultFill;
+            _gridLineColor = GridLineDefaultColor;
+            _gridLineThickness = GridLineDefaultThickness;
+            _gridLineStyle = GridLineStyleDefault;
+            _titleSize = TitleDefaultSize;
+            _axisTitleSize = AxisTitlelDefaultSize;
+            _horizontalAxisMin = HorizontalAxisMinDefault;
+            _horizontalAxisMax = HorizontalAxisMaxDefault;
+            _horizontalAxisInterval = (HorizontalAxisMaxDefault - HorizontalAxisMinDefault) / HorizontalAxisDivisionsDefault;
+            _horizontalAxisColor = HorizontalAxisDefaultColor;
+            _horizontalAxisMarkerLength = HorizontalMarkerDefaultLength;
+            _horizontalAxisMarkerThickness = HorizontalMarkerDefaultThickness;
+            _horizontalAxisNumberFormat = HorizontalAxisDefaultNumberFormat;
+            _horizontalAxisTextSize = HorizontalTextDefaultSize;
+            _horizontalAxisShowAxisLine = HorizontalLineDefault;
+            _verticalAxisMin = VerticalAxisMinDefault;
+            _verticalAxisMax = VerticalAxisMaxDefault;
+            _verticalAxisInterval = (VerticalAxisMaxDefault - VerticalAxisMinDefault) / VerticalAxisDivisionsDefault;
+            _verticalAxisColor = VerticalAxisDefaultColor;
+            _verticalAxisMarkerLength = VerticalMarkerDefaultLength;
+            _verticalAxisMarkerThickness = VerticalMarkerDefaultThickness;
+            _verticalAxisNumberFormat = VerticalAxisDefaultNumberFormat;
+            _verticalAxisTextSize = VerticalTextDefaultSize;
+            _verticalAxisShowAxisLine = VerticalLineDefault;
+            LegendPosition = LegendDefaultPosition;
         }
 
 #region Legend
@@ -1034,11 +1070,13 @@ namespace Obtanix.ToolKit.Tool.XYChart
                 if (_dataSeriesCollection != null)
                 {
                     _dataSeriesCollection.CollectionChanged -= DataSeriesCollectionChanged;
+                    UnregisterDataSeries(_dataSeriesCollection);
                 }
 
                 _dataSeriesCollection = value;
                 // The value must not be null, because the handler is attached to it directly.
                 _dataSeriesCollection.CollectionChanged += DataSeriesCollectionChanged;
+                RegisterDataSeries(_dataSeriesCollection);
 
                 SignalPropertyChanged(DataChanged, () => Data);
             }
