@@ -100,9 +100,19 @@ namespace Obtanix.ToolKit
                 foreach (var device in network.Devices)
                 {
                     device.SecurityLevelChanged -= DeviceSecurityLevelChanged;
-                    // SecurityInitialized was attached in DeviceBound and is not detached in this
-                    // loop.
+                    // SecurityInitialized was attached in DeviceBound and is detached here too.
+                    device.SecurityInitialized -= SecurityInitialized;
                     device.SecurityReLogInFailed -= SecurityLoginRequested;
+                }
+                foreach (var session in network.Sessions)
+                {
+                    session.Disposed -= SessionDisposed;
+                    session.Connected -= SessionConnected;
+                    session.Reconnecting -= SessionReconnecting;
+                    session.SidRequested -= FindSidFile;
+                    session.Aborted -= SessionAborted;
+                    session.CredentialsRequested -= GetAccountSecurityCredentials;
+                    session.DeviceIdentityChanged -= UnexpectedDeviceIdChange;
                 }
             }
 	        DisposeCurrentCommunicationsPanel();
