@@ -112,7 +112,7 @@ namespace Obtanix.ToolKit.Wizard {
                     if (_deviceSelected != null) {
                         // Re-evaluates on every status change, so the wizard can enable or disable
                         // moving on as the connection drops or returns.
-                        _deviceSelected(_devicesListView.SelectedItems.Count == 1 && session.IsConnected);
+                        _deviceSelected(_devicesListView.SelectedItems.Count == 1 && ((ISession)_devicesListView.SelectedItems[0].Tag).IsConnected);
                     }
                     break;
                 }
