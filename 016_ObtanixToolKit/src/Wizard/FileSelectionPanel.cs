@@ -171,8 +171,9 @@ namespace Obtanix.ToolKit.Wizard
 						return;
 					}
 
-					// The event is raised before the label text changes, so a handler reading
-					// FileNameSelected here still sees the previous value.
+					// The label text changes before the event is raised, so a handler reading
+					// FileNameSelected here sees the new value.
+					_orientableLabel1.Text = value;
 					if (FileNameChanged != null)
 					{
 						FileNameChanged();
@@ -323,7 +324,7 @@ namespace Obtanix.ToolKit.Wizard
             _errorLabel.Text = string.Empty;
             _errorImageLabel.Image = null;
 
-			// Raised after the label holds the new path, unlike the property setter.
+			// Raised after the label holds the new path, as in the property setter.
 			if (FileNameChanged != null)
 			{
 				FileNameChanged();
