@@ -173,6 +173,7 @@ namespace Obtanix.ToolKit.Wizard
 				case State.WaitForGetProductIdentification:
 				case State.WaitForProductIdMismatchReply:
 				case State.WaitForSettingsSaveReply:
+				case State.WaitForSettingsConversionReply:
 					SignalLoadCancelled();
 					break;
 
@@ -463,9 +464,8 @@ namespace Obtanix.ToolKit.Wizard
 		{
 			RemoveNetworkListeners();
 			Trace.WriteLine(" Application load falied: Unable to connect to device.");
-			// This calls _loadFailed directly, so the state is not changed and references are not
-			// disposed here.
-			_loadFailed("Unable to connect to device " + deviceId + ". Try again later.");
+			// This goes through SignalFailed, so a callback after a cancel or failure is ignored.
+			SignalFailed("Unable to connect to device " + deviceId + ". Try again later.");
 		}
 
 		private void Disconnect()
