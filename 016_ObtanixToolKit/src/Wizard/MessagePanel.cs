@@ -152,7 +152,7 @@ namespace Obtanix.ToolKit.Wizard
 
 		private void _genericButton_Click(object sender, System.EventArgs e)
 		{
-			_buttonClickDelegate();
+			if (_buttonClickDelegate != null) _buttonClickDelegate();
 		}
 
 		private Label _iconLabel;
