@@ -12,7 +12,7 @@ namespace Obtanix.ToolKit.WpfUtility.ColorPicker
 	public partial class ColorPickerComboBox : UserControl
 	{
 		public static readonly DependencyProperty SelectedColorProperty =
-			DependencyProperty.Register("SelectedColor", typeof(Color), typeof(ColorPickerComboBox), new UIPropertyMetadata(null));
+			DependencyProperty.Register("SelectedColor", typeof(Color), typeof(ColorPickerComboBox), new UIPropertyMetadata(default(Color)));
 
 		public Color SelectedColor
 		{
