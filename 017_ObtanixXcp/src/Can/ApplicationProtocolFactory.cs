@@ -110,7 +110,10 @@ namespace Obtanix.Xcp.Can {
 			if (_isDisposed) {
 				return;
 			}
-			_connectFailed(e);
+			Action<Exception> connectFailed = _connectFailed;
+			if (connectFailed != null) {
+				connectFailed(e);
+			}
 		}
 
 		public override string ToString() {
