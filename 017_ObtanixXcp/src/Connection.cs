@@ -104,11 +104,11 @@ namespace Obtanix.Xcp
 
 		private void AbortAllOperations()
 		{
-			Abort(_pendingOperation);
 			while (_unsentOperations.Count > 0)
 			{
 				Abort(_unsentOperations.Dequeue());
 			}
+			Abort(_pendingOperation);
 		}
 
 		public int TimeOutCount
@@ -157,6 +157,11 @@ namespace Obtanix.Xcp
 					{
 						if (_pendingOperation == null || _pendingOperation.IsAborted)
 						{
+							if (_pendingOperation != null)
+							{
+								_pendingOperation = null;
+								ExecuteNextOperation();
+							}
 							return;
 						}
 
