@@ -139,6 +139,9 @@ namespace Obtanix.Xcp {
 		}
 
 		private void EventsUpdated(XcpOperation readOperation) {
+			if (_readOperation == null) {
+				return;
+			}
 			// With no listeners left, the result is dropped and Values stays empty.
 			if (!HasStatusChangedListeners) {
 				Values.Clear();
@@ -156,6 +159,7 @@ namespace Obtanix.Xcp {
 				SignalStatusChanged();
 			} else {
 				Trace.WriteLine(GetType() + " " + Descriptor.Name + " ReadArray failed.", "XCP");
+				IsInitialRead = true;
 				_readOperation = null;
 				Values.Clear();
 			}
