@@ -96,6 +96,7 @@ namespace Obtanix.Xcp.Operation
         protected override void ContinueAfterTimeOut()
         {
             // After a resync the whole seed is requested again from the first part.
+            _seed = null;
             BeginExecute();
         }
 
