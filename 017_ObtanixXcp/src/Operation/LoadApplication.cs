@@ -158,7 +158,8 @@ namespace Obtanix.Xcp.Operation
             _currentProgramData = _writeArrays[_currentDataArrayIndex];
             _currentDataLength = _currentProgramData.Length; 
             _remainingDataLength = _currentProgramData.Length;
-            _program = new Program(GetNextData(), _remainingDataLength, _address, ApplicationProtocolConfiguration);
+            _currentProgramAddress = (uint)(_address + _currentDataArrayIndex * _writeArrays[0].Length);
+            _program = new Program(GetNextData(), _remainingDataLength, _currentProgramAddress, ApplicationProtocolConfiguration);
             _currentState = State.WaitForProgram;
             _remainingDataLength = _currentDataLength;
             // Only a request that empties the block waits for a reply; intermediate requests are
@@ -172,9 +173,9 @@ namespace Obtanix.Xcp.Operation
         {          
             if (_currentState == State.Aborted || _currentState == State.Finished)
                 return;
-            // Advances by the bytes already taken from this block, computed before GetNextData
+            // Block start plus the bytes already taken from this block, computed before GetNextData
             // consumes more.
-            _currentProgramAddress = (uint)(_currentProgramAddress + _currentProgramData.Length - _currentDataLength);
+            _currentProgramAddress = (uint)(_address + _currentDataArrayIndex * _writeArrays[0].Length + _currentProgramData.Length - _currentDataLength);
             ProgramNext programNextCommand = new ProgramNext(GetNextData(), _remainingDataLength, _currentProgramAddress, ApplicationProtocolConfiguration);
             // Recomputed after GetNextData so it reflects bytes still left in the block.
             _remainingDataLength = _currentDataLength;
@@ -209,6 +210,7 @@ namespace Obtanix.Xcp.Operation
         {
             // A resync restarts the whole image from the first block and the start address.
             _currentDataArrayIndex = 0;
+            _currentProgramAddress = _address;
             SendSetMta();
         }
 
