@@ -82,7 +82,7 @@ namespace Obtanix.Xcp.Operation
         {
             // A short download carries the address itself, so no set-MTA is needed when the value
             // fits in one request.
-            if (ShortDownload.SupportsDataSize(_dataTypeDescriptor.ByteCount, RequestByteCountLimit) == false)
+            if (ShortDownload.SupportsDataSize((int)_valueStream.Length, RequestByteCountLimit) == false)
             {
                 _setMta = new SetMta(_address, ApplicationProtocolConfiguration);
                 _currentState = State.WaitForSetMta;
@@ -149,6 +149,7 @@ namespace Obtanix.Xcp.Operation
                 case State.WaitForDownload:
                     // Moving to the next array happens only after the device confirms the whole
                     // block.
+                    _currentDownloadAddress += (uint)_currentWriteData.Length;
                     _currentWriteArrayIndex++;
                     if (_currentWriteArrayIndex >= _writeArrays.Count)
                     {
@@ -206,9 +207,9 @@ namespace Obtanix.Xcp.Operation
             if (_currentState == State.Aborted || _currentState == State.Finished)
                 return;
 
-            // Advances the address by the bytes of this array already taken by GetNextData.
-            _currentDownloadAddress += ((uint)_currentWriteData.Length - (uint)_currentWriteLength);
-            DownloadNext downloadNext = new DownloadNext(GetNextData(), _remainingDataLength, _currentDownloadAddress, ApplicationProtocolConfiguration);
+            // Offsets the array's start address by the bytes of this array already taken by GetNextData.
+            uint downloadAddress = _currentDownloadAddress + ((uint)_currentWriteData.Length - (uint)_currentWriteLength);
+            DownloadNext downloadNext = new DownloadNext(GetNextData(), _remainingDataLength, downloadAddress, ApplicationProtocolConfiguration);
 
             _remainingDataLength = _currentWriteLength;
             Send(downloadNext, _remainingDataLength <= 0);
@@ -251,6 +252,10 @@ namespace Obtanix.Xcp.Operation
         protected override void ContinueAfterTimeOut()
         {
             _currentWriteArrayIndex = 0;
+            _currentWriteData = _writeArrays[_currentWriteArrayIndex];
+            _currentWriteLength = _currentWriteData.Length;
+            _remainingDataLength = _currentWriteLength;
+            _currentDownloadAddress = _address;
             SendFirstCommand();
         }
 
