@@ -409,8 +409,13 @@ namespace Obtanix.Xcp.Operation
         {
             // Ignores ticks from a timer that was stopped or replaced after the tick was already
             // queued.
-            if (IsFinished || IsAborted || source != _responseTimer)
+            if (IsFinished || source != _responseTimer)
                 return;
+            if (IsAborted)
+            {
+                SignalAborted();
+                return;
+            }
 
             TimeOutCount += 1;
 
