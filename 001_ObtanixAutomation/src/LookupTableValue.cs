@@ -107,7 +107,12 @@ namespace Obtanix.Automation
             }
 
             // For example, index rows {1} and {2} with output {10, 20} build "1, 2, 10, 20, ", and
-            // trimming the last two characters gives "1, 2, 10, 20".
+            // trimming the last two characters gives "1, 2, 10, 20". Empty arrays print as empty.
+            if (stringBuilder.Length == 0)
+            {
+                return string.Empty;
+            }
+
             return stringBuilder.ToString(0, stringBuilder.Length - 2);  // Remove the last ',' and ' '
         }
     }
