@@ -44,8 +44,10 @@ namespace Obtanix.Automation
                 stringBuilder.Append(item.Key + " - " + item.Value + ", ");
             }
             
-            // Removes the trailing ", " separator. With no attributes the length is 0, and
-            // ToString(0, -2) throws ArgumentOutOfRangeException.
+            // Removes the trailing ", " separator. With no attributes the text is empty.
+            if (stringBuilder.Length == 0)
+                return string.Empty;
+
             return stringBuilder.ToString(0, stringBuilder.Length - 2);
         }
     }
