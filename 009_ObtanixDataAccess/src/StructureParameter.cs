@@ -287,20 +287,24 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// Each add also hooks the cache again, so SignalChanged runs once per current subscriber.
-        /// Every handler is therefore called that many times per change.
+        /// The cache holds a single SignalChanged while there is at least one subscriber, so every
+        /// handler is called once per change.
         /// </summary>
         public event Action<IParameter> Changed
         {
             add
             {
+                bool hadNoHandlers = _changed == null;
                 _changed += value;
-                _valueCache.Changed += SignalChanged;
+                if (hadNoHandlers && _changed != null)
+                    _valueCache.Changed += SignalChanged;
             }
             remove
             {
+                bool hadHandlers = _changed != null;
                 _changed -= value;
-                _valueCache.Changed -= SignalChanged;
+                if (hadHandlers && _changed == null)
+                    _valueCache.Changed -= SignalChanged;
             }
         }
 
