@@ -143,6 +143,8 @@ namespace Obtanix.DataAccess.Formatters
 		public void RenderEventStatusParameter(ParameterName name, string[] attributes, IList<string[]> events, 
 			Action<bool, string[], HtmlTableCell[], HtmlStyle> addEventStatusCellAttributes)
 		{
+			// Rows still buffered in the shared parameters table are written before this table.
+			RenderParametersTable();
 			var table = new HtmlTable();
 			table.Attributes.Add("class", _htmlStyle.TableStyleName);
 
