@@ -60,6 +60,30 @@ namespace Obtanix.Tests.DataAccess
         }
 
         [Test]
+        public void TheHierarchicalExportHeadsEveryGroupBelowTheFirstThatChanged()
+        {
+            var stream = new MemoryStream();
+            var formatter = new HtmlFormatter(stream, new HtmlStyle());
+            formatter.RenderBasicParameter(Name("Pump.Limits.Speed"), "1500");
+            formatter.RenderBasicParameter(Name("Fan.Limits.Speed"), "900");
+            formatter.Close();
+            string html = Regex.Replace(Html(stream), @"<(td|th)[^>]*>", "<$1>");
+            StringAssert.Contains("<tr><td>Fan</td></tr><tr><td></td><td>Limits</td></tr><tr><td></td><td></td><td>Speed</td><td>900</td>", html);
+        }
+
+        [Test]
+        public void ALookupTableWithAnOutputBetweenEachIndexPairShowsEveryRowsOwnOutputs()
+        {
+            var stream = new MemoryStream();
+            var formatter = new HtmlTableFormatter(stream, new HtmlStyle(), 1);
+            formatter.RenderLookupTable3DParameter(Name("Pump.Load"), new[] { "0", "1", "2", "3" }, null, Name("Pump.Axis"), new[] { "10", "20", "30" }, null,
+                                                   Name("Pump.Map"), new[] { "a", "b", "c", "d", "e", "f" }, null);
+            formatter.Close();
+            string html = Regex.Replace(Html(stream), @"<(td|th)[^>]*>", "<$1>");
+            StringAssert.Contains("<td>1</td><td>c</td><td>d</td><td></td></tr><tr><td>2</td><td>e</td><td>f</td><td></td></tr>", html);
+        }
+
+        [Test]
         public void TheDifferenceReportShowsBothValuesOnlyWhereTheyDiffer()
         {
             var stream = new MemoryStream();
