@@ -62,6 +62,24 @@ namespace Obtanix.Tests.LorlaVex
         }
 
         [Test]
+        public void AnIndexIntoASymbolWithoutTypesIsReportedAndNotGivenTheArraysStart()
+        {
+            string tdbPath = Path.Combine(workFolder, "tdb.xml");
+            XDocument tdb = XDocument.Load(tdbPath);
+            tdb.Root.Element("VarDecs").Add(new XElement("VarDec", new XAttribute("Name", "gain3"), new XAttribute("Struct", "gain[3]"),
+                                                         new XAttribute("Access", "rw"), new XAttribute("Storage", "Y")));
+            tdb.Save(tdbPath);
+            string output, errors;
+            int exitCode = Run("-i tdb.xml -e elf.xml -InitialisedRAM=.data .data_rom -InitialisedRAM .sdata .sdata_rom", out output, out errors);
+
+            Assert.AreEqual(0, exitCode, errors);
+            XElement gain3 = XDocument.Load(Path.Combine(workFolder, "tdb.updated.xml")).Descendants("VarDec").Single(v => (string)v.Attribute("Name") == "gain3");
+            Assert.AreEqual(0u, (uint)gain3.Attribute("OnlineAddress"));
+            StringAssert.Contains("VarDec gain3 not found in ELF//CompilationUnit//Variable[@Name = 'gain']", output);
+            StringAssert.Contains("Found 3 vardecs with errors", output);
+        }
+
+        [Test]
         public void SectionsOfDifferentSizesStopTheRun()
         {
             string output, errors;
