@@ -292,7 +292,10 @@ namespace Obtanix.ToolKit.Tool.Trending
 
             _currentTrackBarValue = _trackBar.Value;
             SetTimeIndicatorTime(newValue);
-            DrawTimeIndicator(CreateGraphics());
+            using (Graphics graphics = CreateGraphics())
+            {
+                DrawTimeIndicator(graphics);
+            }
             SetButtonsEnable();
         }
 
