@@ -113,9 +113,9 @@ namespace Obtanix.ToolKit.Tool
             _boundsInitialized = true;
 
             // Files from version 43 on store HighlightColor as a SerializableColor, older ones as
-            // a Color. A null context short-circuits, so the cast result is never read in that
-            // case.
-            if (context.Context == null || serializationContext.Version >= 43)
+            // a Color. A context that is no document context short-circuits, so the cast result
+            // is never read in that case.
+            if (serializationContext == null || serializationContext.Version >= 43)
             {
                 _highlightColor = (SerializableColor)info.GetValue("HighlightColor", typeof(SerializableColor));
             }
