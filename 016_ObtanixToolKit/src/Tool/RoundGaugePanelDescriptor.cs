@@ -116,7 +116,7 @@ namespace Obtanix.ToolKit.Tool
             DocumentSerializationContext documentSerializationContext = context.Context as DocumentSerializationContext;
 
             // Serialized data doesn't exist prior to v13.
-            if (context.Context == null || documentSerializationContext.Version > 13)
+            if (documentSerializationContext == null || documentSerializationContext.Version > 13)
             {
                 NumberFormat = (NumberFormat) info.GetValue("_numberFormat", typeof (NumberFormat));
             }
@@ -222,7 +222,7 @@ namespace Obtanix.ToolKit.Tool
             }
 
             // LocalizedEnumeration serialized starting in v36
-            if (context.Context == null || documentSerializationContext.Version >= 36)
+            if (documentSerializationContext == null || documentSerializationContext.Version >= 36)
             {
                 _enumeration = (LocalizedEnumeration)info.GetValue("_enumeration", typeof(LocalizedEnumeration));
             }
@@ -234,7 +234,7 @@ namespace Obtanix.ToolKit.Tool
             // Before v43 only the needle and sweep colours were stored, as plain Color. The
             // foreground colour, face fill and border then keep the defaults from the field
             // initialisers.
-            if (context.Context == null || documentSerializationContext.Version >= 43)
+            if (documentSerializationContext == null || documentSerializationContext.Version >= 43)
             {
                 _faceFill = (SerializableGradient) info.GetValue("_roundGauge.FaceFill", typeof (SerializableGradient));
                 _needleColor = (SerializableColor) info.GetValue("_roundGauge.NeedleColor", typeof (SerializableColor));
