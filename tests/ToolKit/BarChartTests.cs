@@ -64,6 +64,25 @@ namespace Obtanix.Tests.ToolKit
         }
 
         [Test]
+        public void TheFirstBarAddedTakesItsParametersRangeEvenBelowTheChartsOldScale()
+        {
+            BarChart chart = Show<BarChart>(new BarChartDescriptor { HighValue = 6000, LowValue = 4000, Size = new Size(400, 320) });
+            chart.Add(Name("Pump.Speed"), Device.Descriptor("Pump.Speed"), null);
+            Assert.AreEqual(new[] { 0f, 3000f }, new[] { chart.LowValue, chart.HighValue });
+            Sync.WaitFor(() => chart.Bars.Count == 1 && chart.Bars[0].Value == 1500, "the bar's value");
+        }
+
+        [Test]
+        public void AHorizontalBarChartWithNoBarsIsDrawn()
+        {
+            BarChart chart = Show<BarChart>(new BarChartDescriptor { Orientation = ChartOrientation.Horizontal, Size = new Size(400, 320) }, false);
+            using (var bitmap = new Bitmap(chart.Width, chart.Height))
+            {
+                chart.DrawToBitmap(bitmap, new Rectangle(Point.Empty, chart.Size));
+            }
+        }
+
+        [Test]
         public void TheBarChartsEditorsAddAndRemoveItsItems()
         {
             var bars = new BarCollection { Bar("Pump.Speed"), Bar("Pump.Flow") };
