@@ -77,6 +77,30 @@ namespace Obtanix.Tests.ToolKit
         }
 
         [Test]
+        public void TheTrendWindowExportsTheWindowAskedForAndNotTheSamplesAfterIt()
+        {
+            var group = new ParameterGroupDescriptor { Title = new LocalizedString("Pump") };
+            group.AddChild(new TextRowDescriptor(Name("Pump.Speed"), Device.Descriptor("Pump.Speed")));
+            TextRow row = Show<TextRow>(group);
+            Sync.WaitFor(() => Field<SpinEditTextBox>(row, "_spinEditTextBox").Text == "1500", "the row's value");
+            Field<MenuItem>(row, "_addToTrendMenuItem").PerformClick();
+            TrendChart chart = Window.TrendForm.TrendChart;
+            Log(chart, chart.Plots.Single());
+
+            // A window that ends before the log begins takes only the first sample after its end
+            // (1500 rpm), as a trend line does, and not the 2000 rpm logged later.
+            DataLog dataLog = Field<DataLog>(chart, "_dataLog");
+            string html;
+            using (var stream = new MemoryStream())
+            {
+                dataLog.WriteHTMLPlotData(stream, dataLog.OriginalStartTime - TimeSpan.FromSeconds(1), TimeSpan.Zero);
+                html = Encoding.UTF8.GetString(stream.ToArray());
+            }
+            StringAssert.Contains(">1500<", html);
+            StringAssert.DoesNotContain(">2000<", html);
+        }
+
+        [Test]
         public void ATrendChartLogsToAFileThatIsReadBackAlsoAfterAnUncleanCloseAndExportsItsTable()
         {
             TrendChart chart = Show<TrendChart>(new TrendChartDescriptor(Name("Pump.Speed"), Device.Descriptor("Pump.Speed"), null, Tool.CurrentOnlineView.DeviceApplications));
