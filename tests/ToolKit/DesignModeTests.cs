@@ -137,6 +137,21 @@ namespace Obtanix.Tests.ToolKit
         }
 
         [Test]
+        public void ACopiedTrendChartKeepsItsPlottingStyle()
+        {
+            _window.GoToPage(FirstPage);
+            TrendChart chart = (TrendChart)Place("Pump.Speed", "Trend Chart", 20, 20);
+            chart.PlottingStyle = PlottingStyle.Oscilloscope;
+
+            _window.Select(chart);
+            _window.DesignEnvironment.Copy();
+            _window.Select(_window.PageView);
+            _window.DesignEnvironment.Paste();
+            TrendChartDescriptor pasted = FirstPage.Children.OfType<TrendChartDescriptor>().Single(descriptor => descriptor != chart.Tag);
+            Assert.AreEqual(PlottingStyle.Oscilloscope, pasted.PlottingStyle);
+        }
+
+        [Test]
         public void PagesAreInsertedSharedIntoAndDeletedInTheToolExplorer()
         {
             Page first = FirstPage;
