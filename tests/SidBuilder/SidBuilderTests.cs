@@ -389,6 +389,24 @@ namespace Obtanix.Tests.SidBuilder
         }
 
         /// <summary>
+        /// A parameter taken out of the items is taken out of the group that holds it, and the
+        /// computed item made from it goes from the project too.
+        /// </summary>
+        [Test]
+        public void AnItemRemovedLeavesNoGroupOrComputedItemNamingIt()
+        {
+            SidProjectDocument project = BuildProject(OpenBuilder());
+            Drop(Field<ComputedItemsPanel>(_form, "_computedItemsPanel"), "_delimitedNameTreeView", Parameter(project.AllItemsSidDocument, "Speed"));
+            Assert.AreEqual(1, project.SidSpecDocument.ComputedParamDescriptors.Count);
+
+            var itemsPanel = Field<ItemsPanel>(_form, "_itemsPanel");
+            Invoke(itemsPanel, "Remove", Field<TreeView>(itemsPanel, "_delimitedNameTreeView").Nodes.Cast<TreeNode>().Single(n => n.Text == "Speed"));
+            Assert.IsFalse(project.SidSpecDocument.ParameterDescriptors.ContainsKey(new ParameterName("Speed")));
+            CollectionAssert.AreEqual(new[] { "Running" }, project.SidSpecDocument.GroupDescriptors.Values.Single().ParameterNames.Select(n => n.EscapedName));
+            Assert.AreEqual(0, project.SidSpecDocument.ComputedParamDescriptors.Count);
+        }
+
+        /// <summary>
         /// The device path: the wizard connects on the TCP/IP network to the Servlink device
         /// stand-in (the device the program's network properties name) and reads its symbol
         /// table; the SID built from the project reads the device. A device that holds its SID is
