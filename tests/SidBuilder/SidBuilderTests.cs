@@ -407,6 +407,19 @@ namespace Obtanix.Tests.SidBuilder
         }
 
         /// <summary>
+        /// The event status the project has, dropped again, is kept once with what was set on it.
+        /// </summary>
+        [Test]
+        public void AnEventStatusDroppedAgainIsKeptOnce()
+        {
+            SidProjectDocument project = BuildProject(OpenBuilder());
+            var alarms = new ParameterName("Alarms");
+            Drop(Field<EventStatusPanel>(_form, "_eventStatusPanel"), "_eventStatusList", project.AllItemsSidDocument.EventStatusDescriptors[alarms]);
+            Assert.AreEqual(1, project.SidSpecDocument.EventStatusDescriptors.Count);
+            Assert.AreEqual(7, ((SpecEventStatus)project.SidSpecDocument.EventStatusDescriptors[alarms]).Events.Single().Identifier);
+        }
+
+        /// <summary>
         /// The device path: the wizard connects on the TCP/IP network to the Servlink device
         /// stand-in (the device the program's network properties name) and reads its symbol
         /// table; the SID built from the project reads the device. A device that holds its SID is
