@@ -82,6 +82,22 @@ namespace Obtanix.Tests.Xcp
         }
 
         [Test]
+        public void AnArrayTooLongForOneShortDownloadIsWrittenWholeOnADeviceWithALargerMaxCto()
+        {
+            _server.Stop();
+            _device = new XcpDevice(new byte[65536], 0, "PUMP-1.0", PlatformId, false, 16, false);
+            _server = new XcpTcpServer(_device);
+            _server.Start(0);
+            IArrayParameter curve = Read(Connect().ParameterDocument.GetArrayParameter(new ParameterName("Pump.Curve")));
+
+            bool? written = null;
+            curve.WriteValues(0, Enumerable.Range(1, 10).Select(i => new TextValue(i.ToString())).ToArray(), succeeded => written = succeeded);
+            _sync.Pump(new FakeDevice(), () => written != null);
+            Assert.IsTrue(written);
+            CollectionAssert.AreEqual(Enumerable.Range(1, 10).SelectMany(i => new byte[] { 0, (byte)i }), Peek(512, 20));
+        }
+
+        [Test]
         public void TheEventListIsReadWhenItsStateChangesAndCommandsGoToTheSelectedEvent()
         {
             Poke(768, 0, 0, 0, 7, 0x01, 0x2C, 0, 0, 0, 9, 0, 5);
