@@ -101,6 +101,34 @@ namespace Obtanix.Tests.DataAccess
         }
 
         [Test]
+        public void ARegistryMadeAfterConnectingHasTheDocumentsAlreadyOpenAndFollowsTheirDevices()
+        {
+            SidDocument sid = OpenSid();
+            var network = new FakeNetwork(new SyncQueue());
+            var session = new FakeSession(new FakeDevice(), sid);
+            network.Add(session);
+            Device device = network.CreateDevice(new DeviceBinding(session, new DesignedDeviceApplication(new DeviceName("Pump"), sid)));
+            device.OpenParameterDocument();
+
+            var registry = new ParameterDocumentUserRegistry(new NetworkProvider(network));
+            Assert.IsTrue(registry.ContainsParameterDocuments);
+            network.SuspendCommunications();
+            Assert.IsFalse(registry.ContainsParameterDocuments);
+            network.RestoreCommunications();
+            Assert.IsTrue(registry.ContainsParameterDocuments);
+        }
+
+        /// <summary>
+        /// Hands its network to each new listener at once, as the main window does.
+        /// </summary>
+        private class NetworkProvider : INetworkProvider
+        {
+            public NetworkProvider(INetwork network) => Network = network;
+            public INetwork Network { get; }
+            public event Action<INetwork> NetworkChanged { add { value(Network); } remove { } }
+        }
+
+        [Test]
         public void LoggingInSetsTheLevelThatAuthorizesWritesAndLoggingOutClearsIt()
         {
             var sync = new SyncQueue();
