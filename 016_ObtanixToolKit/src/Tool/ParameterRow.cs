@@ -237,6 +237,7 @@ namespace Obtanix.ToolKit.Tool
                 ShowIcon(ComponentImageList.Images.NoImage, string.Empty);
                 if (_updateContinuously)
                 {
+                    Parameter.RemoveFromPollingGroup(_pollingGroup, this);
                     Parameter.AddToPollingGroup(_pollingGroup, this);
                 }
                 else
