@@ -284,6 +284,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             }
             else
             {
+                _parameter.RemoveFromPollingGroup(pollingGroup, this);
                 _parameter.ValueUpdated += ValueUpdated;
                 _parameter.AddToPollingGroup(pollingGroup, this);
             }
