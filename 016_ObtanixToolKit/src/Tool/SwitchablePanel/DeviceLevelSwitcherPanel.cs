@@ -296,6 +296,7 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
          }
 
          // Continuous mode joins the polling group; otherwise a single update is requested.
+         _parameter.RemoveFromPollingGroup(pollingGroup, this);
          _parameter.ValueUpdated += ValueUpdated;
          if (_updateContinuously)
             _parameter.AddToPollingGroup(pollingGroup, this);
