@@ -93,6 +93,7 @@ namespace Obtanix.ToolKit.Tool
             }
             else if (UpdateContinuously)
             {
+                _parameter.RemoveFromPollingGroup(_pollingGroup, this);
                 _parameter.AddToPollingGroup(_pollingGroup, this);
             }
             else
