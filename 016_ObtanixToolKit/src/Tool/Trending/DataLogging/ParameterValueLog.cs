@@ -294,6 +294,7 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             else
             {
                 SetState(ParameterValueLogState.Enabled);
+                _parameter.RemoveFromPollingGroup(pollingGroup, this);
                 _parameter.ValueUpdated += ValueUpdated;
                 _parameter.AddToPollingGroup(pollingGroup, this);
             }
