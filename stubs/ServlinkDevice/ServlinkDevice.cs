@@ -1,5 +1,5 @@
 // Stand-in for a Servlink control device (a host the product talks to, not part of the product). It
-// answers the Servlink requests of 013_ObtanixServlink from a memory image, one request at a time;
+// answers the Servlink requests of ObtanixServlink from a memory image, one request at a time;
 // the links (ServlinkLinks.cs: TCP and a serial line) only frame them.
 //
 // Requests and replies: sequence, command, arguments / sequence, command, status, results; numbers

@@ -1,5 +1,5 @@
 // Stand-in for an XCP control device (a host the product talks to, not part of the product). It
-// answers the XCP master of 017_ObtanixXcp from a memory image, one request packet at a time; the
+// answers the XCP master of ObtanixXcp from a memory image, one request packet at a time; the
 // transport (TCP here, CAN later) only frames the packets.
 //
 // Memory model: RAM/flash of the given size at addresses 0..size-1 (zeroed, or loaded from an image
