@@ -39,7 +39,7 @@ namespace Obtanix.Sid.Descriptors
 		/// expression stay null.
 		/// </summary>
 		public StructureFieldDescriptor(BitFieldDescriptor bitFieldDescriptor)
-            : this(bitFieldDescriptor.Name, (IDataTypeDescriptor)bitFieldDescriptor.DataTypeDescriptor, bitFieldDescriptor.Units)
+            : this(bitFieldDescriptor.Name, bitFieldDescriptor.DataTypeDescriptor, bitFieldDescriptor.Units)
 		{
 		}
 
