@@ -515,7 +515,7 @@ namespace Obtanix.DataAccess
             if (!_writeConstraint.IsValid(new TextValue(incrementedValue, cultureInfo)))
             {
                 // Incremented value exceeds allowable maximum.
-                return ((INumericDescriptor)(_descriptor.DataTypeDescriptor as INumericDescriptor)).Format(_writeConstraint.Maximum, numberFormat, cultureInfo);
+                return (_descriptor.DataTypeDescriptor as INumericDescriptor).Format(_writeConstraint.Maximum, numberFormat, cultureInfo);
             }
             else
             {
@@ -535,7 +535,7 @@ namespace Obtanix.DataAccess
             if (!_writeConstraint.IsValid(new TextValue(decrementedValue, cultureInfo)))
             {
                 // Decremented value is below allowable minimum.
-                return ((INumericDescriptor)(_descriptor.DataTypeDescriptor as INumericDescriptor)).Format(_writeConstraint.Minimum, numberFormat, cultureInfo);
+                return (_descriptor.DataTypeDescriptor as INumericDescriptor).Format(_writeConstraint.Minimum, numberFormat, cultureInfo);
             }
             else
             {
