@@ -214,7 +214,7 @@ namespace Obtanix.Automation {
             }
             else
             {
-                parameter = CreateLookupTableParameter(tableDescriptor, outputValue, indexValues) as LookupTableParameter;
+                parameter = CreateLookupTableParameter(tableDescriptor, outputValue, indexValues);
                 if (parameter != null)
                 {
                     parameter.ValueUpdatedTime = DateTime.Now;
