@@ -531,7 +531,7 @@ namespace LorlaVex
                         //Handle multi dimensional arrays
                         foreach (DimensionInfo dimension in arrayModifier.Dimensions)
                         {
-                            uint lowerBound = (uint)(dimension.LowerBoundSpecified ? dimension.LowerBound : 0);
+                            uint lowerBound = dimension.LowerBoundSpecified ? dimension.LowerBound : 0;
                             if (dimension.UpperBoundSpecified) //Additional constraints assume integer type
                             {
                                 // An upper bound of uint.MaxValue with a lower bound of 0 marks an
