@@ -314,8 +314,7 @@ namespace Obtanix.DataAccess
         {
             // Hidden parameters keep their name out of trace output and exception messages.
             string paramName = IsHidden ? "<HiddenParameter>" : _descriptor.Name.ToString();
-            string message = "Write to parameter (" + paramName + ") failed: " + e.Message + ".";
-            return message;
+            return "Write to parameter (" + paramName + ") failed: " + e.Message + ".";
         }
 
         public bool IsValidValue(TextValue inputValue)

@@ -139,8 +139,7 @@ namespace Obtanix.DataAccess
 
         protected void UpdateFinished(bool didSucceed, DataStream valueStream)
         {
-            TextValue textValue = GetTextValue(didSucceed, valueStream);
-            ReadValueFinished(didSucceed, textValue);
+            ReadValueFinished(didSucceed, GetTextValue(didSucceed, valueStream));
 		}
 
         private void IndicateValueUpdated()
