@@ -106,14 +106,12 @@ namespace Obtanix.Automation
           Dictionary<ParameterName, Object> emptyParameters = new Dictionary<ParameterName,object>();
           // The array parameters fill only the second parameter collection; every other parameter
           // collection is an empty dictionary.
-          DeviceSettings deviceSettings = new DeviceSettings(parameterDocument,
+          return new DeviceSettings(parameterDocument,
              emptyParameters, parameters, emptyParameters,
              emptyParameters, emptyParameters, parameterDocument.SidDocument, 
              new SettingsSaver(new ArrayList(), parameters.Values,
                 new ArrayList(), new ArrayList(), new ArrayList(), 
                 parameterDocument.Session, applicationProtocolFactory));
-
-         return deviceSettings;
       }
    }
 }

@@ -39,10 +39,8 @@ namespace Obtanix.Automation
         {
             // Only the third collection is filled, so the saver reads lookup table parameters and
             // nothing else.
-            var settingsSaver = new SettingsSaver(new ArrayList(), new ArrayList(), parameters.Values, new ArrayList(), new ArrayList(),
+            return new SettingsSaver(new ArrayList(), new ArrayList(), parameters.Values, new ArrayList(), new ArrayList(),
                                                   parameterDocument.Session, applicationProtocolFactory);
-
-            return settingsSaver;
         }
 
         protected override ICollection GetValues(ValueStore valueStore, string[] parameterNames, IDictionary<string, string> errorMsgs)

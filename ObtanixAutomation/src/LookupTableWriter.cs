@@ -121,11 +121,9 @@ namespace Obtanix.Automation
             // parameters take part in the write.
             var dD = new Dictionary<ParameterName, object>();
 
-            var deviceSettings = new DeviceSettings(parameterDocument, dD, dD, parameters, dD, dD, parameterDocument.SidDocument,
+            return new DeviceSettings(parameterDocument, dD, dD, parameters, dD, dD, parameterDocument.SidDocument,
                 new SettingsSaver(new ArrayList(), new ArrayList(), parameters.Values, new ArrayList(), new ArrayList(),
                 parameterDocument.Session, applicationProtocolFactory));
-
-            return deviceSettings;
         }
     }
 }
