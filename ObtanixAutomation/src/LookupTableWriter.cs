@@ -119,9 +119,9 @@ namespace Obtanix.Automation
         {
             // One empty dictionary stands for every other parameter kind, so only the lookup table
             // parameters take part in the write.
-            var dD = new Dictionary<ParameterName, object>();
+            var emptyParameters = new Dictionary<ParameterName, object>();
 
-            return new DeviceSettings(parameterDocument, dD, dD, parameters, dD, dD, parameterDocument.SidDocument,
+            return new DeviceSettings(parameterDocument, emptyParameters, emptyParameters, parameters, emptyParameters, emptyParameters, parameterDocument.SidDocument,
                 new SettingsSaver(new ArrayList(), new ArrayList(), parameters.Values, new ArrayList(), new ArrayList(),
                 parameterDocument.Session, applicationProtocolFactory));
         }
