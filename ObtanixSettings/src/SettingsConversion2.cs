@@ -235,7 +235,7 @@ namespace Obtanix.Settings
             }
 
             LookupTableDescriptor lookupTableDescriptor = (LookupTableDescriptor)descriptor;
-            LookupTableParameter lookupTable = (LookupTableParameter)this.TargetSettings.AddSetting((LookupTableDescriptor)lookupTableDescriptor);
+            LookupTableParameter lookupTable = (LookupTableParameter)this.TargetSettings.AddSetting(lookupTableDescriptor);
             TargetLookupTableSetting1 targetLookupTableSetting = new TargetLookupTableSetting1(lookupTable);
 
             // Output values are written before the index arrays are checked, so a bad index count
