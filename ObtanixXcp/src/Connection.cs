@@ -124,8 +124,8 @@ namespace Obtanix.Xcp
 
 		public void Execute(XcpOperation operation)
 		{
-			// 250 is the default priority for operations queued without one.
-			Execute(operation, 250);
+			// Operations queued without a priority get the default one.
+			Execute(operation, (int)DataAccess.Priority.Default);
 		}
 
 		public void Execute(XcpOperation operation, int priority)

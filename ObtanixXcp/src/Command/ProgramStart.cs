@@ -32,7 +32,7 @@ namespace Obtanix.Xcp.Command
         public Boolean BlockTransferSupported
         {
             // Bit 0 of the programming communication mode flags block transfer support.
-            get { return ((_commModePgm & 0x01) != 0); }
+            get { return ((_commModePgm & (byte)CommModePgm.MasterBlockMode) != 0); }
         }
 
         /// <summary>

@@ -37,8 +37,8 @@ namespace Obtanix.Xcp.Command
 		{
 			// Sends the start-internal-routine mode together with verification type 4, the
 			// complete check, and a zero verification value.
-			outStream.WriteUInt8(0);
-			outStream.WriteUInt16(4);
+			outStream.WriteUInt8((byte)VerificationMode.StartInternalRoutine);
+			outStream.WriteUInt16((ushort)VerificationType.Complete);
 			outStream.WriteUInt32(0);
 		}
 	}

@@ -61,7 +61,7 @@ namespace Obtanix.Xcp.Operation
 
             // Two bytes of each reply are reserved, so with a limit of 8 at most 6 seed bytes are
             // taken per reply.
-            int byteCount = System.Math.Min(_getSeed.RemainingSeedLength, RequestByteCountLimit - 2);
+            int byteCount = System.Math.Min(_getSeed.RemainingSeedLength, RequestByteCountLimit - GetSeed.MessageStartSize);
             CopySeedData(byteCount);
 
             // More seed remains, so the next request asks for the remaining part.

@@ -61,7 +61,7 @@ namespace Obtanix.Xcp.Operation
 			// Each chunk holds at most the request limit less two bytes, leaving room for the
 			// command byte and the remaining-length byte. With a key of 10 bytes and a limit of 8,
 			// this sends 6 bytes and then 4.
-			int subKeySize = System.Math.Min(_key.Length - _keyPosition, RequestByteCountLimit - 2);
+			int subKeySize = System.Math.Min(_key.Length - _keyPosition, RequestByteCountLimit - Unlock.MessageStartSize);
 			byte[] result = new byte[subKeySize];
 			Array.Copy(_key, _keyPosition, result, 0, subKeySize);
 			_keyPosition += subKeySize;
