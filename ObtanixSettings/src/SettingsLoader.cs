@@ -151,9 +151,9 @@ namespace Obtanix.Settings
                     // WriteValue2 is the non-querying write that is used when a NonVolatileMemory
                     // Save follows the load; see ExpectSaveValuesAfterLoad.
                     if (ExpectSaveValuesAfterLoad)
-                        setting.WriteValue2(parameter.TextValue, listener.ParameterWriteFinished, 50, null);
+                        setting.WriteValue2(parameter.TextValue, listener.ParameterWriteFinished, (int)Priority.High, null);
                     else
-                        setting.WriteValue(parameter.TextValue, listener.ParameterWriteFinished, 50, null);
+                        setting.WriteValue(parameter.TextValue, listener.ParameterWriteFinished, (int)Priority.High, null);
                 }
                 catch (Exception ex)
                 {
@@ -246,7 +246,7 @@ namespace Obtanix.Settings
             {
                 SettingWrittenListener listener = CreateListener(arrayParameter, arrayParameter.Descriptor.CommunicationProperties.ToString());
                 if(ExpectSaveValuesAfterLoad)
-                    arrayParameter.WriteValues2(0, value, listener.ParameterWriteFinished, 50, null);
+                    arrayParameter.WriteValues2(0, value, listener.ParameterWriteFinished, (int)Priority.High, null);
                 else
                     arrayParameter.WriteValues(0, value, listener.ParameterWriteFinished, null);
             }
