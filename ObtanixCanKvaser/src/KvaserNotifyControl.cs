@@ -28,7 +28,7 @@ namespace Obtanix.Can.Kvaser
         protected override void WndProc(ref Message msg)
         {
             // Intercept the message we want to process.
-            if (msg.Msg == 0x43E2)
+            if (msg.Msg == KvaserNotification.NotifyMessage)
             {
                 // wParam is what handlers receive as the channel handle.
                 int wParam = (int)msg.WParam;
