@@ -46,16 +46,16 @@ namespace Obtanix.Xcp.Can {
             	// CommandId count as the same session.
             	if (!containsSession(GetIdentiferAsString(deviceId))) {
             		try {
-            			ITransportChannelBuilder tcpChannelBuilder = new TransportChannelBuilder(channel, deviceId, _synchronizingObject);
-            			ISession xcpSession = new Session(tcpChannelBuilder, _synchronizingObject, interfaceDescriptionRequired);
+            			ITransportChannelBuilder channelBuilder = new TransportChannelBuilder(channel, deviceId, _synchronizingObject);
+            			ISession xcpSession = new Session(channelBuilder, _synchronizingObject, interfaceDescriptionRequired);
             			sessionCreated (xcpSession);
             		} 
-					catch (Exception e3) {
+					catch (Exception e) {
 						string s = "Unable to connect to: " + this.ToString() + "\n";
 						Debug.WriteLine(s);
 						// Failure is reported through the synchronizing object, so connectFailed
 						// runs on its thread rather than inside the loop.
-						_synchronizingObject.BeginInvoke(new Action<Exception>(ConnectRequestFailed), new object[] { e3 });
+						_synchronizingObject.BeginInvoke(new Action<Exception>(ConnectRequestFailed), new object[] { e });
 					}
             	}
             }
