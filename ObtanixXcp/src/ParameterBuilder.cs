@@ -25,7 +25,7 @@ namespace Obtanix.Xcp {
 			throw new NotSupportedException();
 		}
 
-		public StructureParameter StructureParameter(StructureParameterDescriptor descriptor, ISession _session, IParameterDocument paramDocument) {
+		public StructureParameter StructureParameter(StructureParameterDescriptor descriptor, ISession session, IParameterDocument paramDocument) {
 			// Structure parameters are not handled by this protocol.
 			throw new NotSupportedException();
 		}

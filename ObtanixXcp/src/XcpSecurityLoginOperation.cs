@@ -36,17 +36,17 @@ namespace Obtanix.Xcp
             return seedKeyLib.GetKey(resource, seed);
         }
 
-        protected override string GetErrorOnGetKeyFailure(Resource _unlockingResource)
+        protected override string GetErrorOnGetKeyFailure(Resource resource)
         {
             return
-                "Error unlocking XCP resource " + _unlockingResource +
+                "Error unlocking XCP resource " + resource +
                 ".  Please verify that you are using the correct security library.";
         }
 
-        protected override string GetErrorOnUnlockResourceFailure(Resource _unlockingResource)
+        protected override string GetErrorOnUnlockResourceFailure(Resource resource)
         {
             return
-                "Error unlocking XCP resource " + _unlockingResource +
+                "Error unlocking XCP resource " + resource +
                 ".  Please verify that you are using the correct security library.";
         }
     }
