@@ -51,8 +51,7 @@ namespace Obtanix.Xcp.Can {
             			sessionCreated (xcpSession);
             		} 
 					catch (Exception e) {
-						string s = "Unable to connect to: " + this.ToString() + "\n";
-						Debug.WriteLine(s);
+						Debug.WriteLine("Unable to connect to: " + this.ToString() + "\n");
 						// Failure is reported through the synchronizing object, so connectFailed
 						// runs on its thread rather than inside the loop.
 						_synchronizingObject.BeginInvoke(new Action<Exception>(ConnectRequestFailed), new object[] { e });
