@@ -105,7 +105,7 @@ namespace Obtanix.ToolKit.Tool
             _identifier = (LocalizedString)info.GetValue("Identifier", typeof(LocalizedString));
             _units = (LocalizedString)info.GetValue("Units", typeof(LocalizedString));
             _bounds = (Rectangle)info.GetValue("Bounds", typeof(Rectangle));
-            _elements = (int)info.GetInt32("Elements");
+            _elements = info.GetInt32("Elements");
             _updateContinuously = info.GetBoolean("UpdateContinuously");
             _numberFormat = (NumberFormat)info.GetValue("NumberFormat", typeof(NumberFormat));
             // Saved bounds always win over the control's default size, so CreateControl applies

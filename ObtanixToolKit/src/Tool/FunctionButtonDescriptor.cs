@@ -433,13 +433,13 @@ namespace Obtanix.ToolKit.Tool
         public void AddLocalizationIndicesTo(ICollection<string> indices)
         {
             indices.Add(this.ButtonText.LocalizationIndex);
-            indices.Add(((LocalizedString)this.ConfirmationMessage).LocalizationIndex);
+            indices.Add(this.ConfirmationMessage.LocalizationIndex);
         }
 
         public void AssignLocalizationIndices()
         {
             ButtonText = new LocalizedString(ButtonText.DefaultText, LocalizationProvider.GetLocalizationIndex(this._toolFunctionName.ParameterName.AsArray, this.ButtonText.DefaultText));
-            ConfirmationMessage = new LocalizedFunctionConfirmationMessage(ConfirmationMessage, LocalizationProvider.GetLocalizationIndex(this.ConfirmationMessage.Name.AsArray, ((LocalizedString)this.ConfirmationMessage).DefaultText));
+            ConfirmationMessage = new LocalizedFunctionConfirmationMessage(ConfirmationMessage, LocalizationProvider.GetLocalizationIndex(this.ConfirmationMessage.Name.AsArray, this.ConfirmationMessage.DefaultText));
         }
 
         public void ClearLocalizationIndices()

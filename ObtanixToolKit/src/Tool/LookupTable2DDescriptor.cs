@@ -621,8 +621,8 @@ namespace Obtanix.ToolKit.Tool
             // Nothing is exported when the document lacks the table or when either array is
             // read-restricted.
             if (lookupTable != null &&
-                !((IParameter)lookupTable.IndexArrays[0]).IsReadRestricted &&
-                !((IParameter)lookupTable.OutputArray).IsReadRestricted)
+                !lookupTable.IndexArrays[0].IsReadRestricted &&
+                !lookupTable.OutputArray.IsReadRestricted)
             {
                 // Each column is exported under the hierarchical name with its label appended. For
                 // example, a name "A" with index label "Rpm" gives "A" plus the subordinate "Rpm".

@@ -13,8 +13,7 @@ namespace Obtanix.ToolKit.Tool.ListView
 
         public TextValue ExtractValue(IEventStatusParameter param, IStructure eventStatusStructure, IEventAttributeDescriptor attribute)
         {
-            // Throws InvalidCastException unless param also implements IEventParameter.
-            return ((IEventParameter)param).ExtractAttributeValue(eventStatusStructure, attribute);
+            return param.ExtractAttributeValue(eventStatusStructure, attribute);
 
         }
 
@@ -31,7 +30,7 @@ namespace Obtanix.ToolKit.Tool.ListView
 
         public TextValue ExtractValue(IEventStatusParameter param, IStructure eventStatusStructure, IEventAttributeDescriptor attribute)
         {
-            var ret = ((IEventParameter)param).ExtractAttributeValue(eventStatusStructure, attribute).AsUInt();
+            var ret = param.ExtractAttributeValue(eventStatusStructure, attribute).AsUInt();
             // The shift count is masked to its low five bits, so a position of 32 tests bit 0;
             // position 31 gives 0x80000000 after the cast to uint.
             var n = (uint) (1 << _bitPosition);

@@ -468,7 +468,7 @@ namespace Obtanix.ToolKit.Tool.SwitchablePanel
         private void AddBindings(SwitchablePanelView switchablePanelView)
         {
             switchablePanelView.Disposed += SwitchablePanelView_Disposed;
-            _bindings.Add(switchablePanelView, new BindingCollection(this, (Control)switchablePanelView, new[]
+            _bindings.Add(switchablePanelView, new BindingCollection(this, switchablePanelView, new[]
                     {
                         "Location", "Size", "UpdateContinuously", "Panels", "PanelMapping",
                         "DefaultPanel", "ParameterName", "DeviceName"

@@ -38,7 +38,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
     {
 #region Constants
 
-        private static readonly SerializableColor BackgroundDefaultColor = new SerializableColor( (UInt32)4281753746 );
+        private static readonly SerializableColor BackgroundDefaultColor = new SerializableColor( 4281753746 );
         /// <summary>
         /// The background shades from top to bottom, from the base color to its dark variant. The
         /// border default below runs the opposite way, so the two shade in opposite directions.
@@ -58,33 +58,33 @@ namespace Obtanix.ToolKit.Tool.XYChart
         private const int LegendBottomRow = 4;
         private const int LegendRightRow = 1;
         public static readonly SerializableGradient LegendBackgroundDefaultFill = new SerializableLinearGradient(new Point(1, 1), new Point(2, 2), SerializableColor.Transparent, BackgroundDefaultColor.DarkVariant);
-        public static readonly SerializableColor LegendBorderDefaultColor = new SerializableColor((UInt32)4294967295);
-        public static readonly SerializableColor LegendTextDefaultColor = new SerializableColor( (UInt32)4288000983 );
+        public static readonly SerializableColor LegendBorderDefaultColor = new SerializableColor(4294967295);
+        public static readonly SerializableColor LegendTextDefaultColor = new SerializableColor( 4288000983 );
         private const double LegendMinimumWidth = 25;
         public const double LegendTextMinimumSize = 1; // technically 0 would be acceptable, but that would make the legend invisible which probably isn't desired
         public const double LegendTextMaximumSize = 60;
         public const double LegendTextDefaultSize = 10;
         public const LegendPosition LegendDefaultPosition = LegendPosition.Right;
 
-        public static readonly SerializableColor GridBorderDefaultColor = new SerializableColor( (UInt32)4278190080 );
+        public static readonly SerializableColor GridBorderDefaultColor = new SerializableColor( 4278190080 );
         private const double GridBorderMinimumThickness = 0; // cannot be less than this
         private const double GridBorderMaximumThickness = 10; // for slider maximum, can be exceeded but slider caps at maximum
         public const double GridBorderDefaultThickness = 0;
         private const double GridLineMinimumThickness = 0; // cannot be less than this
         private const double GridLineMaximumThickness = 5; // for slider maximum, can be exceeded but slider caps at maximum
         public const double GridLineDefaultThickness = 1;
-        private static readonly SerializableColor GridBackgroundDefaultColor = new SerializableColor( (UInt32)4279182398 );
+        private static readonly SerializableColor GridBackgroundDefaultColor = new SerializableColor( 4279182398 );
         /// <summary>
         /// The grid background shades from top to bottom, from the base color to its light variant.
         /// </summary>
         public static readonly SerializableGradient GridBackgroundDefaultFill = new SerializableLinearGradient( new Point(0.5, 0) , new Point(0.5,1), GridBackgroundDefaultColor, GridBackgroundDefaultColor.LightVariant );
         public static readonly SerializableLineStyle GridBorderStyleDefault = new SerializableLineStyle(LineStyle.Solid);
-        public static readonly SerializableColor GridLineDefaultColor = new SerializableColor( (UInt32)4294967295 );
+        public static readonly SerializableColor GridLineDefaultColor = new SerializableColor( 4294967295 );
         public static readonly SerializableLineStyle GridLineStyleDefault = new SerializableLineStyle(LineStyle.Dot);
 
         private const double TitleMinimumSize = 0;
         private const double TitleMaximumSize = 100;
-        public static readonly SerializableColor TitleDefaultColor = new SerializableColor( (UInt32)4288000983 );
+        public static readonly SerializableColor TitleDefaultColor = new SerializableColor( 4288000983 );
         public const double TitleDefaultSize = 25;
 
         private const double AxisTitleMinimumSize = 0;
@@ -104,7 +104,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
         private const double HorizontalMarkerMinimumThickness = 0; // cannot be less than this
         private const double HorizontalMarkerMaximumThickness = 5; // for slider maximum, can be exceeded but slider caps at maximum
         public const double HorizontalMarkerDefaultThickness = 1;
-        public static readonly SerializableColor HorizontalAxisDefaultColor = new SerializableColor( (UInt32)4287671924 );
+        public static readonly SerializableColor HorizontalAxisDefaultColor = new SerializableColor( 4287671924 );
         public static readonly NumberFormat HorizontalAxisDefaultNumberFormat = new NumberFormat();
         private const double HorizontalTextMinimumSize = 0; // cannot be less than this
         private const double HorizontalTextMaximumSize = 100; // for slider maximum, can be exceeded but slider caps at maximum
@@ -117,7 +117,7 @@ namespace Obtanix.ToolKit.Tool.XYChart
         private const double VerticalMarkerMinimumThickness = 0; // cannot be less than this
         private const double VerticalMarkerMaximumThickness = 5; // for slider maximum, can be exceeded but slider caps at maximum
         public const double VerticalMarkerDefaultThickness = 1;
-        public static readonly SerializableColor VerticalAxisDefaultColor = new SerializableColor( (UInt32)4287811036 );
+        public static readonly SerializableColor VerticalAxisDefaultColor = new SerializableColor( 4287811036 );
         public static readonly NumberFormat VerticalAxisDefaultNumberFormat = new NumberFormat();
         private const double VerticalTextMinimumSize = 0; // cannot be less than this
         private const double VerticalTextMaximumSize = 100; // for slider maximum, can be exceeded but slider caps at maximum
