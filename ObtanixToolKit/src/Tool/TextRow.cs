@@ -103,8 +103,7 @@ namespace Obtanix.ToolKit.Tool
                     _rowResizeRequestListeners.Clear();
 
                     // Cannot do this after base.Dispose because the parameter asserts if the component is disposed.
-                    IParameterPollingGroup NullGroup = NullParameterPollingGroup.Singleton;
-                    ParametersUnavailable(NullGroup);
+                    ParametersUnavailable(NullParameterPollingGroup.Singleton);
                 }
             }
             base.Dispose(disposing);

@@ -99,8 +99,7 @@ namespace Obtanix.ToolKit.Tool.Structure
             {
                 currentSubDescriptors.Add(descriptor.DeepCopy());
             }
-            var newDescriptor = new StructureControlDescriptor(_name, currentSubDescriptors.ToArray());
-            return newDescriptor;
+            return new StructureControlDescriptor(_name, currentSubDescriptors.ToArray());
         }
         #endregion
     }
