@@ -357,8 +357,8 @@ namespace Obtanix.ToolKit.Tool.BarChart
             else
             {
                 x = rect.X - stringWidth.Width / 2;
-                y = rect.Y + 10;
-                graphics.DrawLine(_gridPen, rect.Width + rect.X, rect.Y, rect.Width + rect.X, rect.Y + 10);
+                y = rect.Y + TextOffset;
+                graphics.DrawLine(_gridPen, rect.Width + rect.X, rect.Y, rect.Width + rect.X, rect.Y + TextOffset);
             }
 
             graphics.DrawString(_minimumRange.ToString(), SystemFonts.DefaultFont, _currentBrush, x, y);
@@ -413,8 +413,8 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 // divisions gives ticks at 50, 100 and 150.
                 var delta = (float) rect.Height /_majorGrid;
 
-                // The offset of 10 equals MajorGridMarkLength, so each tick ends at rect.Width.
-                graphics.TranslateTransform(rect.Width - 10, rect.Y, MatrixOrder.Prepend);
+                // Offset by MajorGridMarkLength, so each tick ends at rect.Width.
+                graphics.TranslateTransform(rect.Width - MajorGridMarkLength, rect.Y, MatrixOrder.Prepend);
 
                 for (var i = 1; i < _majorGrid; i++)
                 {
@@ -429,7 +429,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
                 for (var i = 1; i < _majorGrid; i++)
                 {
-                    graphics.DrawLine(_gridPen, delta * i, 0, delta * i, 10);
+                    graphics.DrawLine(_gridPen, delta * i, 0, delta * i, MajorGridMarkLength);
                 }
             }
 
@@ -505,9 +505,8 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 // a major tick, and i covers every interval, including the last.
                 var horizontalDeltaMinor = verticalDelta / _minorGrid;
 
-                // The offset of 5 equals MinorGridMarkLength, so minor ticks also end at
-                // rect.Width.
-                graphics.TranslateTransform(rect.Width - 5, rect.Y, MatrixOrder.Prepend);
+                // Offset by MinorGridMarkLength, so minor ticks also end at rect.Width.
+                graphics.TranslateTransform(rect.Width - MinorGridMarkLength, rect.Y, MatrixOrder.Prepend);
 
                 for (var i = 0; i < _majorGrid; i++)
                 {
