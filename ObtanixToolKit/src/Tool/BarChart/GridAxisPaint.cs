@@ -225,7 +225,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
         private void PaintTitle(Graphics graphics, ChartOrientation orientation, Rectangle rect)
         {
-            SizeF stringWidth = graphics.MeasureString(_title, SystemFonts.DefaultFont);
+            SizeF stringSize = graphics.MeasureString(_title, SystemFonts.DefaultFont);
 
             if (orientation.Equals(ChartOrientation.Vertical))
             {
@@ -247,7 +247,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 // the title width, then rotates by -90 so the title reads bottom to top and is
                 // centred on the axis. For example, rect.Y 0, height 200 and title width 60 give
                 // origin y 130, so the text runs up to y 70, centred on 100.
-                graphics.TranslateTransform(x, rect.Height / 2 + stringWidth.Width / 2 + rect.Y);
+                graphics.TranslateTransform(x, rect.Height / 2 + stringSize.Width / 2 + rect.Y);
                 graphics.RotateTransform(-90, MatrixOrder.Prepend);
                 graphics.DrawString(_title, SystemFonts.DefaultFont, _currentBrush, 0, 0);
                 // This clears the whole transform, not just the rotation, so every later paint
@@ -256,18 +256,18 @@ namespace Obtanix.ToolKit.Tool.BarChart
             }
             else
             {
-                float x = rect.Width / 2 - stringWidth.Width / 2 + rect.X;
+                float x = rect.Width / 2 - stringSize.Width / 2 + rect.X;
 
                 float y;
                 if (_thresholds != null && _thresholds.Count > 0 || _referenceLines != null && _referenceLines.Count>0)
                 {
                     // With thresholds the title sits at the bottom edge. Otherwise it sits below
                     // the value labels.
-                    y = rect.Y + rect.Height - stringWidth.Height;
+                    y = rect.Y + rect.Height - stringSize.Height;
                 }
                 else
                 {
-                    y = rect.Y + stringWidth.Height + TextOffset;
+                    y = rect.Y + stringSize.Height + TextOffset;
                 }
 
                 graphics.DrawString(_title, SystemFonts.DefaultFont, _currentBrush, x, y);
@@ -281,7 +281,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             // make the same check.
             if (_maximumRange == 0 && _minimumRange == 0) return;
 
-            var stringWidth = graphics.MeasureString(_title, SystemFonts.DefaultFont);
+            var stringSize = graphics.MeasureString(_title, SystemFonts.DefaultFont);
             float rectOffsetOrWidth;
             float lineEndpointOrHeight;
             float multiplier;
@@ -292,7 +292,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 // Pixels per unit of value. For example, height 200 over range 0..100 gives 2.
                 multiplier = rect.Height / (_maximumRange - _minimumRange);
 
-                rectOffsetOrWidth = rect.X + stringWidth.Height;
+                rectOffsetOrWidth = rect.X + stringSize.Height;
                 // In vertical mode these hold the line start x, the y of the maximum and the line
                 // length. In horizontal mode they hold the x of the maximum, the line y and the
                 // length. For example, rect.Y 10, max 100 and multiplier 2 give 210.
@@ -304,7 +304,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 multiplier = rect.Width / (_maximumRange - _minimumRange);
 
                 rectOffsetOrWidth = rect.Width + rect.X - _maximumRange * multiplier;
-                lineEndpointOrHeight = rect.Y + rect.Height - stringWidth.Height;
+                lineEndpointOrHeight = rect.Y + rect.Height - stringSize.Height;
                 length = rect.Height;
             }
 
@@ -341,7 +341,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// <param name="rect"> Rectangle of destination space.</param>
         private void PaintMinimumGridValue(Graphics graphics, ChartOrientation orientation, Rectangle rect)
         {
-            var stringWidth = graphics.MeasureString(_minimumRange.ToString(), SystemFonts.DefaultFont);
+            var stringSize = graphics.MeasureString(_minimumRange.ToString(), SystemFonts.DefaultFont);
 
             float x;
             float y; // the y value to start the string at
@@ -350,13 +350,13 @@ namespace Obtanix.ToolKit.Tool.BarChart
             {
                 // The minimum is labelled at the bottom of a vertical axis, and the maximum at the
                 // top.
-                x = rect.Width - stringWidth.Width - TextOffset;
-                y = rect.Height + rect.Y - stringWidth.Height / 2;
+                x = rect.Width - stringSize.Width - TextOffset;
+                y = rect.Height + rect.Y - stringSize.Height / 2;
                 graphics.DrawLine(_gridPen, rect.Width - MajorGridMarkLength, rect.Height + rect.Y, rect.Width, rect.Height + rect.Y);
             }
             else
             {
-                x = rect.X - stringWidth.Width / 2;
+                x = rect.X - stringSize.Width / 2;
                 y = rect.Y + TextOffset;
                 graphics.DrawLine(_gridPen, rect.Width + rect.X, rect.Y, rect.Width + rect.X, rect.Y + TextOffset);
             }
@@ -372,20 +372,20 @@ namespace Obtanix.ToolKit.Tool.BarChart
         /// <param name="rect"> Rectangle of destination space.</param>
         private void PaintMaximumGridValue(Graphics graphics, ChartOrientation orientation, Rectangle rect)
         {
-            var stringWidth = graphics.MeasureString(_maximumRange.ToString(), SystemFonts.DefaultFont);
+            var stringSize = graphics.MeasureString(_maximumRange.ToString(), SystemFonts.DefaultFont);
 
             float x;
             float y; // the y value to start the string at
 
             if (orientation.Equals(ChartOrientation.Vertical))
             {
-                x = rect.Width - stringWidth.Width - TextOffset;
-                y = rect.Y - stringWidth.Height / 2;
+                x = rect.Width - stringSize.Width - TextOffset;
+                y = rect.Y - stringSize.Height / 2;
                 graphics.DrawLine(_gridPen, rect.Width - MajorGridMarkLength, rect.Y, rect.Width, rect.Y);
             }
             else
             {
-                x = rect.Width + rect.X - stringWidth.Width / 2;
+                x = rect.Width + rect.X - stringSize.Width / 2;
                 y = rect.Y + TextOffset;
                 graphics.DrawLine(_gridPen, rect.X, rect.Y, rect.X, rect.Y + TextOffset);
             }
@@ -462,10 +462,10 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 for (var i = 1; i < _majorGrid; i++)
                 {
                     var number = (int)(_maximumRange - numberDelta * i);
-                    var stringWidth = graphics.MeasureString(number.ToString(), SystemFonts.DefaultFont);
-                    var x = rect.Width - stringWidth.Width - TextOffset;
+                    var stringSize = graphics.MeasureString(number.ToString(), SystemFonts.DefaultFont);
+                    var x = rect.Width - stringSize.Width - TextOffset;
 
-                    graphics.DrawString(number.ToString(), SystemFonts.DefaultFont, _currentBrush, x, i * verticalDelta - stringWidth.Height / 2);
+                    graphics.DrawString(number.ToString(), SystemFonts.DefaultFont, _currentBrush, x, i * verticalDelta - stringSize.Height / 2);
                 }
             }
             else
@@ -477,9 +477,9 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 {
                     // Horizontal labels count up from the minimum, left to right.
                     var number = (int)(_minimumRange + numberDelta * i);
-                    var stringWidth = graphics.MeasureString(number.ToString(), SystemFonts.DefaultFont);
+                    var stringSize = graphics.MeasureString(number.ToString(), SystemFonts.DefaultFont);
                     var y = TextOffset;
-                    graphics.DrawString(number.ToString(), SystemFonts.DefaultFont, _currentBrush, i * horizontalDelta - stringWidth.Width / 2, y);
+                    graphics.DrawString(number.ToString(), SystemFonts.DefaultFont, _currentBrush, i * horizontalDelta - stringSize.Width / 2, y);
                 }
             }
 
@@ -503,7 +503,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 // Each major interval is split into _minorGrid parts. For example, 50 px with 5
                 // parts gives ticks at 10, 20, 30 and 40. j starts at 1 so no minor tick lands on
                 // a major tick, and i covers every interval, including the last.
-                var horizontalDeltaMinor = verticalDelta / _minorGrid;
+                var verticalDeltaMinor = verticalDelta / _minorGrid;
 
                 // Offset by MinorGridMarkLength, so minor ticks also end at rect.Width.
                 graphics.TranslateTransform(rect.Width - MinorGridMarkLength, rect.Y, MatrixOrder.Prepend);
@@ -512,7 +512,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 {
                     for (var j = 1; j < _minorGrid; j++)
                     {
-                        var y = i*verticalDelta + j*horizontalDeltaMinor;
+                        var y = i*verticalDelta + j*verticalDeltaMinor;
                         graphics.DrawLine(_gridPen, 0, y, MinorGridMarkLength, y);
                     }
                 }
@@ -520,7 +520,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             else
             {
                 var horizontalDelta = (float) rect.Width / _majorGrid;
-                var verticalDeltaMinor = horizontalDelta / _minorGrid;
+                var horizontalDeltaMinor = horizontalDelta / _minorGrid;
 
                 graphics.TranslateTransform(rect.X, rect.Y, MatrixOrder.Prepend);
 
@@ -528,7 +528,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
                 {
                     for (var j = 1; j < _minorGrid; j++)
                     {
-                        var x = i * horizontalDelta + j * verticalDeltaMinor;
+                        var x = i * horizontalDelta + j * horizontalDeltaMinor;
                         graphics.DrawLine(_gridPen, x, 0, x, MinorGridMarkLength);
                     }
                 }

@@ -93,19 +93,19 @@ namespace Obtanix.ToolKit.Tool.PlottingData
 			{
 				// The flags of both sides are combined, and the first match in this order wins:
 				// Initializing, Unknown, Error, NotSupported, ReadError, WriteError, then Normal.
-				ParameterStatus xStatus = _xDataValue.Status | _yDataValue.Status;
+				ParameterStatus combinedStatus = _xDataValue.Status | _yDataValue.Status;
 
-				if (xStatus.HasFlag(ParameterStatus.Initializing))
+				if (combinedStatus.HasFlag(ParameterStatus.Initializing))
 					return ParameterStatus.Initializing;
-				if (xStatus.HasFlag(ParameterStatus.Unknown))
+				if (combinedStatus.HasFlag(ParameterStatus.Unknown))
 					return ParameterStatus.Unknown;
-				if (xStatus.HasFlag(ParameterStatus.Error))
+				if (combinedStatus.HasFlag(ParameterStatus.Error))
 					return ParameterStatus.Error;
-				if (xStatus.HasFlag(ParameterStatus.NotSupported))
+				if (combinedStatus.HasFlag(ParameterStatus.NotSupported))
 					return ParameterStatus.NotSupported;
-				if (xStatus.HasFlag(ParameterStatus.ReadError))
+				if (combinedStatus.HasFlag(ParameterStatus.ReadError))
 					return ParameterStatus.ReadError;
-				if (xStatus.HasFlag(ParameterStatus.WriteError))
+				if (combinedStatus.HasFlag(ParameterStatus.WriteError))
 					return ParameterStatus.WriteError;
 
 				return ParameterStatus.Normal;

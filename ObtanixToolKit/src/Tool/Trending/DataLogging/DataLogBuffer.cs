@@ -330,11 +330,11 @@ namespace Obtanix.ToolKit.Tool.Trending.DataLogging
             {
                 // MaxValue when every buffer is empty.
                 long ticks = DateTime.MaxValue.Ticks;
-                foreach (List<ParameterValueSample> lbpv in _valueBuffers.Values)
+                foreach (List<ParameterValueSample> buffer in _valueBuffers.Values)
                 {
-                    if (lbpv.Count > 0)
+                    if (buffer.Count > 0)
                     {
-                        ticks = Math.Min(lbpv[0].Time.Ticks, ticks);
+                        ticks = Math.Min(buffer[0].Time.Ticks, ticks);
                     }
                 }
                 return new DateTime(ticks);
