@@ -96,11 +96,11 @@ namespace Obtanix.ToolKit.Tool
         /// name. SetParameterDescriptor must run before the range is read from
         /// _parameterDescriptor. If the SID gives no limits, the range falls back to 0..100.
         /// </summary>
-        public RoundGaugePanelDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, IDescriptorProvider descrPrvdr)
+        public RoundGaugePanelDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, IDescriptorProvider descriptorProvider)
         {
             _toolParameterName = toolParameterName;
             _identifier = ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName);
-            SetParameterDescriptor(parameterDescriptor, descrPrvdr);
+            SetParameterDescriptor(parameterDescriptor, descriptorProvider);
             _maximumValue = _parameterDescriptor.Maximum == null ? DefaultMaxValue : _parameterDescriptor.Maximum.ConstantValue.AsFloat();
             _minimumValue = _parameterDescriptor.Minimum == null ? DefaultMinValue : _parameterDescriptor.Minimum.ConstantValue.AsFloat();
         }
@@ -664,12 +664,12 @@ namespace Obtanix.ToolKit.Tool
         /// calling back and the new one is never heard. The descriptor must not be null, since it
         /// is dereferenced below.
         /// </summary>
-        private void SetParameterDescriptor(ParameterDescriptor descriptor, IDescriptorProvider descrPrvdr)
+        private void SetParameterDescriptor(ParameterDescriptor descriptor, IDescriptorProvider descriptorProvider)
         {
             _parameterDescriptor = descriptor;
             
             UnsubscribeEnumerationChanged();
-            SetEnumeration(descrPrvdr);
+            SetEnumeration(descriptorProvider);
             SubscribeEnumerationChanged();
 
             foreach (RoundGaugePanel roundGaugePanel in _bindings.Keys)
@@ -685,7 +685,7 @@ namespace Obtanix.ToolKit.Tool
             }
         }
 
-        private void SetEnumeration(IDescriptorProvider descrPrvdr)
+        private void SetEnumeration(IDescriptorProvider descriptorProvider)
         {
             ParameterDescriptor parameterDescriptor = _parameterDescriptor;
             ExpressionDescriptor expression = _parameterDescriptor.ExpressionDescriptor;
@@ -694,7 +694,7 @@ namespace Obtanix.ToolKit.Tool
             if (expression != null)
             {
                 ToolParameterName toolParameterName = new ToolParameterName(_toolParameterName.DeviceName, expression.ParameterName);
-                ParameterDescriptor descriptor = descrPrvdr.ParameterDescriptor(toolParameterName);
+                ParameterDescriptor descriptor = descriptorProvider.ParameterDescriptor(toolParameterName);
 
                 if (descriptor != null)
                 {

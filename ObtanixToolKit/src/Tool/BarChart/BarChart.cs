@@ -62,7 +62,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             base.Dispose(disposing);
         }
 
-        public void Add(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr)
+        public void Add(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descriptorProvider)
         {
             Bar bar = null;
             // A new bar is accepted only when the chart is empty or its units match the first
@@ -70,7 +70,7 @@ namespace Obtanix.ToolKit.Tool.BarChart
             // has one scale and one unit title, mixed units are rejected without any error.
             if (Bars.Count <= 0 || (Bars[0].Descriptor == null || Bars[0].Descriptor.Units == paramDescriptor.Units))
             {
-                bar = _chartView.AddBar(toolParameterName, paramDescriptor, descrPrvdr);
+                bar = _chartView.AddBar(toolParameterName, paramDescriptor, descriptorProvider);
             }
             // Bars is reassigned even when the bar was rejected. The setter rehooks the list event
             // and raises BarsChanged either way.

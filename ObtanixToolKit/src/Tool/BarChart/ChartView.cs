@@ -272,21 +272,21 @@ namespace Obtanix.ToolKit.Tool.BarChart
 
         #region Public Methods
 
-        public Bar AddBar(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, IDescriptorProvider descrPrvdr, string label)
+        public Bar AddBar(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, IDescriptorProvider descriptorProvider, string label)
         {
-            Bar item = new Bar(toolParameterName, parameterDescriptor, descrPrvdr, label);
+            Bar item = new Bar(toolParameterName, parameterDescriptor, descriptorProvider, label);
             _bars.Add(item);
             return item;
         }
 
-        public Bar AddBar(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, IDescriptorProvider descrPrvdr)
+        public Bar AddBar(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, IDescriptorProvider descriptorProvider)
         {
             // With no label given, the default parameter identifier for the tool parameter name is
             // used as the label.
             return AddBar(
                 toolParameterName,
                 parameterDescriptor,
-                descrPrvdr,
+                descriptorProvider,
                 ApplicationProperties.Singleton.DefaultParameterIdentifier(toolParameterName).ToString()
                 );
         }

@@ -51,12 +51,12 @@ namespace Obtanix.ToolKit.Tool.Trending
             }
         }
 
-        public TrendChartDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, DataLogging.DataLogProvider dataLogProvider, IDescriptorProvider descrPrvdr)
+        public TrendChartDescriptor(ToolParameterName toolParameterName, ParameterDescriptor parameterDescriptor, DataLogging.DataLogProvider dataLogProvider, IDescriptorProvider descriptorProvider)
         {
             this._dataLogProvider = dataLogProvider;
 
             this._dataLog = new DataLogging.DataLog();
-            LocalizedEnumeration currentEnumeration = this.GetLocalizedEnumeration(toolParameterName, parameterDescriptor, descrPrvdr);
+            LocalizedEnumeration currentEnumeration = this.GetLocalizedEnumeration(toolParameterName, parameterDescriptor, descriptorProvider);
             DataLogging.ParameterValueLog log = this._dataLog.AddParameterValueLog(toolParameterName, parameterDescriptor, currentEnumeration);
             Plot plot = new Plot(new SerializableColor(Color.Red), log, DateTime.MaxValue, this._timeSpan);
             this.AddChild(plot);
@@ -258,7 +258,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             set { _zoomTimeSpan = value; }
         }
 
-        private LocalizedEnumeration GetLocalizedEnumeration(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descrPrvdr)
+        private LocalizedEnumeration GetLocalizedEnumeration(ToolParameterName toolParameterName, ParameterDescriptor paramDescriptor, IDescriptorProvider descriptorProvider)
         {
             LocalizedEnumeration enumeration = LocalizedEnumeration.NullLocalizedEnumeration;
             ParameterDescriptor trendDescriptor = paramDescriptor;
@@ -269,7 +269,7 @@ namespace Obtanix.ToolKit.Tool.Trending
             if (expression != null)
             {
                 ToolParameterName expName = new ToolParameterName(toolParameterName.DeviceName, expression.ParameterName);
-                ParameterDescriptor expressionParameter = descrPrvdr.ParameterDescriptor(expName);
+                ParameterDescriptor expressionParameter = descriptorProvider.ParameterDescriptor(expName);
                 if (expressionParameter != null)
                 {
                     trendDescriptor = expressionParameter;
