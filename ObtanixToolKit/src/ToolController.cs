@@ -773,7 +773,7 @@ namespace Obtanix.ToolKit
 		void _currentCommunicationsPanel_SelectedDeviceChanged(ISession session, DesignedDeviceApplication selectedToolDevice)
 		{
             var network = _networks.NetworkThatOwns(session);
-            var device = network.GetDevice(session) as Device;
+            var device = network.GetDevice(session);
 
 			// Changing the selection removes the old binding and device before any new binding is
 			// made. Choosing the same application again does nothing.

@@ -376,7 +376,7 @@ namespace Obtanix.ToolKit.SidBuilder
             // parameter shares it. The Invoke access set below therefore applies to all of them.
             if (_sidSpecDocument.FunctionParameterDescriptors.ContainsKey(paramDescriptor.Name))
             {
-                specDescriptor = (SpecItemDescriptor)_sidSpecDocument.FunctionParameterDescriptors[paramDescriptor.Name];
+                specDescriptor = _sidSpecDocument.FunctionParameterDescriptors[paramDescriptor.Name];
             }
             else
             {

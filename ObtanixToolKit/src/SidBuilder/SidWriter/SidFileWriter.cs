@@ -571,7 +571,7 @@ namespace Obtanix.ToolKit.SidBuilder.SidWriter
                 BitVectorDescriptor descriptor = ( BitVectorDescriptor ) dataTypeDescriptor;
 
                 _fileWriter.WriteStartElement( "BitVector" );
-                _fileWriter.WriteAttributeString( "Size", ( ( IntegerDescriptor ) descriptor ).Size.ToString() );
+                _fileWriter.WriteAttributeString( "Size", descriptor.Size.ToString() );
                 int index = 0;
                 // Positions count every slot, including null ones, so a bit's position stays its
                 // index in BitNames. Only named bits are written.

@@ -54,7 +54,7 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors
                 {
                     // Holds only the handle. A CommunicationProperties child node replaces it,
                     // because child nodes are read after all attributes.
-                    _communicationProperties = new CommunicationProperties((uint)XmlConvert.ToUInt32(node.Value), null, null);
+                    _communicationProperties = new CommunicationProperties(XmlConvert.ToUInt32(node.Value), null, null);
                 }
                 else
                 {
