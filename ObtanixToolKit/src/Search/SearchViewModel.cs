@@ -115,9 +115,9 @@ namespace Obtanix.ToolKit.Search
             _startSearch = startSearch;
         }
 
-        public void PagesService(SetPagesService setPViewService)
+        public void PagesService(SetPagesService setPagesService)
         {
-            _setPagesService = setPViewService;
+            _setPagesService = setPagesService;
         }
 
         /// <summary>
@@ -126,20 +126,20 @@ namespace Obtanix.ToolKit.Search
         /// </summary>
         public void SetSearchResults(IDictionary<INavigationAdaptor, List<SearchResultItem>> results)
         {
-            ObservableCollection<SearchResult> results2 = new ObservableCollection<SearchResult>();
+            ObservableCollection<SearchResult> flattenedResults = new ObservableCollection<SearchResult>();
             if (results.Count > 0)
             {
                 foreach (var parameterResultItem in results)
                 {
                     foreach (var searchResultItem in parameterResultItem.Value)
                     {
-                        results2.Add(new SearchResult(parameterResultItem.Key, searchResultItem));
+                        flattenedResults.Add(new SearchResult(parameterResultItem.Key, searchResultItem));
                     }
                 }
             }
             // A new collection replaces the old one rather than being edited, so bindings see a
             // fresh instance. The count is set afterwards from it.
-            SearchResults = results2;
+            SearchResults = flattenedResults;
             SearchResultCount = SearchResults.Count;
         }
 

@@ -128,7 +128,7 @@ namespace Obtanix.ToolKit.WpfUtility
         {
             Type typeOfWinFormsHost = _fixedWindowsFormsHost.GetType().BaseType;
             object hostContainer = null;
-            System.Windows.Forms.Control controldThing = null;
+            System.Windows.Forms.Control hostedControl = null;
 
             //Not used but left here to remember that it is private and we can't get it
             FieldInfo focusedChild = typeOfWinFormsHost.GetField("_focusedChild", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -148,10 +148,10 @@ namespace Obtanix.ToolKit.WpfUtility
             childField = hostContainerType.GetField("_child", BindingFlags.Instance | BindingFlags.NonPublic);
 
             //And we use this line to get the actual value which is set by the host
-            controldThing = childField.GetValue(hostContainer) as System.Windows.Forms.Control;
+            hostedControl = childField.GetValue(hostContainer) as System.Windows.Forms.Control;
 
             //Knowing this is the last in the chain, we can use the contains method of the control to tell if we still  have focus.
-            return controldThing.Contains(focusedControl);
+            return hostedControl.Contains(focusedControl);
         }
 
         /// <summary>
