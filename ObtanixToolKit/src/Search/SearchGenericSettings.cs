@@ -31,8 +31,7 @@ namespace Obtanix.ToolKit.Search
             // Anything other than a TreeNode is ignored, leaving the current selection unchanged.
             if (targetNavigation is TreeNode)
             {
-                TreeNode treeNode = (TreeNode)targetNavigation;
-                _treeView.SelectedNode = treeNode;
+                _treeView.SelectedNode = (TreeNode)targetNavigation;
             }
         }
 

@@ -53,8 +53,7 @@ namespace Obtanix.ToolKit.Settings
 
         private WindowsManagerService GetWindowsManagerService()
         {
-            WindowsManagerService windowsManagerService = (WindowsManagerService)ToolKitApplication.Singleton.GetService(typeof(WindowsManagerService));
-            return windowsManagerService;
+            return (WindowsManagerService)ToolKitApplication.Singleton.GetService(typeof(WindowsManagerService));
         }
 
         /// <summary>
