@@ -143,10 +143,9 @@ namespace Obtanix.Servlink.Tcp
             // Security support:
             if (session.SidDocument.SecurityDescriptor.ServlinkAuthenticationType == Obtanix.Sid.SecurityDescriptor.ServlinkAuthenticationTypes.Password)
             {
-                // The double cast is needed because the target ISession is not
-                // Obtanix.DataAccess.ISession. It throws InvalidCastException if the session does
-                // not implement it.
-                return new MessageBasedSecurity((ISession)(object)session);
+                // The target ISession is not Obtanix.DataAccess.ISession. The cast throws
+                // InvalidCastException if the session does not implement it.
+                return new MessageBasedSecurity((ISession)session);
             }
             else
             {
