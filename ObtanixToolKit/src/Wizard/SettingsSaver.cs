@@ -271,9 +271,7 @@ namespace Obtanix.ToolKit.Wizard
         {
             _wizardUI.NextButtonEnabled = false;
             _nextAction = null;
-            // The wizard UI must also implement ISynchronizeInvoke, or this cast throws
-            // InvalidCastException.
-            _saveSettingsProcedure.ContinueSaveWithNotes(_textBoxPanel.TextBoxText, (ISynchronizeInvoke)_wizardUI);
+            _saveSettingsProcedure.ContinueSaveWithNotes(_textBoxPanel.TextBoxText, _wizardUI);
         }
 
         private void SaveSettingsFinished()
