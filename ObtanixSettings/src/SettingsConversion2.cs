@@ -256,22 +256,12 @@ namespace Obtanix.Settings
             // key is rejected by IndexArray.
             foreach (KeyValuePair<string, IEnumerable<IConvertible>> keyValue in indexArrayValues)
             {
-                IArrayParameter arrayParameter = null;
-                foreach (IArrayParameter candidate in lookupTable.IndexArrays)
-                {
-                    if (candidate.Descriptor.Name.ToString() == keyValue.Key)
-                    {
-                        arrayParameter = candidate;
-                        break;
-                    }
-                }
-
-                if (arrayParameter != null && keyValue.Value.Count() != arrayParameter.Size)
+                TargetArraySetting1 targetArraySetting1 = (TargetArraySetting1)targetLookupTableSetting.IndexArray(keyValue.Key);
+                if (keyValue.Value.Count() != targetArraySetting1.Size)
                 {
                     throw new Exception(string.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", keyValue.Key));
                 }
 
-                TargetArraySetting1 targetArraySetting1 = (TargetArraySetting1)targetLookupTableSetting.IndexArray(keyValue.Key);
                 targetArraySetting1.SetValue(keyValue.Value);
             }
         }

@@ -36,6 +36,11 @@ namespace Obtanix.Settings
             return settings.GetEnumerator();
         }
 
+        internal int Size
+        {
+            get { return _setting.Size; }
+        }
+
         internal void SetValue(IEnumerable<IConvertible> values)
         {
             var vals = new List<TextValue>();
