@@ -50,7 +50,7 @@ namespace Obtanix.Stubs
 		/// </summary>
 		public static readonly Dictionary<string, KeyValuePair<byte, int>> Types = new Dictionary<string, KeyValuePair<byte, int>>
 		{
-			{ "boolean", Type(1, 1) }, { "int8", Type(130, 1) }, { "uint8", Type(2, 1) }, { "int16", Type(3, 2) }, { "uint16", Type(131, 2) },
+			{ "boolean", Type(1, 1) }, { "int8", Type(2, 1) }, { "uint8", Type(130, 1) }, { "int16", Type(3, 2) }, { "uint16", Type(131, 2) },
 			{ "int32", Type(4, 4) }, { "uint32", Type(132, 4) }, { "float", Type(32, 4) }, { "fixed16x16", Type(48, 4) }, { "fixed8x8", Type(50, 2) },
 			{ "timer", Type(66, 4) }, { "string", Type(80, 0) },
 		};

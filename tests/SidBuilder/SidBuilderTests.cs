@@ -2,9 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using NUnit.Framework;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
@@ -16,6 +18,7 @@ using Obtanix.Tests.ToolKit;
 using Obtanix.ToolKit;
 using Obtanix.ToolKit.SidBuilder;
 using Obtanix.ToolKit.SidBuilder.Editors;
+using Obtanix.ToolKit.SidBuilder.SidWriter;
 using Obtanix.ToolKit.SidBuilder.Specification.Descriptors;
 using Obtanix.ToolKit.SidBuilder.Wizard;
 using Obtanix.ToolKit.Wizard;
@@ -296,6 +299,7 @@ namespace Obtanix.Tests.SidBuilder
                 var alarms = (Obtanix.Sid.Descriptors.EventStatusDescriptor)sid.EventStatusDescriptors[new ParameterName("Alarms")];
                 CollectionAssert.AreEqual(new[] { "Severity", "Latched" }, alarms.Attributes.Select(a => a.Name));
                 Assert.AreEqual(7, alarms.Events.Single().Identifier);
+                StringAssert.Contains("IsConst=\"false\"", new StreamReader(new GZipStream(new Obtanix.Utility.FormattedStream(File.OpenRead(sidFile)), CompressionMode.Decompress)).ReadToEnd());
 
                 // A session with a device of the application's memory writes Speed (most significant
                 // byte first, as the SID names no byte order); Version is refused.
@@ -488,6 +492,52 @@ namespace Obtanix.Tests.SidBuilder
                 ToolKitApplication.Singleton.RemoveService(typeof(INetworkPropertiesStore));
                 server.Stop();
             }
+        }
+
+        /// <summary>
+        /// A format 1 handle: access, type (an unsigned integer's code is its signed one plus
+        /// 128), then the 16-bit address.
+        /// </summary>
+        [Test]
+        public void AFormat1HandleCarriesTheAccessTheTypeAndTheAddress()
+        {
+            var builder = new ServlinkHandleBuilder(ServlinkHandleBuilder.HandleFormat.Format1);
+            Assert.AreEqual(0x02020010u, builder.CreateHandle(new IntegerDescriptor(8, true), 0x10, AccessType.ReadWrite));
+            Assert.AreEqual(0x02820010u, builder.CreateHandle(new IntegerDescriptor(8, false), 0x10, AccessType.ReadWrite));
+            Assert.AreEqual(0x02830010u, builder.CreateHandle(new IntegerDescriptor(16, false), 0x10, AccessType.ReadWrite));
+        }
+
+        /// <summary>
+        /// A project's multi-parameter array keeps an element whatever the order of its
+        /// attributes, and leaves out one with no name.
+        /// </summary>
+        [Test]
+        public void AMultiParameterArrayElementIsReadWhateverTheOrderOfItsAttributes()
+        {
+            var xml = new XmlDocument();
+            xml.LoadXml("<MultiParamArray><MultiParamArrayElement Handle=\"16\" Name=\"Speed\"><Integer Size=\"16\" IsSigned=\"false\" />" +
+                "</MultiParamArrayElement><MultiParamArrayElement /></MultiParamArray>");
+            var array = (MultiParameterArrayDescriptor)new Obtanix.ToolKit.SidBuilder.Specification.DataTypeParser("1", null).ParseDataType(xml.DocumentElement);
+            Assert.AreEqual("Speed", array.ElementDescriptors.Single().Name.EscapedName);
+            Assert.AreEqual(16u, array.ElementDescriptors.Single().CommunicationProperties.ServlinkHandle.Value);
+        }
+
+        /// <summary>
+        /// Cancel in the array dialog leaves the elements of the array as they were.
+        /// </summary>
+        [Test]
+        public void AGroupIdEditedInTheArrayDialogIsDroppedOnCancel()
+        {
+            var element = new MultiParamArrayElementDescriptor(new ParameterName("Speed"), null, 3, new IntegerDescriptor(16, false));
+            var elements = new List<MultiParamArrayElementDescriptor> { element };
+            using (var form = new ArrayCreationForm(" ", elements, new ObjectSidDocument(ObjectFile), null))
+            {
+                form.Show();
+                Field<ListBox>(form, "_arrayParamsListBox").SelectedIndex = 0;
+                ((MultiParamArrayElementDescriptor)Field<PropertyGrid>(form, "_itemPropertyGrid").SelectedObject).NonVolatileGroupId = 7;
+                Field<Button>(form, "_cancelButton").PerformClick();
+            }
+            Assert.AreEqual(3u, elements.Single().NonVolatileGroupId);
         }
 
         [Test]

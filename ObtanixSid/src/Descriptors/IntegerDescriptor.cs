@@ -53,7 +53,7 @@ namespace Obtanix.Sid.Descriptors
             {
                 switch (_size)
                 {
-                    case 8: return (byte)(_isSigned ? 130 : 2);
+                    case 8: return (byte)(_isSigned ? 2 : 130);
                     case 16: return (byte)(_isSigned ? 3 : 131);
                     default: return (byte)(_isSigned ? 4 : 132);
                 }

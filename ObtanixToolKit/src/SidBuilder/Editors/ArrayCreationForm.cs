@@ -48,7 +48,8 @@ namespace Obtanix.ToolKit.SidBuilder.Editors
 
 		    _originalDescriptors = descriptors;
 
-			_descriptors.AddRange(descriptors);
+			// Elements are copied too, so a group id edited in the grid is kept only on OK.
+			_descriptors.AddRange(descriptors.ConvertAll(d => new MultiParamArrayElementDescriptor(d.Name, d.CommunicationProperties, d.NonVolatileGroupId, d.DataType)));
 
 			_sidSpecDocument = sidSpecDocument;
 

@@ -13,11 +13,11 @@ namespace Obtanix.ToolKit.SidBuilder.SidWriter
     {
         #region Constants
         /// <summary>
-        /// Format 1 type codes go into bits 16 to 23 of the handle; the values are protocol codes,
-        /// not an ordering.
+        /// Format 1 type codes go into bits 16 to 23 of the handle; an unsigned integer's code is
+        /// its signed code plus 128.
         /// </summary>
         private const uint ServlinkBoolean = 1;             /*"boolean" */
-        private const uint ServlinkInt8 = 130;              /*"signed char" */
+        private const uint ServlinkInt8 = 2;                /*"signed char" */
         private const uint ServlinkInt16 = 3;               /*"signed short" */
         private const uint ServlinkInt32 = 4;               /*"int32" */
         private const uint ServlinkFloat = 32;              /*"float" */
@@ -26,7 +26,7 @@ namespace Obtanix.ToolKit.SidBuilder.SidWriter
         private const uint ServlinkTimer = 66;              /*"Timer" */
 
         private const uint ServlinkString = 80;             /*"String" */
-        private const uint ServlinkUInt8 = 2;               /*"unsigned char" */
+        private const uint ServlinkUInt8 = 130;             /*"unsigned char" */
         private const uint ServlinkUInt16 = 131;            /*"unsigned short" */
         private const uint ServlinkUInt32 = 132;            /*"unsigned int32" */
 

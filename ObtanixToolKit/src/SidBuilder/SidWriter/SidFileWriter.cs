@@ -755,7 +755,7 @@ namespace Obtanix.ToolKit.SidBuilder.SidWriter
             {
                 _fileWriter.WriteStartElement( "Attribute" );
                 _fileWriter.WriteAttributeString( "Name", eventAttribute.Name );
-                _fileWriter.WriteAttributeString( "IsConst", eventAttribute.IsConstant.ToString() );
+                _fileWriter.WriteAttributeString( "IsConst", XmlConvert.ToString( eventAttribute.IsConstant ) );
                 WriteType( eventAttribute.DataTypeDescriptor );
                 if( !string.IsNullOrEmpty( eventAttribute.Description ) )
                     _fileWriter.WriteElementString( "Description", eventAttribute.Description );

@@ -60,12 +60,12 @@ namespace Obtanix.ToolKit.SidBuilder.Specification.Descriptors
                 {
                     Trace.WriteLine(string.Format("Unexpected attribute ({0}) in MultiParamArrayElement in SID file.", node.Name), "SID Parser");
                 }
-                // check to make sure the name is present
-                if (_elementName == null)
-                {
-                    Trace.WriteLine(string.Format("Missing attribute(s) in MultiParamArrayElement definition in SID file."), "SID Parser");
-                    throw new FormatException(string.Format("Missing attribute(s) in MultiParamArrayElement definition in SID file."));
-                }
+            }
+            // check to make sure the name is present
+            if (_elementName == null)
+            {
+                Trace.WriteLine(string.Format("Missing attribute(s) in MultiParamArrayElement definition in SID file."), "SID Parser");
+                throw new FormatException(string.Format("Missing attribute(s) in MultiParamArrayElement definition in SID file."));
             }
 
             // parse the children node
