@@ -275,12 +275,8 @@ namespace Obtanix.Sid
             }
         }
 
-        /// <summary>
-        /// These do not trigger parsing, so they stay null until some other member has caused
-        /// ParseDescriptors to run.
-        /// </summary>
-        public FunctionDescriptor PreSettingsLoadFunction { get { return _preSettingsLoadFunction; } }
-        public FunctionDescriptor PostSettingsLoadFunction { get { return _postSettingsLoadFunction; } }
+        public FunctionDescriptor PreSettingsLoadFunction { get { ParseDescriptors(); return _preSettingsLoadFunction; } }
+        public FunctionDescriptor PostSettingsLoadFunction { get { ParseDescriptors(); return _postSettingsLoadFunction; } }
 
         /// <summary>
         /// True only if every parameter, array, lookup table, logic manager and structure item

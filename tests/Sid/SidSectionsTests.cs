@@ -48,6 +48,7 @@ namespace Obtanix.Tests.Sid
         {
             using (SidDocument sid = SidDocumentTests.Open())
             {
+                Assert.IsNotNull(sid.PreSettingsLoadFunction, "read before any other part of the SID");
                 Assert.AreEqual(NonVolatileProtocolType.NonVolatileGroup, sid.NonVolatileProtocol);
                 Assert.AreEqual(5u, ((FunctionDescriptor)sid.NonVolatileGroupSaveFunction).InvokeValue);
                 Assert.AreEqual(new ParameterName("PrepareValues"), sid.NonVolatileGroupPrepareFunction.Name);
