@@ -144,8 +144,9 @@ namespace Obtanix.Settings
             }
             catch (Exception ex)
             {
-                // Any export failure is only traced; callers get no exception.
+                // Any export failure is traced and passed on to the caller.
                 Trace.WriteLine("Error exporting settings file differences : " + ex.Message);
+                throw;
             }
         }
     }

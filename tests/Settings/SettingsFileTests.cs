@@ -104,6 +104,8 @@ namespace Obtanix.Tests.Settings
                 Assert.That(speed, Is.GreaterThan(0).And.LessThan(html.IndexOf(">1500<")));
                 Assert.That(html.IndexOf(">1500<"), Is.LessThan(html.IndexOf(">2500<")));
                 StringAssert.Contains(">Pump.Label</td><td width=\"200\" class=\"Name\">Other.wset<", html.Replace("\n", "").Replace("\t", "").Replace("\r", ""));
+                // A report that can't be written is a failure the caller sees.
+                Assert.Throws<DirectoryNotFoundException>(() => other.GetDifference(reference).Export(Path.Combine(_folder, "Missing", "Differences.html"), null));
             }
         }
 
