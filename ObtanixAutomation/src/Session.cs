@@ -890,9 +890,9 @@ namespace Obtanix.Automation
                 {
                     throw Exception;
                 }
-                // asyncCompare is non-null here unless the dialog ended by cancel before it was
-                // created.
-                return asyncCompare.SettingsMatch;
+                // asyncCompare is null here when the dialog ended by cancel before it was
+                // created; that cancel reports no match, as a cancel after the start does.
+                return asyncCompare != null && asyncCompare.SettingsMatch;
             }
             catch(Exception e)
             {
