@@ -198,13 +198,14 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// This subscribes the member like Add does, but it does not raise ToolDeviceAdded.
+        /// This subscribes the member and raises ToolDeviceAdded like Add does.
         /// </summary>
         public void Insert(int index, DesignedDeviceApplication item)
         {
             item.Renamed += DeviceRenamed;
             item.PropertyChanged += ToolDevice_PropertyChanged;
             _designedDeviceApplications.Insert(index, item);
+            ToolDeviceAdded?.Invoke(item);
         }
 
         public void RemoveAt(int index)
