@@ -161,13 +161,14 @@ namespace Obtanix.ToolKit.Communications
             // hiding.
             _newPanelHeight = Math.Max(_newPanelHeight, 0);
 
+            // Tell the panel to resize, the last step included
+            _currentCommunicationsPanel.Bounds = new Rectangle(5, _panelOwner.ClientSize.Height - _communicationsButton.Owner.Height - _newPanelHeight,
+            _panelOwner.ClientSize.Width - 10, _newPanelHeight);
+            _currentCommunicationsPanel.Refresh();
+
             // Determine if the final height has been reached
             if (_newPanelHeight != _finalPanelHeight)
             {
-                // Tell the panel to resize
-                _currentCommunicationsPanel.Bounds = new Rectangle(5, _panelOwner.ClientSize.Height - _communicationsButton.Owner.Height - _newPanelHeight,
-                _panelOwner.ClientSize.Width - 10, _newPanelHeight);
-                _currentCommunicationsPanel.Refresh();
                 _showHideTimer.Start();
             }
             else if (_finalPanelHeight == 0)

@@ -46,12 +46,12 @@ namespace Obtanix.ToolKit.Tool
                                                                           };
 
         /// <summary>
-        /// OK maps to the Disconnected icon, not to NoImage as None does.
+        /// None and OK show no icon.
         /// </summary>
         private static readonly Dictionary<ParameterStatus, ComponentImageList.Images> ImageIndexMapping = new Dictionary<ParameterStatus, ComponentImageList.Images>
                                                                 {
                                                                               {ParameterStatus.None, ComponentImageList.Images.NoImage},
-                                                                              {ParameterStatus.OK, ComponentImageList.Images.Disconnected},
+                                                                              {ParameterStatus.OK, ComponentImageList.Images.NoImage},
                                                                               {ParameterStatus.ParameterNotFound, ComponentImageList.Images.Error},
                                                                               {ParameterStatus.InsufficientSecurityLevelForRead, ComponentImageList.Images.Restricted},
                                                                               {ParameterStatus.InsufficientSecurityLevelForWrite, ComponentImageList.Images.Restricted},
