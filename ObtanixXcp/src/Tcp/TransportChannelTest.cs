@@ -72,6 +72,12 @@ namespace Obtanix.Xcp.Tcp
 
         #endregion
 
+        [SetUp]
+        public void SetUp()
+        {
+            _transportChannel = new TransportChannel(_expectedDeviceIdentifier, _synchronizeObject);
+        }
+
         [TearDown]
         public void TearDown()
         {
@@ -82,8 +88,6 @@ namespace Obtanix.Xcp.Tcp
         [Test]
         public void TestConstructor()
         {
-            // _transportChannel is never assigned in this fixture, so this assertion depends on it
-            // being set before the test runs.
             Assert.AreEqual(_expectedDeviceIdentifier.ToString(), _transportChannel.Identifer, "Identifier was incorrect");
         }
 
