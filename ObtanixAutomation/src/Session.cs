@@ -343,7 +343,7 @@ namespace Obtanix.Automation
                 throw e;
             }
 
-            return ReadValues<ICollection, LookupTableValue>(tableReader.Values, parameterNames.Length);
+            return ReadValues<ICollection, LookupTableValue>(tableReader == null ? null : tableReader.Values, parameterNames.Length);
         }
 
         // This method combines the values returned by the value readers
@@ -370,11 +370,12 @@ namespace Obtanix.Automation
             {
                 for(int i = readerCount; i < expectedCount; i++)
                 {
-                    // T2 must have a public constructor taking (DateTime, string, third argument).
-                    // The third argument is passed as null, and the status text comes from
-                    // ErrorStatus, which is cancel, the recorded exception message, or a generic
-                    // failure.
-                    T2 value = (T2)Activator.CreateInstance(typeof(T2), new object[] { DateTime.Now, ErrorStatus, null });
+                    // T2 must have a public constructor taking (DateTime, string, third argument),
+                    // and for a LookupTableValue a fourth. Those are passed as null, and the status
+                    // text comes from ErrorStatus, which is cancel, the recorded exception
+                    // message, or a generic failure.
+                    T2 value = (T2)Activator.CreateInstance(typeof(T2), typeof(T2) == typeof(LookupTableValue) ?
+                        new object[] { DateTime.Now, ErrorStatus, null, null } : new object[] { DateTime.Now, ErrorStatus, null });
                     allValues.Add(value);
                 }
             }
